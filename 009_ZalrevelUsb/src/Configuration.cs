@@ -1,0 +1,29 @@
+using Zalrevel.Helpers;
+
+namespace Zalrevel.Usb
+{
+    public class Configuration: BindableObject
+    {
+        /// <summary>
+        /// Private so all callers share Instance.
+        /// </summary>
+        private Configuration()
+        {
+        }
+
+        public bool IgnoreMessagesWithFaultyCrc
+        {
+            // Faulty-checksum messages are dropped unless set to false.
+            get => GetValue(initial_value: true);
+            set => SetValue(value);
+        }
+
+        public bool BeepWhenDeviceIsReady
+        {
+            get => GetValue(initial_value: false);
+            set => SetValue(value);
+        }
+        
+        public static Configuration Instance { get; } = new Configuration();
+    }
+}

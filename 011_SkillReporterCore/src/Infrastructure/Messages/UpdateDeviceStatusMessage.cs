@@ -1,0 +1,15 @@
+using MvvmCross.Plugin.Messenger;
+using SkillReporter.Core.Models.Devices;
+
+namespace SkillReporter.Core.Infrastructure.Messages {
+    /// <summary>
+    /// Carries the device reference, which is fixed at construction.
+    /// </summary>
+    public class UpdateDeviceStatusMessage : MvxMessage {
+        public ZalrevelDevice Device { get; }
+
+        public UpdateDeviceStatusMessage(object sender, ZalrevelDevice device) : base(sender) {
+            Device = device;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace SkillReporter.Core.Models
+{
+    public class AppConfigurationDataModel
+    {
+        public UserData User { get; set; }
+    }
+}

@@ -1,0 +1,28 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+using SkillReporter.Core.Models;
+using SkillReporter.Core.Models.REST;
+using SkillReporter.Core.Models.Rest;
+
+namespace SkillReporter.Core.Services.Network
+{
+	public interface IApiService
+	{
+		Task<AuthorizationResponse> AuthorizeAsync(string email, string password, CancellationToken cancellationToken);
+
+		Task SendRecoveryLinkAsync(string email);
+
+		Task<bool> ValidateLicenseAsync(UserData user, CancellationToken cancellationToken);
+
+		Task SignOutAsync();
+
+		Task<DateTime?> GetUtcCurrentTimeAsync();
+
+		Task<ApplicationVersion> GetNewApplicationVersionAsync();
+
+		Task<byte[]> LoadNewAppAsync(Uri uri, IProgress<int> progress);
+
+		Task<string> GetImpersonateServiceURLAsync(UserData user);
+	}
+}

@@ -1,0 +1,10 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace SkillReporter.Forms.Styles
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class ButtonStyle : ResourceDictionary
+	{
+    }
+}

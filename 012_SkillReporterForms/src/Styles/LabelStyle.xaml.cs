@@ -1,0 +1,14 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace SkillReporter.Forms.Styles
+{
+	[XamlFilePath("Styles/LabelStyle.xaml")]
+	public partial class LabelStyle : ResourceDictionary
+	{
+		/// <summary>
+		/// Loads the XAML, so Colors must define every colour key used here.
+		/// </summary>
+		public LabelStyle() => InitializeComponent();
+	}
+}

@@ -1,0 +1,15 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace SkillReporter.Forms.Views.AedControl.Items
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class AedControlItemCell : ContentView
+    {
+        public AedControlItemCell()
+        {
+            // Builds the XAML card, whose bindings read the inherited item BindingContext.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,166 @@
+using System;
+using System.ComponentModel;
+using System.Threading.Tasks;
+using Zalrevel.Life.Charts;
+using Zalrevel.Life.Charts.DataClasses;
+using Zalrevel.Life.Charts.Enums;
+using MvvmCross.Forms.Presenters.Attributes;
+using MvvmCross.ViewModels;
+using SkillReporter.Core.Infrastructure.Extensions;
+using SkillReporter.Core.Presentation.ViewModels;
+using SkillReporter.Forms.Controls;
+using SkillReporter.Forms.Infrastructure.Helpers;
+using SkillReporter.Forms.ModelMappers;
+using SkillReporter.Forms.Resources.Colors;
+using SkillReporter.Forms.Styles.Charts;
+using SkillReporter.Forms.Views.Base;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+using Xamarin.Forms.Xaml;
+using TaskExtensions = SkillReporter.Core.Infrastructure.Extensions.TaskExtensions;
+
+namespace SkillReporter.Forms.Views
+{
+	[XamlCompilation(XamlCompilationOptions.Compile)]
+	[MvxModalPresentation(Animated = false)]
+	public partial class SessionDetailsPage : BaseContentPage<SessionDetailsViewModel>
+	{
+		private Thickness PortraitParentMargin = DeviceInfo.Idiom == DeviceIdiom.Phone ? new Thickness(12, 16, 12, 16) : new Thickness(20, 20, 20, 16);
+		private Thickness LandscapeParentMargin = DeviceInfo.Idiom == DeviceIdiom.Phone ? new Thickness(45, 16, 45, 16) : new Thickness(48, 20, 48, 24);
+		private double currentPanPosition = 0;
+
+		public SessionDetailsPage()
+		{
+			InitializeComponent();
+		}
+
+		protected override void OnViewModelSet()
+		{
+			// Unsubscribe before subscribing so that a repeated OnViewModelSet never leaves two
+			// handlers attached to the same view model.
+			ViewModel.PropertyChanged -= OnViewModelPropertyChanged;
+			ViewModel.SynchronisationContexInitialized -= OnSynchronisationContexInitialized;
+
+			base.OnViewModelSet();
+
+			// Mask positions are copied into the styles before any chart data arrives, so the
+			// first draw already uses them.
+			InitializeMasksPositionOnCharts();
+
+			ViewModel.PropertyChanged += OnViewModelPropertyChanged;
+			ViewModel.SynchronisationContexInitialized += OnSynchronisationContexInitialized;
+		}
+
+		protected override void OnSizeAllocated(double width, double height)
+		{
+			base.OnSizeAllocated(width, height);
+
+			// This runs on every size allocation, so rotating the device applies the margin that
+			// matches the new orientation.
+			GridContainer.Margin = CurrentPageHelper.Orientation == DeviceOrientation.Portrait ? PortraitParentMargin : LandscapeParentMargin;
+
+			// Phones keep the label orientation set in XAML. Only larger idioms switch between
+			// vertical in portrait and horizontal in landscape.
+			if (DeviceInfo.Idiom != DeviceIdiom.Phone)
+			{
+				SummaryScoreView.LabelViewOrientation = CurrentPageHelper.Orientation == DeviceOrientation.Portrait ? StackOrientation.Vertical : StackOrientation.Horizontal;
+			}
+		}
+
+		private void InitializeMasksPositionOnCharts()
+		{
+			CompressionsChartStyle.LowerMaskYValue = ViewModel.LowerCompressionsChartMaskRelativePercentagePosition;
+			CompressionsChartStyle.UpperMaskYValue = ViewModel.UpperCompressionsChartMaskRelativePercentagePosition;
+			RateChartStyle.LowerMaskYValue = ViewModel.LowerCompressionRateChartMaskRelativePercentagePosition;
+			RateChartStyle.UpperMaskYValue = ViewModel.UpperCompressionRateChartMaskRelativePercentagePosition;
+
+			VentilationsChartStyle.LowerMaskYValue = ViewModel.LowerVentilationsChartMaskRelativePercentagePosition;
+			VentilationsChartStyle.UpperMaskYValue = ViewModel.UpperVentilationsChartMaskRelativePercentagePosition;
+			VentilationRateChartStyle.LowerMaskYValue = ViewModel.LowerVentilationRateChartMaskRelativePercentagePosition;
+			VentilationRateChartStyle.UpperMaskYValue = ViewModel.UpperVentilationRateChartMaskRelativePercentagePosition;
+		}
+
+		private async Task RefreshCharts()
+		{
+			// Styles are overridden after SetData, and one style instance covers every element
+			// type listed for this chart.
+			CompressionsChart.SetData(ViewModel.GetSessionCompressionsChartItems().ToChartItems());
+			CompressionsChartStyle.Tag = "CompressionsChartStyle_TAG";
+			CompressionsChart.OverrideStyle("Line", CompressionsChartStyle);
+			CompressionsChart.OverrideStyle("Mask", CompressionsChartStyle);
+			CompressionsChart.OverrideStyle("Error", CompressionsChartStyle);
+			CompressionsChart.OverrideStyle("Asynchrony", CompressionsChartStyle);
+
+			PausesAxis.Data = ViewModel.GetPausesAxisData();
+
+			HandPositionAxis.Data = ViewModel.GetHandPositionAxisData();
+
+			CompressionRateChart.SetData(ViewModel.GetSessionCompressionRateChartItems().ToChartItems());
+			RateChartStyle.Tag = "CompressionRateChartStyle_TAG";
+			CompressionRateChart.OverrideStyle("Line", RateChartStyle);
+			CompressionRateChart.OverrideStyle("Mask", RateChartStyle);
+
+			VentilationsChart.SetData(ViewModel.GetSessionVentilationsChartData());
+			VentilationsChartStyle.Tag = "VentilationsChartStyle_TAG";
+			VentilationsChart.OverrideStyle(ChartElement.Body, VentilationsChartStyle);
+
+			VentilationsRateChart.SetData(ViewModel.GetSessionVentilationRateChartItems().ToChartItems());
+			VentilationRateChartStyle.Tag = "VentilationsRateChartStyle_TAG";
+			VentilationsRateChart.OverrideStyle("Line", VentilationRateChartStyle);
+			VentilationsRateChart.OverrideStyle("Mask", VentilationRateChartStyle);
+
+			TimeChart.Data = ViewModel.GetTimeData();
+			// The display width is in physical pixels. Displays wider than 1600 get a right margin
+			// of 1 and narrower ones get 2.
+			double rightMargin = DeviceDisplay.MainDisplayInfo.Width > 1600 ? 1 : 2;
+			TimeChart.TextSettings.Margins = new ChartMargins(0.5, rightMargin, 1, 1);
+			TimeChart.Refresh();
+
+			// Drawing starts only after all data and style overrides are set. None of the draw
+			// tasks are awaited.
+			CompressionsChart.DrawAsync();
+			CompressionRateChart.DrawAsync();
+			VentilationsChart.DrawAsync();
+			VentilationsRateChart.DrawAsync();
+		}
+
+		private void OnViewModelPropertyChanged(object sender, PropertyChangedEventArgs e)
+		{
+			// Only the full-screen flag affects the view. Other property changes are ignored here.
+			if (e.PropertyName == nameof(SessionDetailsViewModel.IsFullScreenTimelineEnabled))
+			{
+				VentilationsChartStyle.IsFullVisible = ViewModel.IsFullScreenTimelineEnabled;
+			}
+		}
+
+		private void OnSynchronisationContexInitialized(object sender, EventArgs e)
+		{
+			// The event may be raised off the UI thread, and chart and view updates must run on
+			// the main thread. The returned task is not awaited, so this handler returns at once.
+			MainThread.InvokeOnMainThreadAsync(RefreshCharts).Forget();
+		}
+
+		private void PanGestureRecognizerPanUpdated(object sender, PanUpdatedEventArgs e)
+		{
+			switch (e.StatusType)
+			{
+				case GestureStatus.Running:
+					if ((currentPanPosition > 0 && currentPanPosition < 0) || (currentPanPosition < 0 && currentPanPosition > 0))
+					{
+						currentPanPosition = 0;
+					}
+					// TotalX is cumulative from the start of the gesture. currentPanPosition is
+					// passed by ref so the view model can keep its own progress across Running
+					// updates within one drag.
+					ViewModel.ScrollTimeline(e.TotalX, CompressionsChart.Width, ref currentPanPosition);
+					break;
+				case GestureStatus.Completed:
+					// Reset when the drag ends so the next drag starts from zero rather than from
+					// the previous offset.
+					currentPanPosition = 0;
+					break;
+			}
+		}
+	}
+}
