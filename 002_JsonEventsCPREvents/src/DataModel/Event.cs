@@ -1,7 +1,7 @@
 using Newtonsoft.Json;
 using System;
 using JsonEvents.Utils;
-using static JsonEvents.CPREvents.Enums;
+using JsonEvents.CPREvents.Enums;
 using JsonEvents.CPREvents.ClientSpecificClass.Abstractions;
 using JsonEvents.CPREvents.ClientSpecificClass.ApplicationInfo;
 using JsonEvents.CPREvents.ClientSpecificClass.DeviceInfo;
