@@ -32,14 +32,15 @@ namespace SkillReporter.Core.Services.Network
     {
         private const string FreePlanId = "8830ac3d-0957-45c9-ae78-08d98310b4f6";
         private const string FreeTierId = "8c69b3ec-b13f-4cd5-b62a-06ab0112c01a";
-        private const string ConnectBaseApi = "https://connect-api.example";
-        private const string LoginBaseApi = "https://accounts.eu1.gigya.com";
+        private string ConnectBaseApi => configurationService.Configuration.ConnectBaseApi ?? "https://connect-api.example";
+        private string LoginBaseApi => configurationService.Configuration.LoginBaseApi ?? "https://accounts.eu1.gigya.com";
         private const string LoginApiKey = "<LOGIN_API_KEY>";
         private const string UserKey = "<USER_KEY>";
         private const string ServiceId = "298E8E3E-469C-40C3-808A-8995BB682C72";
         private const string AuthenticationTokenKey = "AuthenticationToken";
-        private const string ApplicationVersionCheckBaseApi = "https://skillreporterrelease.example/software/release/update.json";
-        private const string ApplicationVersionCheckBaseApiPRIVIVIK = "https://skillreporterrelease.example/software/develop_privivik/update.json";
+        private string ApplicationVersionCheckBaseApi => configurationService.Configuration.ApplicationVersionCheckBaseApi ?? "https://skillreporterrelease.example/software/release/update.json";
+        private string ApplicationVersionCheckBaseApiPRIVIVIK => configurationService.Configuration.ApplicationVersionCheckBaseApiPRIVIVIK ?? "https://skillreporterrelease.example/software/develop_privivik/update.json";
+        private string WorldClockApi => configurationService.Configuration.WorldClockApi ?? "https://worldclockapi.com/api/json/utc/now";
         private readonly ISettingService settingService;
         private readonly IRuntimeValuesService runtimeValues;
         private readonly IDatabaseService databaseService;
@@ -233,7 +234,7 @@ namespace SkillReporter.Core.Services.Network
         {
             using (var client = new HttpClient())
             {
-                var response = await client.GetAsync("https://worldclockapi.com/api/json/utc/now");
+                var response = await client.GetAsync(WorldClockApi);
                 if (!response.IsSuccessStatusCode)
                 {
                     return null;
