@@ -1,5 +1,6 @@
-// Stand-in for Xamarin.Essentials.AppInfo: the installed app's identity. The host sets it from
-// the app's manifest; until then it is read from the entry assembly.
+// Stand-in for Xamarin.Essentials.AppInfo and VersionTracking: the installed app's identity. The
+// host sets it from the app's manifest; until then it is read from the entry assembly.
+using System;
 using System.Reflection;
 
 namespace Xamarin.Essentials
@@ -12,5 +13,11 @@ namespace Xamarin.Essentials
         public static string PackageName { get; set; } = Entry.GetName().Name?.ToLowerInvariant();
         public static string VersionString { get; set; } = Entry.GetName().Version?.ToString(3);
         public static string BuildString { get; set; } = Entry.GetName().Version?.Revision.ToString();
+        public static Version Version => Version.Parse(VersionString);
+    }
+
+    public static class VersionTracking
+    {
+        public static string CurrentVersion => AppInfo.VersionString;
     }
 }
