@@ -3,7 +3,7 @@ using System;
 
 namespace Xamarin.Essentials
 {
-    public readonly struct DevicePlatform
+    public readonly record struct DevicePlatform
     {
         readonly string _name;
         DevicePlatform(string name) { _name = name; }
@@ -11,13 +11,9 @@ namespace Xamarin.Essentials
         public static DevicePlatform iOS { get; } = new DevicePlatform("iOS");
         public static DevicePlatform UWP { get; } = new DevicePlatform("UWP");
         public override string ToString() => _name ?? "";
-        public static bool operator ==(DevicePlatform a, DevicePlatform b) => a._name == b._name;
-        public static bool operator !=(DevicePlatform a, DevicePlatform b) => a._name != b._name;
-        public override bool Equals(object obj) => obj is DevicePlatform p && p == this;
-        public override int GetHashCode() => _name?.GetHashCode() ?? 0;
     }
 
-    public readonly struct DeviceIdiom
+    public readonly record struct DeviceIdiom
     {
         readonly string _name;
         DeviceIdiom(string name) { _name = name; }
@@ -25,10 +21,6 @@ namespace Xamarin.Essentials
         public static DeviceIdiom Tablet { get; } = new DeviceIdiom("Tablet");
         public static DeviceIdiom Desktop { get; } = new DeviceIdiom("Desktop");
         public override string ToString() => _name ?? "";
-        public static bool operator ==(DeviceIdiom a, DeviceIdiom b) => a._name == b._name;
-        public static bool operator !=(DeviceIdiom a, DeviceIdiom b) => a._name != b._name;
-        public override bool Equals(object obj) => obj is DeviceIdiom i && i == this;
-        public override int GetHashCode() => _name?.GetHashCode() ?? 0;
     }
 
     public enum DeviceType
