@@ -8,7 +8,10 @@ namespace Xamarin.Essentials
 {
     public static class MainThread
     {
-        /// <summary>The host's UI dispatcher; null means every thread counts as the main thread.</summary>
+        /// <summary>
+        /// The host's UI dispatcher, which its UI thread also installs as SynchronizationContext.Current;
+        /// null means every thread counts as the main thread.
+        /// </summary>
         public static SynchronizationContext Dispatcher { get; set; }
 
         public static bool IsMainThread => Dispatcher == null || SynchronizationContext.Current == Dispatcher;
