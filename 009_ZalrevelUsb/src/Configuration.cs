@@ -14,13 +14,13 @@ namespace Zalrevel.Usb
         public bool IgnoreMessagesWithFaultyCrc
         {
             // Faulty-checksum messages are dropped unless set to false.
-            get => GetValue(initial_value: true);
+            get => GetValue(defaultValue: true);
             set => SetValue(value);
         }
 
         public bool BeepWhenDeviceIsReady
         {
-            get => GetValue(initial_value: false);
+            get => GetValue(defaultValue: false);
             set => SetValue(value);
         }
         

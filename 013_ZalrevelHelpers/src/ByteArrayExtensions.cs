@@ -27,6 +27,8 @@ namespace Zalrevel.Helpers
 
         public static bool ToBoolean(this byte[] bytes, ref int index) => bytes[index++] != 0;
 
+        public static bool ToBooleanOrDefault(this byte[] bytes, int index) => bytes.ToByteOrDefault(index) != 0;
+
         public static short ToInt16(this byte[] bytes, int index) => (short)bytes.ToUInt16(index);
 
         public static short ToInt16(this byte[] bytes, ref int index) => (short)bytes.ToUInt16(ref index);

@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Text;
 using Zalrevel.Helpers;
+using Zalrevel.Helpers.Logging;
 using Zalrevel.Usb.Messages.CommunicationObjects.Enums;
 
 // ReSharper disable InconsistentNaming

@@ -37,13 +37,13 @@ namespace Zalrevel.Usb.Messages.Commands
                 // Every type other than Read carries the settings after the type byte.
                 if (CommandType != CommandTypeReadOrModify.Read)
                 {
-                    return new Helpers.ByteArrayBuilder()
+                    return new Zalrevel.Helpers.ByteArrayBuilder()
                         .Append(CommandType)
                         .Append(Settings)
                         .ToByteArray();
                 }
 
-                return new Helpers.ByteArrayBuilder()
+                return new Zalrevel.Helpers.ByteArrayBuilder()
                     .Append(CommandType)
                     .ToByteArray();
             }

@@ -30,13 +30,13 @@ namespace Zalrevel.Usb.Messages.Commands
                 // Read sends only the type; any other type also appends CprProtocol.
                 if (CommandType != CommandTypeReadOrModify.Read)
                 {
-                    return new Helpers.ByteArrayBuilder()
+                    return new Zalrevel.Helpers.ByteArrayBuilder()
                         .Append(CommandType)
                         .Append(CprProtocol)
                         .ToByteArray();
                 }
 
-                return new Helpers.ByteArrayBuilder()
+                return new Zalrevel.Helpers.ByteArrayBuilder()
                     .Append(CommandType)
                     .ToByteArray();
             }

@@ -15,6 +15,6 @@ namespace Zalrevel.Usb.Messages.Commands
         /// </summary>
         public override DeviceState[] ManikinStatesFilter => new[] {DeviceState.IDLE, DeviceState.OPER, DeviceState.SHUTDOWN,DeviceState.CONFIG, DeviceState.ERROR};
 
-        public override byte[] Parameters => new Helpers.ByteArrayBuilder().Append((byte) ~(byte) MessageId).ToByteArray();
+        public override byte[] Parameters => new Zalrevel.Helpers.ByteArrayBuilder().Append((byte) ~(byte) MessageId).ToByteArray();
     }
 }

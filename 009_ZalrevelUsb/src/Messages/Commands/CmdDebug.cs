@@ -14,7 +14,7 @@ namespace Zalrevel.Usb.Messages.Commands
         /// <summary>
         /// Byte order is the complemented id, then DebugCommand.
         /// </summary>
-        public override byte[] Parameters => new Helpers.ByteArrayBuilder().Append((byte) ~(byte) MessageId).Append(DebugCommand).ToByteArray();
+        public override byte[] Parameters => new Zalrevel.Helpers.ByteArrayBuilder().Append((byte) ~(byte) MessageId).Append(DebugCommand).ToByteArray();
 
         public DebugCommand DebugCommand { get; }
 

@@ -41,14 +41,14 @@ namespace Zalrevel.Usb.Messages.Commands
                 {
                     // The name is written as ASCII with a terminating zero byte, so a 32-character
                     // name takes 33 bytes after the type.
-                    return new Helpers.ByteArrayBuilder()
+                    return new Zalrevel.Helpers.ByteArrayBuilder()
                         .Append(CommandType)
                         .AppendInAscii(DeviceName)
                         .Append('\0')
                         .ToByteArray();
                 }
 
-                return new Helpers.ByteArrayBuilder()
+                return new Zalrevel.Helpers.ByteArrayBuilder()
                     .Append(CommandType)
                     .ToByteArray();
             }

@@ -20,7 +20,7 @@ namespace Zalrevel.Usb.Messages.Commands
         /// <summary>
         /// The payload is this single value.
         /// </summary>
-        public override byte[] Parameters => new Helpers.ByteArrayBuilder().Append(ExternalPowerAuthorizationState).ToByteArray();
+        public override byte[] Parameters => new Zalrevel.Helpers.ByteArrayBuilder().Append(ExternalPowerAuthorizationState).ToByteArray();
 
         public ExternalPowerAuthorizationState ExternalPowerAuthorizationState { get; }
 

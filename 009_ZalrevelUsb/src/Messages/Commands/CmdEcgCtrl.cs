@@ -35,14 +35,14 @@ namespace Zalrevel.Usb.Messages.Commands
                 // flag.
                 if (CommandType != CommandTypeReadOrModify.Read)
                 {
-                    return new Helpers.ByteArrayBuilder()
+                    return new Zalrevel.Helpers.ByteArrayBuilder()
                         .Append(CommandType)
                         .Append(EcgRhythm)
                         .Append(IsRunningRhythm)
                         .ToByteArray();
                 }
 
-                return new Helpers.ByteArrayBuilder()
+                return new Zalrevel.Helpers.ByteArrayBuilder()
                     .Append(CommandType)
                     .ToByteArray();
             }

@@ -11,6 +11,6 @@ namespace Zalrevel.Usb.Messages.Commands
 
         public override DeviceState[] ManikinStatesFilter => new[] {DeviceState.IDLE, DeviceState.OPER, DeviceState.CONFIG, DeviceState.STANDALONE, DeviceState.UNKNOWN};
 
-        public override byte[] Parameters => new Helpers.ByteArrayBuilder().Append((byte) ~(byte) MessageId).ToByteArray();
+        public override byte[] Parameters => new Zalrevel.Helpers.ByteArrayBuilder().Append((byte) ~(byte) MessageId).ToByteArray();
     }
 }

@@ -15,7 +15,7 @@ namespace Zalrevel.Usb.Messages.Commands
 
         public override DeviceState[] ManikinStatesFilter => new[] {DeviceState.IDLE, DeviceState.OPER, DeviceState.STANDALONE};
 
-        public override byte[] Parameters => new Helpers.ByteArrayBuilder().Append(FeedbackWindowState).ToByteArray();
+        public override byte[] Parameters => new Zalrevel.Helpers.ByteArrayBuilder().Append(FeedbackWindowState).ToByteArray();
 
         public FeedbackWindowState FeedbackWindowState { get; }
 

@@ -62,12 +62,12 @@ namespace Zalrevel.Usb.Messages.Commands
                 // between the details and the id. The id is ASCII and has no terminator.
                 switch (CommandType)
                 {
-                    case CommandTypeReadOrModifyGuideline.Read:        return new Helpers.ByteArrayBuilder().Append(CommandType).Append((byte)0).ToByteArray();
-                    case CommandTypeReadOrModifyGuideline.ReadDefault: return new Helpers.ByteArrayBuilder().Append(CommandType).Append((byte)0).ToByteArray();
+                    case CommandTypeReadOrModifyGuideline.Read:        return new Zalrevel.Helpers.ByteArrayBuilder().Append(CommandType).Append((byte)0).ToByteArray();
+                    case CommandTypeReadOrModifyGuideline.ReadDefault: return new Zalrevel.Helpers.ByteArrayBuilder().Append(CommandType).Append((byte)0).ToByteArray();
                     // A null GuidelineId here depends on how AppendInAscii handles null.
-                    case CommandTypeReadOrModifyGuideline.ReadById:    return new Helpers.ByteArrayBuilder().Append(CommandType).Append((byte)0).AppendInAscii(GuidelineId).ToByteArray();
+                    case CommandTypeReadOrModifyGuideline.ReadById:    return new Zalrevel.Helpers.ByteArrayBuilder().Append(CommandType).Append((byte)0).AppendInAscii(GuidelineId).ToByteArray();
                     // GuidelineDetails must be non-null, or ToByteArray throws.
-                    case CommandTypeReadOrModifyGuideline.Modify:      return new Helpers.ByteArrayBuilder().Append(CommandType).Append((byte)0).Append(GuidelineDetails.ToByteArray()).Append((byte)0).AppendInAscii(GuidelineId).ToByteArray();
+                    case CommandTypeReadOrModifyGuideline.Modify:      return new Zalrevel.Helpers.ByteArrayBuilder().Append(CommandType).Append((byte)0).Append(GuidelineDetails.ToByteArray()).Append((byte)0).AppendInAscii(GuidelineId).ToByteArray();
                     default:                                           throw new ArgumentOutOfRangeException();
                 }
             }

@@ -28,8 +28,8 @@ namespace Zalrevel.Usb.Messages.Commands
             get
             {
                 // Every type other than Read appends the flag after the type byte.
-                if (CommandType != CommandTypeReadOrModify.Read) return new Helpers.ByteArrayBuilder().Append(CommandType).Append(AllowInactivityCounting).ToByteArray();
-                return new Helpers.ByteArrayBuilder().Append(CommandType).ToByteArray();
+                if (CommandType != CommandTypeReadOrModify.Read) return new Zalrevel.Helpers.ByteArrayBuilder().Append(CommandType).Append(AllowInactivityCounting).ToByteArray();
+                return new Zalrevel.Helpers.ByteArrayBuilder().Append(CommandType).ToByteArray();
             }
         }
 

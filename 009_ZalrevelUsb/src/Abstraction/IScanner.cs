@@ -1,0 +1,8 @@
+using Zalrevel.Helpers.Logging;
+
+namespace Zalrevel.Usb.Abstraction
+{
+    public interface IScanner : ILoggableObject
+    {
+    }
+}
