@@ -18,7 +18,11 @@ namespace SkillReporter.Forms.Views.Devices
     [MvxModalPresentation(Animated = false)]
     public partial class TrainingDevicesPage : BaseContentPage<TrainingDevicesViewModel>
     {
-        public static readonly BindableProperty IsCollapsedProperty = BindableProperty.Create(nameof(IsCollapsed), typeof(bool), typeof(TrainingDevicesPage));
+        /// <summary>
+        /// Default is false, so the list starts expanded; TwoWay lets the page push changes to
+        /// IsCollapsed back to its bound source.
+        /// </summary>
+        public static readonly BindableProperty IsCollapsedProperty = BindableProperty.Create(nameof(IsCollapsed), typeof(bool), typeof(TrainingDevicesPage), false, BindingMode.TwoWay);
         public bool IsCollapsed
         {
             get => (bool)GetValue(IsCollapsedProperty);

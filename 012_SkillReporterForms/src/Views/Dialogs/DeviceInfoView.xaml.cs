@@ -13,10 +13,14 @@ namespace SkillReporter.Forms.Views.Dialogs
         /// <summary>
         /// Parameterless constructor so the popup presenter can create the page and attach its
         /// DeviceInfoDialogViewModel.
+        /// Code-behind for the device-info popup; the view model type comes from the BasePopupPage
+        /// generic argument.
         /// </summary>
         public DeviceInfoView()
         {
             // Loads the compiled XAML layout.
+            // Builds the controls from the compiled XAML, which must happen before any bindings
+            // apply.
             InitializeComponent();
         }
     }

@@ -9,6 +9,7 @@ namespace SkillReporter.Forms.Views.AedControl.Items
         public AedControlItemCell()
         {
             // Builds the views from the compiled XAML; named elements are null until then.
+            // Builds the XAML card, whose bindings read the inherited item BindingContext.
             InitializeComponent();
         }
     }

@@ -10,6 +10,11 @@ namespace SkillReporter.Forms.Views.Devices.Cell
     {
         [GeneratedCode("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")] private Controls.DisableColorLabel TitleLabel;
 
-        public UsbDeviceCell() => InitializeComponent();
+        public UsbDeviceCell()
+        {
+            // Loads the cell's XAML layout and creates its named elements; must run before any of
+            // them are used.
+            InitializeComponent();
+        }
     }
 }
