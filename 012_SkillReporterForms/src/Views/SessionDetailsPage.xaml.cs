@@ -6,6 +6,7 @@ using Zalrevel.Life.Charts.DataClasses;
 using Zalrevel.Life.Charts.Enums;
 using MvvmCross.Forms.Presenters.Attributes;
 using MvvmCross.ViewModels;
+using SkillReporter.Core.Infrastructure;
 using SkillReporter.Core.Infrastructure.Extensions;
 using SkillReporter.Core.Presentation.ViewModels;
 using SkillReporter.Forms.Controls;
@@ -162,5 +163,31 @@ namespace SkillReporter.Forms.Views
 					break;
 			}
 		}
+
+        /// <summary>
+        /// Redraws every chart and axis on the page after a short delay; a failure in any one of
+        /// them stops the remaining refreshes.
+        /// </summary>
+        private async Task RefreshAsync()
+        {
+            try
+            {
+                // Gives the page time to be shown and laid out before the charts redraw.
+                await Task.Delay(100);
+                CompressionsChart.Refresh();
+                CompressionRateChart.Refresh();
+                VentilationsChart.Refresh();
+                VentilationsRateChart.Refresh();
+                TimeChart.Refresh();
+                PausesAxis.Refresh();
+                HandPositionAxis.Refresh();
+            }
+            catch (Exception ex)
+            {
+                AsyncErrorHandler.HandleException(ex);
+                // Rethrows after reporting so the caller still sees the failure.
+                throw;
+            }
+        }
 	}
 }

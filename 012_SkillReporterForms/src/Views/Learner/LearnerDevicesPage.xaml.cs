@@ -1,3 +1,4 @@
+using Com.Raldaza.Controls;
 using MvvmCross.Forms.Presenters.Attributes;
 using MvvmCross.ViewModels;
 using SkillReporter.Core.Presentation.ViewModels.Learner;
@@ -18,9 +19,32 @@ namespace SkillReporter.Forms.Views.Learner
         /// </summary>
         private const string ManikinAnimationName = "ConnectedManikin";
 
+        #region Constructors
+
         public LearnerDevicesPage()
         {
             InitializeComponent();            
+        }
+
+        #endregion
+
+        protected override void OnBindingContextChanged()
+        {
+            base.OnBindingContextChanged();
+
+            // Binding context can become null, e.g. when the page is torn down; without this guard
+            // ViewModel would be null and reading SelectedManikin would throw.
+            if (BindingContext == null) return;
+
+            // The fallback is loaded from the assembly that defines CachedImageSource, so the
+            // resource name must match an embedded resource there.
+            ConnectedManikinImage.DefaultSource = ImageSource.FromResource(
+                "SkillReporter.Forms.Images.manikin-battery-percent-0.svg",
+                typeof(CachedImageSource).Assembly);
+
+            // Assigned once per context change, so a later change of SelectedManikin does not
+            // reach the image.
+            ConnectedManikinImage.BindedModel = ViewModel.SelectedManikin;
         }
 
         protected override void OnAppearing()
