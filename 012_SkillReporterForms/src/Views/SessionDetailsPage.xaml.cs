@@ -18,6 +18,7 @@ using SkillReporter.Forms.Views.Base;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
+using DeviceInfo = Xamarin.Essentials.DeviceInfo;
 using Xamarin.Forms.Xaml;
 using TaskExtensions = SkillReporter.Core.Infrastructure.Extensions.TaskExtensions;
 

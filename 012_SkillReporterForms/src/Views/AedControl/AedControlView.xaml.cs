@@ -5,6 +5,7 @@ using System.ComponentModel;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
+using DeviceInfo = Xamarin.Essentials.DeviceInfo;
 using Xamarin.Forms.Xaml;
 using SkillReporter.Forms.Views.AedControl.Items;
 

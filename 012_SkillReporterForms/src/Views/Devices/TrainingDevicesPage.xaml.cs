@@ -8,6 +8,7 @@ using SkillReporter.Forms.Views.Base;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
+using DeviceInfo = Xamarin.Essentials.DeviceInfo;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.Xaml;
 using Page = Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page;

@@ -1,4 +1,3 @@
-using Com.Raldaza.Controls;
 using MvvmCross.Forms.Presenters.Attributes;
 using MvvmCross.ViewModels;
 using SkillReporter.Core.Presentation.ViewModels.Learner;
@@ -36,11 +35,11 @@ namespace SkillReporter.Forms.Views.Learner
             // ViewModel would be null and reading SelectedManikin would throw.
             if (BindingContext == null) return;
 
-            // The fallback is loaded from the assembly that defines CachedImageSource, so the
-            // resource name must match an embedded resource there.
+            // The fallback is loaded from this assembly, so the resource name must match an
+            // embedded resource there.
             ConnectedManikinImage.DefaultSource = ImageSource.FromResource(
                 "SkillReporter.Forms.Images.manikin-battery-percent-0.svg",
-                typeof(CachedImageSource).Assembly);
+                typeof(LearnerDevicesPage).Assembly);
 
             // Assigned once per context change, so a later change of SelectedManikin does not
             // reach the image.

@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Linq;
 using MvvmCross.Binding.BindingContext;
 using MvvmCross.Forms.Presenters.Attributes;
+using SkillReporter.Forms.Components;
 using SkillReporter.Forms.Views.Base;
 using SkillReporter.Forms.Views.Base.Cells;
 using SkillReporter.Forms.Views.Training.Cell;
@@ -12,6 +13,7 @@ using SkillReporter.Core.Models.Enums;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
+using DeviceInfo = Xamarin.Essentials.DeviceInfo;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Xamarin.Forms.Xaml;
@@ -29,6 +31,9 @@ namespace SkillReporter.Forms.Views.Training
         public AutoTrainingPage()
         {
             InitializeComponent();
+            // The session cards and the manikin tabs are built from the view model's items.
+            BindableLayout.SetItemTemplate(ItemsContainer, new DataTemplate(LoadDataTemplate));
+            BindableLayout.SetItemTemplate(TimelineTabsContainer, new DataTemplate(LoadManikinTabTemplate));
         }
 
         protected override void OnBindingContextChanged()
@@ -339,6 +344,74 @@ namespace SkillReporter.Forms.Views.Training
                 Grid.SetColumn(i, index);
                 index++;
             });
+        }
+
+        /// <summary>
+        /// Builds one session cell per template use; each cell binds to the page's view model
+        /// through source: this (the page), since the cell's own binding context is its session item.
+        /// </summary>
+        private object LoadDataTemplate()
+        {
+            var cell = new AutoTrainingSessionItemCell();
+
+            cell.SetBinding(BaseTrainingSessionItemCell.IsPreviewSessionProperty,
+                new Binding("ViewModel.IsPreviewSession", source: this));
+
+            var trainingViewBinding = new Binding("ViewModel.TrainingView",
+                converter: (IValueConverter)FindTemplateResource("EnumEqualsConverter"),
+                converterParameter: TrainingView.Idle,
+                source: this);
+
+            // A MultiBinding with one child turns true exactly when TrainingView equals Idle; more
+            // conditions can be added as further child bindings.
+            var horizontalSensorViewBinding = new MultiBinding
+            {
+                Converter = (IMultiValueConverter)FindTemplateResource("AnyTrueMultiConverter")
+            };
+            horizontalSensorViewBinding.Bindings.Add(trainingViewBinding);
+
+            cell.SetBinding(BaseTrainingSessionItemCell.IsHorizontalSensorViewProperty, horizontalSensorViewBinding);
+
+            return cell;
+        }
+
+        /// <summary>
+        /// Page resources take precedence; a key missing there falls through to the application
+        /// dictionary.
+        /// </summary>
+        private object FindTemplateResource(string key)
+        {
+            if (Resources != null && Resources.TryGetValue(key, out var value))
+            {
+                return value;
+            }
+
+            return Application.Current.Resources[key];
+        }
+
+        /// <summary>
+        /// Builds one tab per manikin item. Each binding without a source resolves against the
+        /// tab's binding context, the manikin item, so the template depends on that item exposing
+        /// these property names.
+        /// </summary>
+        private object LoadManikinTabTemplate()
+        {
+            var manikinTabView = new ManikinTabView();
+            manikinTabView.SetBinding(ManikinTabView.IsSelectedProperty, new Binding("IsSelected"));
+            manikinTabView.SetBinding(ManikinTabView.TitleProperty, new Binding("DeviceName"));
+            manikinTabView.SetBinding(ManikinTabView.IsLowBatteryProperty, new Binding("IsLowBattery"));
+            manikinTabView.SetBinding(ManikinTabView.IsSingleItemProperty, new Binding("IsManikinSingle"));
+            manikinTabView.SetBinding(ManikinTabView.TabClickCommandProperty, new Binding("RenameMinikinCommand"));
+
+            var tapGestureRecognizer = new TapGestureRecognizer();
+            // The select command lives on the page's view model, not the item, so the binding
+            // points at the page. The item itself is passed as the parameter, separate from the
+            // tab's rename command.
+            tapGestureRecognizer.SetBinding(TapGestureRecognizer.CommandProperty, new Binding("ViewModel.SelectRealTimeResultItemCommand", source: this));
+            tapGestureRecognizer.SetBinding(TapGestureRecognizer.CommandParameterProperty, new Binding("."));
+            manikinTabView.GestureRecognizers.Add(tapGestureRecognizer);
+
+            return manikinTabView;
         }
     }
 }

@@ -13,8 +13,10 @@ using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
+using SkillReporter.Forms.Components;
 using SkillReporter.Forms.Views.Base;
 using SkillReporter.Core.Infrastructure.Extensions;
+using SkillReporter.Core.Models.Enums;
 using SkillReporter.Core.Presentation.ViewModels.Training;
 using SkillReporter.Core.Presentation.ViewModels.Base.Items;
 using SkillReporter.Forms.Views.Training.Cell;
@@ -30,7 +32,13 @@ namespace SkillReporter.Forms.Views.Training
     {
         private bool isTimeLineInitialized;
 
-        public TrainingPage() => InitializeComponent();
+        public TrainingPage()
+        {
+            InitializeComponent();
+            // The session cards and the manikin tabs are built from the view model's items.
+            BindableLayout.SetItemTemplate(ItemsContainer, CreateSessionItemTemplate());
+            BindableLayout.SetItemTemplate(TimelineTabsContainer, BuildManikinMultiviewTab());
+        }
 
         protected override void OnBindingContextChanged()
         {
@@ -368,5 +376,91 @@ namespace SkillReporter.Forms.Views.Training
         }
 
         #endregion        
+
+        private DataTemplate CreateSessionItemTemplate()
+        {
+            return new DataTemplate(() =>
+            {
+                var cell = new TrainingSessionItemCell();
+
+                // Source is the page, not the cell's BindingContext, because each cell's context
+                // is its session item; the page's ViewModel holds the session-wide state.
+                cell.SetBinding(BaseTrainingSessionItemCell.IsPreviewSessionProperty, new Binding(
+                    "ViewModel.SessionState",
+                    converter: FindResource<IValueConverter>("EnumEqualsConverter"),
+                    converterParameter: SessionState.Preview,
+                    source: this));
+
+                // A MultiBinding with a single child still runs its value through
+                // AnyTrueMultiConverter, so further conditions can be added to the list without
+                // changing the cell.
+                var horizontalSensorViewBinding = new MultiBinding
+                {
+                    Converter = FindResource<IMultiValueConverter>("AnyTrueMultiConverter")
+                };
+                horizontalSensorViewBinding.Bindings.Add(new Binding(
+                    "ViewModel.TrainingView",
+                    converter: FindResource<IValueConverter>("EnumEqualsConverter"),
+                    converterParameter: TrainingView.HorizontalSensor,
+                    source: this));
+
+                cell.SetBinding(BaseTrainingSessionItemCell.IsHorizontalSensorViewProperty, horizontalSensorViewBinding);
+
+                return cell;
+            });
+        }
+
+        private T FindResource<T>(string key) where T : class
+        {
+            object value = null;
+            // Page resources win over application resources; the fallback runs only when the page
+            // has no entry for the key.
+            if (Resources?.TryGetValue(key, out value) != true)
+            {
+                Application.Current?.Resources?.TryGetValue(key, out value);
+            }
+
+            // Returns null when neither dictionary has the key or the value is not a T.
+            return value as T;
+        }
+
+        /// <summary>
+        /// buildManikinMultiviewTab
+        /// </summary>
+        private DataTemplate BuildManikinMultiviewTab()
+        {
+            // The factory runs once per item, so each tab gets its own view and tap recognizer.
+            return new DataTemplate(() =>
+            {
+                var contenView = new ManikinTabView();
+                // Grow 1 makes tabs share the row's width equally.
+                FlexLayout.SetGrow(contenView, 1);
+
+                // state
+                contenView.SetBinding(ManikinTabView.IsSelectedProperty, new Binding("IsSelected"));
+
+                // title
+                contenView.SetBinding(ManikinTabView.TitleProperty, new Binding("DeviceName"));
+
+                contenView.SetBinding(ManikinTabView.IsLowBatteryProperty, new Binding("IsLowBattery"));
+
+                contenView.SetBinding(ManikinTabView.IsSingleItemProperty, new Binding("IsManikinSingle"));
+
+                // The tab's own click command renames the device, separate from the tap that
+                // selects it.
+                contenView.SetBinding(ManikinTabView.TabClickCommandProperty, new Binding("RenameMinikinCommand"));
+
+                TapGestureRecognizer recognizer = new TapGestureRecognizer();
+                // The command binds against the page (source: this), not the tab's item, because
+                // the binding context of each tab is the per-device item; the item itself is
+                // passed as the parameter via the "." binding.
+                recognizer.SetBinding(TapGestureRecognizer.CommandProperty, new Binding("ViewModel.SelectRealTimeResultItemCommand", source: this));
+                recognizer.SetBinding(TapGestureRecognizer.CommandParameterProperty, new Binding("."));
+
+                contenView.GestureRecognizers.Add(recognizer);
+
+                return contenView;
+            });
+        }
     }
 }
