@@ -1,5 +1,7 @@
 using Zalrevel.LifeDesign.XamarinQcpr.Components.VentilationBarStack.View;
 
+using System;
+using System.Linq;
 using System.Threading.Tasks;
 
 using Xamarin.Forms;
@@ -39,6 +41,26 @@ namespace SkillReporter.Forms.Views.Training.Cell
             this.GridContainer.HeightRequest = isPortrait ? 400 : 500;
             
             base.OnSizeAllocated(width, height);
+        }
+
+        /// <summary>
+        /// Refills the ventilation stack from the given view's bars after a reset; the order below
+        /// is reset, pause, then replace on the main thread.
+        /// </summary>
+        private async Task VentilationStack_OnVentilationOccurred(Zalrevel.LifeDesign.XamarinQcpr.Components.VentilationBarStack.View.VentilationStackView ventilations)
+        {
+            OnResetVentilation(this, EventArgs.Empty);
+
+            // The pause lets the reset show before the bars reappear.
+            await Task.Delay(500);
+
+            await Xamarin.Essentials
+                    .MainThread
+                    .InvokeOnMainThreadAsync(() =>
+                    {
+                        // Bars are replaced in reverse of the order GetBars returns them.
+                        SensorControls.VentilationStack.Replace(ventilations.GetBars().Reverse());
+                    });
         }
     }
 }

@@ -1,12 +1,15 @@
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using Zalrevel.Core.Enums;
 using Zalrevel.Core.Events;
 using Zalrevel.Helpers;
 using Zalrevel.LifeDesign.XamarinQcpr.Components.VentilationBarStack.View;
 using SkillReporter.Core.Helpers.Keys;
+using SkillReporter.Core.Infrastructure;
 using SkillReporter.Forms.Infrastructure.Helpers;
 using SkillReporter.Forms.Views.Base.Cells;
+using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -60,5 +63,30 @@ namespace SkillReporter.Forms.Views.Training.Cell
         }
         protected override void OnResetVentilation(object sender, EventArgs e) => this.SensorControls.VentilationStack.Reset();
         protected override void OnResetCompression(object sender, EventArgs e) => this.SensorControls.CompressionStack.HideAll();
+
+        /// <summary>
+        /// Clears this cell's ventilation stack, then after a short wait refills it with the given
+        /// stack's bars in reverse order on the main thread.
+        /// </summary>
+        public override async Task ActivateCompressionsColumn(VentilationStackView ventilations)
+        {
+            // Reset runs before the try, so an exception from it skips the central handler.
+            SensorControls.VentilationStack.Reset();
+            try
+            {
+                await Task.Delay(500);
+                await MainThread.InvokeOnMainThreadAsync(() =>
+                {
+                    SensorControls.VentilationStack.Replace(ventilations.GetBars().Reverse());
+                });
+            }
+            catch ( Exception e )
+            {
+                // Errors are reported centrally, then rethrown so awaiting callers still see the
+                // failure.
+                AsyncErrorHandler.HandleException(e);
+                throw;
+            }
+        }
     }
 }
