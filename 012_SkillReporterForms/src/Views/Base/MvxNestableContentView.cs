@@ -1,0 +1,22 @@
+using MvvmCross.Forms.Views;
+using MvvmCross.ViewModels;
+using SkillReporter.Core.Presentation.ViewModels.Base;
+
+namespace SkillReporter.Forms.Views.Base
+{
+    /// <summary>
+    /// A view hosted inside an MvxNestableContentPage; the page gives it its nested view model and
+    /// passes on its own appearing and disappearing.
+    /// </summary>
+    public abstract class MvxNestableContentView<TViewModel> : MvxContentView<TViewModel>, IMvxNestableContentView
+        where TViewModel : class, IMvxViewModel
+    {
+        public virtual void OnAppearing()
+        {
+        }
+
+        public virtual void OnDisappearing()
+        {
+        }
+    }
+}
