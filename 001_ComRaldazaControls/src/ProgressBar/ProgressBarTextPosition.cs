@@ -9,6 +9,8 @@ namespace Com.Raldaza.Controls.ProgressBar
         Center,
         End,
         Attached,
-        Relative
+        Relative,
+        Inside,
+        Outside
     }
 }
