@@ -33,7 +33,7 @@ namespace SkillReporter.Forms.Components
 
             var layout = new StackLayout { Spacing = 8, Children = { image, new StackLayout { Spacing = 4, Children = { title, description } } } };
             layout.SetBinding(StackLayout.OrientationProperty, new Binding(nameof(Orientation), source: this));
-            layout.SetBinding(Layout.PaddingProperty, new Binding(nameof(PaddingContent), source: this));
+            layout.SetBinding(Xamarin.Forms.Layout.PaddingProperty, new Binding(nameof(PaddingContent), source: this));
             Content = layout;
             UpdateColor();
         }

@@ -24,7 +24,7 @@ namespace SkillReporter.Forms.Components
                 nameof(DepthUnits),
                 typeof(DepthUnits),
                 typeof(TitleRangeSliderView),
-                DepthUnits.Millimeters,
+                null,
                 BindingMode.OneWay,
                 propertyChanged: OnDepthUnitsProperty);
 
@@ -46,7 +46,7 @@ namespace SkillReporter.Forms.Components
                 nameof(LowerValue),
                 typeof(double),
                 typeof(TitleRangeSliderView),
-                0.0,
+                null,
                 BindingMode.OneWay,
                 propertyChanged: OnLowerValuePropertyChanged);
 
@@ -64,7 +64,7 @@ namespace SkillReporter.Forms.Components
                 nameof(UpperValue),
                 typeof(double),
                 typeof(TitleRangeSliderView),
-                0.0,
+                null,
                 BindingMode.OneWay,
                 propertyChanged: null);
 
@@ -89,7 +89,7 @@ namespace SkillReporter.Forms.Components
                 nameof(MaximumValue),
                 typeof(double),
                 typeof(TitleRangeSliderView),
-                0.0,
+                null,
                 BindingMode.OneWay,
                 propertyChanged: OnMaximumValueProperty);
 
@@ -98,7 +98,7 @@ namespace SkillReporter.Forms.Components
                 nameof(MinimumValue),
                 typeof(double),
                 typeof(TitleRangeSliderView),
-                0.0,
+                null,
                 BindingMode.OneWay,
                 propertyChanged: OnMinimumValueProperty);
 
@@ -116,7 +116,7 @@ namespace SkillReporter.Forms.Components
                 nameof(StepValue),
                 typeof(double),
                 typeof(TitleRangeSliderView),
-                0.0,
+                null,
                 BindingMode.OneWay,
                 propertyChanged: null);
 
