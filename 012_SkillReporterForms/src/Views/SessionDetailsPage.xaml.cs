@@ -12,7 +12,6 @@ using SkillReporter.Core.Presentation.ViewModels;
 using SkillReporter.Forms.Controls;
 using SkillReporter.Forms.Infrastructure.Helpers;
 using SkillReporter.Forms.ModelMappers;
-using SkillReporter.Forms.Resources.Colors;
 using SkillReporter.Forms.Styles.Charts;
 using SkillReporter.Forms.Views.Base;
 using Xamarin.Essentials;
