@@ -398,7 +398,7 @@ namespace SkillReporter.Forms.Views.Dialogs
 
             var item = new SelectableBackgroundView();
             item.SetValue(View.MarginProperty, new Thickness(0));
-            item.SetValue(Layout.PaddingProperty, new Thickness(0));
+            item.SetValue(Xamarin.Forms.Layout.PaddingProperty, new Thickness(0));
             item.SetValue(VisualElement.BackgroundColorProperty, Color.White);
             item.SetValue(SelectableBackgroundView.MainContentProperty, row);
             return item;
@@ -464,7 +464,7 @@ namespace SkillReporter.Forms.Views.Dialogs
 
                 var item = new SelectableBackgroundView();
                 item.SetValue(View.MarginProperty, new Thickness(0));
-                item.SetValue(Layout.PaddingProperty, new Thickness(0));
+                item.SetValue(Xamarin.Forms.Layout.PaddingProperty, new Thickness(0));
                 item.SetValue(VisualElement.BackgroundColorProperty, Color.White);
                 // The row is passed in as MainContent, not added as a child.
                 item.SetValue(SelectableBackgroundView.MainContentProperty, content);
