@@ -136,8 +136,12 @@ namespace MvvmCross.Forms.Presenters
         public virtual async Task<bool> ShowMasterDetailPage(Type viewType, MvxMasterDetailPagePresentationAttribute attribute, MvxViewModelRequest request)
         {
             var page = CreatePage(viewType, request, attribute);
-            if (page is MasterDetailPage)
+            if (page is MasterDetailPage root)
             {
+                // Xamarin.Forms takes a master-detail page as root only with both parts set; they
+                // stay empty pages until their own view models are shown.
+                root.Master ??= new ContentPage { Title = viewType.Name };
+                root.Detail ??= new ContentPage();
                 await CloseModals(attribute.Animated);
                 ReplaceRoot(page);
                 return true;

@@ -58,21 +58,7 @@ namespace MvvmCross.Plugin.Messenger
         public MvxSubscriptionToken Subscribe<TMessage>(Action<TMessage> deliveryAction, MvxReference reference = MvxReference.Weak)
             where TMessage : MvxMessage
         {
-            Func<object, bool> delivery = message => { deliveryAction((TMessage)message); return true; };
-            if (reference == MvxReference.Weak && deliveryAction.Target != null)
-            {
-                var target = new WeakReference(deliveryAction.Target);
-                var method = deliveryAction.Method;
-                delivery = message =>
-                {
-                    var alive = target.Target;
-                    if (alive == null)
-                        return false;
-                    ((Action<TMessage>)method.CreateDelegate(typeof(Action<TMessage>), alive))((TMessage)message);
-                    return true;
-                };
-            }
-
+            var delivery = Delivery(deliveryAction, reference);
             MvxSubscriptionToken token = null;
             token = new MvxSubscriptionToken(() => Unsubscribe<TMessage>(token));
             lock (subscriptions)
@@ -83,6 +69,25 @@ namespace MvvmCross.Plugin.Messenger
             }
             return token;
         }
+
+        /// <summary>A weak delivery holds the action's target only weakly (the token must not keep it alive).</summary>
+        private static Func<object, bool> Delivery<TMessage>(Action<TMessage> deliveryAction, MvxReference reference)
+        {
+            if (reference == MvxReference.Strong || deliveryAction.Target == null)
+                return message => { deliveryAction((TMessage)message); return true; };
+
+            return WeakDelivery<TMessage>(new WeakReference(deliveryAction.Target), deliveryAction.Method);
+        }
+
+        private static Func<object, bool> WeakDelivery<TMessage>(WeakReference target, MethodInfo method) =>
+            message =>
+            {
+                var alive = target.Target;
+                if (alive == null)
+                    return false;
+                ((Action<TMessage>)method.CreateDelegate(typeof(Action<TMessage>), alive))((TMessage)message);
+                return true;
+            };
 
         public void Unsubscribe<TMessage>(MvxSubscriptionToken subscriptionToken) where TMessage : MvxMessage
         {
