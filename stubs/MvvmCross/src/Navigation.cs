@@ -38,18 +38,18 @@ namespace MvvmCross.Navigation
             this.viewModelLoader = viewModelLoader;
         }
 
-        public Task<bool> Navigate<TViewModel>() where TViewModel : IMvxViewModel
+        public async Task<bool> Navigate<TViewModel>() where TViewModel : IMvxViewModel
         {
             var request = new MvxViewModelRequest(typeof(TViewModel));
             viewModelLoader.LoadViewModel(request);
-            return Show(request);
+            return await Show(request);
         }
 
-        public Task<bool> Navigate<TViewModel, TParameter>(TParameter param) where TViewModel : IMvxViewModel<TParameter>
+        public async Task<bool> Navigate<TViewModel, TParameter>(TParameter param) where TViewModel : IMvxViewModel<TParameter>
         {
             var request = new MvxViewModelRequest(typeof(TViewModel));
             viewModelLoader.LoadViewModel(request, param);
-            return Show(request);
+            return await Show(request);
         }
 
         public async Task<TResult> Navigate<TViewModel, TParameter, TResult>(TParameter param)
@@ -72,18 +72,18 @@ namespace MvvmCross.Navigation
             }
         }
 
-        public Task<bool> Navigate<TParameter>(IMvxViewModel<TParameter> viewModel, TParameter param)
+        public async Task<bool> Navigate<TParameter>(IMvxViewModel<TParameter> viewModel, TParameter param)
         {
             var request = new MvxViewModelRequest(viewModel.GetType()) { ViewModelInstance = viewModel };
             viewModelLoader.LoadViewModel(request, param);
-            return Show(request);
+            return await Show(request);
         }
 
-        public Task<bool> Close(IMvxViewModel viewModel) =>
-            MvxMainThreadDispatcher.RunAsync(() => viewPresenter.Close(viewModel));
+        public async Task<bool> Close(IMvxViewModel viewModel) =>
+            await MvxMainThreadDispatcher.RunAsync(() => viewPresenter.Close(viewModel));
 
-        public Task<bool> ChangePresentation(MvxPresentationHint hint) =>
-            MvxMainThreadDispatcher.RunAsync(() => viewPresenter.ChangePresentation(hint));
+        public async Task<bool> ChangePresentation(MvxPresentationHint hint) =>
+            await MvxMainThreadDispatcher.RunAsync(() => viewPresenter.ChangePresentation(hint));
 
         private Task<bool> Show(MvxViewModelRequest request) =>
             MvxMainThreadDispatcher.RunAsync(() => viewPresenter.Show(request));
