@@ -68,7 +68,9 @@ namespace MvvmCross.Forms.Presenters
             if (viewTypes == null)
             {
                 viewTypes = new Dictionary<Type, Type>();
-                foreach (var type in FormsApplication.GetType().Assembly.GetTypes().Where(t => !t.IsAbstract && !t.IsGenericTypeDefinition))
+                var views = FormsApplication.GetType().Assembly.GetTypes()
+                    .Where(t => !t.IsAbstract && !t.IsGenericTypeDefinition && typeof(Element).IsAssignableFrom(t));
+                foreach (var type in views)
                 {
                     var viewModel = ViewModelTypeOf(type);
                     if (viewModel != null && !(viewTypes.TryGetValue(viewModel, out var found) && typeof(Page).IsAssignableFrom(found)))
