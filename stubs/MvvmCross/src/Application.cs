@@ -2,7 +2,6 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using MvvmCross.IoC;
 using MvvmCross.Navigation;
 
 namespace MvvmCross.ViewModels
