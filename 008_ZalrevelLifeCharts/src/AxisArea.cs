@@ -1,4 +1,5 @@
 using System;
+using static Zalrevel.Helpers.BindableObjectExtensions;
 using Zalrevel.Life.Charts.Abstractions;
 using Xamarin.Forms;
 

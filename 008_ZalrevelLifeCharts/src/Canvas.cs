@@ -8,6 +8,7 @@ using SkiaSharp.Views.Forms;
 using Zalrevel.Helpers;
 using Zalrevel.Helpers.Logging;
 using Zalrevel.Life.Charts.Abstractions;
+using BindableObject = Xamarin.Forms.BindableObject;
 
 namespace Zalrevel.Life.Charts
 {
@@ -15,7 +16,7 @@ namespace Zalrevel.Life.Charts
     /// Base for chart surfaces. OnPaintSurface is sealed so every render clears the background,
     /// calls the subclass's OnPaint, then draws the debug timing label on top.
     /// </summary>
-    public abstract class Canvas : SKCanvasView , ICanvas
+    public abstract class Canvas : SKCanvasView , ICanvas, ILoggableObject
     {
         /// <summary>
         /// Each instance gets its own random tint at 20% opacity, so views sharing a screen can be
@@ -40,6 +41,8 @@ namespace Zalrevel.Life.Charts
             PanGestureRecognizer = new PanGestureRecognizer();
             PanGestureRecognizer.PanUpdated += PanGestureRecognizerOnPanUpdated;
         }
+
+        protected T GetValue<T>(BindableProperty property) => (T)GetValue(property);
 
         #region IsDebug
         public static readonly BindableProperty IsDebugProperty = BindableProperty.Create(nameof(IsDebug), typeof(bool), typeof(Canvas), false);

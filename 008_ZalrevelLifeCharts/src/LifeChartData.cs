@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using Zalrevel.Helpers.ThreadSafe;
 using Zalrevel.Life.Charts.Abstractions;
-using Xamarin.CommunityToolkit.ObjectModel;
 using Xamarin.Forms.Internals;
 
 namespace Zalrevel.Life.Charts

@@ -3,6 +3,7 @@ using System.Linq;
 using Zalrevel.Helpers;
 using Zalrevel.Helpers.Logging.TimeTracking;
 using Zalrevel.Life.Charts.Abstractions;
+using BindableObject = Xamarin.Forms.BindableObject;
 using SkiaSharp;
 using SkiaSharp.Views.Forms;
 using Xamarin.Forms;
@@ -24,6 +25,8 @@ namespace Zalrevel.Life.Charts
 
 
         
+        protected T GetValue<T>(BindableProperty property) => (T)GetValue(property);
+
         public Action<IAxisDrawingContext> AxisRenderer { get; }
         
         /// <summary>

@@ -41,6 +41,8 @@ namespace Zalrevel.Helpers
         public static float GetInvertedSafe(this float value, bool isInverted, float height) => isInverted ? height - value : value;
 
         public static double GetInvertedSafe(this double value, bool isInverted, double height) => isInverted ? height - value : value;
+
+        public static float GetInvertedSafe(this int value, bool isInverted, float height) => ((float)value).GetInvertedSafe(isInverted, height);
     }
 
     public static class BindableObjectExtensions
