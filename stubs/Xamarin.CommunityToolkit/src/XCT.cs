@@ -1,8 +1,10 @@
 // Stand-in for Xamarin.CommunityToolkit.Helpers.XCT: its internal Init, which the app calls
-// (through its XCTInitCaller) only so that the toolkit assembly is loaded before XAML names it.
+// through its XCTInitCaller copies only so that their assemblies reference the toolkit (XamlC
+// resolves the xct: XAML namespace only in assemblies so referenced).
 using System.Runtime.CompilerServices;
 
 [assembly: InternalsVisibleTo("Zalrevel.Life.Charts")]
+[assembly: InternalsVisibleTo("SkillReporter.Forms")]
 
 namespace Xamarin.CommunityToolkit.Helpers
 {
