@@ -19,6 +19,7 @@ using SkillReporter.Core.Services.Secure;
 using SkillReporter.Core.Services.Settings;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Handlers;
@@ -36,6 +37,7 @@ namespace SkillReporter.Core.Services.Network
         private string LoginBaseApi => configurationService.Configuration.LoginBaseApi ?? "https://accounts.eu1.gigya.com";
         private const string LoginApiKey = "<LOGIN_API_KEY>";
         private const string UserKey = "<USER_KEY>";
+        private const string LoginSecret = "<LOGIN_SECRET>";
         private const string ServiceId = "298E8E3E-469C-40C3-808A-8995BB682C72";
         private const string AuthenticationTokenKey = "AuthenticationToken";
         private string ApplicationVersionCheckBaseApi => configurationService.Configuration.ApplicationVersionCheckBaseApi ?? "https://skillreporterrelease.example/software/release/update.json";
@@ -295,6 +297,126 @@ namespace SkillReporter.Core.Services.Network
             var impService = impersonateUserObj.ImpersonationService;
             string url = impService.ServiceUrl + impService.ImpersonationFullfilmentUrl + impersonateUserObj.Id;
             return url;
+        }
+
+        /// <summary>
+        /// Null when the login service could not answer.
+        /// </summary>
+        public async Task<bool?> IsEmailAvailableAsync(string email)
+        {
+            try
+            {
+                var loginService = RestService.For<ILoginAPIService>(LoginBaseApi);
+
+                var json = await loginService.IsEmailAvailable(LoginApiKey, email);
+                var response = JsonConvert.DeserializeObject<IsEmailAvailableResponse>(json);
+
+                return response.ErrorCode == 0 ? response.IsAvailable : (bool?)null;
+            }
+            catch (Exception ex)
+            {
+                CrashAnalyticsService.Instance.TrackError(ex);
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Creates the login-service account, still to be verified with a one-time code. Null when
+        /// no account was created.
+        /// </summary>
+        public async Task<RegistrationResponseModel> RegisterUserAsync(string email, string password, string firstName, string lastName)
+        {
+            try
+            {
+                var loginService = RestService.For<ILoginAPIService>(LoginBaseApi);
+
+                var startJson = await loginService.StartRegistration(LoginApiKey);
+                var registrationToken = JsonConvert.DeserializeObject<StartRegistrationResponse>(startJson).RegistrationToken;
+
+                var profile = JsonConvert.SerializeObject(new RegistrationProfile { Email = email, FirstName = firstName, LastName = lastName });
+                var json = await loginService.RegisterUser(LoginApiKey, registrationToken, email, password, false, CultureInfo.CurrentUICulture.TwoLetterISOLanguageName, profile);
+                var response = JsonConvert.DeserializeObject<RegistrationResponseModel>(json);
+
+                return string.IsNullOrEmpty(response.UID) ? null : response;
+            }
+            catch (Exception ex)
+            {
+                CrashAnalyticsService.Instance.TrackError(ex);
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Mails a one-time code to the address; returns the verification token the code is checked
+        /// with, or null when no code was sent.
+        /// </summary>
+        public async Task<string> RequestOTPCodeAsync(string email, string registrationToken)
+        {
+            try
+            {
+                var loginService = RestService.For<ILoginAPIService>(LoginBaseApi);
+
+                var json = await loginService.RequestOTPCode(LoginApiKey, registrationToken, email, CultureInfo.CurrentUICulture.TwoLetterISOLanguageName);
+
+                return JsonConvert.DeserializeObject<RequestOTPResponseModel>(json).VToken;
+            }
+            catch (Exception ex)
+            {
+                CrashAnalyticsService.Instance.TrackError(ex);
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// False when the code is refused, null when the login service could not answer.
+        /// </summary>
+        public async Task<bool?> VerifyOTPCodeAsync(string uid, string verificationToken, string code)
+        {
+            try
+            {
+                var loginService = RestService.For<ILoginAPIService>(LoginBaseApi);
+
+                var json = await loginService.VerifyOTPCode(LoginApiKey, uid, verificationToken, LoginSecret, UserKey, code);
+
+                return JsonConvert.DeserializeObject<UpdateOTPResponseModel>(json).ErrorCode == 0;
+            }
+            catch (Exception ex)
+            {
+                CrashAnalyticsService.Instance.TrackError(ex);
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Finalizes the registration started with the given token (none when a registration begun
+        /// earlier is verified from sign-in) and creates the verified account's connect user.
+        /// </summary>
+        public async Task<bool> FinalizeRegistrationAsync(string registrationToken, NewZalrevelUserModel user)
+        {
+            try
+            {
+                if (!string.IsNullOrEmpty(registrationToken))
+                {
+                    var loginService = RestService.For<ILoginAPIService>(LoginBaseApi);
+
+                    var json = await loginService.FinalizeRegistration(registrationToken, LoginApiKey, LoginSecret, UserKey);
+                    if (JsonConvert.DeserializeObject<RegistrationResponseModel>(json).ErrorCode != 0)
+                    {
+                        return false;
+                    }
+                }
+
+                var zalrevelConnectAPI = RestService.For<IZalrevelConnectAPI>(ConnectBaseApi);
+
+                await zalrevelConnectAPI.CreateConnectUser(user, UserKey);
+
+                return true;
+            }
+            catch (Exception ex)
+            {
+                CrashAnalyticsService.Instance.TrackError(ex);
+                return false;
+            }
         }
     }
 }

@@ -24,5 +24,15 @@ namespace SkillReporter.Core.Services.Network
 		Task<byte[]> LoadNewAppAsync(Uri uri, IProgress<int> progress);
 
 		Task<string> GetImpersonateServiceURLAsync(UserData user);
+
+		Task<bool?> IsEmailAvailableAsync(string email);
+
+		Task<RegistrationResponseModel> RegisterUserAsync(string email, string password, string firstName, string lastName);
+
+		Task<string> RequestOTPCodeAsync(string email, string registrationToken);
+
+		Task<bool?> VerifyOTPCodeAsync(string uid, string verificationToken, string code);
+
+		Task<bool> FinalizeRegistrationAsync(string registrationToken, NewZalrevelUserModel user);
 	}
 }
