@@ -105,7 +105,7 @@ namespace ApiServer
             app.MapGet("/accounts.initRegistration", () =>
                 Results.Json(new { statusCode = 200, errorCode = 0, regToken = NewToken(), time = DateTime.UtcNow }));
 
-            // The account starts unverified in a free organisation of its own; its code is "mailed" at once.
+            // The account starts unverified in a free organisation of its own; the app then asks for its code (otp.sendCode).
             app.MapPost("/accounts.register", (string regToken, string email, string password, string profile) =>
             {
                 if (string.IsNullOrEmpty(email) || string.IsNullOrEmpty(password))
@@ -121,7 +121,6 @@ namespace ApiServer
                 string Name(string key) => names.ValueKind == JsonValueKind.Object && names.TryGetProperty(key, out var value) ? value.GetString() : null;
                 var account = store.Add(email, password, Name("firstName"), Name("lastName"), false, "Admin", false);
                 account.RegToken = regToken;
-                store.SendCode(account);
                 return Results.Json(new
                 {
                     statusCode = 206, errorCode = 206002, errorMessage = "Account Pending Verification", UID = account.Id,
