@@ -23,7 +23,6 @@ using SkillReporter.Core.Models.Devices;
 using SkillReporter.Core.Models.Devices.Manikins;
 using SkillReporter.Core.Models.Enums;
 using SkillReporter.Core.Models.Training;
-using SkillReporter.Core.Models.Units;
 using SkillReporter.Core.Services.Settings;
 
 namespace SkillReporter.Core.Infrastructure.Helpers

@@ -9,7 +9,6 @@ using Zalrevel.Life.Charts.Abstractions.Calculations;
 using Zalrevel.Life.Charts.Abstractions.Interpolations;
 
 using SkiaSharp;
-using SkiaSharp.Views.Forms;
 
 namespace SkillReporter.Core.Models.Charts
 {

@@ -7,8 +7,6 @@ using SkillReporter.Core.Presentation.Localization;
 using SkillReporter.Core.Presentation.Navigation.Parameters;
 using SkillReporter.Core.Presentation.Navigation.Results;
 using SkillReporter.Core.Presentation.ViewModels.Base;
-using SkillReporter.Core.Services.Messages.Alert;
-using SkillReporter.Core.Services.Messages.CustomDialog;
 
 namespace SkillReporter.Core.Presentation.Dialogs
 {

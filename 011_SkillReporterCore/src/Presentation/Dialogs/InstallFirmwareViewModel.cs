@@ -11,7 +11,6 @@ using SkillReporter.Core.Presentation.Navigation.Results;
 using SkillReporter.Core.Presentation.ViewModels.Base;
 using SkillReporter.Core.Services.Analytics;
 using SkillReporter.Core.Services.Firmware;
-using SkillReporter.Core.Services.Messages.CustomDialog;
 
 namespace SkillReporter.Core.Presentation.Dialogs
 {

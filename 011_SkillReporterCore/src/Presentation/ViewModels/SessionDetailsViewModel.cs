@@ -45,9 +45,6 @@ using Xamarin.Forms;
 using Zalrevel.TeamReporter.SummaryVideoLabelCreator.DataProcessing;
 using Plugin.DeviceOrientation;
 using Plugin.DeviceOrientation.Abstractions;
-using SkillReporter.Core.Bluetooth.Communication.SsjMessaging.Events;
-using SkillReporter.Core.Presentation.Constants;
-using SkillReporter.Core.Services.Parsing.UnifiedReport;
 
 namespace SkillReporter.Core.Presentation.ViewModels
 {

@@ -15,11 +15,8 @@ using SkillReporter.Core.Infrastructure.Messages;
 
 using SkillReporter.Core.Models;
 using SkillReporter.Core.Models.Enums;
-using SkillReporter.Core.Models.Others;
 using SkillReporter.Core.Models.Devices;
-using SkillReporter.Core.Models.Devices.Aeds;
 using SkillReporter.Core.Models.Devices.Manikins;
-using SkillReporter.Core.Models.Bluetooth.Firmware;
 
 using SkillReporter.Core.Services.Sessions;
 using SkillReporter.Core.Services.Database;
@@ -34,7 +31,6 @@ using SkillReporter.Core.Presentation.Navigation.Parameters;
 using SkillReporter.Core.Presentation.ViewModels.Devices.Items;
 using SkillReporter.Core.Presentation.ViewModels.Base;
 using SkillReporter.Core.Presentation.ViewModels.Base.Items;
-using SkillReporter.Core.Presentation.ViewModels.Base.Options;
 
 namespace SkillReporter.Core.Presentation.ViewModels.Devices
 {

@@ -14,7 +14,6 @@ using SkillReporter.Core.Infrastructure.Messages;
 using SkillReporter.Core.Models;
 using SkillReporter.Core.Models.Enums;
 using SkillReporter.Core.Models.Training;
-using SkillReporter.Core.Presentation.Helpers;
 using SkillReporter.Core.Presentation.Localization;
 using SkillReporter.Core.Presentation.Navigation.Results;
 using SkillReporter.Core.Presentation.ViewModels.Base;

@@ -11,7 +11,6 @@ using SkillReporter.Core.Services.EnvironmentConfiguration;
 using SkillReporter.Core.Services.Settings;
 using System;
 using System.Threading.Tasks;
-using Xamarin.CommunityToolkit.ObjectModel;
 using Xamarin.Essentials;
 
 namespace SkillReporter.Core.Presentation.ViewModels.SignIn

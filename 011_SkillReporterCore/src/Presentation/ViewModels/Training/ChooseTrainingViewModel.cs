@@ -21,7 +21,6 @@ using SkillReporter.Core.Services.EnvironmentConfiguration;
 using SkillReporter.Core.Services.Manikins;
 using SkillReporter.Core.Services.Runtime;
 using SkillReporter.Core.Services.Settings;
-using Xamarin.CommunityToolkit.Helpers;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 

@@ -14,7 +14,6 @@ using SkillReporter.Core.Models;
 using SkillReporter.Core.Models.Devices;
 using SkillReporter.Core.Models.Devices.Manikins;
 using SkillReporter.Core.Models.Enums;
-using SkillReporter.Core.Models.Sessions;
 using SkillReporter.Core.Presentation.Localization;
 using SkillReporter.Core.Presentation.Navigation;
 using SkillReporter.Core.Services.Analytics;

@@ -18,22 +18,16 @@ using Zalrevel.Usb.Messages;
 using Zalrevel.Usb.Messages.Replies;
 using Zalrevel.Usb.Messages.CommunicationObjects.Enums;
 using MvvmCross.ViewModels;
-using SkillReporter.Core.Extensions;
 using SkillReporter.Core.Infrastructure;
 using SkillReporter.Core.Models;
-using SkillReporter.Core.Models.Lorlatec;
 using SkillReporter.Core.Models.Devices;
 using SkillReporter.Core.Models.Devices.Manikins;
 using SkillReporter.Core.Models.Enums;
 using SkillReporter.Core.Models.Training;
-using SkillReporter.Core.Properties;
-using SkillReporter.Core.Services.Exceptions;
 using SkillReporter.Core.Services.Manikins;
 using SkillReporter.Core.Services.Runtime;
 using SkillReporter.Core.Services.Sessions;
 using SkillReporter.Core.Services.Settings;
-using SkillReporter.Core.Services.Shared;
-using SkillReporter.Core.Services.Trainer;
 
 #endregion
 

@@ -12,8 +12,6 @@ using Zalrevel.Dfu;
 using SkillReporter.Core.Models;
 using SkillReporter.Core.Models.Enums;
 using SkillReporter.Core.Models.Devices;
-using SkillReporter.Core.Models.Others;
-using SkillReporter.Core.Models.Devices.Aeds;
 using SkillReporter.Core.Models.Devices.Manikins;
 
 using SkillReporter.Core.Services.Analytics;
@@ -21,7 +19,6 @@ using SkillReporter.Core.Services.Analytics;
 using Resources = SkillReporter.Core.Presentation.Localization.Resources;
 
 using SkillReporter.Core.Presentation.ViewModels.Base.Items;
-using SkillReporter.Core.Presentation.ViewModels.Base.Options;
 
 namespace SkillReporter.Core.Presentation.ViewModels.Devices.Items
 {

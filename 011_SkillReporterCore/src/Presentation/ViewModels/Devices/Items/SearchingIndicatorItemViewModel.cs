@@ -11,8 +11,6 @@ using Zxcvbn;
 using SkillReporter.Core.Models;
 using SkillReporter.Core.Models.Enums;
 using SkillReporter.Core.Models.Devices;
-using SkillReporter.Core.Models.Others;
-using SkillReporter.Core.Models.Devices.Aeds;
 using SkillReporter.Core.Models.Devices.Manikins;
 
 using SkillReporter.Core.Infrastructure.Extensions;
@@ -22,7 +20,6 @@ using SkillReporter.Core.Services.Analytics;
 using Resources = SkillReporter.Core.Presentation.Localization.Resources;
 
 using SkillReporter.Core.Presentation.ViewModels.Base.Items;
-using SkillReporter.Core.Presentation.ViewModels.Base.Options;
 
 namespace SkillReporter.Core.Presentation.ViewModels.Devices.Items
 {

@@ -11,17 +11,13 @@ using Acr.UserDialogs;
 using MvvmCross.ViewModels;
 
 using SkillReporter.Core.Models;
-using SkillReporter.Core.Services.Usb;
-using SkillReporter.Core.Services.Usb.Abstractions;
 
 using SkillReporter.Core.Presentation.Localization;
 using SkillReporter.Core.Services;
 using SkillReporter.Core.Services.Analytics;
-using SkillReporter.Core.Presentation.Services;
 using SkillReporter.Core.Services.Manikins;
 using SkillReporter.Core.Presentation.ViewModels.Base.Items;
 using SkillReporter.Core.Infrastructure;
-using SkillReporter.Core.Presentation.Services.Abstractions;
 using SkillReporter.Core.Models.Enums;
 using SkillReporter.Core.Models.Devices.Manikins;
 

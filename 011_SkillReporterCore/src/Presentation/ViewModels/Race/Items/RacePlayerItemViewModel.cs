@@ -8,7 +8,6 @@ using Zalrevel.Ble.ServiceDefinitions.Session;
 using Zalrevel.Ble.ServiceDefinitions.Ventilation;
 using MvvmCross.Commands;
 using SkillReporter.Core.Infrastructure;
-using SkillReporter.Core.Infrastructure.Enumerations;
 using SkillReporter.Core.Infrastructure.Events;
 using SkillReporter.Core.Infrastructure.Extensions;
 using SkillReporter.Core.Infrastructure.Helpers;

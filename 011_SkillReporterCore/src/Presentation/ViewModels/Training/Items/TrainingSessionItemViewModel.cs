@@ -12,7 +12,6 @@ using SkillReporter.Core.Models.Devices;
 using SkillReporter.Core.Services.Dialogs;
 using SkillReporter.Core.Services.Settings;
 using SkillReporter.Core.Services.Database;
-using SkillReporter.Core.Models.Training.Guidelines;
 using SkillReporter.Core.Models.Devices.Manikins;
 using SkillReporter.Core.Services.Manikins;
 using SkillReporter.Core.Services.Sessions;

@@ -11,7 +11,6 @@ using SkillReporter.Core.Models.Devices;
 using SkillReporter.Core.Models.Devices.Manikins;
 using SkillReporter.Core.Models.Enums;
 using SkillReporter.Core.Models.Training;
-using SkillReporter.Core.Resources.Strings;
 using SkillReporter.Core.Services.Settings;
 
 namespace SkillReporter.Core.Services.Guidelines.Ble.Configurations
