@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using SkillReporter.Core.Models.Rest;
+using SkillReporter.Core.Models.REST;
 
 namespace SkillReporter.Core.Models
 {

@@ -5,7 +5,7 @@ using SkillReporter.Core.Infrastructure;
 using SkillReporter.Core.Models.Devices;
 using SkillReporter.Core.Models.Devices.Aed;
 using SkillReporter.Core.Models.Enums;
-using SkillReporter.Core.Models.Rest;
+using SkillReporter.Core.Models.REST;
 using SkillReporter.Core.Presentation.Dialogs;
 using SkillReporter.Core.Presentation.Dialogs.UpdateApp;
 using SkillReporter.Core.Presentation.Localization;

@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using SkillReporter.Core.Models.Devices;
 using SkillReporter.Core.Models.Devices.Aed;
 using SkillReporter.Core.Models.Enums;
-using SkillReporter.Core.Models.Rest;
+using SkillReporter.Core.Models.REST;
 using SkillReporter.Core.Models.Training;
 using SkillReporter.Core.Presentation.Dialogs;
 using SkillReporter.Core.Presentation.Navigation.Parameters;

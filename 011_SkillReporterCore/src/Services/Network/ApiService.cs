@@ -8,7 +8,6 @@ using SkillReporter.Core.Infrastructure.JsonConverters;
 using SkillReporter.Core.Models;
 using SkillReporter.Core.Models.Enums;
 using SkillReporter.Core.Models.REST;
-using SkillReporter.Core.Models.Rest;
 using SkillReporter.Core.Services.Analytics;
 using SkillReporter.Core.Services.ApplicationServices.PhoneAction;
 using SkillReporter.Core.Services.Database;

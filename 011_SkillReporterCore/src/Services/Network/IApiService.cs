@@ -3,7 +3,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using SkillReporter.Core.Models;
 using SkillReporter.Core.Models.REST;
-using SkillReporter.Core.Models.Rest;
 
 namespace SkillReporter.Core.Services.Network
 {

@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using Acr.UserDialogs;
 using MvvmCross.Commands;
 using Xamarin.Essentials;
-using SkillReporter.Core.Models.Rest;
+using SkillReporter.Core.Models.REST;
 using SkillReporter.Core.Models.Enums;
 using SkillReporter.Core.Infrastructure;
 using SkillReporter.Core.Infrastructure.Extensions;

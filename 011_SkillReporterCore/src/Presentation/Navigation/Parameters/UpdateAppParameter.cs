@@ -1,4 +1,4 @@
-using SkillReporter.Core.Models.Rest;
+using SkillReporter.Core.Models.REST;
 
 namespace SkillReporter.Core.Presentation.Navigation.Parameters
 {
