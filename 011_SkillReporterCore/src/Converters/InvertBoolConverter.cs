@@ -1,0 +1,13 @@
+using System;
+using System.Globalization;
+using Xamarin.Forms;
+
+namespace SkillReporter.Core.Converters
+{
+    public class InvertBoolConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture) => !(value is bool b && b);
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => !(value is bool b && b);
+    }
+}
