@@ -10,6 +10,7 @@ using MvvmCross.Navigation;
 using MvvmCross.ViewModels;
 using SkillReporter.Core.Infrastructure;
 using SkillReporter.Core.Infrastructure.Extensions;
+using SkillReporter.Core.Services.Analytics;
 using SkillReporter.Core.Presentation.Navigation;
 using SkillReporter.Core.Services.Database;
 using Xamarin.Essentials;

@@ -17,6 +17,7 @@ using SkillReporter.Core.Services.Sessions;
 using Newtonsoft.Json;
 using Xamarin.Essentials;
 using DeviceInfo = Xamarin.Essentials.DeviceInfo;
+using DeviceInfo = Xamarin.Essentials.DeviceInfo;
 
 namespace SkillReporter.Core.Presentation.ViewModels
 {

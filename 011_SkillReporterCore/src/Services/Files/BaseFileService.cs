@@ -9,6 +9,7 @@ using SkillReporter.Core.Models;
 using SkillReporter.Core.Models.Enums;
 using SkillReporter.Core.Models.Training;
 using Xamarin.Essentials;
+using DeviceInfo = Xamarin.Essentials.DeviceInfo;
 
 namespace SkillReporter.Core.Services.Files
 {

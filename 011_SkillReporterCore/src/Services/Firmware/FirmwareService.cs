@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using Xamarin.Essentials;
+using DeviceInfo = Xamarin.Essentials.DeviceInfo;
 using System.Threading.Tasks;
 using System.Reflection;
 using System.ComponentModel;

@@ -24,7 +24,7 @@ namespace SkillReporter.Core.Models.Devices.Manikins
 		/// <summary>
 		/// Updates are offered only over Bluetooth, never on UWP, and never for simulator manikins.
 		/// </summary>
-		public override bool HasUpdate => UsbDevice is null && DeviceInfo.Platform != DevicePlatform.UWP && !IsSimulator && base.HasUpdate;
+		public override bool HasUpdate => UsbDevice is null && Xamarin.Essentials.DeviceInfo.Platform != DevicePlatform.UWP && !IsSimulator && base.HasUpdate;
 		public override DeviceFirmwareType DeviceFirmwareType => UsbDevice is not null ? Core.Models.Devices.DeviceFirmwareType.Resusci : base.DeviceFirmwareType;
 
 		public ManikinFamilyType FamilyType { get; set; }

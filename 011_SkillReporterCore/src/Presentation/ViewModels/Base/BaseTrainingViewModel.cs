@@ -38,6 +38,7 @@ using SkillReporter.Core.Services.Manikins;
 using SkillReporter.Core.Services.Runtime;
 using SkillReporter.Core.Services.Sessions;
 using Xamarin.Essentials;
+using DeviceInfo = Xamarin.Essentials.DeviceInfo;
 using Xamarin.Forms.Internals;
 using INavigationService = SkillReporter.Core.Presentation.Navigation.INavigationService;
 

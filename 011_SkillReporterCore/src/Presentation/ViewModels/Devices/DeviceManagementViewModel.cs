@@ -21,6 +21,7 @@ using SkillReporter.Core.Services.Manikins;
 using SkillReporter.Core.Services.Runtime;
 using SkillReporter.Core.Services.Sessions;
 using Xamarin.Essentials;
+using DeviceInfo = Xamarin.Essentials.DeviceInfo;
 using Xamarin.Forms.Internals;
 
 namespace SkillReporter.Core.Presentation.ViewModels.Devices
@@ -158,7 +159,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.Devices
         /// </summary>
         private void ResetCollection()
         {
-            if (SelectedConnectionDeviceType == ConnectionDeviceType.Ble)
+            if (SelectedConnectionDeviceType == Models.Enums.ConnectionDeviceType.Ble)
             {
                 var currentItemSource = BleManikinsItemSource.Where(d => d is BaseDeviceItemViewModel).Cast<BaseDeviceItemViewModel>().ToArray();
                 if (currentItemSource.Any())

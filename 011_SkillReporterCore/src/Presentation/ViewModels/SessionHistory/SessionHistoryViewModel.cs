@@ -6,6 +6,7 @@ using MvvmCross.Commands;
 using MvvmCross.Plugin.Messenger;
 using MvvmCross.ViewModels;
 using Xamarin.Essentials;
+using DeviceInfo = Xamarin.Essentials.DeviceInfo;
 using Xamarin.Forms.Internals;
 using SkillReporter.Core.Infrastructure;
 using SkillReporter.Core.Infrastructure.Extensions;

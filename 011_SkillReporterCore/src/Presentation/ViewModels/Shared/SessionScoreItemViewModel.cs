@@ -15,6 +15,7 @@ using SkillReporter.Core.Presentation.ViewModels.Base.Items;
 using SkillReporter.Core.Services.Manikins;
 using ResourceTranslations = SkillReporter.Core.Presentation.Localization.Resources;
 using Xamarin.Essentials;
+using DeviceInfo = Xamarin.Essentials.DeviceInfo;
 
 namespace SkillReporter.Core.Presentation.ViewModels.Shared
 {

@@ -74,7 +74,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.Training
             var devices = ManikinsService.GetConnectedManikins(RuntimeValues.ConnectioneType);
             // With the Tcpr protocol, manikins with Little firmware are excluded from the session.
             // With any other protocol no manikin is excluded.
-            ExcludedManikinDevices = SelectedProtocolType == ProtocolType.Tcpr ? devices.Where(d => d.DeviceFirmwareType == DeviceFirmwareType.Little) : Enumerable.Empty<ManikinDevice>();
+            ExcludedManikinDevices = SelectedProtocolType == ResuscitationProtocolType.HPCPR ? devices.Where(d => d.DeviceFirmwareType == Models.Devices.DeviceFirmwareType.Little) : Enumerable.Empty<ManikinDevice>();
             // Manikins in DFU mode are skipped. Order follows ArrangedManikinId. A manikin not in
             // that list gets IndexOf -1 and sorts first, and when the list is null the key is null
             // for every manikin, which also sorts first.

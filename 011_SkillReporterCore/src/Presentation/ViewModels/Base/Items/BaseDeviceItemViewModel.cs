@@ -24,6 +24,7 @@ using SkillReporter.Core.Services.Manikins;
 using SkillReporter.Core.Services.Sessions;
 using SkillReporter.Core.Services.Settings;
 using Xamarin.Essentials;
+using DeviceInfo = Xamarin.Essentials.DeviceInfo;
 
 namespace SkillReporter.Core.Presentation.ViewModels.Base.Items
 {

@@ -4,6 +4,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Essentials;
+using DeviceInfo = Xamarin.Essentials.DeviceInfo;
 using Zalrevel.Events.Models.Enums;
 
 using Zalrevel.Ble.ServiceDefinitions.Ventilation;
