@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
-using Zalrevel.Events.Models.Attributes;
 using Zalrevel.Events.Models.Enums;
-using Zalrevel.Events.Models.Interactions;
 using Zalrevel.TeamReporter.SummaryVideoLabelCreator.Events.Abstraction;
 using Zalrevel.TeamReporter.SummaryVideoLabelCreator.Transitions.Abstractions;
 using MvvmCross.Commands;
@@ -962,7 +960,7 @@ namespace SkillReporter.Core.Presentation.ViewModels
 
         private void OnTryAgain()
         {
-            AnalyticProvider.TrackEvent(AnalyticsTitle, Interaction.Click, "Try again button", EventType.Display);
+            AnalyticProvider.TrackEvent(AnalyticsTitle, InteractionType.Click, "Try again button", EventType.Display);
             var viewModeToTarget = SettingService.SessionStartType == TrainingStartMode.Classic ? typeof(TrainingViewModel) : typeof(AutoTrainingViewModel);
             NavigationService.CloseToView(viewModeToTarget);
         }
@@ -1028,7 +1026,7 @@ namespace SkillReporter.Core.Presentation.ViewModels
 
         private Task OnExitAsync()
         {
-            AnalyticProvider.TrackEvent(AnalyticsTitle, Interaction.Click, "Exit", EventType.Display);
+            AnalyticProvider.TrackEvent(AnalyticsTitle, InteractionType.Click, "Exit", EventType.Display);
             runtimeValuesService.IsSessionFinished = true;
             // Cancelling the completion source makes the caller get no result. CloseToRoot then
             // discards the navigation stack.
@@ -1046,7 +1044,7 @@ namespace SkillReporter.Core.Presentation.ViewModels
                 return;
             }
 
-            AnalyticProvider.TrackEvent("SessionDetailsView", Interaction.Click, "Remove Result Button", EventType.Display);
+            AnalyticProvider.TrackEvent("SessionDetailsView", InteractionType.Click, "Remove Result Button", EventType.Display);
             // The flag is set before going back, so OnGoBackAsync returns it in the result. The
             // delete message is published only after navigation has finished.
             hasSessionDeleted = true;
@@ -1057,7 +1055,7 @@ namespace SkillReporter.Core.Presentation.ViewModels
 
         private async Task OnRenameSessionAsync()
         {
-            AnalyticProvider.TrackEvent("SessionDetailsView", Interaction.Click, "Rename Button", EventType.Display);
+            AnalyticProvider.TrackEvent("SessionDetailsView", InteractionType.Click, "Rename Button", EventType.Display);
 
             if (SettingService.IsLearnerUser)
             {
@@ -1078,7 +1076,7 @@ namespace SkillReporter.Core.Presentation.ViewModels
             SessionResult.Title = title;
             await RaisePropertyChanged(nameof(SessionIitle));
             await databaseService.UpdateAsync(SessionResult);
-            AnalyticProvider.TrackEvent("SessionDetailsView", Interaction.Click, "Rename Result Clicked", EventType.Display);
+            AnalyticProvider.TrackEvent("SessionDetailsView", InteractionType.Click, "Rename Result Clicked", EventType.Display);
         }
 
         private Task OnShowNotAvailableDialogAsync() => dialogService.ShowToastAsync(Resources.FunctionNotAvailable_UseResusci);
@@ -1091,7 +1089,7 @@ namespace SkillReporter.Core.Presentation.ViewModels
         {
             if (exportType != null)
             {
-                AnalyticProvider.TrackEvent("SessionDetailsView", Interaction.Click,
+                AnalyticProvider.TrackEvent("SessionDetailsView", InteractionType.Click,
                     $"{exportType} Export Type Clicked", EventType.Display);
             
                 var filePath = string.Empty;
@@ -1163,7 +1161,7 @@ namespace SkillReporter.Core.Presentation.ViewModels
         private void OnFullScreenTimeline()
         {
             const string viewTitle = "SessionDetailsView";
-            AnalyticProvider.TrackEvent(viewTitle, Interaction.Click, "Full Screen Button", EventType.Display);
+            AnalyticProvider.TrackEvent(viewTitle, InteractionType.Click, "Full Screen Button", EventType.Display);
             // The flag is toggled before the window and axis are rebuilt, because both of them
             // read it.
             IsFullScreenTimelineEnabled = !IsFullScreenTimelineEnabled;

@@ -279,7 +279,7 @@ namespace SkillReporter.Core.Services.Analytics
         private static Manikin GetDevice(DeviceModel device)
         {
             // A device with no BLE device attached is reported as USB.
-            var connectionType = device.Device.BleDevice != null ? ConnectionDeviceType.BLE : ConnectionDeviceType.USB;
+            var connectionType = device.Device.BleDevice != null ? ConnectionDeviceType.Ble : ConnectionDeviceType.Usb;
 
             return new Manikin
             {

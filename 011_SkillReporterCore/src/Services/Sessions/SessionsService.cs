@@ -543,7 +543,7 @@ namespace SkillReporter.Core.Services.Sessions
 
                 // The analytics record for the manikin is matched by device reference, BLE or USB
                 // depending on the session's connection type.
-                if (sessionData.DeviceInfo.DeviceType == ConnectionType.Ble)
+                if (sessionData.DeviceInfo.DeviceType == ConnectionDeviceType.Ble)
                 {
                     manikin = manikins.FirstOrDefault(d => d.Device.BleDevice == sessionData.Manikin.BleDevice);
 

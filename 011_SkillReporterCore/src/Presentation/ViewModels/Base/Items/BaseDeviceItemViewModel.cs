@@ -245,7 +245,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.Base.Items
                     // A connection type other than USB shows the percentage with the Charging
                     // label. A zero percent shows as "...%", because zero is treated as not yet
                     // known.
-                    if (ConnectionType != ConnectionDeviceType.USB)
+                    if (ConnectionType != ConnectionDeviceType.Usb)
                     {
                         if (BatteryLevelPercent != 0)
                         {

@@ -688,7 +688,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.Base.Items
                     HasTooDeepCompressionsTurnOn = SettingsService.GetSettingsDataByDeviceType<bool>(Manikin, nameof(SessionData.HasTooDeepCompressionsTurnOn)),
                     Limits = Limits,
                     Guideline = GuidelineType,
-                    CprType = RuntimeValues.ConnectioneType == ConnectionType.Aed
+                    CprType = RuntimeValues.ConnectioneType == ConnectionDeviceType.Ble
                         ? Manikin.DeviceFirmwareType == DeviceFirmwareType.Little
                             ? Manikin.FamilyType.CprTypeFromSettingsByLittleDeviceType(SettingsService)
                             : Manikin.FamilyType.CprTypeFromSettingsByDeviceType(SettingsService)
