@@ -6,7 +6,7 @@ namespace SkillReporter.Core.Infrastructure {
         /// <summary>
         /// Only reports the exception and does not rethrow, so the caller carries on.
         /// </summary>
-        public static void HandleException(Exception exception) {
+        public static void HandleException(this Exception exception) {
             CrashAnalyticsService.Instance.TrackError(exception);
         }
     }

@@ -34,7 +34,7 @@ namespace SkillReporter.Core.Infrastructure.Helpers
     /// </summary>
     public static class SessionHelper
     {
-        public static async Task StartSessionAsync(ManikinDevice manikin, bool addDelay, bool compressionOnly = false)
+        public static async Task StartSessionAsync(this ManikinDevice manikin, bool addDelay, bool compressionOnly = false)
         {
             try
             {
@@ -72,7 +72,7 @@ namespace SkillReporter.Core.Infrastructure.Helpers
             }
         }
 
-        public static async Task StopSessionAsync(ManikinDevice manikin, bool addDelay)
+        public static async Task StopSessionAsync(this ManikinDevice manikin, bool addDelay)
         {
             try
             {
@@ -95,7 +95,7 @@ namespace SkillReporter.Core.Infrastructure.Helpers
             }
         }
 
-        public static async Task AbortSessionAsync(ManikinDevice manikin, bool addDelay)
+        public static async Task AbortSessionAsync(this ManikinDevice manikin, bool addDelay)
         {
             try
             {
@@ -125,7 +125,7 @@ namespace SkillReporter.Core.Infrastructure.Helpers
             }
         }
 
-        public static async Task AutoStartSessionAsync(ManikinDevice manikin, bool addDelay, bool compressionOnly = false)
+        public static async Task AutoStartSessionAsync(this ManikinDevice manikin, bool addDelay, bool compressionOnly = false)
         {
             try
             {
@@ -204,7 +204,7 @@ namespace SkillReporter.Core.Infrastructure.Helpers
             }
         }
 
-        public static async Task<bool> IsSessionRunningAsync(ManikinDevice manikin)
+        public static async Task<bool> IsSessionRunningAsync(this ManikinDevice manikin)
         {
             try
             {

@@ -961,7 +961,7 @@ namespace SkillReporter.Core.Presentation.ViewModels
         private void OnTryAgain()
         {
             AnalyticProvider.TrackEvent(AnalyticsTitle, InteractionType.Click, "Try again button", EventType.Display);
-            var viewModeToTarget = SettingService.SessionStartType == TrainingStartMode.Classic ? typeof(TrainingViewModel) : typeof(AutoTrainingViewModel);
+            var viewModeToTarget = SettingService.SessionStartType == SessionStartType.Immediately ? typeof(TrainingViewModel) : typeof(AutoTrainingViewModel);
             NavigationService.CloseToView(viewModeToTarget);
         }
 

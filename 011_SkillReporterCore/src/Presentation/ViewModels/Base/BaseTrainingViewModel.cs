@@ -844,7 +844,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.Base
 
         void OnTogglTrainingView()
         {
-            RuntimeValues.TrainingView = TrainingView == TrainingView.Grid ? TrainingView.List : TrainingView.Grid;
+            RuntimeValues.TrainingView = TrainingView == TrainingView.Grid ? TrainingView.Column : TrainingView.Grid;
             AnalyticProvider.TrackEvent(AnalyticsTitle, InteractionType.Tap, "Toggl View Button", EventType.Click);
         }
 

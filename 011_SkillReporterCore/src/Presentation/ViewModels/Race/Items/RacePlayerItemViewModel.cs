@@ -183,7 +183,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.Race.Items
                     Manikin = Manikin,
                     IsHandPositionAvailable = IsHandPositionAvailable,
                     HasHandPositionFeedbackTurnOn = SettingsService.HasHandPositionFeedbackTurnOn,
-                    HasTooDeepCompressionsTurnOn = SettingsService.GetSettingsDataByDeviceType<bool>(Manikin, nameof(SettingsModel.HasTooDeepCompressionsTurnOn)),
+                    HasTooDeepCompressionsTurnOn = SettingsService.GetSettingsDataByDeviceType<bool>(Manikin, nameof(Models.Devices.Manikins.ManikinSettingData.HasTooDeepCompressionsTurnOn)),
                     Guideline = GuidelineType.Aha,
                     HasMovingScoring = true,
                 };
