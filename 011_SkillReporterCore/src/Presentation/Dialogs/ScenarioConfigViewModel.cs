@@ -117,9 +117,9 @@ namespace SkillReporter.Core.Presentation.Dialogs {
             try {
                 IsBusy = true;
 
-                // true selects Standard and false selects Custom; the value is kept so
+                // true selects International and false selects Norwegian; the value is kept so
                 // OnSelectScenarioAsync returns it with the scenario.
-                CycleDuration = isCprStandart ? CPRCycleDuration.Standard : CPRCycleDuration.Custom;
+                CycleDuration = isCprStandart ? CPRCycleDuration.International : CPRCycleDuration.Norwegian;
                 AnalyticProvider.TrackEvent(AnalyticsTitle, InteractionType.Touch, "Celect Pause", Zalrevel.Events.Models.Enums.EventType.Command, CycleDuration.ToString());
 
                 // With all devices selected a single broadcast call replaces the per-device loop,

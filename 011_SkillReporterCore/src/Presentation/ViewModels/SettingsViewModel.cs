@@ -129,13 +129,13 @@ namespace SkillReporter.Core.Presentation.ViewModels
         /// In centimetres the slider moves by 1. In inches it moves by 25.4 / 10 = 2.54, which is
         /// one tenth of an inch if the value is held in millimetres.
         /// </summary>
-        public double StepValue => SelectedDepthUnits == DepthUnits.Cm ? 1 : MmPerInch / 10;
+        public double StepValue => SelectedDepthUnits == DepthUnits.Millimeters ? 1 : MmPerInch / 10;
 
         /// <summary>
         /// Centimetres are shown with no decimals and inches with one, matching the step sizes
         /// above.
         /// </summary>
-        public string TextFormat => SelectedDepthUnits == DepthUnits.Cm ? "F0" : "F1";
+        public string TextFormat => SelectedDepthUnits == DepthUnits.Millimeters ? "F0" : "F1";
 
         public DepthUnits SelectedDepthUnits
         {

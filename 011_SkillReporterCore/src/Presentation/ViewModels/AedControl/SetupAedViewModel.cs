@@ -645,7 +645,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.AedControl
                         // changes to Success.
                         await ManikinsService.ReconnectManikinAsync(aedDevice).ConfigureAwait(false);
                     }
-                    FirmwareState = result ? UpdateAedFirmwareState.Success : UpdateAedFirmwareState.Failed;
+                    FirmwareState = result ? UpdateAedFirmwareState.Done : UpdateAedFirmwareState.Failed;
                     AnalyticProvider.TrackEvent(AnalyticsTitle, InteractionType.Activity, "Change State", EventType.UiInteraction, State.ToString());
                 }
                 catch (Exception exception)

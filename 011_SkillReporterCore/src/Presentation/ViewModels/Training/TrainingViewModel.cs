@@ -101,9 +101,9 @@ namespace SkillReporter.Core.Presentation.ViewModels.Training
 
             var source = ManikinsService.GetConnectedManikins(RuntimeValues.ConnectioneType);
 
-            // Little-firmware manikins are excluded only when no resuscitation protocol is
-            // selected; with a protocol chosen every manikin stays in the list.
-            ExcludedManikinDevices = SelectedProtocolType != ResuscitationProtocolType.None ?
+            // Little-firmware manikins are excluded only for HPCPR; with any other protocol
+            // every manikin stays in the list.
+            ExcludedManikinDevices = SelectedProtocolType != ResuscitationProtocolType.HPCPR ?
                 Enumerable.Empty<ManikinDevice>() :
                 source.Where(d => d.DeviceFirmwareType == DeviceFirmwareType.Little);
 

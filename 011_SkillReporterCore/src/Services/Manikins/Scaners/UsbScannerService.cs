@@ -321,12 +321,12 @@ namespace SkillReporter.Core.Services.Manikins.Scaners
             // IsFreeUser is nullable and an unset value counts as not free.
             if (settingService.IsFreeUser.GetValueOrDefault() || settingService.IsLearnerUser)
             {
-                return device.DeviceType.ToManikinFamily() != ManikinFamilyType.Unkown &&
+                return device.DeviceType.ToManikinFamily() != ManikinFamilyType.Unknown &&
                        device.DeviceType != ZalrevelDeviceType.AEDU1000Simulator &&
                        device.DeviceType != ZalrevelDeviceType.AEDU1000Trainer;
             }
 
-            return device.DeviceType.ToManikinFamily() != ManikinFamilyType.Unkown;
+            return device.DeviceType.ToManikinFamily() != ManikinFamilyType.Unknown;
         }
 
         void CurrentDomainFirstChanceExceptionReceived(object sender, Exception e)

@@ -158,7 +158,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.Training.Items
                     await SessionHelper.AutoStartSessionAsync(Manikin, false, (Protocol == ResuscitationProtocolType.Compressions));
                 }
 
-                State = IsPrewSession ? AutoTrainingItemState.PrewSession : AutoTrainingItemState.Session;
+                State = IsPrewSession ? AutoTrainingItemState.WaitingCompress : AutoTrainingItemState.Session;
             }
             finally
             {
