@@ -205,6 +205,12 @@ namespace SkillReporter.Core.Services.Analytics
         }
 
         /// <summary>
+        /// The named form of TrackEvent; logic names the element when eventName is not given.
+        /// </summary>
+        public static void TrackEvent(string eventCategory, string eventName = null, string logic = null, InteractionType interaction = InteractionType.Click, EventType eventType = EventType.UserInteraction, string optionalText = null)
+            => TrackEvent(eventCategory, interaction, eventName ?? logic, eventType, optionalText);
+
+        /// <summary>
         /// Errors while disposing are reported and then rethrown to the caller.
         /// </summary>
         public static async Task CloseClientAsync()

@@ -111,7 +111,7 @@ namespace SkillReporter.Core.Services.Dialogs
         {
             // Info dialogs pass no cancel text, so only one button is offered; unlike the prompt
             // methods, errors reach the caller without being reported here.
-            var dialogParameter = new DialogParameter(title, message, buttonText, null, alertType);
+            var dialogParameter = new DialogParameter(title, message, buttonText, null, alertType, null);
 
             return this.mvxNavigationService.Navigate<DialogViewModel, DialogParameter, DialogResult>(dialogParameter);
         }

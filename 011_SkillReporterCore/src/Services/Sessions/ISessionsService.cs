@@ -21,7 +21,7 @@ namespace SkillReporter.Core.Services.Sessions
 
 		Task AbortSessionAsync(IEnumerable<ManikinDevice> manikins);
 
-		Task AbortSessionAsync(ManikinDevice manikin, bool addDelay);
+		Task AbortSessionAsync(ManikinDevice manikin, bool addDelay = false);
 
 		Task SetForeignObjectTrainingAsync(IEnumerable<ManikinDevice> devices, bool isEnable);
 

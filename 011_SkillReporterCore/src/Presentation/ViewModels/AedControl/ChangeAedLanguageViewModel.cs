@@ -48,7 +48,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.AedControl
         protected override void InitializeItemSources()
         {
             ItemSource.AddRange(
-                EnumHelper.GetValues<AedLanguagesType>().Select(e => new LanguageItemViewModel(e)));
+                EnumHelper.GetValues<AedLanguagesType>().Select(e => new LanguageItemViewModel(e, false)));
         }
 
         private async Task SelectLangiageAsync()

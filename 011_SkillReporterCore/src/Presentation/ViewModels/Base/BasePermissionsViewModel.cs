@@ -209,7 +209,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.Base
         {
             AnalyticProvider.TrackEvent(AnalyticsTitle, Zalrevel.Events.Models.Enums.InteractionType.Click, "Allow Location Button");
             PhoneActionService
-                .RequestLocationAccessAsync()
+                .RequestLocationAccessAsync(false)
                 .ContinueWith(result => RefreshLocationAndBluetoothStatus())
                 .Forget();
             return Task.CompletedTask;
@@ -219,7 +219,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.Base
         {
             AnalyticProvider.TrackEvent(AnalyticsTitle, Zalrevel.Events.Models.Enums.InteractionType.Click, "Allow Bluetooth permission Button");
             PhoneActionService
-                .RequestBluetoothAccessAsync()
+                .RequestBluetoothAccessAsync(false)
                 .ContinueWith(result => RefreshLocationAndBluetoothStatus())
                 .Forget();
             return Task.CompletedTask;

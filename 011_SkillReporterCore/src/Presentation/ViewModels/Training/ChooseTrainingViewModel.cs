@@ -260,7 +260,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.Training
             {
                 // Permission and Bluetooth state are refreshed before scanning starts, so the scan
                 // does not begin before that refresh completes.
-                await RefreshLocationAndBluetoothStatus(forceRefreshPermission: true);
+                await RefreshLocationAndBluetoothStatus(requestMissingPermission: true);
                 await manikinsService.StartSearchingDevicesAsync(runtimeValuesService.ConnectioneType);
             }
             catch (Exception ex)

@@ -912,7 +912,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.Base.Items
                 var response = await DialogService
                     .ShowEntryAsync(Resources.DialogView_CustomName_Title,
                         Resources.DialogView_CustomName_Message, DeviceName,
-                        Resources.DialogView_CustomName_Placeholder).ConfigureAwait(true);
+                        Resources.DialogView_CustomName_Placeholder, AlertObjectViewType.None).ConfigureAwait(true);
 
                 // A blank or whitespace answer, including a cancelled dialog, leaves the name
                 // unchanged.
@@ -973,14 +973,14 @@ namespace SkillReporter.Core.Presentation.ViewModels.Base.Items
                             "InitializeSessionParamters Async Debug message " +
                             Environment.NewLine + " " +
                             e.Message + " " + Environment.NewLine + " " +
-                            e.StackTrace, Resources.Okay, icon: AlertObjectViewType.Warning)
+                            e.StackTrace, Resources.Okay, alertObjectViewType: AlertObjectViewType.Warning)
                         .ConfigureAwait(true);
                 }
                 else
                 {
                     await DialogService.ShowComfirmAsync(Resources.Warning,
                         "An error occurred while writing Guidelines. Try revisiting the page.",
-                        Resources.Okay, icon: AlertObjectViewType.Warning).ConfigureAwait(true);
+                        Resources.Okay, alertObjectViewType: AlertObjectViewType.Warning).ConfigureAwait(true);
                 }
             }
         }
@@ -1084,7 +1084,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.Base.Items
 
         private void OnAedPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == nameof(AedDevice.ShockCounter))
+            if (e.PropertyName == nameof(Zalrevel.Ble.AdvertisementInfos.AdvertisedAedInfo.ShockCounter))
             {
                 // Any change of the AED shock counter is reported as one shock event. The value
                 // passed is always 0 and is not used here.
@@ -1191,7 +1191,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.Base.Items
         {
             if (SessionData == null) return;
 
-            var pauseArea = new PauseAreaModel(SessionStartTime.AddMilliseconds(valueMs), SynchronisationContext.To);
+            var pauseArea = new PauseAreaModel(SessionStartTime.AddMilliseconds(valueMs), SynchronisationContext.To, true);
 
             SessionData.PausesAxisData.Areas.Add(pauseArea);
         }

@@ -190,7 +190,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.Training.Items
             catch (Exception ex)
             {
                 if (IsDebug)
-                    await DialogService.ShowComfirmAsync(ex.Message, ex.StackTrace);
+                    await DialogService.ShowComfirmAsync(ex.Message, ex.StackTrace, SkillReporter.Core.Presentation.Localization.Resources.Okay, null);
 
                 AnalyticsService.TrackError(ex);
             }
@@ -252,7 +252,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.Training.Items
             catch (Exception ex)
             {
                 if (IsDebug)
-                    await DialogService.ShowComfirmAsync(ex.Message, ex.StackTrace);
+                    await DialogService.ShowComfirmAsync(ex.Message, ex.StackTrace, SkillReporter.Core.Presentation.Localization.Resources.Okay, null);
 
                 if (!IsManikinConnected && SessionData != null)
                     SessionData.HasDisconnectedPerSession = true;
@@ -286,7 +286,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.Training.Items
             catch (Exception ex)
             {
                 if (IsDebug)
-                    await DialogService.ShowComfirmAsync(ex.Message, ex.StackTrace);
+                    await DialogService.ShowComfirmAsync(ex.Message, ex.StackTrace, SkillReporter.Core.Presentation.Localization.Resources.Okay, null);
 
                 AnalyticsService.TrackError(ex);
             }
