@@ -26,7 +26,18 @@ namespace SkillReporter.Core.Presentation.ViewModels.Learner.Items
 
         #endregion
 
+        #region Properties
+
+        /// <summary>
+        /// The device reports a fraction, so 0.85 becomes 85; with no BLE device the result is 0.
+        /// </summary>
+        public override double BatteryLevelPercent => Device.BleDevice?.BatteryLevelPercent * 100 ?? 0;
+
+        #endregion
+
         #region Actions
+
+        protected override Task ShowDeviceInfoAsync() => DialogService.ShowDeviceInfoAsync(Device, InitializeOptionItems);
 
         protected override async Task OnDeviceConnectAsync()
         {
