@@ -17,7 +17,6 @@ using SkillReporter.Core.Services.Sessions;
 using Newtonsoft.Json;
 using Xamarin.Essentials;
 using DeviceInfo = Xamarin.Essentials.DeviceInfo;
-using DeviceInfo = Xamarin.Essentials.DeviceInfo;
 
 namespace SkillReporter.Core.Presentation.ViewModels
 {
