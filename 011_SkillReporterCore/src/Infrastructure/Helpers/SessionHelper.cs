@@ -10,7 +10,6 @@ using Zalrevel.TeamReporter.SummaryVideoLabelCreator.DataProcessing;
 using Zalrevel.TeamReporter.SummaryVideoLabelCreator.Enums.Event;
 using Zalrevel.TeamReporter.SummaryVideoLabelCreator.Enums.Transition;
 using Zalrevel.TeamReporter.SummaryVideoLabelCreator.Events.Abstraction;
-using Zalrevel.TeamReporter.SummaryVideoLabelCreator.Extensions;
 using Zalrevel.TeamReporter.SummaryVideoLabelCreator.Transitions;
 using Zalrevel.TeamReporter.SummaryVideoLabelCreator.Transitions.Abstractions;
 using Zalrevel.Usb.Messages;

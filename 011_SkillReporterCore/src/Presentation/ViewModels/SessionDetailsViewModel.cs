@@ -10,7 +10,6 @@ using MvvmCross.Commands;
 using MvvmCross.Plugin.Messenger;
 using Zalrevel.Life.Charts;
 using Zalrevel.Life.Charts.Abstractions;
-using Zalrevel.TeamReporter.SummaryVideoLabelCreator.Extensions;
 using Zalrevel.TeamReporter.SummaryVideoLabelCreator.Transitions;
 using SkillReporter.Core.Infrastructure.Extensions;
 using SkillReporter.Core.Infrastructure.Helpers;
