@@ -19,6 +19,7 @@ using MvvmCross;
 using SkillReporter.Core.Constants;
 using SkillReporter.Core.Infrastructure.Extensions;
 using SkillReporter.Core.Models.Devices;
+using DeviceState = SkillReporter.Core.Models.Devices.DeviceState;
 using SkillReporter.Core.Models.Devices.Manikins;
 using SkillReporter.Core.Models.Enums;
 using SkillReporter.Core.Models.Training;

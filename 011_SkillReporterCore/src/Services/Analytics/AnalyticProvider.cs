@@ -25,6 +25,7 @@ using SkillReporter.Core.Services.Runtime;
 using SkillReporter.Core.Services.Settings;
 
 using Xamarin.Essentials;
+using DeviceInfo = Xamarin.Essentials.DeviceInfo;
 using Xamarin.Forms;
 
 using Device = Zalrevel.Events.Models.Common.Device;

@@ -37,6 +37,7 @@ using SkillReporter.Core.Infrastructure.Extensions;
 using SkillReporter.Core.Infrastructure.Helpers;
 using SkillReporter.Core.Models.Enums;
 using SkillReporter.Core.Models.Devices;
+using DeviceState = SkillReporter.Core.Models.Devices.DeviceState;
 using SkillReporter.Core.Models.Training;
 using SkillReporter.Core.Models.Devices.Manikins;
 using SkillReporter.Core.Services.Guidelines;

@@ -6,6 +6,7 @@ using SkillReporter.Core.Infrastructure.Extensions;
 using SkillReporter.Core.Infrastructure.Messages;
 using SkillReporter.Core.Models;
 using SkillReporter.Core.Models.Enums;
+using Zalrevel.Events.Models.Enums;
 using SkillReporter.Core.Presentation.Localization;
 using SkillReporter.Core.Presentation.Navigation.Parameters;
 using SkillReporter.Core.Presentation.Navigation.Results;

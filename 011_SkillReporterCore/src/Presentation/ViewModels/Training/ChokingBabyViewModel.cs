@@ -291,8 +291,8 @@ namespace SkillReporter.Core.Presentation.ViewModels.Training
                 // Extra data is matched by device id and may be null when none is recorded for a
                 // manikin. Each start event is fired without awaiting.
                 AnalyticProvider.TrackStartSession(manikinsService.DevicesExtraData.FirstOrDefault(d => d.Device.Id == item.Manikin.Id),
-                                                   protocolType: ResuscitationProtocolType.Choking,
-                                                   targetType: ChestCompressionTargetType.SingleRescuer).Forget();
+                                                   sessionTimeType: null, sessionProtocol: ResuscitationProtocolType.Choking,
+                                                   chestCompressionTargetType: ChestCompressionTargetType.SingleRescuer).Forget();
             });
         }
 
@@ -301,7 +301,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.Training
             ItemSource.ForEach(item =>
             {
                 AnalyticProvider.TrackEndSession(manikinsService.DevicesExtraData.FirstOrDefault(d => d.Device.Id == item.Manikin.Id),
-                                                 protocolType: ResuscitationProtocolType.Choking);
+                                                 null, ResuscitationProtocolType.Choking, 1, null, null, null);
             });
         }
     }

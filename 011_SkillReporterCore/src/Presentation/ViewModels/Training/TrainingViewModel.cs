@@ -215,7 +215,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.Training
                 foreach (var manikin in ItemSource)
                 {
                     manikin.IsMainSessionStarted = false;
-                    await manikin.StopSessionAsync();
+                    await manikin.StopSessionAsync(false);
                 }
 
                 await SessionsService.StopSessionAsync(TrainingDevices, true).ConfigureAwait(true);

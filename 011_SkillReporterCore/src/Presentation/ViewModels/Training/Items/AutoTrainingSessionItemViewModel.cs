@@ -243,7 +243,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.Training.Items
                     if (!SettingsService.IsLearnerUser)
                         DatabaseService.SaveAsync(SessionData).Forget();
 
-                    sessionsService.TrackSessionStatisticAsync(SessionData).Forget();
+                    sessionsService.TrackSessionStatisticAsync(new[] { SessionData }).Forget();
                     await TrackManikinLifeTimeInfo();
 
                     State = AutoTrainingItemState.Result;
@@ -396,7 +396,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.Training.Items
             return navigationService.NavigateSessionDetailsAsync(
                 SessionData,
                 SkillReporter.Core.Presentation.Localization.Resources.TrainingView_Title,
-                isRealTimeView: true);
+                isBackToRootFuncAvailable: true);
         }
 
         /// <summary>
