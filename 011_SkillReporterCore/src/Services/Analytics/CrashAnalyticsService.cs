@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
-using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;
 
 namespace SkillReporter.Core.Services.Analytics
 {
+    // Inside the namespace, so that Analytics names App Center's class, not this namespace.
+    using Microsoft.AppCenter.Analytics;
+
     public class CrashAnalyticsService : ICrashAnalyticsService
     {
         #region fields

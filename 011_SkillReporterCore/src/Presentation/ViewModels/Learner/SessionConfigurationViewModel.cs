@@ -15,7 +15,7 @@ using SkillReporter.Core.Presentation.ViewModels.Base;
 using SkillReporter.Core.Presentation.ViewModels.SignIn;
 using SkillReporter.Core.Services.Manikins;
 using SkillReporter.Core.Services.Runtime;
-using Constants = SkillReporter.Core.Constants.AppConstants;
+using SkillReporter.Core.Constants;
 
 namespace SkillReporter.Core.Presentation.ViewModels.Learner
 {
@@ -165,7 +165,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.Learner
                     var bleDevice = manikin.BleDevice;
                     var manikinVersion = bleDevice.FirmwareVersion ?? bleDevice.AdvertisedLittleInfo?.FirmwareVersion;
 
-                    return manikinVersion > Constants.OutdatedLittleFirmwareVersion;
+                    return manikinVersion > AppConstants.OutdatedLittleFirmwareVersion;
                 }
 
                 // Anne manikins never offer pre-ventilations, whatever the firmware.
