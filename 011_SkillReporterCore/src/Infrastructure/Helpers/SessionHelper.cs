@@ -10,7 +10,6 @@ using Zalrevel.TeamReporter.SummaryVideoLabelCreator.DataProcessing;
 using Zalrevel.TeamReporter.SummaryVideoLabelCreator.Enums.Event;
 using Zalrevel.TeamReporter.SummaryVideoLabelCreator.Enums.Transition;
 using Zalrevel.TeamReporter.SummaryVideoLabelCreator.Events.Abstraction;
-using Zalrevel.TeamReporter.SummaryVideoLabelCreator.Extensions;
 using Zalrevel.TeamReporter.SummaryVideoLabelCreator.Transitions;
 using Zalrevel.TeamReporter.SummaryVideoLabelCreator.Transitions.Abstractions;
 using Zalrevel.Usb.Messages;
@@ -20,10 +19,10 @@ using MvvmCross;
 using SkillReporter.Core.Constants;
 using SkillReporter.Core.Infrastructure.Extensions;
 using SkillReporter.Core.Models.Devices;
+using DeviceState = SkillReporter.Core.Models.Devices.DeviceState;
 using SkillReporter.Core.Models.Devices.Manikins;
 using SkillReporter.Core.Models.Enums;
 using SkillReporter.Core.Models.Training;
-using SkillReporter.Core.Models.Units;
 using SkillReporter.Core.Services.Settings;
 
 namespace SkillReporter.Core.Infrastructure.Helpers
@@ -35,7 +34,7 @@ namespace SkillReporter.Core.Infrastructure.Helpers
     /// </summary>
     public static class SessionHelper
     {
-        public static async Task StartSessionAsync(ManikinDevice manikin, bool addDelay, bool compressionOnly = false)
+        public static async Task StartSessionAsync(this ManikinDevice manikin, bool addDelay, bool compressionOnly = false)
         {
             try
             {
@@ -73,7 +72,7 @@ namespace SkillReporter.Core.Infrastructure.Helpers
             }
         }
 
-        public static async Task StopSessionAsync(ManikinDevice manikin, bool addDelay)
+        public static async Task StopSessionAsync(this ManikinDevice manikin, bool addDelay)
         {
             try
             {
@@ -96,7 +95,7 @@ namespace SkillReporter.Core.Infrastructure.Helpers
             }
         }
 
-        public static async Task AbortSessionAsync(ManikinDevice manikin, bool addDelay)
+        public static async Task AbortSessionAsync(this ManikinDevice manikin, bool addDelay)
         {
             try
             {
@@ -126,7 +125,7 @@ namespace SkillReporter.Core.Infrastructure.Helpers
             }
         }
 
-        public static async Task AutoStartSessionAsync(ManikinDevice manikin, bool addDelay, bool compressionOnly = false)
+        public static async Task AutoStartSessionAsync(this ManikinDevice manikin, bool addDelay, bool compressionOnly = false)
         {
             try
             {
@@ -205,7 +204,7 @@ namespace SkillReporter.Core.Infrastructure.Helpers
             }
         }
 
-        public static async Task<bool> IsSessionRunningAsync(ManikinDevice manikin)
+        public static async Task<bool> IsSessionRunningAsync(this ManikinDevice manikin)
         {
             try
             {

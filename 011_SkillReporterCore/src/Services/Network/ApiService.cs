@@ -8,7 +8,6 @@ using SkillReporter.Core.Infrastructure.JsonConverters;
 using SkillReporter.Core.Models;
 using SkillReporter.Core.Models.Enums;
 using SkillReporter.Core.Models.REST;
-using SkillReporter.Core.Models.Rest;
 using SkillReporter.Core.Services.Analytics;
 using SkillReporter.Core.Services.ApplicationServices.PhoneAction;
 using SkillReporter.Core.Services.Database;
@@ -26,6 +25,7 @@ using System.Net.Http.Handlers;
 using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
+using DeviceInfo = Xamarin.Essentials.DeviceInfo;
 
 namespace SkillReporter.Core.Services.Network
 {

@@ -37,6 +37,7 @@ using SkillReporter.Core.Infrastructure.Extensions;
 using SkillReporter.Core.Infrastructure.Helpers;
 using SkillReporter.Core.Models.Enums;
 using SkillReporter.Core.Models.Devices;
+using DeviceState = SkillReporter.Core.Models.Devices.DeviceState;
 using SkillReporter.Core.Models.Training;
 using SkillReporter.Core.Models.Devices.Manikins;
 using SkillReporter.Core.Services.Guidelines;
@@ -543,7 +544,7 @@ namespace SkillReporter.Core.Services.Sessions
 
                 // The analytics record for the manikin is matched by device reference, BLE or USB
                 // depending on the session's connection type.
-                if (sessionData.DeviceInfo.DeviceType == ConnectionType.Ble)
+                if (sessionData.DeviceInfo.DeviceType == ConnectionDeviceType.Ble)
                 {
                     manikin = manikins.FirstOrDefault(d => d.Device.BleDevice == sessionData.Manikin.BleDevice);
 

@@ -6,25 +6,17 @@ using Xamarin.Forms;
 using MvvmCross.Plugin.Messenger;
 using Xamarin.Forms.Internals;
 using MvvmCross.ViewModels;
-using SkillReporter.Core.Extensions;
-using SkillReporter.Core.Audio.Queue;
-using SkillReporter.Core.Audio.Helpers;
-using SkillReporter.Core.Extensions.Mappings;
-using SkillReporter.Core.Extensions.Limits;
 using SkillReporter.Core.Infrastructure;
 using SkillReporter.Core.Infrastructure.Messages;
 using SkillReporter.Core.Infrastructure.Extensions;
 using SkillReporter.Core.Infrastructure.Helpers.BackgroundTasks;
 using SkillReporter.Core.Models;
 using SkillReporter.Core.Models.Enums;
-using SkillReporter.Core.Models.ScoreCard;
 using SkillReporter.Core.Models.Devices.Manikins;
 using SkillReporter.Core.Presentation.Localization;
 using SkillReporter.Core.Presentation.ViewModels.Base;
 using SkillReporter.Core.Presentation.ViewModels.Base.Items;
-using SkillReporter.Core.Presentation.ViewModels.Dialog;
 using SkillReporter.Core.Presentation.ViewModels.Training.Items;
-using SkillReporter.Core.Services.Audio.UsingLocalQueue;
 using SkillReporter.Core.Services.Database;
 using SkillReporter.Core.Services.Sessions;
 using SkillReporter.Core.Services.Manikins;
@@ -82,7 +74,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.Training
             var devices = ManikinsService.GetConnectedManikins(RuntimeValues.ConnectioneType);
             // With the Tcpr protocol, manikins with Little firmware are excluded from the session.
             // With any other protocol no manikin is excluded.
-            ExcludedManikinDevices = SelectedProtocolType == ProtocolType.Tcpr ? devices.Where(d => d.DeviceFirmwareType == DeviceFirmwareType.Little) : Enumerable.Empty<ManikinDevice>();
+            ExcludedManikinDevices = SelectedProtocolType == ResuscitationProtocolType.HPCPR ? devices.Where(d => d.DeviceFirmwareType == Models.Devices.DeviceFirmwareType.Little) : Enumerable.Empty<ManikinDevice>();
             // Manikins in DFU mode are skipped. Order follows ArrangedManikinId. A manikin not in
             // that list gets IndexOf -1 and sorts first, and when the list is null the key is null
             // for every manikin, which also sorts first.

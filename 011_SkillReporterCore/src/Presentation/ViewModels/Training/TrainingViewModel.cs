@@ -3,14 +3,12 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Zalrevel.Helpers;
-using Zalrevel.LifeDesign.XamarinQcpr.Components.Graph;
 using MvvmCross.Plugin.Messenger;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using MvvmCross.Base;
 using SkillReporter.Core.Models.Enums;
 using SkillReporter.Core.Presentation.Localization;
-using SkillReporter.Core.Models.Graph.Items;
 using SkillReporter.Core.Infrastructure.Extensions;
 using SkillReporter.Core.Models.Training;
 using SkillReporter.Core.Models.Devices.Manikins;
@@ -24,7 +22,6 @@ using SkillReporter.Core.Services.Dialogs;
 using SkillReporter.Core.Services.Guidelines;
 using SkillReporter.Core.Services.Manikins;
 using SkillReporter.Core.Services.Sessions;
-using SkillReporter.Core.Services.Localization;
 using SkillReporter.Core.Services.EnvironmentConfiguration;
 using SkillReporter.Core.Services.Runtime;
 using SkillReporter.Core.Models.Devices;
@@ -104,9 +101,9 @@ namespace SkillReporter.Core.Presentation.ViewModels.Training
 
             var source = ManikinsService.GetConnectedManikins(RuntimeValues.ConnectioneType);
 
-            // Little-firmware manikins are excluded only when no resuscitation protocol is
-            // selected; with a protocol chosen every manikin stays in the list.
-            ExcludedManikinDevices = SelectedProtocolType != ResuscitationProtocolType.None ?
+            // Little-firmware manikins are excluded only for HPCPR; with any other protocol
+            // every manikin stays in the list.
+            ExcludedManikinDevices = SelectedProtocolType != ResuscitationProtocolType.HPCPR ?
                 Enumerable.Empty<ManikinDevice>() :
                 source.Where(d => d.DeviceFirmwareType == DeviceFirmwareType.Little);
 
@@ -218,7 +215,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.Training
                 foreach (var manikin in ItemSource)
                 {
                     manikin.IsMainSessionStarted = false;
-                    await manikin.StopSessionAsync();
+                    await manikin.StopSessionAsync(false);
                 }
 
                 await SessionsService.StopSessionAsync(TrainingDevices, true).ConfigureAwait(true);

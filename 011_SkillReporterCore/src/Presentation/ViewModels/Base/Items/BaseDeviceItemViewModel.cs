@@ -14,7 +14,6 @@ using SkillReporter.Core.Models;
 using SkillReporter.Core.Models.Devices;
 using SkillReporter.Core.Models.Devices.Manikins;
 using SkillReporter.Core.Models.Enums;
-using SkillReporter.Core.Models.Sessions;
 using SkillReporter.Core.Presentation.Localization;
 using SkillReporter.Core.Presentation.Navigation;
 using SkillReporter.Core.Services.Analytics;
@@ -25,6 +24,7 @@ using SkillReporter.Core.Services.Manikins;
 using SkillReporter.Core.Services.Sessions;
 using SkillReporter.Core.Services.Settings;
 using Xamarin.Essentials;
+using DeviceInfo = Xamarin.Essentials.DeviceInfo;
 
 namespace SkillReporter.Core.Presentation.ViewModels.Base.Items
 {
@@ -245,7 +245,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.Base.Items
                     // A connection type other than USB shows the percentage with the Charging
                     // label. A zero percent shows as "...%", because zero is treated as not yet
                     // known.
-                    if (ConnectionType != ConnectionDeviceType.USB)
+                    if (ConnectionType != ConnectionDeviceType.Usb)
                     {
                         if (BatteryLevelPercent != 0)
                         {

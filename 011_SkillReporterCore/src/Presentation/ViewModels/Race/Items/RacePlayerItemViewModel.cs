@@ -8,7 +8,6 @@ using Zalrevel.Ble.ServiceDefinitions.Session;
 using Zalrevel.Ble.ServiceDefinitions.Ventilation;
 using MvvmCross.Commands;
 using SkillReporter.Core.Infrastructure;
-using SkillReporter.Core.Infrastructure.Enumerations;
 using SkillReporter.Core.Infrastructure.Events;
 using SkillReporter.Core.Infrastructure.Extensions;
 using SkillReporter.Core.Infrastructure.Helpers;
@@ -184,7 +183,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.Race.Items
                     Manikin = Manikin,
                     IsHandPositionAvailable = IsHandPositionAvailable,
                     HasHandPositionFeedbackTurnOn = SettingsService.HasHandPositionFeedbackTurnOn,
-                    HasTooDeepCompressionsTurnOn = SettingsService.GetSettingsDataByDeviceType<bool>(Manikin, nameof(SettingsModel.HasTooDeepCompressionsTurnOn)),
+                    HasTooDeepCompressionsTurnOn = SettingsService.GetSettingsDataByDeviceType<bool>(Manikin, nameof(Models.Devices.Manikins.ManikinSettingData.HasTooDeepCompressionsTurnOn)),
                     Guideline = GuidelineType.Aha,
                     HasMovingScoring = true,
                 };

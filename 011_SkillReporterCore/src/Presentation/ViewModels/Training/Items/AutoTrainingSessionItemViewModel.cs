@@ -4,6 +4,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Essentials;
+using DeviceInfo = Xamarin.Essentials.DeviceInfo;
 using Zalrevel.Events.Models.Enums;
 
 using Zalrevel.Ble.ServiceDefinitions.Ventilation;
@@ -157,7 +158,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.Training.Items
                     await SessionHelper.AutoStartSessionAsync(Manikin, false, (Protocol == ResuscitationProtocolType.Compressions));
                 }
 
-                State = IsPrewSession ? AutoTrainingItemState.PrewSession : AutoTrainingItemState.Session;
+                State = IsPrewSession ? AutoTrainingItemState.WaitingCompress : AutoTrainingItemState.Session;
             }
             finally
             {
@@ -189,7 +190,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.Training.Items
             catch (Exception ex)
             {
                 if (IsDebug)
-                    await DialogService.ShowComfirmAsync(ex.Message, ex.StackTrace);
+                    await DialogService.ShowComfirmAsync(ex.Message, ex.StackTrace, SkillReporter.Core.Presentation.Localization.Resources.Okay, null);
 
                 AnalyticsService.TrackError(ex);
             }
@@ -242,7 +243,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.Training.Items
                     if (!SettingsService.IsLearnerUser)
                         DatabaseService.SaveAsync(SessionData).Forget();
 
-                    sessionsService.TrackSessionStatisticAsync(SessionData).Forget();
+                    sessionsService.TrackSessionStatisticAsync(new[] { SessionData }).Forget();
                     await TrackManikinLifeTimeInfo();
 
                     State = AutoTrainingItemState.Result;
@@ -251,7 +252,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.Training.Items
             catch (Exception ex)
             {
                 if (IsDebug)
-                    await DialogService.ShowComfirmAsync(ex.Message, ex.StackTrace);
+                    await DialogService.ShowComfirmAsync(ex.Message, ex.StackTrace, SkillReporter.Core.Presentation.Localization.Resources.Okay, null);
 
                 if (!IsManikinConnected && SessionData != null)
                     SessionData.HasDisconnectedPerSession = true;
@@ -285,7 +286,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.Training.Items
             catch (Exception ex)
             {
                 if (IsDebug)
-                    await DialogService.ShowComfirmAsync(ex.Message, ex.StackTrace);
+                    await DialogService.ShowComfirmAsync(ex.Message, ex.StackTrace, SkillReporter.Core.Presentation.Localization.Resources.Okay, null);
 
                 AnalyticsService.TrackError(ex);
             }
@@ -395,7 +396,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.Training.Items
             return navigationService.NavigateSessionDetailsAsync(
                 SessionData,
                 SkillReporter.Core.Presentation.Localization.Resources.TrainingView_Title,
-                isRealTimeView: true);
+                isBackToRootFuncAvailable: true);
         }
 
         /// <summary>
