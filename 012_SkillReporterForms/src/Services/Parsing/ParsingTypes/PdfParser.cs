@@ -279,7 +279,7 @@ namespace SkillReporter.Forms.Services.Parsing.ParsingTypes
                 textPaint.TextSize = 15;
                 textPaint.IsStroke = false;
                 textPaint.FakeBoldText = true;
-                textPaint.Typeface = SkiaHelper.GetTypefaceByCurrentLocale(fontBold: true);
+                textPaint.Typeface = SkiaHelper.GetTypefaceByCurrentLocale(isBold: true);
 
                 backgrountPaint.Color = StyleHelper.GetColor("DarkGray").ToSKColor();
                 backgrountPaint.Style = SKPaintStyle.Fill;

@@ -61,8 +61,8 @@ namespace SkillReporter.Forms.Services.Parsing.ParsingTypes
 
                 var column = new Column
                 {
-                    Min = 1,
-                    Max = (uint)value,
+                    Min = (uint)(i + 1),
+                    Max = (uint)(i + 1),
                     Width = value,
                     CustomWidth = true
                 };
@@ -128,7 +128,7 @@ namespace SkillReporter.Forms.Services.Parsing.ParsingTypes
 
         private static void InsertCell(Row row, int cellNumber, string text, CellValues type)
         {
-            var refCell = new Cell { CellReference = $"{cellNumber} : {row.RowIndex}" };
+            var refCell = new Cell { CellReference = $"{(char)('A' + cellNumber - 1)}{row.RowIndex}" };
             row.InsertBefore(refCell, null);
             refCell.CellValue = new CellValue(text);
             refCell.DataType = new EnumValue<CellValues>(type);

@@ -15,7 +15,7 @@ namespace SkillReporter.Forms.Services.Parsing.ParsingTypes
             eventsNode.SetAttribute("xmlns:xsd", @"http://www.w3.org/2001/XMLSchema");
 
             var events = session.CompressionData
-                .Concat(session.VentilationData)
+                .Concat<BaseEventModel>(session.VentilationData)
                 .Concat(session.InactivityData)
                 .OrderBy(e => e.StartTime);
 
