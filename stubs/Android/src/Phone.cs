@@ -21,6 +21,9 @@ namespace Android
             _ => "x86_64",
         };
 
+        /// <summary>Build.MODEL of this phone.</summary>
+        public static string Model { get; set; } = "sdk_gphone64";
+
         /// <summary>The phone's system locale; by default the host's culture.</summary>
         public static CultureInfo Locale { get; set; } = CultureInfo.CurrentCulture.Name.Length == 0
             ? new CultureInfo("en-US") : CultureInfo.CurrentCulture;

@@ -44,6 +44,8 @@ namespace Android.OS
     public static class Build
     {
         public static string CpuAbi => Phone.CpuAbi;
+
+        public static string Model => Phone.Model;
     }
 }
 

@@ -1,0 +1,25 @@
+// Stand-in for Mono.Android's Android.Runtime binding types (Java object handle, Register attribute).
+using System;
+
+namespace Android.Runtime
+{
+    public interface IJavaObject
+    {
+        IntPtr Handle { get; }
+    }
+
+    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Interface | AttributeTargets.Method | AttributeTargets.Property | AttributeTargets.Constructor | AttributeTargets.Field)]
+    public sealed class RegisterAttribute : Attribute
+    {
+        public RegisterAttribute(string name, string signature, string connector)
+        {
+            Name = name;
+            Signature = signature;
+            Connector = connector;
+        }
+
+        public string Name { get; }
+        public string Signature { get; }
+        public string Connector { get; }
+    }
+}

@@ -1,0 +1,87 @@
+// Stand-in for an AED trainer: it advertises its state (extended response with serial number and
+// firmware chunks) and obeys the remote commands a phone broadcasts as a 128-bit service UUID
+// ("9c3c1ee208" + parameter, command, central id, short peripheral id, client type in hex),
+// changing the state it advertises.
+using System;
+using System.Linq;
+using System.Text;
+using Android.Bluetooth.LE;
+
+namespace Android.Simulation
+{
+    public class SimulatedAedTrainer : SimulatedPeripheral
+    {
+        private const ushort Everyone = 0xFFFF;
+        private string _lastCommand;
+
+        public SimulatedAedTrainer(byte deviceType, string name, string serialNumber)
+            : base(deviceType, name, serialNumber)
+        {
+        }
+
+        public Version FirmwareVersion { get; set; } = new Version(2, 1, 0, 37);
+        public ushort PairedCentralId { get; private set; } = Everyone;
+        public byte AudioVolume { get; private set; } = 50;
+        public byte NumberOfScenarios { get; set; } = 6;
+        public byte ScenarioIndex { get; private set; } = 1;
+        public byte ScenarioState { get; private set; }
+        public byte AudioLanguageId { get; private set; }
+        public bool IsFullyAutomatic { get; private set; }
+        public bool IsChildMode { get; private set; }
+        public bool IsMetronomeOn { get; private set; } = true;
+        public bool IsConfigured { get; private set; } = true;
+        public bool IsBatteryLow { get; set; }
+
+        /// <summary>CRC-16/CCITT (polynomial 0x1021, start 0xFFFF) of the ASCII serial number: the short id commands address.</summary>
+        public ushort ShortId => Encoding.ASCII.GetBytes(SerialNumber).Aggregate((ushort)0xFFFF, (crc, b) =>
+        {
+            crc ^= (ushort)(b << 8);
+            for (var i = 0; i < 8; i++) crc = (ushort)((crc & 0x8000) != 0 ? (crc << 1) ^ 0x1021 : crc << 1);
+            return crc;
+        });
+
+        internal override void OnPhoneAdvertisement(AdvertiseData data)
+        {
+            foreach (var text in data.ServiceUuids.Select(u => u.Uuid.Guid.ToString("N")).Where(t => t.StartsWith("9c3c1ee208") && t != _lastCommand))
+            {
+                _lastCommand = text;
+                var parameter = Convert.ToUInt32(text.Substring(10, 8), 16);
+                var command = Convert.ToUInt16(text.Substring(18, 4), 16);
+                var central = Convert.ToUInt16(text.Substring(22, 4), 16);
+                var peripheral = Convert.ToUInt16(text.Substring(26, 4), 16);
+                var isForMe = peripheral == ShortId || peripheral == Everyone && (central == Everyone || central == PairedCentralId);
+                if (isForMe) Obey(command, parameter, central);
+            }
+        }
+
+        private void Obey(ushort command, uint parameter, ushort central)
+        {
+            switch (command)
+            {
+                case 1: PairedCentralId = parameter == 1 ? central : Everyone; break;
+                case 2: ScenarioIndex = (byte)parameter; break;
+                case 3: AudioLanguageId = (byte)parameter; break;
+                case 4: AudioVolume = (byte)parameter; break;
+                case 5: IsChildMode = parameter == 2; break;
+                case 6: IsMetronomeOn = parameter == 1; break;
+                case 7: IsFullyAutomatic = parameter == 1; break;
+                case 10: ScenarioState = (byte)parameter; break;
+                case 12: Name = $"{(char)(parameter & 0xFF)}{(char)((parameter >> 8) & 0xFF)}"; break;
+                case 13: IsConfigured = parameter == 1; break;
+            }
+        }
+
+        internal override byte[] NextAdvertisement()
+        {
+            const byte aedExtendedResponse = 5;
+            var flags = (byte)((IsFullyAutomatic ? 1 << 3 : 0) | (IsChildMode ? 1 << 4 : 0) | (IsMetronomeOn ? 1 << 5 : 0) | (IsConfigured ? 1 << 6 : 0));
+            var serial = Encoding.UTF8.GetBytes(SerialNumber).Take(15).ToArray();
+            var payload = new[] { aedExtendedResponse }.Concat(BitConverter.GetBytes(Clock)).Concat(BitConverter.GetBytes(PairedCentralId))
+                .Concat(new byte[] { AudioVolume, NumberOfScenarios, ScenarioIndex, 0, AudioLanguageId, flags, 0, 0, 0 })
+                .Concat(new[] { (byte)(0x10 | serial.Length) }).Concat(serial)
+                .Concat(new byte[] { 0x26, (byte)FirmwareVersion.Major, (byte)FirmwareVersion.Minor })
+                .Concat(BitConverter.GetBytes((short)FirmwareVersion.Build)).Concat(BitConverter.GetBytes((short)FirmwareVersion.Revision));
+            return Advertisement((byte)(IsBatteryLow ? 2 : 1), payload.ToArray());
+        }
+    }
+}

@@ -1,0 +1,243 @@
+// Stand-in for a CPR training manikin with a Bluetooth LE link (the Little and Resusci families):
+// it advertises its type, status, firmware, serial number and last score, serves the device
+// information, battery, compression, ventilation, feedback, session, guideline, lifetime and
+// control characteristics, and, when told to compress or ventilate, notifies waves, complete
+// events, feedback and a score computed from what it was told. Value layouts are little-endian
+// and mirror the value types Zalrevel.Ble reads.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Threading.Tasks;
+using Android.Bluetooth;
+
+namespace Android.Simulation
+{
+    public class SimulatedManikin : SimulatedPeripheral
+    {
+        private const GattProperty R = GattProperty.Read, W = GattProperty.Write, N = GattProperty.Notify;
+        private static readonly Guid Compression = CustomId(0x0100), Ventilation = CustomId(0x0200), Feedback = CustomId(0x0300),
+            Session = CustomId(0x0400), Guidelines = CustomId(0x0500), LifeTime = CustomId(0x0600), Control = CustomId(0x0900);
+
+        private readonly List<(byte Depth, byte Rate, bool IncompleteRelease)> _compressions = new List<(byte, byte, bool)>();
+        private readonly List<ushort> _ventilations = new List<ushort>();
+        private int _advertisementIndex;
+        private uint _lifetimeCompressions, _lifetimeVentilations;
+
+        public SimulatedManikin(byte deviceType, string name, string serialNumber, Version firmwareVersion = null)
+            : base(deviceType, name, serialNumber)
+        {
+            FirmwareVersion = firmwareVersion ?? new Version(1, 4, 2, 134);
+            var firmware = Encoding.UTF8.GetBytes(FirmwareVersion.ToString(3));
+            Serve(StandardId(0x180A), StandardId(0x2A25), R, Encoding.UTF8.GetBytes(serialNumber));
+            Serve(StandardId(0x180A), StandardId(0x2A26), R, firmware);
+            Serve(StandardId(0x180A), StandardId(0x2A28), R, firmware);
+            Serve(StandardId(0x180F), StandardId(0x2A19), R | N, new byte[] { 80 });
+
+            foreach (var id in new ushort[] { 0x0101, 0x0102, 0x0103, 0x0104 }) Serve(Compression, CustomId(id), N, new byte[0]);
+            foreach (var id in new ushort[] { 0x0201, 0x0202 }) Serve(Ventilation, CustomId(id), N, new byte[0]);
+            Serve(Feedback, CustomId(0x0301), N, new byte[0]);
+
+            Serve(Session, CustomId(0x0401), R | W | N, new byte[3], OnSessionControl);
+            Serve(Session, CustomId(0x0402), R | W, new byte[1]);
+            Serve(Session, CustomId(0x0403), R | N, new byte[19]);
+            Serve(Session, CustomId(0x0404), R | N, new byte[4]);
+            Serve(Session, CustomId(0x0405), W, new byte[1]);
+            foreach (var id in new ushort[] { 0x0406, 0x0407, 0x0408, 0x0409, 0x040B, 0x040C, 0x040D }) Serve(Session, CustomId(id), R, new byte[0]);
+            Serve(Session, CustomId(0x040F), W, new byte[1]);
+
+            Serve(Guidelines, CustomId(0x0501), R, new byte[] { 1 });
+            Serve(Guidelines, CustomId(0x0502), W, new byte[1]);
+            Serve(Guidelines, CustomId(0x0503), R | W, new byte[] { 30, 30, 30 });
+            Serve(Guidelines, CustomId(0x0504), R | W, new byte[] { 50, 60, 0 });
+            Serve(Guidelines, CustomId(0x0505), R, new byte[] { 10, 5 });
+            Serve(Guidelines, CustomId(0x0506), R | W, new byte[] { 100, 120 });
+            Serve(Guidelines, CustomId(0x0507), R, new byte[] { 5, 2 });
+            Serve(Guidelines, CustomId(0x0508), R | W, new byte[] { 5, 7, 9, 10, 60, 80, 80 });
+            Serve(Guidelines, CustomId(0x0509), R | W, new byte[] { 8, 10 });
+            Serve(Guidelines, CustomId(0x050A), R, new byte[] { 0xE8, 0x03, 0xD0, 0x07 });
+            Serve(Guidelines, CustomId(0x050B), R | W, new byte[] { 0xF4, 0x01, 0x58, 0x02 });
+            Serve(Guidelines, CustomId(0x050C), R | W, new byte[] { 2, 2, 2 });
+            Serve(Guidelines, CustomId(0x050D), R | W, new byte[3]);
+            Serve(Guidelines, CustomId(0x050E), R, new byte[] { 1, 1, 1, 1, 0 });
+            Serve(Guidelines, CustomId(0x050F), R | W, new byte[] { 1, 1, 1, 0 });
+            Serve(Guidelines, CustomId(0x0510), R | W, new byte[] { 0, 0xE4, 0x07, 1, 0, 0, 0, 0xE4, 0x07, 1, 1 });
+
+            Serve(LifeTime, CustomId(0x0601), R, new byte[8]);
+            foreach (var id in new ushort[] { 0x0602, 0x0603, 0x0604 }) Serve(LifeTime, CustomId(id), R, new byte[0]);
+
+            Serve(Control, CustomId(0x0901), R | W, new byte[1], v => Characteristic(Control, CustomId(0x0901)).Value = new byte[] { 1 });
+            Serve(Control, CustomId(0x0902), R, new byte[1]);
+            Serve(Control, CustomId(0x0903), W, new byte[0], v => Name = Encoding.UTF8.GetString(v));
+            Serve(Control, CustomId(0x0904), R, new byte[] { 1, (byte)FirmwareVersion.Major, (byte)FirmwareVersion.Minor, (byte)FirmwareVersion.Build, (byte)FirmwareVersion.Revision });
+        }
+
+        public Version FirmwareVersion { get; }
+
+        public byte BatteryLevel
+        {
+            get => Characteristic(StandardId(0x180F), StandardId(0x2A19)).Value[0];
+            set => Notify(StandardId(0x180F), StandardId(0x2A19), new[] { value });
+        }
+
+        public bool IsSessionRunning { get; private set; }
+
+        /// <summary>
+        /// Runs compressions at the given rate (per minute): a depth wave, a complete event and a
+        /// feedback per compression, then the score of all compressions and ventilations so far.
+        /// </summary>
+        public async Task CompressAsync(byte depthInMm, byte ratePerMinute = 110, int count = 1, bool incompleteRelease = false)
+        {
+            var period = 60000 / Math.Max((int)ratePerMinute, 1);
+            for (var i = 0; i < count; i++)
+            {
+                var start = Clock;
+                var releaseDepth = (byte)(incompleteRelease ? 8 : 0);
+                for (var step = 1; step <= 10; step++)
+                {
+                    var depth = step <= 5 ? depthInMm * step / 5 : releaseDepth + (depthInMm - releaseDepth) * (10 - step) / 5;
+                    Notify(Compression, CustomId(0x0101), Bytes(w => { w.AddRange(BitConverter.GetBytes(start + (uint)(step * period / 20))); w.Add((byte)depth); }));
+                    await Task.Delay(period / 20);
+                }
+
+                _compressions.Add((depthInMm, ratePerMinute, incompleteRelease));
+                _lifetimeCompressions++;
+                Notify(Compression, CustomId(0x0102), Bytes(w =>
+                {
+                    w.AddRange(BitConverter.GetBytes(start));
+                    w.AddRange(BitConverter.GetBytes((ushort)(period / 4)));
+                    w.AddRange(BitConverter.GetBytes((ushort)(period / 2)));
+                    w.AddRange(new[] { depthInMm, releaseDepth, ratePerMinute, (byte)0, (byte)(incompleteRelease ? 1 : 0) });
+                }));
+                var depthLimits = Characteristic(Guidelines, CustomId(0x0504)).Value;
+                Notify(Feedback, CustomId(0x0301), depthInMm > depthLimits[1] ? new byte[] { 3, 1 }
+                    : new byte[] { 0, (byte)(depthInMm < depthLimits[0] || incompleteRelease ? 1 : 0) });
+                await Task.Delay(period / 2);
+            }
+            UpdateScore();
+        }
+
+        /// <summary>Gives ventilations of the given volume (ml): a volume wave and a complete event each, then the score.</summary>
+        public async Task VentilateAsync(ushort volumeInMl, int count = 1, byte ratePerMinute = 10, ushort inflationTimeInMs = 1000)
+        {
+            for (var i = 0; i < count; i++)
+            {
+                var start = Clock;
+                for (var step = 1; step <= 10; step++)
+                {
+                    var volume = (short)(step <= 5 ? volumeInMl * step / 5 : volumeInMl * (10 - step) / 5);
+                    Notify(Ventilation, CustomId(0x0201), Bytes(w => { w.AddRange(BitConverter.GetBytes(start + (uint)(step * inflationTimeInMs / 5))); w.AddRange(BitConverter.GetBytes(volume)); }));
+                    await Task.Delay(inflationTimeInMs / 5);
+                }
+
+                _ventilations.Add(volumeInMl);
+                _lifetimeVentilations++;
+                Notify(Ventilation, CustomId(0x0202), Bytes(w =>
+                {
+                    w.AddRange(BitConverter.GetBytes(start));
+                    w.AddRange(BitConverter.GetBytes((int)inflationTimeInMs));
+                    w.AddRange(BitConverter.GetBytes((int)volumeInMl));
+                    w.Add(ratePerMinute);
+                }));
+            }
+            UpdateScore();
+        }
+
+        internal override byte[] NextAdvertisement()
+        {
+            const byte deviceInfo = 3, serialNumber = 4, scoring = 1;
+            var status = (byte)(BatteryLevel <= 15 ? 2 : 1);
+            var timestamp = BitConverter.GetBytes(Clock);
+            switch (_advertisementIndex++ % 3)
+            {
+                case 0:
+                    return Advertisement(status, new[] { deviceInfo }.Concat(timestamp)
+                        .Concat(new[] { (byte)FirmwareVersion.Major, (byte)FirmwareVersion.Minor, (byte)FirmwareVersion.Build, (byte)FirmwareVersion.Revision, (byte)(IsSessionRunning ? 1 : 0), BatteryLevel }).ToArray());
+                case 1:
+                    return Advertisement(status, new[] { serialNumber }.Concat(timestamp).Concat(Encoding.UTF8.GetBytes(SerialNumber)).ToArray());
+                default:
+                    var good = _compressions.Count(c => IsGoodDepth(c.Depth));
+                    return Advertisement(status, new[] { scoring }.Concat(timestamp)
+                        .Concat(BitConverter.GetBytes((ushort)_compressions.Count)).Concat(BitConverter.GetBytes((ushort)good)).Concat(new byte[2])
+                        .Concat(new[] { (byte)(_compressions.Count == 0 ? 0 : _compressions.Average(c => c.Rate)), (byte)(_compressions.Count == 0 ? 0 : _compressions.Average(c => c.Depth)), (byte)0 })
+                        .Concat(BitConverter.GetBytes((ushort)_ventilations.Count)).ToArray());
+            }
+        }
+
+        private void OnSessionControl(byte[] value)
+        {
+            const byte start = 1, stop = 2, abort = 3, autoStart = 4, forceStart = 5;
+            switch (value.FirstOrDefault())
+            {
+                case start: case autoStart: case forceStart:
+                    _compressions.Clear();
+                    _ventilations.Clear();
+                    IsSessionRunning = true;
+                    UpdateScore();
+                    break;
+                case stop: case abort:
+                    IsSessionRunning = false;
+                    break;
+            }
+            Notify(Session, CustomId(0x0401), value);
+        }
+
+        private bool IsGoodDepth(byte depth)
+        {
+            var limits = Characteristic(Guidelines, CustomId(0x0504)).Value;
+            return depth >= limits[0] && depth <= limits[1];
+        }
+
+        /// <summary>Score and statistics of the compressions and ventilations so far, against the active guideline.</summary>
+        private void UpdateScore()
+        {
+            var depthLimits = Characteristic(Guidelines, CustomId(0x0504)).Value;
+            var rateLimits = Characteristic(Guidelines, CustomId(0x0506)).Value;
+            var volumeLimits = Characteristic(Guidelines, CustomId(0x050B)).Value;
+            double n = Math.Max(_compressions.Count, 1), v = Math.Max(_ventilations.Count, 1);
+            byte Pct(int count, double of) => (byte)Math.Round(100 * count / of);
+
+            var tooShallow = _compressions.Count(c => c.Depth < depthLimits[0]);
+            var tooDeep = _compressions.Count(c => c.Depth > depthLimits[1]);
+            var tooSlow = _compressions.Count(c => c.Rate < rateLimits[0]);
+            var tooFast = _compressions.Count(c => c.Rate > rateLimits[1]);
+            var incomplete = _compressions.Count(c => c.IncompleteRelease);
+            var shallowVentilations = _ventilations.Count(x => x < BitConverter.ToUInt16(volumeLimits, 0));
+            var excessiveVentilations = _ventilations.Count(x => x > BitConverter.ToUInt16(volumeLimits, 2));
+
+            var reductions = new[] { Pct(tooShallow, n) * 40 / 100, Pct(tooDeep, n) * 20 / 100, Pct(tooSlow, n) * 20 / 100, Pct(tooFast, n) * 20 / 100, Pct(incomplete, n) * 20 / 100 };
+            var compressionScore = _compressions.Count == 0 ? 0 : Math.Max(0, 100 - reductions.Sum());
+            var ventilationReductions = new[] { Pct(shallowVentilations, v) / 2, Pct(excessiveVentilations, v) / 2 };
+            var ventilationScore = _ventilations.Count == 0 ? 0 : 100 - ventilationReductions.Sum();
+            var totalScore = _ventilations.Count == 0 ? compressionScore : (compressionScore + ventilationScore) / 2;
+
+            Notify(Session, CustomId(0x0403), new[] { (byte)totalScore, (byte)compressionScore, (byte)ventilationScore, (byte)0,
+                (byte)reductions[0], (byte)reductions[1], (byte)0, (byte)reductions[2], (byte)reductions[3], (byte)reductions[4], (byte)0, (byte)0,
+                (byte)ventilationReductions[0], (byte)ventilationReductions[1], (byte)0, (byte)0, (byte)0, (byte)0, (byte)0 });
+            Notify(Session, CustomId(0x0404), new byte[4]);
+
+            var averageDepth = (byte)(_compressions.Count == 0 ? 0 : _compressions.Average(c => c.Depth));
+            var averageRate = (byte)(_compressions.Count == 0 ? 0 : _compressions.Average(c => c.Rate));
+            Characteristic(Session, CustomId(0x0408)).Value = Bytes(w =>
+            {
+                w.Add(averageDepth); w.AddRange(BitConverter.GetBytes(0f));
+                w.AddRange(new[] { Pct(_compressions.Count - tooShallow - tooDeep, n), Pct(tooDeep, n), Pct(tooShallow, n), Pct(_compressions.Count - incomplete, n) });
+            });
+            Characteristic(Session, CustomId(0x0409)).Value = Bytes(w =>
+            {
+                w.Add(averageRate); w.AddRange(BitConverter.GetBytes(0f));
+                w.AddRange(new[] { Pct(_compressions.Count - tooSlow - tooFast, n), Pct(tooFast, n), Pct(tooSlow, n) });
+            });
+            Characteristic(Session, CustomId(0x0407)).Value = BitConverter.GetBytes((ushort)_compressions.Count);
+            Characteristic(Session, CustomId(0x040B)).Value = BitConverter.GetBytes((ushort)_ventilations.Count);
+            Characteristic(LifeTime, CustomId(0x0601)).Value = BitConverter.GetBytes(_lifetimeCompressions).Concat(BitConverter.GetBytes(_lifetimeVentilations)).ToArray();
+        }
+
+        private static byte[] Bytes(Action<List<byte>> write)
+        {
+            var bytes = new List<byte>();
+            write(bytes);
+            return bytes.ToArray();
+        }
+    }
+}
