@@ -62,6 +62,7 @@ namespace Android.Simulation
             Serve(Guidelines, CustomId(0x050E), R, new byte[] { 1, 1, 1, 1, 0 });
             Serve(Guidelines, CustomId(0x050F), R | W, new byte[] { 1, 1, 1, 0 });
             Serve(Guidelines, CustomId(0x0510), R | W, new byte[] { 0, 0xE4, 0x07, 1, 0, 0, 0, 0xE4, 0x07, 1, 1 });
+            Serve(Guidelines, CustomId(0x0511), R, new byte[] { 100, 0 });
 
             Serve(LifeTime, CustomId(0x0601), R, new byte[8]);
             foreach (var id in new ushort[] { 0x0602, 0x0603, 0x0604 }) Serve(LifeTime, CustomId(id), R, new byte[0]);
