@@ -69,9 +69,9 @@ namespace Zalrevel.Ble
 
         public Manufacturers Manufacturer { get => GetValue(Manufacturers.Unknown); private set => SetValue(value); }
 
-        public int Rssi { get => GetValue(0); private set => SetValue(value); }
+        public int SignalStrengthDbm { get => GetValue(0); private set => SetValue(value); }
 
-        public SignalStrength SignalStrengthEnum => Rssi == 0 ? SignalStrength.Unknown : Rssi >= -60 ? SignalStrength.High : Rssi >= -75 ? SignalStrength.Medium : SignalStrength.Low;
+        public SignalStrength SignalStrengthEnum => SignalStrengthDbm == 0 ? SignalStrength.Unknown : SignalStrengthDbm >= -60 ? SignalStrength.High : SignalStrengthDbm >= -75 ? SignalStrength.Medium : SignalStrength.Low;
 
         internal DateTime LastSeen { get; private set; }
 
@@ -79,7 +79,7 @@ namespace Zalrevel.Ble
         {
             LastSeen = info.ReceivedAt;
             AdvertisementInfo = info;
-            Rssi = info.Rssi;
+            SignalStrengthDbm = info.Rssi;
             RaisePropertyChanged(nameof(SignalStrengthEnum));
             if (!string.IsNullOrEmpty(info.DeviceName))
                 AdvertisedName = CachedName = info.DeviceName;
@@ -279,12 +279,15 @@ namespace Zalrevel.Ble
             }
         }
 
+        /// <summary>The battery level (0..1) last read.</summary>
+        public double BatteryLevelPercent { get => GetValue(0.0); private set => SetValue(value); }
+
         /// <summary>Battery level 0..1, or -1 when it cannot be read.</summary>
         public async Task<double> ReadBatteryLevelAsync()
         {
             try
             {
-                return await BatteryServiceDefinition.BatteryLevel.ReadAsync(this) / 100.0;
+                return BatteryLevelPercent = await BatteryServiceDefinition.BatteryLevel.ReadAsync(this) / 100.0;
             }
             catch (Exception ex)
             {

@@ -172,8 +172,6 @@ namespace Zalrevel.Ble.ServiceDefinitions.Session
 
     public enum MovingAverageScoringModeCommand : byte { Moving_Average_Off = 0, Moving_Average_On = 1 }
 
-    public enum ScoringMode : byte { Training = 0, Assessment = 1 }
-
     public class SessionControl
     {
         public SessionControlCommand Control { get; set; }
