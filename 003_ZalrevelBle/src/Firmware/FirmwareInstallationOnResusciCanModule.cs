@@ -1,49 +1,11 @@
-using System.Threading.Tasks;
-using Zalrevel.Ble.Maintenance;
-using Zalrevel.Helpers.Logging;
-
 namespace Zalrevel.Ble.Firmware
 {
-    /// <summary>
-    /// Connects, authenticates, then runs DFU with the staged package against the same device id.
-    /// </summary>
-    public class FirmwareInstallationOnResusciCanModule : FirmwareInstallation
+    public class FirmwareInstallationOnResusciCanModule : FirmwareInstallationOnSameDevice
     {
         public FirmwareInstallationOnResusciCanModule(string deviceId, FirmwarePackage firmwarePackage) : base(deviceId, firmwarePackage)
         { }
 
-        public FirmwareInstallationOnResusciCanModule(FirmwareModule firmwareModule) : base(firmwareModule.DeviceId, firmwareModule.UpdatePackage)
+        public FirmwareInstallationOnResusciCanModule(FirmwareModule firmwareModule) : base(firmwareModule)
         { }
-
-        public override async Task RunAsync()
-        {
-            var device = await Scanner.Instance.WaitForDeviceToAppearAsync(DeviceId);
-            await device.ConnectAsync();
-            if (!device.IsConnected)
-                throw new System.Exception("Failed to connect!");
-
-            await device.AuthenticateIfNeededAsync();
-            device.IgnoreNextUnexpectedDisconnection = true;
-            await device.DisconnectAsync();
-
-            FirmwarePackageFileInfo = await AppFirmwarePackage.StageAsync("package.zip");
-            DfuInstallation = GetDfuInstallation(FirmwarePackageFileInfo.FullName);
-            DfuInstallation.ErrorOccured += (s, e) => OnDfuError(e.Message, e.Error);
-            DfuInstallation.ProgressChanged += (s, e) => OnDfuProgress(e.Progress);
-            DfuInstallation.StateChanged += async (s, e) => await OnDfuInstallationStateChanged(e);
-            State = MaintenanceOperationState.Running;
-            this.Info(DfuInstallation.ToDebugString());
-
-            try
-            {
-                DfuInstallation.Start();
-                await DfuInstallation.Task;
-            }
-            finally
-            {
-                await Scanner.Instance.StopScanningAsync();
-                await Scanner.Instance.StartScanningAsync();
-            }
-        }
     }
 }
