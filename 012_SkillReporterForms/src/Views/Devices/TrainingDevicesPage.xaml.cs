@@ -8,6 +8,7 @@ using SkillReporter.Forms.Views.Base;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
+using DeviceInfo = Xamarin.Essentials.DeviceInfo;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.Xaml;
 using Page = Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page;
@@ -18,7 +19,11 @@ namespace SkillReporter.Forms.Views.Devices
     [MvxModalPresentation(Animated = false)]
     public partial class TrainingDevicesPage : BaseContentPage<TrainingDevicesViewModel>
     {
-        public static readonly BindableProperty IsCollapsedProperty = BindableProperty.Create(nameof(IsCollapsed), typeof(bool), typeof(TrainingDevicesPage));
+        /// <summary>
+        /// Default is false, so the list starts expanded; TwoWay lets the page push changes to
+        /// IsCollapsed back to its bound source.
+        /// </summary>
+        public static readonly BindableProperty IsCollapsedProperty = BindableProperty.Create(nameof(IsCollapsed), typeof(bool), typeof(TrainingDevicesPage), false, BindingMode.TwoWay);
         public bool IsCollapsed
         {
             get => (bool)GetValue(IsCollapsedProperty);
