@@ -165,6 +165,8 @@ namespace Zalrevel.Ble
         {
             var wasExpected = _isDisconnectExpected;
             _gatt = null;
+            // Counts as seen now, so the scanner gives it time to advertise again before it is gone.
+            LastSeen = DateTime.UtcNow;
             lock (_subscriptions) _subscriptions.Clear();
             IsAuthenticated = false;
             ConnectionState = ConnectionState.Undefined;

@@ -124,6 +124,28 @@ namespace SkillReporter.Tests.Ble
         }
 
         [Fact]
+        public async Task AManikinNoLongerHeardDisappears()
+        {
+            var device = await AppearedAsync(new SimulatedManikin((byte)ZalrevelDeviceType.LittleAnne, "Little Anne", "LA-77"));
+            var gone = new TaskCompletionSource<Device>();
+            void OnGone(object sender, Device d) { if (d == device) gone.TrySetResult(d); }
+            var timeout = Configuration.Instance.DisappearanceTimeoutInMilliseconds;
+            Configuration.Instance.DisappearanceTimeoutInMilliseconds = 300;
+            Scanner.Instance.DeviceDisappeared += OnGone;
+            try
+            {
+                Radio.Remove(_peripheral);
+                await gone.Task.WaitAsync(TimeSpan.FromSeconds(5));
+            }
+            finally
+            {
+                Scanner.Instance.DeviceDisappeared -= OnGone;
+                Configuration.Instance.DisappearanceTimeoutInMilliseconds = timeout;
+            }
+            Assert.Null(Scanner.Instance.GetDeviceOrDefault(device.Id));
+        }
+
+        [Fact]
         public async Task SwitchingBluetoothOffIsReportedAndStopsScanning()
         {
             var states = new System.Collections.Generic.List<bool>();
