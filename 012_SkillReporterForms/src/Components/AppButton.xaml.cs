@@ -10,7 +10,6 @@ using Xamarin.Forms.Xaml;
 namespace SkillReporter.Forms.Components {
 	
 	
-	[XamlFilePath("Components/AppButton.xaml")]
 	public partial class AppButton : HoverFrame {
 		
 		public static readonly BindableProperty TextProperty = BindableProperty.Create("Text", typeof(string), typeof(AppButton), null, BindingMode.OneWay);

@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace SkillReporter.Forms.Styles
 {
-	[XamlFilePath("Styles/LabelStyle.xaml")]
 	public partial class LabelStyle : ResourceDictionary
 	{
 		/// <summary>

@@ -7,7 +7,6 @@ namespace SkillReporter.Forms.Views.Dialogs
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     [MvxPopUpPage]
-    [XamlFilePath("Views/Dialogs/UserDetailsView.xaml")]
     public partial class UserDetailsView : BasePopupPage<UserDetailsViewModel>
     {
         public UserDetailsView()

@@ -10,7 +10,6 @@ using Xamarin.Forms.Xaml;
 namespace SkillReporter.Forms.Views.SignIn
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    [XamlFilePath("Views/SignIn/ResetPasswordView.xaml")]
     [MvxModalPresentation]
     public partial class ResetPasswordView : BaseContentPage<ResetPasswordViewModel>
     {

@@ -12,7 +12,6 @@ namespace SkillReporter.Forms.Views.SignIn
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     [MvxNavigationPagePresentation(WrapInNavigationPage = true, NoHistory = true)]
-    [XamlFilePath("Views/SignIn/WelcomePage.xaml")]
     public partial class WelcomePage : BaseContentPage<WelcomeViewModel>
     {
         /// <summary>

@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 namespace SkillReporter.Forms.Views.Devices.Cell
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    [XamlFilePath("Views/Devices/Cell/SearchingIndicatorCell.xaml")]
     public partial class SearchingIndicatorCell : StackLayout
     {
         public SearchingIndicatorCell()

@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 
 namespace SkillReporter.Forms.Views.Race.Cells
 {
-    [XamlFilePath("Views/Race/Cells/PlayerCell.xaml")]
     public partial class PlayerCell : BaseContentView
     {
         const string AmbulanceAnimationName = "ambulance";

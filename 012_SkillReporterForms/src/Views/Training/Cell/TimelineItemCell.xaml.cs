@@ -15,7 +15,6 @@ using Xamarin.Forms.Xaml;
 
 namespace SkillReporter.Forms.Views.Training.Cell
 {
-    [XamlFilePath("Views/Training/Cell/TimelineItemCell.xaml")]
     public partial class TimelineItemCell : BaseTrainingSessionItemCell
     {
         public TimelineItemCell()
