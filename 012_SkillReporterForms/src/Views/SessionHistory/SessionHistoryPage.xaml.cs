@@ -18,6 +18,7 @@ namespace SkillReporter.Forms.Views.SessionHistory
         {
             // Loads the compiled XAML; controls and bindings exist only after this call.
             InitializeComponent();
+            BindableLayout.SetItemTemplate(ItemsContainer, CreateSessionItemTemplate());
         }
 
         private DataTemplate CreateSessionItemTemplate()
