@@ -39,5 +39,47 @@ namespace SkillReporter.Forms.Components
         /// false to hide it.
         /// </summary>
         public static readonly BindableProperty IsSeparatorVisibleProperty = BindableProperty.Create(nameof(IsSeparatorVisible), typeof(bool), typeof(TitleSwitchView), true);
+
+        public TitleSwitchView()
+        {
+            InitializeComponent();
+        }
+
+        public string Title { get => (string)GetValue(TitleProperty); set => SetValue(TitleProperty, value); }
+        public string Description { get => (string)GetValue(DescriptionProperty); set => SetValue(DescriptionProperty, value); }
+        public bool IsToggled { get => (bool)GetValue(IsToggledProperty); set => SetValue(IsToggledProperty, value); }
+        public bool IsEnabledWithTap { get => (bool)GetValue(IsEnabledWithTapProperty); set => SetValue(IsEnabledWithTapProperty, value); }
+        public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
+        public string OnText { get => (string)GetValue(OnTextProperty); set => SetValue(OnTextProperty, value); }
+        public string OffText { get => (string)GetValue(OffTextProperty); set => SetValue(OffTextProperty, value); }
+        public LineBreakMode DescriptionLineBreakMode { get => (LineBreakMode)GetValue(DescriptionLineBreakModeProperty); set => SetValue(DescriptionLineBreakModeProperty, value); }
+        public bool IsOnVisible { get => (bool)GetValue(IsOnVisibleProperty); set => SetValue(IsOnVisibleProperty, value); }
+        public bool IsOffVisible { get => (bool)GetValue(IsOffVisibleProperty); set => SetValue(IsOffVisibleProperty, value); }
+        public bool AutoChangeLeftLabelText { get => (bool)GetValue(AutoChangeLeftLabelTextProperty); set => SetValue(AutoChangeLeftLabelTextProperty, value); }
+        public bool IsSeparatorVisible { get => (bool)GetValue(IsSeparatorVisibleProperty); set => SetValue(IsSeparatorVisibleProperty, value); }
+
+        /// <summary>
+        /// With AutoChangeLeftLabelText the left label names the current state (OnText or OffText)
+        /// instead of always showing OffText.
+        /// </summary>
+        private static void OnAutoChangeLeftLabelTextProperty(BindableObject bindable, object oldValue, object newValue)
+            => ((TitleSwitchView)bindable).UpdateLeftLabel();
+
+        private void UpdateLeftLabel()
+        {
+            if (AutoChangeLeftLabelText)
+            {
+                LeftLabel.Text = IsToggled ? OnText : OffText;
+            }
+        }
+
+        private void OnSwitchToggled(object sender, ToggledEventArgs e)
+        {
+            UpdateLeftLabel();
+            if (Command?.CanExecute(e.Value) == true)
+            {
+                Command.Execute(e.Value);
+            }
+        }
     }
 }
