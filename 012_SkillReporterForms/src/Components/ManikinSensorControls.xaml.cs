@@ -3,8 +3,11 @@ using Zalrevel.LifeDesign.XamarinQcpr.Components.RateStack.View;
 using Zalrevel.LifeDesign.XamarinQcpr.Components.VentilationBarStack.View;
 using SkillReporter.Core.Converters;
 using SkillReporter.Core.Models.Devices;
+using SkillReporter.Core.Models.Enums;
 using SkillReporter.Forms.Controls;
+using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using LocalizedResources = SkillReporter.Core.Presentation.Localization.Resources;
@@ -13,6 +16,86 @@ namespace SkillReporter.Forms.Components
 {
     public partial class ManikinSensorControls : FlexLayout
     {
+        public static readonly BindableProperty IsSingleItemProperty = BindableProperty.Create(nameof(IsSingleItem), typeof(bool), typeof(ManikinSensorControls), false);
+
+        /// <summary>
+        /// The number of manikins in the session; one alone is shown in the single-item style.
+        /// </summary>
+        public static readonly BindableProperty CountConnectedItemsProperty = BindableProperty.Create(nameof(CountConnectedItems), typeof(int), typeof(ManikinSensorControls), 0, propertyChanged: (bindable, oldValue, newValue) => ((ManikinSensorControls)bindable).IsSingleItem = (int)newValue <= 1);
+
+        public static readonly BindableProperty ProtocolTypeProperty = BindableProperty.Create(nameof(ProtocolType), typeof(ResuscitationProtocolType), typeof(ManikinSensorControls), ResuscitationProtocolType.CPR);
+
+        public static readonly BindableProperty IsHorizontalViewProperty = BindableProperty.Create(nameof(IsHorizontalView), typeof(bool), typeof(ManikinSensorControls), false, propertyChanged: (bindable, oldValue, newValue) => ((ManikinSensorControls)bindable).OnSizeChanged(bindable, EventArgs.Empty));
+
+        private ManikinSensorControls MainContainer;
+        private BoxView TopEmptyBoxView;
+        private Label CompressionsLabel;
+        private Grid PauseView;
+        private Frame PauseFrameContent;
+        private BoxView EmptyBoxAfterPauseView;
+        private CompressionViewStack CompressionViewStack;
+        private BoxView EmptyBoxAfterCompressionViewStack;
+        private BoxView EmptyBoxBeforeHandPosition;
+        private Grid HandPosition;
+        private RateStackView CompressionRate;
+        private Label VentilationLabel;
+        private VentilationStackView VentilationStackView;
+        private RateStackView VentilationRateStackView;
+
+        public ManikinSensorControls()
+        {
+            InitializeComponent();
+        }
+
+        public bool IsSingleItem
+        {
+            get => (bool)GetValue(IsSingleItemProperty);
+            set => SetValue(IsSingleItemProperty, value);
+        }
+
+        public int CountConnectedItems
+        {
+            get => (int)GetValue(CountConnectedItemsProperty);
+            set => SetValue(CountConnectedItemsProperty, value);
+        }
+
+        public ResuscitationProtocolType ProtocolType
+        {
+            get => (ResuscitationProtocolType)GetValue(ProtocolTypeProperty);
+            set => SetValue(ProtocolTypeProperty, value);
+        }
+
+        public bool IsHorizontalView
+        {
+            get => (bool)GetValue(IsHorizontalViewProperty);
+            set => SetValue(IsHorizontalViewProperty, value);
+        }
+
+        public VentilationStackView VentilationStack => VentilationStackView;
+
+        public void UpdateVentilationStack(VentilationStackView ventilations) => VentilationStackView.Update(ventilations);
+
+        /// <summary>
+        /// The panel stacks its parts in a column, or lays them side by side in the horizontal
+        /// sensor view.
+        /// </summary>
+        private void OnSizeChanged(object sender, EventArgs e)
+        {
+            Direction = IsHorizontalView ? FlexDirection.Row : FlexDirection.Column;
+        }
+
+        /// <summary>
+        /// The spacer after the pause badge takes the badge's place while the badge is hidden, so
+        /// the parts below keep their position.
+        /// </summary>
+        private void OnPauseFrameContentPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == nameof(IsVisible))
+            {
+                EmptyBoxAfterPauseView.IsVisible = !(PauseView.IsVisible && PauseFrameContent.IsVisible);
+            }
+        }
+
         /// <summary>
         /// Builds the panel in code. Children are added in display order, so FlexLayout places them
         /// in that sequence; moving an Add call moves the element on screen.
