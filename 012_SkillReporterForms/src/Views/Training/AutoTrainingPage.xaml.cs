@@ -271,7 +271,7 @@ namespace SkillReporter.Forms.Views.Training
         {
             switch (ViewModel.TrainingView)
             {
-                case TrainingView.RealTime:
+                case TrainingView.Column:
                     {
                         ItemsContainer.Wrap = FlexWrap.NoWrap;
                         ItemsContainer.Children.ForEach(i =>
@@ -304,7 +304,7 @@ namespace SkillReporter.Forms.Views.Training
                         }
                         break;
                     }
-                case TrainingView.TimeLine:
+                case TrainingView.Grid:
                     {
                         ScrollContainer.Orientation = ScrollOrientation.Neither;
                         ItemsContainer.Wrap = FlexWrap.Wrap;
@@ -359,10 +359,10 @@ namespace SkillReporter.Forms.Views.Training
 
             var trainingViewBinding = new Binding("ViewModel.TrainingView",
                 converter: (IValueConverter)FindTemplateResource("EnumEqualsConverter"),
-                converterParameter: TrainingView.Idle,
+                converterParameter: TrainingView.Grid,
                 source: this);
 
-            // A MultiBinding with one child turns true exactly when TrainingView equals Idle; more
+            // A MultiBinding with one child turns true exactly when TrainingView equals Grid; more
             // conditions can be added as further child bindings.
             var horizontalSensorViewBinding = new MultiBinding
             {

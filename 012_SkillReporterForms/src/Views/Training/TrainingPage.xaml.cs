@@ -306,7 +306,7 @@ namespace SkillReporter.Forms.Views.Training
             // Other TrainingView values leave the layout as it was.
             switch (ViewModel.TrainingView)
             {
-                case Core.Models.Enums.TrainingView.Default:
+                case Core.Models.Enums.TrainingView.Column:
                     ItemsContainer.Wrap = FlexWrap.NoWrap;
                     ItemsContainer.Children.ForEach(i =>
                     {
@@ -336,7 +336,7 @@ namespace SkillReporter.Forms.Views.Training
                         ScrollContainer.Orientation = ScrollOrientation.Neither;
                     }
                     break;
-                case Core.Models.Enums.TrainingView.Custom:
+                case Core.Models.Enums.TrainingView.Grid:
                     ScrollContainer.Orientation = ScrollOrientation.Neither;
                     ItemsContainer.Wrap = FlexWrap.Wrap;
                     ItemsContainer.Children.ForEach(i =>
@@ -401,7 +401,7 @@ namespace SkillReporter.Forms.Views.Training
                 horizontalSensorViewBinding.Bindings.Add(new Binding(
                     "ViewModel.TrainingView",
                     converter: FindResource<IValueConverter>("EnumEqualsConverter"),
-                    converterParameter: TrainingView.HorizontalSensor,
+                    converterParameter: TrainingView.Grid,
                     source: this));
 
                 cell.SetBinding(BaseTrainingSessionItemCell.IsHorizontalSensorViewProperty, horizontalSensorViewBinding);
