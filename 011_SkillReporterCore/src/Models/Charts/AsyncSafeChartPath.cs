@@ -5,8 +5,6 @@ using System.Collections.ObjectModel;
 using Zalrevel.Helpers.Logging.TimeTracking;
 using Zalrevel.Life.Charts;
 using Zalrevel.Life.Charts.Abstractions;
-using Zalrevel.Life.Charts.Abstractions.Calculations;
-using Zalrevel.Life.Charts.Abstractions.Interpolations;
 
 using SkiaSharp;
 

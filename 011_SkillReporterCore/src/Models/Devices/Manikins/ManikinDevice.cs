@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 using Zalrevel.Ble.Constants.Enums;
 using Zalrevel.Ble.Devices.Cpr;
-using Zalrevel.Helpers.Net.Standard.Enums;
 using SkillReporter.Core.Infrastructure.Extensions;
 using Xamarin.Essentials;
 using BleDevice = Zalrevel.Ble.Device;

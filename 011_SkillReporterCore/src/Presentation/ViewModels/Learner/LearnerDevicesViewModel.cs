@@ -1,4 +1,3 @@
-using Zalrevel.Ble.Enums;
 using Zalrevel.LifeDesign.XamarinQcpr.Components.Common;
 using MvvmCross.Commands;
 using MvvmCross.Plugin.Messenger;

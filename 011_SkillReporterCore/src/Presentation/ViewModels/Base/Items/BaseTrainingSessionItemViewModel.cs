@@ -11,7 +11,6 @@ using Zalrevel.Ble.ServiceDefinitions.Session;
 using Zalrevel.Ble.ServiceDefinitions.Ventilation;
 using Zalrevel.Events.Models.Common;
 using Zalrevel.Events.Models.Enums;
-using Zalrevel.Helpers.Abstractions.Disposables;
 using Zalrevel.Helpers.ThreadSafe;
 using Zalrevel.Life.Charts;
 using Zalrevel.Life.Charts.Abstractions;

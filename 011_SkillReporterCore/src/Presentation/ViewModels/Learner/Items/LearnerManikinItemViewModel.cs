@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using Zalrevel.Ble.Entities;
 using SkillReporter.Core.Infrastructure;
 using SkillReporter.Core.Models.Devices;
 using SkillReporter.Core.Models.Enums;
