@@ -61,8 +61,8 @@ namespace SkillReporter.Core
 
                 // Both manikin families' latest firmware packages are added to the shared registry
                 // before the first screen opens.
-                FirmwarePackages.Add(LittleManikins.Packages.Latest);
-                FirmwarePackages.Add(ResusciManikins.Packages.Latest);
+                FirmwarePackages.Add(Zalrevel.Ble.Firmware.LittleManikins.Packages.Latest);
+                FirmwarePackages.Add(Zalrevel.Ble.Firmware.ResusciManikins.Packages.Latest);
 
                 var result = await base.ApplicationStartup(hint);
 

@@ -40,6 +40,11 @@ namespace Zalrevel.Ble.Firmware
             FirmwarePackageType = firmwarePackageType;
         }
 
+        public ZalrevelFirmwarePackage(Assembly assembly, string FILE_NAME, ZalrevelDeviceType DEVICE_TYPE, FirmwarePackageType FIRMWARE_PACKAGE_TYPE, Version FIRMWARE_VERSION)
+            : this(assembly, FILE_NAME, new HashSet<ZalrevelDeviceType> { DEVICE_TYPE }, FIRMWARE_PACKAGE_TYPE, FIRMWARE_VERSION)
+        {
+        }
+
         /// <summary>
         /// Each overload chains to the base constructor, so only the module ids differ between
         /// them.

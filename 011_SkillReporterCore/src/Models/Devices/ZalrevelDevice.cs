@@ -57,7 +57,7 @@ public abstract class ZalrevelDevice
             if (BleDevice != null &&
                 (DeviceFirmwareType != DeviceFirmwareType.Little || Xamarin.Forms.Device.RuntimePlatform == "iOS"))
             {
-                return BleDevice.FirmwareUpdateState != BleDeviceFirmwareUpdateState.None;
+                return BleDevice.FirmwareUpdateState != Zalrevel.Ble.Constants.Enums.FirmwareUpdateState.None;
             }
 
             return false;
