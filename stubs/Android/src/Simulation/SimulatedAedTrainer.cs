@@ -1,10 +1,13 @@
 // Stand-in for an AED trainer: it advertises its state (extended response with serial number and
 // firmware chunks) and obeys the remote commands a phone broadcasts as a 128-bit service UUID
 // ("9c3c1ee208" + parameter, command, central id, short peripheral id, client type in hex),
-// changing the state it advertises.
+// changing the state it advertises. Over a connection it takes firmware through the McuMgr (SMP)
+// service: image upload, test/confirm and reset, after which it runs and advertises the new image.
 using System;
 using System.Linq;
+using System.Collections.Generic;
 using System.Text;
+using Android.Bluetooth;
 using Android.Bluetooth.LE;
 
 namespace Android.Simulation
@@ -12,11 +15,15 @@ namespace Android.Simulation
     public class SimulatedAedTrainer : SimulatedPeripheral
     {
         private const ushort Everyone = 0xFFFF;
+        private static readonly Guid Smp = Guid.Parse("8d53dc1d-1db7-4cd3-868b-8a527460aa84"), SmpCharacteristic = Guid.Parse("da2e7828-fbce-4e01-ae9e-261174997c48");
         private string _lastCommand;
+        private byte[] _image = new byte[0];
+        private bool _isImagePending;
 
         public SimulatedAedTrainer(byte deviceType, string name, string serialNumber)
             : base(deviceType, name, serialNumber)
         {
+            Serve(Smp, SmpCharacteristic, GattProperty.WriteNoResponse | GattProperty.Notify, new byte[0], OnSmpRequest);
         }
 
         public Version FirmwareVersion { get; set; } = new Version(2, 1, 0, 37);
@@ -69,6 +76,36 @@ namespace Android.Simulation
                 case 12: Name = $"{(char)(parameter & 0xFF)}{(char)((parameter >> 8) & 0xFF)}"; break;
                 case 13: IsConfigured = parameter == 1; break;
             }
+        }
+
+        /// <summary>
+        /// An SMP request (op, flags, length, group, sequence, id, payload): image upload (group 1,
+        /// id 1: offset, total length, data), image state (group 1, id 0: test or confirm) and reset
+        /// (group 0, id 5), which restarts into a pending image. Each is answered with return code 0.
+        /// </summary>
+        private void OnSmpRequest(byte[] request)
+        {
+            var group = request[5];
+            var id = request[7];
+            var answer = new List<byte> { 0 };
+            if (group == 1 && id == 1)
+            {
+                var offset = BitConverter.ToInt32(request, 8);
+                if (offset == 0) _image = new byte[BitConverter.ToInt32(request, 12)];
+                var data = request.Skip(16).ToArray();
+                data.CopyTo(_image, offset);
+                answer.AddRange(BitConverter.GetBytes(offset + data.Length));
+            }
+            else if (group == 1 && id == 0)
+                _isImagePending = true;
+
+            Notify(Smp, SmpCharacteristic, new byte[] { 3, 0, 0, (byte)answer.Count, 0, group, request[6], id }.Concat(answer).ToArray());
+            if (group == 0 && id == 5)
+                Restart(() =>
+                {
+                    if (_isImagePending) FirmwareVersion = VersionOf(_image) ?? FirmwareVersion;
+                    _isImagePending = false;
+                });
         }
 
         internal override byte[] NextAdvertisement()

@@ -18,20 +18,23 @@ namespace Android.Simulation
         private const GattProperty R = GattProperty.Read, W = GattProperty.Write, N = GattProperty.Notify;
         private static readonly Guid Compression = CustomId(0x0100), Ventilation = CustomId(0x0200), Feedback = CustomId(0x0300),
             Session = CustomId(0x0400), Guidelines = CustomId(0x0500), LifeTime = CustomId(0x0600), Control = CustomId(0x0900);
+        private static readonly Guid SecureDfu = StandardId(0xFE59), DfuControlPoint = Guid.Parse("8ec90001-f315-4f60-9fb8-838830daea50"),
+            DfuPacket = Guid.Parse("8ec90002-f315-4f60-9fb8-838830daea50"), ButtonlessDfu = Guid.Parse("8ec90003-f315-4f60-9fb8-838830daea50");
 
         private readonly List<(byte Depth, byte Rate, bool IncompleteRelease)> _compressions = new List<(byte, byte, bool)>();
         private readonly List<ushort> _ventilations = new List<ushort>();
         private int _advertisementIndex;
         private uint _lifetimeCompressions, _lifetimeVentilations;
+        private Dictionary<Guid, Dictionary<Guid, SimulatedCharacteristic>> _application;
+        private string _applicationName;
+        private readonly List<byte> _image = new List<byte>();
 
         public SimulatedManikin(byte deviceType, string name, string serialNumber, Version firmwareVersion = null)
             : base(deviceType, name, serialNumber)
         {
-            FirmwareVersion = firmwareVersion ?? new Version(1, 4, 2, 134);
-            var firmware = Encoding.UTF8.GetBytes(FirmwareVersion.ToString(3));
             Serve(StandardId(0x180A), StandardId(0x2A25), R, Encoding.UTF8.GetBytes(serialNumber));
-            Serve(StandardId(0x180A), StandardId(0x2A26), R, firmware);
-            Serve(StandardId(0x180A), StandardId(0x2A28), R, firmware);
+            Serve(StandardId(0x180A), StandardId(0x2A26), R, null);
+            Serve(StandardId(0x180A), StandardId(0x2A28), R, null);
             Serve(StandardId(0x180F), StandardId(0x2A19), R | N, new byte[] { 80 });
 
             foreach (var id in new ushort[] { 0x0101, 0x0102, 0x0103, 0x0104 }) Serve(Compression, CustomId(id), N, new byte[0]);
@@ -68,12 +71,17 @@ namespace Android.Simulation
             foreach (var id in new ushort[] { 0x0602, 0x0603, 0x0604 }) Serve(LifeTime, CustomId(id), R, new byte[0]);
 
             Serve(Control, CustomId(0x0901), R | W, new byte[1], v => Characteristic(Control, CustomId(0x0901)).Value = new byte[] { 1 });
-            Serve(Control, CustomId(0x0902), R, new byte[1]);
+            Serve(Control, CustomId(0x0902), R | W, new byte[1], v => EnterBootloader());
             Serve(Control, CustomId(0x0903), W, new byte[0], v => Name = Encoding.UTF8.GetString(v));
-            Serve(Control, CustomId(0x0904), R, new byte[] { 1, (byte)FirmwareVersion.Major, (byte)FirmwareVersion.Minor, (byte)FirmwareVersion.Build, (byte)FirmwareVersion.Revision });
+            Serve(Control, CustomId(0x0904), R, null);
+            Serve(SecureDfu, ButtonlessDfu, W | N, new byte[0], v => { Notify(SecureDfu, ButtonlessDfu, new byte[] { 0x20, v.FirstOrDefault(), 1 }); EnterBootloader(); });
+            SetFirmwareVersion(firmwareVersion ?? new Version(1, 4, 2, 134));
         }
 
-        public Version FirmwareVersion { get; }
+        public Version FirmwareVersion { get; private set; }
+
+        /// <summary>Running its bootloader: named DfuTarg, serving only the DFU control point and packet characteristics.</summary>
+        public bool IsInDfuMode => _application != null;
 
         public byte BatteryLevel
         {
@@ -163,6 +171,43 @@ namespace Android.Simulation
                         .Concat(new[] { (byte)(_compressions.Count == 0 ? 0 : _compressions.Average(c => c.Rate)), (byte)(_compressions.Count == 0 ? 0 : _compressions.Average(c => c.Depth)), (byte)0 })
                         .Concat(BitConverter.GetBytes((ushort)_ventilations.Count)).ToArray());
             }
+        }
+
+        private void SetFirmwareVersion(Version version)
+        {
+            FirmwareVersion = version;
+            Characteristic(StandardId(0x180A), StandardId(0x2A26)).Value = Characteristic(StandardId(0x180A), StandardId(0x2A28)).Value = Encoding.UTF8.GetBytes(version.ToString(3));
+            Characteristic(Control, CustomId(0x0904)).Value = new byte[] { 1, (byte)version.Major, (byte)version.Minor, (byte)version.Build, (byte)version.Revision };
+        }
+
+        private void EnterBootloader() => Restart(() =>
+        {
+            _application = new Dictionary<Guid, Dictionary<Guid, SimulatedCharacteristic>>(Services);
+            _applicationName = Name;
+            Services.Clear();
+            Name = "DfuTarg";
+            Serve(SecureDfu, DfuControlPoint, W | N, new byte[0], OnDfuControlPoint);
+            Serve(SecureDfu, DfuPacket, GattProperty.WriteNoResponse, new byte[0], _image.AddRange);
+        });
+
+        /// <summary>Create (1) starts a new image, execute (4) restarts into it; each is answered with 0x60, the op code and success (1).</summary>
+        private void OnDfuControlPoint(byte[] value)
+        {
+            const byte create = 1, execute = 4;
+            var opCode = value.FirstOrDefault();
+            if (opCode == create) _image.Clear();
+            Notify(SecureDfu, DfuControlPoint, new byte[] { 0x60, opCode, 1 });
+            if (opCode != execute) return;
+
+            Restart(() =>
+            {
+                Services.Clear();
+                foreach (var service in _application) Services.Add(service.Key, service.Value);
+                _application = null;
+                Name = _applicationName;
+                Characteristic(Control, CustomId(0x0902)).Value = new byte[1];
+                SetFirmwareVersion(VersionOf(_image) ?? FirmwareVersion);
+            });
         }
 
         private void OnSessionControl(byte[] value)

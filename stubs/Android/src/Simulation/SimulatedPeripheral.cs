@@ -63,6 +63,25 @@ namespace Android.Simulation
         /// <summary>Milliseconds since the peripheral was switched on (its own clock).</summary>
         protected uint Clock => (uint)(DateTime.UtcNow - _poweredOnAt).TotalMilliseconds;
 
+        /// <summary>
+        /// The version a received firmware image carries: its last four numbers (the stand-in
+        /// images hold only their file name, e.g. fw_little_anne_main_1_4_2_165.zip); null when it
+        /// has fewer.
+        /// </summary>
+        protected static Version VersionOf(IEnumerable<byte> image)
+        {
+            var numbers = System.Text.RegularExpressions.Regex.Matches(Encoding.UTF8.GetString(image.ToArray()), @"\d+").Select(m => int.Parse(m.Value)).ToList();
+            return numbers.Count < 4 ? null : new Version(numbers[^4], numbers[^3], numbers[^2], numbers[^1]);
+        }
+
+        /// <summary>A restart (into the bootloader or new firmware): the change is made, then every link drops.</summary>
+        protected void Restart(Action change) => System.Threading.Tasks.Task.Run(async () =>
+        {
+            await System.Threading.Tasks.Task.Delay(2 * Radio.LatencyInMs);
+            change();
+            DropAll();
+        });
+
         public static Guid StandardId(ushort id) => Guid.Parse($"0000{id:x4}-0000-1000-8000-00805f9b34fb");
 
         /// <summary>The maker's own services and characteristics: 5a1eSSCC-... (SS = service, CC = characteristic).</summary>
