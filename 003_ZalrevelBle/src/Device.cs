@@ -246,7 +246,7 @@ namespace Zalrevel.Ble
                 .Select(i => new FirmwareModule(Id, DeviceType, (FirmwareModuleType)raw[i * 5], new Version(raw[i * 5 + 1], raw[i * 5 + 2], raw[i * 5 + 3], raw[i * 5 + 4])))
                 .ToList();
             FirmwareVersion = FirmwareModules.FirstOrDefault(m => m.FirmwareModuleType == FirmwareModuleType.Application)?.Version ?? SoftwareRevision;
-            FirmwareUpdateState = GetNextModuleToUpdate() != null ? FirmwareUpdateState.ForceUpdatable : FirmwareUpdateState.None;
+            FirmwareUpdateState = GetNextModuleToUpdate() != null ? FirmwareUpdateState.PreparingForDfu : FirmwareUpdateState.None;
         }
 
         public FirmwareModule GetNextModuleToUpdate() => FirmwareModules?.FirstOrDefault(m => m.UpdatePackage != null);

@@ -55,7 +55,7 @@ namespace SkillReporter.Tests.Firmware
             Assert.True(await device.ConnectAsync());
             await device.ReadFirmwareInformationAsync();
             Assert.Equal(new Version(1, 4, 2, 165), device.FirmwareVersion);
-            Assert.Null(device.GetNextModuleToUpdate());
+            Assert.Equal(FirmwareUpdateState.None, device.FirmwareUpdateState);
         }
 
         [Fact]
