@@ -154,6 +154,11 @@ namespace Android.Simulation
 
         internal override byte[] NextAdvertisement()
         {
+            if (IsInDfuMode)
+            {
+                var name = Encoding.UTF8.GetBytes(Name);
+                return new byte[] { 2, 0x01, 0x06, (byte)(name.Length + 1), 0x09 }.Concat(name).ToArray();
+            }
             const byte deviceInfo = 3, serialNumber = 4, scoring = 1;
             var status = (byte)(BatteryLevel <= 15 ? 2 : 1);
             var timestamp = BitConverter.GetBytes(Clock);
@@ -182,9 +187,9 @@ namespace Android.Simulation
 
         private void EnterBootloader() => Restart(() =>
         {
-            _application = new Dictionary<Guid, Dictionary<Guid, SimulatedCharacteristic>>(Services);
+            _application = Services;
             _applicationName = Name;
-            Services.Clear();
+            Services = new Dictionary<Guid, Dictionary<Guid, SimulatedCharacteristic>>();
             Name = "DfuTarg";
             Serve(SecureDfu, DfuControlPoint, W | N, new byte[0], OnDfuControlPoint);
             Serve(SecureDfu, DfuPacket, GattProperty.WriteNoResponse, new byte[0], _image.AddRange);
@@ -201,12 +206,11 @@ namespace Android.Simulation
 
             Restart(() =>
             {
-                Services.Clear();
-                foreach (var service in _application) Services.Add(service.Key, service.Value);
-                _application = null;
                 Name = _applicationName;
+                Services = _application;
                 Characteristic(Control, CustomId(0x0902)).Value = new byte[1];
                 SetFirmwareVersion(VersionOf(_image) ?? FirmwareVersion);
+                _application = null;
             });
         }
 

@@ -58,7 +58,7 @@ namespace Android.Simulation
 
         public bool IsConnected { get { lock (_connections) return _connections.Count > 0; } }
 
-        internal Dictionary<Guid, Dictionary<Guid, SimulatedCharacteristic>> Services { get; } = new Dictionary<Guid, Dictionary<Guid, SimulatedCharacteristic>>();
+        internal Dictionary<Guid, Dictionary<Guid, SimulatedCharacteristic>> Services { get; set; } = new Dictionary<Guid, Dictionary<Guid, SimulatedCharacteristic>>();
 
         /// <summary>Milliseconds since the peripheral was switched on (its own clock).</summary>
         protected uint Clock => (uint)(DateTime.UtcNow - _poweredOnAt).TotalMilliseconds;
