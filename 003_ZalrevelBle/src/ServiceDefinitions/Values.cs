@@ -29,7 +29,7 @@ namespace Zalrevel.Ble.ServiceDefinitions.Ventilation
     {
         public uint TimeStamp { get; set; }
         /// <summary>Volume in ml.</summary>
-        public short Value { get; set; }
+        public int Value { get; set; }
     }
 
     public class VentilationCompleteEvent

@@ -26,6 +26,8 @@ namespace Zalrevel.Life.Charts.Abstractions
     public interface IChartPath
     {
         IList<IChartPoint> Values { get; }
+        IList<DateTime> Keys { get; }
+        int Count { get; }
         IReadOnlyCollection<IChartPoint> VisiblePoints { get; }
 
         void Add(IChartPoint value);

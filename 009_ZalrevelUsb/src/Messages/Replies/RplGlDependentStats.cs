@@ -32,5 +32,9 @@ namespace Zalrevel.Usb.Messages.Replies
         public short VentTooFastInflationTimePerformance => Parameters.ToInt16(22);
 
         public short StrokeLengthAdequatePerformance => Parameters.ToInt16(24);
+
+        public short DepthShallowPercentage => Parameters.ToInt16(26);
+
+        public short DepthDeepPercentage => Parameters.ToInt16(28);
     }
 }

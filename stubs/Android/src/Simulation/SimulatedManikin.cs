@@ -126,7 +126,7 @@ namespace Android.Simulation
                 var start = Clock;
                 for (var step = 1; step <= 10; step++)
                 {
-                    var volume = (short)(step <= 5 ? volumeInMl * step / 5 : volumeInMl * (10 - step) / 5);
+                    var volume = (int)(step <= 5 ? volumeInMl * step / 5 : volumeInMl * (10 - step) / 5);
                     Notify(Ventilation, CustomId(0x0201), Bytes(w => { w.AddRange(BitConverter.GetBytes(start + (uint)(step * inflationTimeInMs / 5))); w.AddRange(BitConverter.GetBytes(volume)); }));
                     await Task.Delay(inflationTimeInMs / 5);
                 }
