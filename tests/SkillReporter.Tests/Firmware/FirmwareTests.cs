@@ -1,9 +1,18 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
-using Android.Bluetooth;
 using Android.Simulation;
+using SkillReporter.Core.Models;
+using SkillReporter.Core.Models.Devices;
+using SkillReporter.Core.Models.Devices.Aed;
+using SkillReporter.Core.Models.Devices.Manikins;
+using SkillReporter.Core.Services.ApplicationServices.PhoneAction;
+using SkillReporter.Core.Services.Dialogs;
+using SkillReporter.Core.Services.Firmware;
+using SkillReporter.Core.Services.Manikins;
 using Xamarin.Essentials;
 using Xunit;
 using Zalrevel.Ble;
@@ -11,11 +20,10 @@ using Zalrevel.Ble.Constants.Enums;
 using Zalrevel.Ble.Firmware;
 using Zalrevel.Ble.Maintenance;
 using Zalrevel.Dfu.Enums;
-using Zalrevel.McuMgr.FirmwareInstaller.Contracts.Enums;
 
 namespace SkillReporter.Tests.Firmware
 {
-    /// <summary>Firmware installations on simulated devices, through Zalrevel.Ble's Device and Zalrevel.McuMgr.</summary>
+    /// <summary>Firmware updates of simulated devices through Core's FirmwareService and Zalrevel.Ble's installations.</summary>
     [Collection("Radio")]
     public class FirmwareTests : IAsyncLifetime
     {
@@ -35,35 +43,49 @@ namespace SkillReporter.Tests.Firmware
             await Scanner.Instance.StopScanningAsync();
         }
 
-        private async Task<Device> ConnectedAsync(SimulatedPeripheral peripheral)
+        private async Task<Device> AppearedAsync(SimulatedPeripheral peripheral)
         {
             _peripheral = Radio.Add(peripheral);
-            var device = await Scanner.Instance.WaitForDeviceToAppearAsync(peripheral.Address).WaitAsync(TimeSpan.FromSeconds(5));
-            Assert.True(await device.ConnectAsync());
-            return device;
+            return await Scanner.Instance.WaitForDeviceToAppearAsync(peripheral.Address).WaitAsync(TimeSpan.FromSeconds(5));
+        }
+
+        /// <summary>Core's FirmwareService with the app's services played by fakes: storage granted, the Android head's McuMgr installer, reconnection as ManikinsService connects (connect, read the firmware).</summary>
+        private static FirmwareService Service() => new FirmwareService(
+            Fake<IManikinsService>.With((method, args) => method.Name == nameof(IManikinsService.ReconnectManikinAsync) ? ReconnectAsync(((ZalrevelDevice)args[0]).BleDevice) : null),
+            Fake<IPhoneActionService>.With((method, args) => method.Name switch
+            {
+                nameof(IPhoneActionService.RequestStoragePermissionAsync) => Task.FromResult(true),
+                nameof(IPhoneActionService.GetFirmwareInstaller) => new Zalrevel.McuMgr.FirmwareInstaller.FirmwareInstaller(((ZalrevelDevice)args[0]).BleDevice.BluetoothDevice),
+                _ => null,
+            }),
+            Fake<IDialogService>.With((method, args) => null));
+
+        private static async Task ReconnectAsync(Device device)
+        {
+            await device.ConnectAsync();
+            await device.ReadFirmwareInformationAsync();
         }
 
         [Fact]
         public async Task AnOutdatedManikinIsUpdatedToTheCataloguesLatestVersion()
         {
-            var device = await ConnectedAsync(new SimulatedManikin((byte)ZalrevelDeviceType.LittleAnne, "Little Anne", "LA-1041", new Version(1, 4, 1, 127)));
-            await device.ReadFirmwareInformationAsync();
+            var device = await AppearedAsync(new SimulatedManikin((byte)ZalrevelDeviceType.LittleAnne, "Little Anne", "LA-1041", new Version(1, 4, 1, 127)));
+            await ReconnectAsync(device);
+            var progress = new Reports();
 
-            var installation = FirmwareInstallation.ForModule(device.GetNextModuleToUpdate());
-            await device.RunFirmwareInstallationAsync(installation).WaitAsync(TimeSpan.FromSeconds(10));
+            Assert.True(await Service().UpdateFirmwareAsync(new ManikinDevice(device), progress).WaitAsync(TimeSpan.FromSeconds(20)));
 
-            Assert.True(await device.ConnectAsync());
-            await device.ReadFirmwareInformationAsync();
             Assert.Equal(new Version(1, 4, 2, 165), device.FirmwareVersion);
             Assert.Equal(FirmwareUpdateState.None, device.FirmwareUpdateState);
+            Assert.Equal(100, progress.Last());
         }
 
         [Fact]
         public async Task AnInstallationWhoseDeviceVanishesEndsFailedWithTheDisconnection()
         {
             var manikin = new SimulatedManikin((byte)ZalrevelDeviceType.LittleJunior, "Little Junior", "LJ-2042", new Version(1, 4, 2, 134));
-            var device = await ConnectedAsync(manikin);
-            await device.ReadFirmwareInformationAsync();
+            var device = await AppearedAsync(manikin);
+            await ReconnectAsync(device);
             var installation = FirmwareInstallation.ForModule(device.GetNextModuleToUpdate());
             installation.PropertyChanged += (s, e) =>
             {
@@ -79,23 +101,60 @@ namespace SkillReporter.Tests.Firmware
         }
 
         [Fact]
-        public async Task AnAedTrainerAdvertisesTheVersionInstalledOverMcuMgr()
+        public async Task AnAedTrainerIsUpdatedToTheCataloguesLatestImageOverMcuMgr()
         {
-            _peripheral = Radio.Add(new SimulatedAedTrainer((byte)ZalrevelDeviceType.AED, "AED Trainer", "AED-7782"));
-            var device = await Scanner.Instance.WaitForDeviceToAppearAsync(_peripheral.Address).WaitAsync(TimeSpan.FromSeconds(5));
-            var package = Zalrevel.Ble.Firmware.Aeds.Packages.Latest.First();
-            var installer = new Zalrevel.McuMgr.FirmwareInstaller.FirmwareInstaller(device.BluetoothDevice);
-            var states = new System.Collections.Generic.List<EFirmwareInstallationState>();
-            installer.StateChanged += (s, e) => states.Add(e.NewState);
+            var device = await AppearedAsync(new SimulatedAedTrainer((byte)ZalrevelDeviceType.AED, "AED Trainer", "AED-7782"));
+            for (var waited = 0; device.AdvertisedAedInfo.SerialNumber == null; waited += 20)
+            {
+                Assert.True(waited < 5000, "no serial number advertised");
+                await Task.Delay(20);
+            }
+            var progress = new Reports();
 
-            await installer.InstallAsync(File.ReadAllBytes((await package.StageAsync()).FullName), EFirmwareInstallationMode.TestAndConfirm).WaitAsync(TimeSpan.FromSeconds(10));
+            Assert.True(await Service().UpdateFirmwareAsync(new AedDevice(device), progress).WaitAsync(TimeSpan.FromSeconds(10)));
 
-            Assert.Equal(EFirmwareInstallationState.Complete, states.Last());
-            for (var waited = 0; device.AdvertisedAedInfo.FirmwareVersionFullFormat != package.Version; waited += 20)
+            Assert.Equal(100, progress.Last());
+            var latest = Zalrevel.Ble.Firmware.Aeds.Packages.Latest.First().Version;
+            for (var waited = 0; device.AdvertisedAedInfo.FirmwareVersionFullFormat != latest; waited += 20)
             {
                 Assert.True(waited < 5000, $"still advertising {device.AdvertisedAedInfo.FirmwareVersionFullFormat}");
                 await Task.Delay(20);
             }
+        }
+
+        /// <summary>The progress percentages reported, in order.</summary>
+        private sealed class Reports : List<int>, IProgress<UpdatingFirmwareProgress>
+        {
+            public void Report(UpdatingFirmwareProgress value)
+            {
+                lock (this) Add(value.Progress);
+            }
+        }
+
+        /// <summary>An interface answered by a function; a null answer gives the return type's default (a completed task).</summary>
+        public class Fake<T> : DispatchProxy where T : class
+        {
+            private Func<MethodInfo, object[], object> _answer;
+
+            public static T With(Func<MethodInfo, object[], object> answer)
+            {
+                var fake = Create<T, Fake<T>>();
+                ((Fake<T>)(object)fake)._answer = answer;
+                return fake;
+            }
+
+            protected override object Invoke(MethodInfo method, object[] args)
+            {
+                var type = method.ReturnType;
+                var result = _answer(method, args);
+                if (result != null || type == typeof(void)) return result;
+                if (type == typeof(Task)) return Task.CompletedTask;
+                if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Task<>))
+                    return typeof(Task).GetMethod(nameof(Task.FromResult)).MakeGenericMethod(type.GenericTypeArguments[0]).Invoke(null, new[] { Default(type.GenericTypeArguments[0]) });
+                return Default(type);
+            }
+
+            private static object Default(Type type) => type.IsValueType ? Activator.CreateInstance(type) : null;
         }
     }
 }
