@@ -2,8 +2,10 @@
 // it advertises its type, status, firmware, serial number and last score, serves the device
 // information, battery, compression, ventilation, feedback, session, guideline, lifetime and
 // control characteristics, and, when told to compress or ventilate, notifies waves, complete
-// events, feedback and a score computed from what it was told. Value layouts are little-endian
-// and mirror the value types Zalrevel.Ble reads.
+// events, feedback and a score computed from what it was told. Told to (buttonless DFU or the
+// DfuMode characteristic) it restarts into its bootloader, takes a firmware image over the secure
+// DFU service and restarts running it. Value layouts are little-endian and mirror the value types
+// Zalrevel.Ble reads.
 using System;
 using System.Collections.Generic;
 using System.Linq;
