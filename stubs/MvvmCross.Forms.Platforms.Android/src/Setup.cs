@@ -72,7 +72,7 @@ namespace MvvmCross.Forms.Platforms.Android.Views
     /// The app's activity: on creation it runs the setup (once per process), initialises Xamarin.Forms,
     /// loads the Forms application and starts the app (IMvxAppStart).
     /// </summary>
-    public abstract class MvxFormsAppCompatActivity<TSetup, TApplication, TFormsApplication> : Activity
+    public abstract class MvxFormsAppCompatActivity<TSetup, TApplication, TFormsApplication> : Xamarin.Forms.Platform.Android.FormsAppCompatActivity
         where TSetup : MvxFormsAndroidSetup<TApplication, TFormsApplication>, new()
         where TApplication : class, IMvxApplication, new()
         where TFormsApplication : Xamarin.Forms.Application, new()
@@ -93,14 +93,9 @@ namespace MvvmCross.Forms.Platforms.Android.Views
                 System.Threading.Tasks.TaskContinuationOptions.OnlyOnFaulted);
         }
 
-        /// <summary>Xamarin.Forms' platform part: Forms.Init.</summary>
         protected virtual void InitializeForms(Bundle bundle)
         {
-        }
-
-        /// <summary>Xamarin.Forms' platform part: shows the application's pages.</summary>
-        protected virtual void LoadApplication(Xamarin.Forms.Application application)
-        {
+            Xamarin.Forms.Forms.Init(this, bundle);
         }
     }
 }

@@ -1,13 +1,51 @@
 // Stand-in for Mono.Android's Activity, Bundle and permission result types: the screen the app runs
-// in (created by the phone host), and the plain types the plugins' Init calls and Xamarin.Essentials'
-// permission results take.
+// in (created by the phone host, which calls its lifecycle methods as Android does), and the plain
+// types the plugins' Init calls and Xamarin.Essentials' permission results take.
 namespace Android.App
 {
     public class Activity : Android.Content.Context
     {
+        /// <summary>True once the activity has been asked to finish (e.g. back on the first page).</summary>
+        public bool IsFinishing { get; private set; }
+
         /// <summary>Called by the phone (the host) when it creates the activity.</summary>
         protected virtual void OnCreate(Android.OS.Bundle savedInstanceState)
         {
+        }
+
+        protected virtual void OnStart()
+        {
+        }
+
+        protected virtual void OnResume()
+        {
+        }
+
+        protected virtual void OnPause()
+        {
+        }
+
+        protected virtual void OnStop()
+        {
+        }
+
+        protected virtual void OnDestroy()
+        {
+        }
+
+        public virtual void OnWindowFocusChanged(bool hasFocus)
+        {
+        }
+
+        /// <summary>The back button: by default the activity finishes.</summary>
+        public virtual void OnBackPressed()
+        {
+            Finish();
+        }
+
+        public void Finish()
+        {
+            IsFinishing = true;
         }
     }
 }

@@ -19,6 +19,14 @@ namespace Android.App
     public class Application : Android.Content.Context
     {
         public static Android.Content.Context Context { get; set; } = new Application();
+
+        /// <summary>The UI thread's dispatcher (the main looper); the phone host sets it.</summary>
+        public static System.Threading.SynchronizationContext SynchronizationContext { get; set; }
+
+        /// <summary>Called by the phone when it starts the app's process.</summary>
+        public virtual void OnCreate()
+        {
+        }
     }
 }
 
