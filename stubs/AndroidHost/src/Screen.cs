@@ -1,0 +1,258 @@
+// What the phone's screen shows, as text: the shown pages and popups with their visible elements,
+// and the user's touches on them (tap, type, select). Runs on the UI thread.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Rg.Plugins.Popup.Pages;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+
+namespace AndroidHost
+{
+    public static class Screen
+    {
+        /// <summary>A visible element on screen with the text it shows (null when it shows none).</summary>
+        private sealed class Item
+        {
+            public Element Element;
+            public string Text;
+            public string Line;
+            public int Depth;
+        }
+
+        private static Platform Platform => Platform.Current ?? throw new InvalidOperationException("No activity is showing the app.");
+
+        public static string Print()
+        {
+            var lines = new List<string>();
+            foreach (var root in Platform.ScreenPages)
+            {
+                var shown = Platform.ShownPages(root).ToList();
+                var page = shown.Last();
+                var title = string.IsNullOrEmpty(page.Title) ? "" : page.Title + " ";
+                lines.Add(root is PopupPage ? $"-- popup {title}({page.GetType().Name})" : $"== {title}({page.GetType().Name})");
+                foreach (var toolbarItem in shown.SelectMany(p => p.ToolbarItems))
+                    lines.Add($"  [toolbar: {toolbarItem.Text}]");
+                foreach (var shownPage in shown)
+                    lines.AddRange(Visible(shownPage).Where(i => i.Line != null).Select(i => new string(' ', 2 * i.Depth) + i.Line));
+            }
+            return string.Join(Environment.NewLine, lines);
+        }
+
+        /// <summary>The visible elements under a page in screen order (pages shown inside it excluded), list items marked.</summary>
+        private static IEnumerable<Item> Visible(Page page)
+        {
+            var result = new List<Item>();
+            void Walk(Element element, int depth, bool listItem)
+            {
+                if (element is VisualElement visual && !visual.IsVisible)
+                    return;
+                if (element is Page && element != page)
+                    return;
+
+                var (text, line) = Describe(element);
+                if (listItem)
+                    line = "- " + (line ?? "");
+                result.Add(new Item { Element = element, Text = text, Line = line, Depth = depth });
+                var isList = element is ListView || element is ItemsView || BindableLayout.GetItemsSource(element) != null;
+                foreach (var child in Platform.Children(element))
+                    Walk(child, line == null ? depth : depth + 1, isList && !(child is Cell c && IsGroupHeader(c)));
+            }
+            Walk(page, 0, false);
+            return result;
+        }
+
+        private static bool IsGroupHeader(Cell cell) => cell.Parent is ListView list && list.IsGroupingEnabled && cell.BindingContext is System.Collections.IEnumerable;
+
+        private static (string Text, string Line) Describe(Element element)
+        {
+            switch (element)
+            {
+                case Label label:
+                    var labelText = label.FormattedText?.ToString() ?? label.Text;
+                    return string.IsNullOrEmpty(labelText) ? (null, null) : (labelText, labelText);
+                case Button button:
+                    return (button.Text, $"[{button.Text}]" + (button.IsEnabled ? "" : " (disabled)"));
+                case ImageButton imageButton:
+                    return (imageButton.AutomationId, $"[image {imageButton.AutomationId}]");
+                case Entry entry:
+                    return (entry.Placeholder, $"entry '{entry.Placeholder ?? entry.AutomationId}': {(entry.IsPassword ? new string('*', entry.Text?.Length ?? 0) : entry.Text)}");
+                case Editor editor:
+                    return (editor.Placeholder, $"editor '{editor.Placeholder ?? editor.AutomationId}': {editor.Text}");
+                case SearchBar searchBar:
+                    return (searchBar.Placeholder, $"search '{searchBar.Placeholder}': {searchBar.Text}");
+                case Switch toggle:
+                    return (toggle.AutomationId, $"switch {toggle.AutomationId}: {(toggle.IsToggled ? "on" : "off")}");
+                case CheckBox checkBox:
+                    return (checkBox.AutomationId, $"checkbox {checkBox.AutomationId}: {(checkBox.IsChecked ? "checked" : "unchecked")}");
+                case Picker picker:
+                    return (picker.Title, $"picker '{picker.Title}': {picker.SelectedItem} (items: {string.Join(" | ", picker.Items)})");
+                case Slider slider:
+                    return (slider.AutomationId, $"slider {slider.AutomationId}: {slider.Value} ({slider.Minimum}..{slider.Maximum})");
+                case ProgressBar progressBar:
+                    return (null, $"progress: {progressBar.Progress:P0}");
+                case ActivityIndicator indicator:
+                    return (null, indicator.IsRunning ? "(busy)" : null);
+                case TextCell textCell:
+                    return (textCell.Text, string.IsNullOrEmpty(textCell.Detail) ? textCell.Text : $"{textCell.Text} ({textCell.Detail})");
+                case View view when view.GetType().GetMethod("SaveSnapshot") != null:
+                    return (view.AutomationId, $"(canvas {view.AutomationId ?? view.GetType().Name} {view.Width:0}x{view.Height:0})");
+                default:
+                    return (element.AutomationId, null);
+            }
+        }
+
+        private static Item Find(string text, Func<Item, bool> candidate)
+        {
+            var items = Platform.ScreenPages.Reverse().SelectMany(Platform.ShownPages).SelectMany(Visible).Where(candidate).ToList();
+            return items.FirstOrDefault(i => string.Equals(i.Text?.Trim(), text, StringComparison.OrdinalIgnoreCase)
+                        || string.Equals(i.Element.AutomationId, text, StringComparison.OrdinalIgnoreCase))
+                ?? items.FirstOrDefault(i => i.Text?.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0);
+        }
+
+        /// <summary>The user taps what shows the text: a button, a toolbar item, a switch, or the nearest tappable element around it.</summary>
+        public static string Tap(string text)
+        {
+            var toolbarItem = Platform.ScreenPages.SelectMany(Platform.ShownPages).SelectMany(p => p.ToolbarItems)
+                .FirstOrDefault(t => string.Equals(t.Text, text, StringComparison.OrdinalIgnoreCase));
+            if (toolbarItem != null)
+            {
+                ((IMenuItemController)toolbarItem).Activate();
+                return null;
+            }
+
+            var item = Find(text, i => i.Text != null);
+            if (item == null)
+                return $"nothing shows '{text}'";
+            return TapElement(item.Element);
+        }
+
+        private static string TapElement(Element target)
+        {
+            switch (target)
+            {
+                case Button button:
+                    if (!button.IsEnabled)
+                        return $"[{button.Text}] is disabled";
+                    ((IButtonController)button).SendPressed();
+                    ((IButtonController)button).SendReleased();
+                    ((IButtonController)button).SendClicked();
+                    return null;
+                case ImageButton imageButton:
+                    ((IButtonController)imageButton).SendPressed();
+                    ((IButtonController)imageButton).SendReleased();
+                    ((IButtonController)imageButton).SendClicked();
+                    return null;
+                case Switch toggle:
+                    toggle.IsToggled = !toggle.IsToggled;
+                    return null;
+                case CheckBox checkBox:
+                    checkBox.IsChecked = !checkBox.IsChecked;
+                    return null;
+            }
+
+            for (var element = target; element != null && !(element is Page); element = element.Parent)
+            {
+                if (element is VisualElement visual && !visual.IsEnabled)
+                    return $"{element.GetType().Name} is disabled";
+                if (element is View view)
+                {
+                    var tap = view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
+                    if (tap != null)
+                    {
+                        tap.SendTapped(view);
+                        return null;
+                    }
+                    if (TouchEffect.TouchEff.GetCommand(view) != null)
+                    {
+                        TouchEffect.TouchEff.Tap(view);
+                        return null;
+                    }
+                }
+                if (element is Cell cell && cell.Parent is ListView listView)
+                {
+                    var cells = Platform.Children(listView).ToList();
+                    listView.NotifyRowTapped(cells.IndexOf(cell), cell);
+                    return null;
+                }
+                if (element.Parent is SelectableItemsView itemsView && itemsView.SelectionMode != SelectionMode.None)
+                {
+                    itemsView.SelectedItem = element.BindingContext;
+                    return null;
+                }
+            }
+            return $"'{Describe(target).Text}' does not react to a tap";
+        }
+
+        /// <summary>The user types into the field whose placeholder (or automation id) starts the words; the rest is the text.</summary>
+        public static string Type(string words)
+        {
+            var fields = Platform.ScreenPages.SelectMany(Platform.ShownPages).SelectMany(Visible).Select(i => i.Element)
+                .Where(e => e is InputView || e is SearchBar).Cast<View>().ToList();
+            foreach (var field in fields.OrderByDescending(f => Name(f)?.Length ?? 0))
+            {
+                foreach (var name in new[] { Name(field), field.AutomationId }.Where(n => !string.IsNullOrEmpty(n)))
+                {
+                    if (!words.StartsWith(name, StringComparison.OrdinalIgnoreCase) || (words.Length > name.Length && words[name.Length] != ' '))
+                        continue;
+                    var text = words.Length > name.Length ? words.Substring(name.Length + 1) : "";
+                    if (Platform.GetRenderer(field) is EntryRenderer renderer && renderer.Control != null)
+                        renderer.Control.Text = text;
+                    else
+                        ((IElementController)field).SetValueFromRenderer(field is SearchBar ? SearchBar.TextProperty : InputView.TextProperty, text);
+                    return null;
+                }
+            }
+            return $"no field named like '{words}'";
+        }
+
+        private static string Name(View field) => (field as InputView)?.Placeholder ?? (field as SearchBar)?.Placeholder;
+
+        /// <summary>The user picks an item: of a picker, else of a list (as a tap on it).</summary>
+        public static string Select(string text)
+        {
+            foreach (var picker in Platform.ScreenPages.SelectMany(Platform.ShownPages).SelectMany(Visible).Select(i => i.Element).OfType<Picker>())
+            {
+                var index = picker.Items.IndexOf(picker.Items.FirstOrDefault(i => string.Equals(i, text, StringComparison.OrdinalIgnoreCase)));
+                if (index >= 0)
+                {
+                    picker.SelectedIndex = index;
+                    return null;
+                }
+            }
+
+            var item = Find(text, i => i.Text != null && InList(i.Element));
+            return item == null ? $"no item '{text}' on screen" : TapElement(item.Element);
+        }
+
+        private static bool InList(Element element)
+        {
+            for (var parent = element.Parent; parent != null; parent = parent.Parent)
+            {
+                if (parent is ListView || parent is ItemsView || BindableLayout.GetItemsSource(parent) != null)
+                    return true;
+            }
+            return false;
+        }
+
+        /// <summary>Saves each canvas on screen as a PNG in the folder; returns the files written.</summary>
+        public static IEnumerable<string> Snapshot(string folder)
+        {
+            Directory.CreateDirectory(folder);
+            var files = new List<string>();
+            var canvases = Platform.ScreenPages.SelectMany(Platform.ShownPages).SelectMany(Visible).Select(i => i.Element)
+                .OfType<View>().Where(v => v.GetType().GetMethod("SaveSnapshot") != null);
+            foreach (var canvas in canvases)
+            {
+                canvas.GetType().GetMethod("InvalidateSurface")?.Invoke(canvas, null);
+                if (canvas.GetType().GetProperty("LastImage")?.GetValue(canvas) == null)
+                    continue;
+                var path = Path.Combine(folder, $"{files.Count + 1:00}_{canvas.AutomationId ?? canvas.GetType().Name}.png");
+                canvas.GetType().GetMethod("SaveSnapshot").Invoke(canvas, new object[] { path });
+                files.Add(path);
+            }
+            return files;
+        }
+    }
+}
