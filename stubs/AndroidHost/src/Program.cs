@@ -76,8 +76,7 @@ namespace AndroidHost
                 {
                     Console.WriteLine($"[phone] {verb} failed: {e}");
                 }
-                if (verb != "snapshot")
-                    Show();
+                Show();
             }
 
             ui.Run(() =>
