@@ -51,7 +51,7 @@ namespace AndroidHost
             }
             catch (Exception e)
             {
-                Console.Error.WriteLine($"[phone] the app did not start: {e}");
+                Console.Error.WriteLine($"[phone] the app did not start: {(e is FileNotFoundException ? e.Message : e.ToString())}");
                 return 1;
             }
             Show();
