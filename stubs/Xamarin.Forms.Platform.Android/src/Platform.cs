@@ -153,8 +153,6 @@ namespace Xamarin.Forms.Platform.Android
                     return new Element[] { viewCell.View }.Where(v => v != null);
                 case ItemsView itemsView:
                     return RealiseItems(itemsView);
-                case NavigationPage navigation:
-                    return navigation.Navigation.NavigationStack;
                 default:
                     return ((IElementController)element).LogicalChildren;
             }
