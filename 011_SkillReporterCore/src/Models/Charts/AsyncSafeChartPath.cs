@@ -5,11 +5,8 @@ using System.Collections.ObjectModel;
 using Zalrevel.Helpers.Logging.TimeTracking;
 using Zalrevel.Life.Charts;
 using Zalrevel.Life.Charts.Abstractions;
-using Zalrevel.Life.Charts.Abstractions.Calculations;
-using Zalrevel.Life.Charts.Abstractions.Interpolations;
 
 using SkiaSharp;
-using SkiaSharp.Views.Forms;
 
 namespace SkillReporter.Core.Models.Charts
 {

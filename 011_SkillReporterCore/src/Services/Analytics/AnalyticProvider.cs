@@ -25,6 +25,7 @@ using SkillReporter.Core.Services.Runtime;
 using SkillReporter.Core.Services.Settings;
 
 using Xamarin.Essentials;
+using DeviceInfo = Xamarin.Essentials.DeviceInfo;
 using Xamarin.Forms;
 
 using Device = Zalrevel.Events.Models.Common.Device;
@@ -204,6 +205,12 @@ namespace SkillReporter.Core.Services.Analytics
         }
 
         /// <summary>
+        /// The named form of TrackEvent; logic names the element when eventName is not given.
+        /// </summary>
+        public static void TrackEvent(string eventCategory, string eventName = null, string logic = null, InteractionType interaction = InteractionType.Click, EventType eventType = EventType.UserInteraction, string optionalText = null)
+            => TrackEvent(eventCategory, interaction, eventName ?? logic, eventType, optionalText);
+
+        /// <summary>
         /// Errors while disposing are reported and then rethrown to the caller.
         /// </summary>
         public static async Task CloseClientAsync()
@@ -278,7 +285,7 @@ namespace SkillReporter.Core.Services.Analytics
         private static Manikin GetDevice(DeviceModel device)
         {
             // A device with no BLE device attached is reported as USB.
-            var connectionType = device.Device.BleDevice != null ? ConnectionDeviceType.BLE : ConnectionDeviceType.USB;
+            var connectionType = device.Device.BleDevice != null ? ConnectionDeviceType.Ble : ConnectionDeviceType.Usb;
 
             return new Manikin
             {

@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 using Zalrevel.Ble.Constants.Enums;
 using Zalrevel.Ble.Devices.Cpr;
-using Zalrevel.Helpers.Net.Standard.Enums;
 using SkillReporter.Core.Infrastructure.Extensions;
 using Xamarin.Essentials;
 using BleDevice = Zalrevel.Ble.Device;
@@ -24,7 +23,7 @@ namespace SkillReporter.Core.Models.Devices.Manikins
 		/// <summary>
 		/// Updates are offered only over Bluetooth, never on UWP, and never for simulator manikins.
 		/// </summary>
-		public override bool HasUpdate => UsbDevice is null && DeviceInfo.Platform != DevicePlatform.UWP && !IsSimulator && base.HasUpdate;
+		public override bool HasUpdate => UsbDevice is null && Xamarin.Essentials.DeviceInfo.Platform != DevicePlatform.UWP && !IsSimulator && base.HasUpdate;
 		public override DeviceFirmwareType DeviceFirmwareType => UsbDevice is not null ? Core.Models.Devices.DeviceFirmwareType.Resusci : base.DeviceFirmwareType;
 
 		public ManikinFamilyType FamilyType { get; set; }

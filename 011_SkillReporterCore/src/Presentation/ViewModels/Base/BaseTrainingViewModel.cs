@@ -16,10 +16,7 @@ using SkillReporter.Core.Infrastructure.Extensions;
 using SkillReporter.Core.Infrastructure.Helpers;
 using SkillReporter.Core.Infrastructure.Helpers.BackgroundTasks;
 using SkillReporter.Core.Infrastructure.Messages;
-using SkillReporter.Core.Infrastructure.Models;
 using SkillReporter.Core.Models;
-using SkillReporter.Core.Models.AnalyticsModels;
-using SkillReporter.Core.Models.Commands;
 using SkillReporter.Core.Models.Devices;
 using SkillReporter.Core.Models.Devices.Manikins;
 using SkillReporter.Core.Models.Enums;
@@ -41,6 +38,7 @@ using SkillReporter.Core.Services.Manikins;
 using SkillReporter.Core.Services.Runtime;
 using SkillReporter.Core.Services.Sessions;
 using Xamarin.Essentials;
+using DeviceInfo = Xamarin.Essentials.DeviceInfo;
 using Xamarin.Forms.Internals;
 using INavigationService = SkillReporter.Core.Presentation.Navigation.INavigationService;
 
@@ -846,7 +844,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.Base
 
         void OnTogglTrainingView()
         {
-            RuntimeValues.TrainingView = TrainingView == TrainingView.Grid ? TrainingView.List : TrainingView.Grid;
+            RuntimeValues.TrainingView = TrainingView == TrainingView.Grid ? TrainingView.Column : TrainingView.Grid;
             AnalyticProvider.TrackEvent(AnalyticsTitle, InteractionType.Tap, "Toggl View Button", EventType.Click);
         }
 

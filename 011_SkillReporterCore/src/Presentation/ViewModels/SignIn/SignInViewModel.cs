@@ -6,6 +6,7 @@ using SkillReporter.Core.Infrastructure.Extensions;
 using SkillReporter.Core.Infrastructure.Messages;
 using SkillReporter.Core.Models;
 using SkillReporter.Core.Models.Enums;
+using Zalrevel.Events.Models.Enums;
 using SkillReporter.Core.Presentation.Localization;
 using SkillReporter.Core.Presentation.Navigation.Parameters;
 using SkillReporter.Core.Presentation.Navigation.Results;
@@ -23,6 +24,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
+using DeviceInfo = Xamarin.Essentials.DeviceInfo;
 
 namespace SkillReporter.Core.Presentation.ViewModels.SignIn
 {

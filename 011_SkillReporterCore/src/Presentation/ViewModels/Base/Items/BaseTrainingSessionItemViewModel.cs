@@ -11,7 +11,6 @@ using Zalrevel.Ble.ServiceDefinitions.Session;
 using Zalrevel.Ble.ServiceDefinitions.Ventilation;
 using Zalrevel.Events.Models.Common;
 using Zalrevel.Events.Models.Enums;
-using Zalrevel.Helpers.Abstractions.Disposables;
 using Zalrevel.Helpers.ThreadSafe;
 using Zalrevel.Life.Charts;
 using Zalrevel.Life.Charts.Abstractions;
@@ -688,7 +687,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.Base.Items
                     HasTooDeepCompressionsTurnOn = SettingsService.GetSettingsDataByDeviceType<bool>(Manikin, nameof(SessionData.HasTooDeepCompressionsTurnOn)),
                     Limits = Limits,
                     Guideline = GuidelineType,
-                    CprType = RuntimeValues.ConnectioneType == ConnectionType.Aed
+                    CprType = RuntimeValues.ConnectioneType == ConnectionDeviceType.Ble
                         ? Manikin.DeviceFirmwareType == DeviceFirmwareType.Little
                             ? Manikin.FamilyType.CprTypeFromSettingsByLittleDeviceType(SettingsService)
                             : Manikin.FamilyType.CprTypeFromSettingsByDeviceType(SettingsService)
@@ -912,7 +911,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.Base.Items
                 var response = await DialogService
                     .ShowEntryAsync(Resources.DialogView_CustomName_Title,
                         Resources.DialogView_CustomName_Message, DeviceName,
-                        Resources.DialogView_CustomName_Placeholder).ConfigureAwait(true);
+                        Resources.DialogView_CustomName_Placeholder, AlertObjectViewType.None).ConfigureAwait(true);
 
                 // A blank or whitespace answer, including a cancelled dialog, leaves the name
                 // unchanged.
@@ -973,14 +972,14 @@ namespace SkillReporter.Core.Presentation.ViewModels.Base.Items
                             "InitializeSessionParamters Async Debug message " +
                             Environment.NewLine + " " +
                             e.Message + " " + Environment.NewLine + " " +
-                            e.StackTrace, Resources.Okay, icon: AlertObjectViewType.Warning)
+                            e.StackTrace, Resources.Okay, alertObjectViewType: AlertObjectViewType.Warning)
                         .ConfigureAwait(true);
                 }
                 else
                 {
                     await DialogService.ShowComfirmAsync(Resources.Warning,
                         "An error occurred while writing Guidelines. Try revisiting the page.",
-                        Resources.Okay, icon: AlertObjectViewType.Warning).ConfigureAwait(true);
+                        Resources.Okay, alertObjectViewType: AlertObjectViewType.Warning).ConfigureAwait(true);
                 }
             }
         }
@@ -1084,7 +1083,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.Base.Items
 
         private void OnAedPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == nameof(AedDevice.ShockCounter))
+            if (e.PropertyName == nameof(Zalrevel.Ble.AdvertisementInfos.AdvertisedAedInfo.ShockCounter))
             {
                 // Any change of the AED shock counter is reported as one shock event. The value
                 // passed is always 0 and is not used here.
@@ -1191,7 +1190,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.Base.Items
         {
             if (SessionData == null) return;
 
-            var pauseArea = new PauseAreaModel(SessionStartTime.AddMilliseconds(valueMs), SynchronisationContext.To);
+            var pauseArea = new PauseAreaModel(SessionStartTime.AddMilliseconds(valueMs), SynchronisationContext.To, true);
 
             SessionData.PausesAxisData.Areas.Add(pauseArea);
         }
