@@ -74,7 +74,7 @@ namespace AndroidHost
                 }
                 catch (Exception e)
                 {
-                    Console.WriteLine($"[phone] {verb} failed: {e}");
+                    Console.WriteLine($"[phone] {verb} failed: {(e is ArgumentException || e is FormatException || e is IndexOutOfRangeException ? e.Message : e.ToString())}");
                 }
                 Show();
             }
@@ -113,7 +113,7 @@ namespace AndroidHost
                     var files = ui.Run(() => Screen.Snapshot(argument).ToList());
                     return files.Count == 0 ? "no canvas on screen" : "saved " + string.Join(", ", files);
                 default:
-                    return DeviceCommands.Run(verb, argument) ? null : $"unknown command '{verb}'; commands: {Commands}";
+                    return DeviceCommands.Run(verb, argument, ui) ? null : $"unknown command '{verb}'; commands: {Commands}";
             }
         }
 
