@@ -6,6 +6,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Runtime.Loader;
 using System.Threading;
 using Android.App;
@@ -126,7 +127,7 @@ namespace AndroidHost
             Console.WriteLine(ui.Run(() => Platform.Current == null ? "(no screen)" : Screen.Print()));
         }
 
-        /// <summary>The app's assembly from a path, else by name; its other assemblies are looked for beside it.</summary>
+        /// <summary>The app's assembly from a path, else by name; its other assemblies (and native libraries) are looked for beside it.</summary>
         private static Assembly LoadApp(string app)
         {
             var directory = File.Exists(app) ? Path.GetDirectoryName(Path.GetFullPath(app)) : AppContext.BaseDirectory;
@@ -134,6 +135,11 @@ namespace AndroidHost
             {
                 var path = Path.Combine(directory, name.Name + ".dll");
                 return File.Exists(path) ? context.LoadFromAssemblyPath(path) : null;
+            };
+            AssemblyLoadContext.Default.ResolvingUnmanagedDll += (assembly, name) =>
+            {
+                var path = Path.Combine(directory, "runtimes", RuntimeInformation.RuntimeIdentifier, "native", (name.StartsWith("lib") ? name : "lib" + name) + ".so");
+                return File.Exists(path) ? NativeLibrary.Load(path) : IntPtr.Zero;
             };
             return File.Exists(app) ? AssemblyLoadContext.Default.LoadFromAssemblyPath(Path.GetFullPath(app)) : Assembly.Load(new AssemblyName(app));
         }
