@@ -77,7 +77,7 @@ namespace AndroidHost
                 case ImageButton imageButton:
                     return (imageButton.AutomationId, $"[image {imageButton.AutomationId}]");
                 case Entry entry:
-                    return (entry.Placeholder, $"entry '{entry.Placeholder ?? entry.AutomationId}': {(entry.IsPassword ? new string('*', entry.Text?.Length ?? 0) : entry.Text)}");
+                    return (entry.Placeholder, $"entry '{entry.Placeholder ?? entry.AutomationId}': {(entry.IsPassword ? new string('*', entry.Text?.Length ?? 0) : entry.Text)}{(entry.IsFocused ? " (focused)" : "")}");
                 case Editor editor:
                     return (editor.Placeholder, $"editor '{editor.Placeholder ?? editor.AutomationId}': {editor.Text}");
                 case SearchBar searchBar:
@@ -150,6 +150,10 @@ namespace AndroidHost
                 case CheckBox checkBox:
                     checkBox.IsChecked = !checkBox.IsChecked;
                     return null;
+                case InputView _:
+                case Picker _:
+                    ((View)target).Focus();
+                    return null;
             }
 
             for (var element = target; element != null && !(element is Page); element = element.Parent)
@@ -189,7 +193,7 @@ namespace AndroidHost
         public static string Type(string words)
         {
             var fields = Platform.ScreenPages.SelectMany(Platform.ShownPages).SelectMany(Visible).Select(i => i.Element)
-                .Where(e => e is InputView || e is SearchBar).Cast<View>().ToList();
+                .OfType<InputView>().ToList();
             foreach (var field in fields.OrderByDescending(f => Name(f)?.Length ?? 0))
             {
                 foreach (var name in new[] { Name(field), field.AutomationId }.Where(n => !string.IsNullOrEmpty(n)))
@@ -197,17 +201,18 @@ namespace AndroidHost
                     if (!words.StartsWith(name, StringComparison.OrdinalIgnoreCase) || (words.Length > name.Length && words[name.Length] != ' '))
                         continue;
                     var text = words.Length > name.Length ? words.Substring(name.Length + 1) : "";
+                    field.Focus();
                     if (Platform.GetRenderer(field) is EntryRenderer renderer && renderer.Control != null)
                         renderer.Control.Text = text;
                     else
-                        ((IElementController)field).SetValueFromRenderer(field is SearchBar ? SearchBar.TextProperty : InputView.TextProperty, text);
+                        ((IElementController)field).SetValueFromRenderer(InputView.TextProperty, text);
                     return null;
                 }
             }
             return $"no field named like '{words}'";
         }
 
-        private static string Name(View field) => (field as InputView)?.Placeholder ?? (field as SearchBar)?.Placeholder;
+        private static string Name(InputView field) => field.Placeholder;
 
         /// <summary>The user picks an item: of a picker, else of a list (as a tap on it).</summary>
         public static string Select(string text)

@@ -80,6 +80,7 @@ namespace Xamarin.Forms.Platform.Android
         private readonly Application application;
         private readonly List<VisualElement> attached = new List<VisualElement>();
         private List<Page> shown = new List<Page>();
+        private VisualElement focused;
         private bool updateQueued;
         private bool updating;
 
@@ -223,6 +224,8 @@ namespace Xamarin.Forms.Platform.Android
 
             foreach (var element in attached.Except(elements).ToList())
             {
+                if (element == focused)
+                    SetFocus(element, false);
                 var renderer = GetRenderer(element);
                 (renderer as IWindowAttached)?.Attach(false);
                 SetRenderer(element, null);
@@ -249,6 +252,19 @@ namespace Xamarin.Forms.Platform.Android
                 page.SendDisappearing();
             foreach (var page in appearing)
                 page.SendAppearing();
+        }
+
+        /// <summary>One element on screen has the focus: focusing one unfocuses the one before.</summary>
+        internal void SetFocus(VisualElement element, bool focus)
+        {
+            if (focus == (focused == element))
+                return;
+            var previous = focused;
+            focused = focus ? element : null;
+            if (previous != null)
+                ((IVisualElementController)previous).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
+            if (focus)
+                ((IVisualElementController)element).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
         }
 
         /// <summary>The activity ends: every page disappears and every renderer goes.</summary>

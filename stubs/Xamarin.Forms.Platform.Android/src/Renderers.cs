@@ -67,11 +67,24 @@ namespace Xamarin.Forms.Platform.Android
         {
             var oldElement = Element;
             if (oldElement != null)
+            {
                 oldElement.PropertyChanged -= OnElementPropertyChanged;
+                oldElement.FocusChangeRequested -= OnFocusChangeRequested;
+            }
             Element = element;
             if (element != null)
+            {
                 element.PropertyChanged += OnElementPropertyChanged;
+                element.FocusChangeRequested += OnFocusChangeRequested;
+            }
             OnElementChanged(new ElementChangedEventArgs<TElement>(oldElement, element));
+        }
+
+        /// <summary>The element asks for the focus (Focus, Unfocus): the view takes it from the one that has it, or gives it up.</summary>
+        private void OnFocusChangeRequested(object sender, VisualElement.FocusRequestArgs e)
+        {
+            Platform.Current?.SetFocus(Element, e.Focus);
+            e.Result = true;
         }
 
         protected virtual void OnElementChanged(ElementChangedEventArgs<TElement> e)
@@ -99,7 +112,10 @@ namespace Xamarin.Forms.Platform.Android
         protected virtual void Dispose(bool disposing)
         {
             if (disposing && Element != null)
+            {
                 Element.PropertyChanged -= OnElementPropertyChanged;
+                Element.FocusChangeRequested -= OnFocusChangeRequested;
+            }
         }
     }
 
