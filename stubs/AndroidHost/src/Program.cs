@@ -104,7 +104,11 @@ namespace AndroidHost
                 case "select":
                     return ui.Run(() => Screen.Select(argument));
                 case "back":
-                    ui.Run(() => activity.OnBackPressed());
+                    ui.Run(() =>
+                    {
+                        if (!Screen.ClosePickerDialog())
+                            activity.OnBackPressed();
+                    });
                     return null;
                 case "wait":
                     Thread.Sleep(int.Parse(argument));

@@ -37,6 +37,8 @@ namespace AndroidHost
                 foreach (var shownPage in shown)
                     lines.AddRange(Visible(shownPage).Where(i => i.Line != null).Select(i => new string(' ', 2 * i.Depth) + i.Line));
             }
+            if (Platform.Focused is Picker picker)
+                lines.AddRange(new[] { $"-- picker dialog '{picker.Title}'" }.Concat(picker.Items.Select(i => "- " + i)));
             return string.Join(Environment.NewLine, lines);
         }
 
@@ -217,18 +219,29 @@ namespace AndroidHost
         /// <summary>The user picks an item: of a picker, else of a list (as a tap on it).</summary>
         public static string Select(string text)
         {
-            foreach (var picker in Platform.ScreenPages.SelectMany(Platform.ShownPages).SelectMany(Visible).Select(i => i.Element).OfType<Picker>())
+            var pickers = Platform.ScreenPages.SelectMany(Platform.ShownPages).SelectMany(Visible).Select(i => i.Element).OfType<Picker>();
+            foreach (var picker in new[] { Platform.Focused as Picker }.Where(p => p != null).Concat(pickers))
             {
                 var index = picker.Items.IndexOf(picker.Items.FirstOrDefault(i => string.Equals(i, text, StringComparison.OrdinalIgnoreCase)));
                 if (index >= 0)
                 {
                     picker.SelectedIndex = index;
+                    picker.Unfocus();
                     return null;
                 }
             }
 
             var item = Find(text, i => i.Text != null && InList(i.Element));
             return item == null ? $"no item '{text}' on screen" : TapElement(item.Element);
+        }
+
+        /// <summary>The back button closes an open picker dialog; false when none is open.</summary>
+        public static bool ClosePickerDialog()
+        {
+            if (!(Platform.Focused is Picker picker))
+                return false;
+            picker.Unfocus();
+            return true;
         }
 
         private static bool InList(Element element)

@@ -254,6 +254,9 @@ namespace Xamarin.Forms.Platform.Android
                 page.SendAppearing();
         }
 
+        /// <summary>The element with the focus; a picker with the focus shows its dialog of items.</summary>
+        public VisualElement Focused => focused;
+
         /// <summary>One element on screen has the focus: focusing one unfocuses the one before.</summary>
         internal void SetFocus(VisualElement element, bool focus)
         {
