@@ -41,6 +41,7 @@ namespace AndroidHost
                 }
             }
 
+            HttpRequests.Watch();
             ui = new UiThread();
             Android.App.Application.SynchronizationContext = ui;
             Xamarin.Essentials.MainThread.Dispatcher = ui;

@@ -75,14 +75,14 @@ namespace AndroidHost
 
         public void Run(Action action) => Run(() => { action(); return 0; });
 
-        /// <summary>Waits until nothing has run on the UI thread for the quiet time (at most the given time).</summary>
-        public void Settle(int quietMs = 150, int maxMs = 3000)
+        /// <summary>Waits until no HTTP request is in flight and nothing has run on the UI thread for the quiet time (at most the given time).</summary>
+        public void Settle(int quietMs = 150, int maxMs = 5000)
         {
             var end = DateTime.UtcNow.AddMilliseconds(maxMs);
             while (DateTime.UtcNow < end)
             {
                 var quiet = DateTime.UtcNow - new DateTime(Interlocked.Read(ref lastRunTicks), DateTimeKind.Utc);
-                if (Volatile.Read(ref pending) == 0 && quiet.TotalMilliseconds >= quietMs)
+                if (Volatile.Read(ref pending) == 0 && HttpRequests.InFlight == 0 && quiet.TotalMilliseconds >= quietMs)
                     return;
                 Thread.Sleep(20);
             }
