@@ -23,7 +23,7 @@ namespace Zalrevel.Life.Charts.Abstractions
         double Max { get; }
     }
 
-    public interface IChartPath
+    public interface IChartPath : IEnumerable<KeyValuePair<DateTime, IChartPoint>>
     {
         IList<IChartPoint> Values { get; }
         IList<DateTime> Keys { get; }

@@ -73,6 +73,8 @@ namespace SkillReporter.Forms.Components
 
         public VentilationStackView VentilationStack => VentilationStackView;
 
+        public CompressionViewStack CompressionStack => CompressionViewStack;
+
         public void UpdateVentilationStack(VentilationStackView ventilations) => VentilationStackView.Update(ventilations);
 
         /// <summary>
@@ -294,7 +296,7 @@ namespace SkillReporter.Forms.Components
             var littlesTrigger = new DataTrigger(typeof(VentilationStackView))
             {
                 Binding = new Binding("Manikin.DeviceFirmwareType"),
-                Value = DeviceFirmwareType.Littles
+                Value = DeviceFirmwareType.Little
             };
             littlesTrigger.Setters.Add(new Setter
             {
@@ -306,7 +308,7 @@ namespace SkillReporter.Forms.Components
             var simulationTrigger = new DataTrigger(typeof(VentilationStackView))
             {
                 Binding = new Binding("Manikin.DeviceFirmwareType"),
-                Value = DeviceFirmwareType.i7000Simulation
+                Value = DeviceFirmwareType.Resusci
             };
             simulationTrigger.Setters.Add(new Setter
             {

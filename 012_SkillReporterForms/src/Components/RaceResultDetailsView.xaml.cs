@@ -73,7 +73,7 @@ namespace SkillReporter.Forms.Components
         /// True only on non-phone idioms for paediatric sessions; a missing protocol counts as
         /// adult, giving false.
         /// </summary>
-        public bool IsLargeView => Device.Idiom != TargetIdiom.Phone && (Protocol ?? ResuscitationProtocolType.Adult) == ResuscitationProtocolType.Paediatric;
+        public bool IsLargeView => Device.Idiom != TargetIdiom.Phone && (Protocol ?? ResuscitationProtocolType.CPR) == ResuscitationProtocolType.Compressions;
 
 
         /// <summary>
@@ -95,7 +95,7 @@ namespace SkillReporter.Forms.Components
 	        // Paediatric sessions collapse column 1 to zero width so the compression panel takes
 	        // the whole card; adult sessions restore 1*, matching the XAML "2*,1*" split, so
 	        // compressions get two thirds.
-	        if (player.SessionData.Protocol == ResuscitationProtocolType.Paediatric)
+	        if (player.SessionData.Protocol == ResuscitationProtocolType.Compressions)
 	        {
 		        ContentGrid.ColumnDefinitions[1].Width = new GridLength(0,GridUnitType.Absolute);
 		        VentilationsView.IsVisible = false;

@@ -1,5 +1,6 @@
 using System.Windows.Input;
 using SkillReporter.Core.Presentation.Localization;
+using AppResources = SkillReporter.Core.Presentation.Localization.Resources;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -21,11 +22,11 @@ namespace SkillReporter.Forms.Components
         /// The localized default is read once, when the type is first initialized, so a later
         /// culture change does not alter the default for new rows; bind OnText to follow it.
         /// </summary>
-        public static readonly BindableProperty OnTextProperty = BindableProperty.Create(nameof(OnText), typeof(string), typeof(TitleSwitchView), Resources.On);
+        public static readonly BindableProperty OnTextProperty = BindableProperty.Create(nameof(OnText), typeof(string), typeof(TitleSwitchView), AppResources.On);
         /// <summary>
         /// Same one-time read of the localized default as OnText.
         /// </summary>
-        public static readonly BindableProperty OffTextProperty = BindableProperty.Create(nameof(OffText), typeof(string), typeof(TitleSwitchView), Resources.Off);
+        public static readonly BindableProperty OffTextProperty = BindableProperty.Create(nameof(OffText), typeof(string), typeof(TitleSwitchView), AppResources.Off);
         public static readonly BindableProperty DescriptionLineBreakModeProperty = BindableProperty.Create(nameof(DescriptionLineBreakMode), typeof(LineBreakMode), typeof(TitleSwitchView), LineBreakMode.WordWrap);
         public static readonly BindableProperty IsOnVisibleProperty = BindableProperty.Create(nameof(IsOnVisible), typeof(bool), typeof(TitleSwitchView), true);
         public static readonly BindableProperty IsOffVisibleProperty = BindableProperty.Create(nameof(IsOffVisible), typeof(bool), typeof(TitleSwitchView), true);

@@ -11,7 +11,6 @@ using SkillReporter.Core.Infrastructure.Extensions;
 using SkillReporter.Core.Presentation.ViewModels;
 using SkillReporter.Forms.Controls;
 using SkillReporter.Forms.Infrastructure.Helpers;
-using SkillReporter.Forms.ModelMappers;
 using SkillReporter.Forms.Styles.Charts;
 using SkillReporter.Forms.Views.Base;
 using Xamarin.Essentials;
@@ -82,48 +81,39 @@ namespace SkillReporter.Forms.Views
 			VentilationRateChartStyle.UpperMaskYValue = ViewModel.UpperVentilationRateChartMaskRelativePercentagePosition;
 		}
 
-		private async Task RefreshCharts()
+		private Task RefreshCharts()
 		{
-			// Styles are overridden after SetData, and one style instance covers every element
-			// type listed for this chart.
-			CompressionsChart.SetData(ViewModel.GetSessionCompressionsChartItems().ToChartItems());
+			// The charts take the view model's data and their page styles (the XAML binds both);
+			// the tags name each style in the drawing log.
+			CompressionsChart.ChartData = ViewModel.CompressionsChartData;
 			CompressionsChartStyle.Tag = "CompressionsChartStyle_TAG";
-			CompressionsChart.OverrideStyle("Line", CompressionsChartStyle);
-			CompressionsChart.OverrideStyle("Mask", CompressionsChartStyle);
-			CompressionsChart.OverrideStyle("Error", CompressionsChartStyle);
-			CompressionsChart.OverrideStyle("Asynchrony", CompressionsChartStyle);
+			CompressionsChart.ChartStyle = CompressionsChartStyle;
 
-			PausesAxis.Data = ViewModel.GetPausesAxisData();
+			PausesAxis.AxisData = ViewModel.PausesAxisData;
 
-			HandPositionAxis.Data = ViewModel.GetHandPositionAxisData();
+			HandPositionAxis.AxisData = ViewModel.HandPositionAxisData;
 
-			CompressionRateChart.SetData(ViewModel.GetSessionCompressionRateChartItems().ToChartItems());
+			CompressionRateChart.ChartData = ViewModel.CompressionRateChartData;
 			RateChartStyle.Tag = "CompressionRateChartStyle_TAG";
-			CompressionRateChart.OverrideStyle("Line", RateChartStyle);
-			CompressionRateChart.OverrideStyle("Mask", RateChartStyle);
+			CompressionRateChart.ChartStyle = RateChartStyle;
 
-			VentilationsChart.SetData(ViewModel.GetSessionVentilationsChartData());
+			VentilationsChart.ChartData = ViewModel.VentilationsChartData;
 			VentilationsChartStyle.Tag = "VentilationsChartStyle_TAG";
-			VentilationsChart.OverrideStyle(ChartElement.Body, VentilationsChartStyle);
+			VentilationsChart.ChartStyle = VentilationsChartStyle;
 
-			VentilationsRateChart.SetData(ViewModel.GetSessionVentilationRateChartItems().ToChartItems());
+			VentilationsRateChart.ChartData = ViewModel.VentilationRateChartData;
 			VentilationRateChartStyle.Tag = "VentilationsRateChartStyle_TAG";
-			VentilationsRateChart.OverrideStyle("Line", VentilationRateChartStyle);
-			VentilationsRateChart.OverrideStyle("Mask", VentilationRateChartStyle);
+			VentilationsRateChart.ChartStyle = VentilationRateChartStyle;
 
-			TimeChart.Data = ViewModel.GetTimeData();
-			// The display width is in physical pixels. Displays wider than 1600 get a right margin
-			// of 1 and narrower ones get 2.
-			double rightMargin = DeviceDisplay.MainDisplayInfo.Width > 1600 ? 1 : 2;
-			TimeChart.TextSettings.Margins = new ChartMargins(0.5, rightMargin, 1, 1);
+			TimeChart.AxisData = ViewModel.TimeAxisData;
 			TimeChart.Refresh();
 
-			// Drawing starts only after all data and style overrides are set. None of the draw
-			// tasks are awaited.
-			CompressionsChart.DrawAsync();
-			CompressionRateChart.DrawAsync();
-			VentilationsChart.DrawAsync();
-			VentilationsRateChart.DrawAsync();
+			// Drawing starts only after all data and styles are set.
+			CompressionsChart.Refresh();
+			CompressionRateChart.Refresh();
+			VentilationsChart.Refresh();
+			VentilationsRateChart.Refresh();
+			return Task.CompletedTask;
 		}
 
 		private void OnViewModelPropertyChanged(object sender, PropertyChangedEventArgs e)

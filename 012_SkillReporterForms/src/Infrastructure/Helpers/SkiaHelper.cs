@@ -44,7 +44,7 @@ namespace SkillReporter.Forms.Infrastructure.Helpers
         /// Scales the picture to the given size, so width and height may be stretched
         /// non-uniformly. Note that height comes before width in the parameters.
         /// </summary>
-        public static void Image(SKCanvas canvas, string imageName, float x, float y, float height, float width,
+        public static void Image(this SKCanvas canvas, string imageName, float x, float y, float height, float width,
             SKPaint paint = null)
         {
             canvas.Save();
@@ -61,7 +61,7 @@ namespace SkillReporter.Forms.Infrastructure.Helpers
             canvas.Restore();
         }
 
-        public static void Image(SKCanvas canvas, SKSvg svg, float x, float y, float height, float width,
+        public static void Image(this SKCanvas canvas, SKSvg svg, float x, float y, float height, float width,
             SKPaint paint = null)
         {
             canvas.Save();

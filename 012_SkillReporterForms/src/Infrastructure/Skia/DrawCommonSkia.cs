@@ -118,7 +118,7 @@ namespace SkillReporter.Forms.Infrastructure.Skia
             Paint.FakeBoldText = true;
             Paint.Typeface = SkiaHelper.GetTypefaceByCurrentLocale(true);
 
-            Paint.MeasureText(title, out var textBounds);
+            var textBounds = new SKRect(); Paint.MeasureText(title, ref textBounds);
 
             // The width is the text plus padding on both sides plus room for the icon; for
             // example, 50 px of text gives 50 + 24 + 20 + 10 = 104.
@@ -160,7 +160,7 @@ namespace SkillReporter.Forms.Infrastructure.Skia
             Paint.FakeBoldText = true;
             Paint.Typeface = SkiaHelper.GetTypefaceByCurrentLocale(true);
 
-            Paint.MeasureText(score.ToString(), out var textBounds);
+            var textBounds = new SKRect(); Paint.MeasureText(score.ToString(), ref textBounds);
             
             Paint.Color = StyleHelper.GetColor("Light2Gray").ToSKColor();
 
@@ -282,7 +282,7 @@ namespace SkillReporter.Forms.Infrastructure.Skia
                 Paint.FakeBoldText = true;
                 Paint.Typeface = SkiaHelper.GetTypefaceByCurrentLocale(true);
                 Paint.Color = isEnable ? Color.Black.ToSKColor() : StyleHelper.GetColor("SlightlyLightGray").ToSKColor();
-                Paint.MeasureText(topTitle, out textPaint);
+                Paint.MeasureText(topTitle, ref textPaint);
 
                 originX = cardWidth / 2f - textPaint.MidX;
                 Canvas.DrawText(topTitle, originX, originY, Paint);
@@ -301,7 +301,7 @@ namespace SkillReporter.Forms.Infrastructure.Skia
             Paint.FakeBoldText = true;
             Paint.Typeface = SkiaHelper.GetTypefaceByCurrentLocale(true);
             Paint.Color = isEnable ? Color.Black.ToSKColor() : StyleHelper.GetColor("SlightlyLightGray").ToSKColor();
-            Paint.MeasureText(value, out textPaint);
+            Paint.MeasureText(value, ref textPaint);
 
             originX = cardWidth / 2f - textPaint.MidX;
             Canvas.DrawText(value, originX, valueOffset, Paint);
@@ -310,7 +310,7 @@ namespace SkillReporter.Forms.Infrastructure.Skia
             Paint.TextSize = 12;
             Paint.FakeBoldText = false;
             Paint.Typeface = SkiaHelper.GetTypefaceByCurrentLocale();
-            Paint.MeasureText(title, out textPaint);
+            Paint.MeasureText(title, ref textPaint);
             originX = cardWidth / 2f - textPaint.MidX;
             originY = timeOffset - textPaint.Height;
             Canvas.DrawText(title, originX, originY, Paint);
@@ -349,7 +349,7 @@ namespace SkillReporter.Forms.Infrastructure.Skia
             
             // Measured with whatever text size is left on the paint from the previous draw, so the
             // wrap and height depend on the preceding call.
-            Paint.MeasureText(description, out var descriptionPaint);
+            var descriptionPaint = new SKRect(); Paint.MeasureText(description, ref descriptionPaint);
             var descriptionOffsetY = imagePadding + imageHeight + descriptionOffset + descriptionPaint.Height / 2;
 
             var descriptionRect = SKRect.Create(imagePadding, descriptionOffsetY, width - imagePadding * 2, 0);
@@ -377,7 +377,7 @@ namespace SkillReporter.Forms.Infrastructure.Skia
             Paint.Style = SKPaintStyle.Fill;
             Paint.FakeBoldText = true;
             Paint.Typeface = SkiaHelper.GetTypefaceByCurrentLocale(true);
-            Paint.MeasureText(title, out descriptionPaint);
+            Paint.MeasureText(title, ref descriptionPaint);
             var titleX = imagePadding + imageHeight + titlesPadding;
             var titleY = imagePadding + (imageHeight / 2) + descriptionPaint.Height / 2;
             
@@ -403,13 +403,13 @@ namespace SkillReporter.Forms.Infrastructure.Skia
             
             PaintRadialProgress(score, x, y, diameter, goodScore);
 
-            Paint.MeasureText(score.ToString(), out var textBounds);
+            var textBounds = new SKRect(); Paint.MeasureText(score.ToString(), ref textBounds);
             // The score is measured before its size is set to 22, so this offset comes from the
             // previous text size.
             var scoreX = (x + diameter / 2) - (textBounds.Width);
             Text(score.ToString(), scoreX, scoreOffset, 22, isBold: true, maxWidth: int.MaxValue);
 
-            Paint.MeasureText(title, out textBounds);
+            Paint.MeasureText(title, ref textBounds);
             var titleX = x + diameter / 2 - textBounds.Width / 3;
             var titleY = y + diameter / 2 + textBounds.Height;
             Text(title, titleX, titleY, 14, maxWidth: int.MaxValue);

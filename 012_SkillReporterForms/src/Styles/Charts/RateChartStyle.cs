@@ -103,7 +103,7 @@ namespace SkillReporter.Forms.Styles.Charts
                 PathLineEffect = null;
 
                 drawingContext.Canvas.ClipRect(rect, SKClipOperation.Intersect, true);
-                PathLineColor = GetColor(Color.Green);
+                PathLineColor = GetColor(StyleHelper.Color.Green);
                 DrawPathLine(chartPath.VisiblePointsAsyncSafe.ToList(), drawingContext);
 
                 drawingContext.Canvas.Restore();
@@ -115,7 +115,7 @@ namespace SkillReporter.Forms.Styles.Charts
                 // band. Together the two passes cover each segment exactly once.
                 drawingContext.Canvas.ClipRect(rect, SKClipOperation.Difference, true);
                 PathLineEffect = SKPathEffect.CreateDash(DashesSet, DashesInterval);
-                PathLineColor = GetColor(Color.Orange);
+                PathLineColor = GetColor(StyleHelper.Color.Orange);
                 DrawPathLine(chartPath.VisiblePointsAsyncSafe.ToList(), drawingContext);
 
                 drawingContext.Canvas.Restore();
@@ -234,7 +234,7 @@ namespace SkillReporter.Forms.Styles.Charts
             using (var maskLinePaint = new SKPaint())
             {
                 maskLinePaint.Style = SKPaintStyle.Stroke;
-                maskLinePaint.Color = GetColor(Color.DustyGray).ToSKColor();
+                maskLinePaint.Color = GetColor(StyleHelper.Color.DustyGray).ToSKColor();
                 maskLinePaint.StrokeWidth = MaskLineWidth;
                 drawingContext.Canvas.DrawLine(new SKPoint(0, downMask), new SKPoint(width, downMask), maskLinePaint);
                 drawingContext.Canvas.DrawLine(new SKPoint(0, upMask), new SKPoint(width, upMask), maskLinePaint);
@@ -242,7 +242,7 @@ namespace SkillReporter.Forms.Styles.Charts
 
             using var sideLimitsPaint = new SKPaint();
             sideLimitsPaint.Style = SKPaintStyle.Stroke;
-            sideLimitsPaint.Color = GetColor(Color.Green).ToSKColor();
+            sideLimitsPaint.Color = GetColor(StyleHelper.Color.Green).ToSKColor();
             sideLimitsPaint.StrokeWidth = MaskSideLineWidth;
             // Green side bars at both chart edges mark the vertical extent of the band.
             drawingContext.Canvas.DrawLine(new SKPoint(0, downMask), new SKPoint(0, upMask), sideLimitsPaint);

@@ -16,7 +16,7 @@ namespace SkillReporter.Forms.Views.Base
 
         protected override void OnDisappearing()
         {
-            AnalyticProvider.TrackEvent(ViewModel.AnalyticsTitle, Zalrevel.Events.Models.Enums.InteractionType.Touch, EventType: Zalrevel.Events.Models.Enums.EventType.Disappearing);
+            AnalyticProvider.TrackEvent(ViewModel.AnalyticsTitle, Zalrevel.Events.Models.Enums.InteractionType.Touch, eventType: Zalrevel.Events.Models.Enums.EventType.Disappearing);
             base.OnDisappearing();
         }
 

@@ -1,5 +1,4 @@
 using System.CodeDom.Compiler;
-using SkillReporter.Core.Domain.Enums;
 using SkillReporter.Core.Presentation.Dialogs;
 using SkillReporter.Forms.Presenters.Attributes;
 using SkillReporter.Forms.Views.Base;

@@ -386,7 +386,7 @@ namespace SkillReporter.Forms.Views.Training
                 return value;
             }
 
-            return Application.Current.Resources[key];
+            return Xamarin.Forms.Application.Current.Resources[key];
         }
 
         /// <summary>

@@ -417,7 +417,7 @@ namespace SkillReporter.Forms.Views.Training
             // has no entry for the key.
             if (Resources?.TryGetValue(key, out value) != true)
             {
-                Application.Current?.Resources?.TryGetValue(key, out value);
+                Xamarin.Forms.Application.Current?.Resources?.TryGetValue(key, out value);
             }
 
             // Returns null when neither dictionary has the key or the value is not a T.

@@ -87,6 +87,8 @@ namespace SkillReporter.Core.Presentation.ViewModels.Learner
 
     private ManikinDevice currentManikin;
 
+    public ManikinDevice SelectedManikin => currentManikin;
+
     private ZalrevelDevice failedConnectedManikin;
 
     public string ManikinName => currentManikin == null

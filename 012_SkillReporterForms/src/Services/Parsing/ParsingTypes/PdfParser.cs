@@ -96,17 +96,17 @@ namespace SkillReporter.Forms.Services.Parsing.ParsingTypes
 
                             switch (mainSession.Protocol)
                             {
-                                case ResuscitationProtocolType.ACLS_ADULT:
-                                case ResuscitationProtocolType.ACLS_PEDIATRIC:
+                                case ResuscitationProtocolType.HPCPR:
+                                case ResuscitationProtocolType.CPR:
                                     CompressionsCard();
                                     VentilationCard();
                                     ChestCompressionFractionCard();
                                     break;
-                                case ResuscitationProtocolType.BLS:
+                                case ResuscitationProtocolType.Compressions:
                                     CompressionsCard();
                                     ChestCompressionFractionCard();
                                     break;
-                                case ResuscitationProtocolType.RESCUER_RESCUSCITATION:
+                                case ResuscitationProtocolType.Ventilations:
                                     VentilationCard();
                                     break;
                             }
@@ -138,22 +138,22 @@ namespace SkillReporter.Forms.Services.Parsing.ParsingTypes
 
                                     switch (mainSession.Protocol)
                                     {
-                                        case ResuscitationProtocolType.ACLS_ADULT:
-                                        case ResuscitationProtocolType.ACLS_PEDIATRIC:
+                                        case ResuscitationProtocolType.HPCPR:
+                                        case ResuscitationProtocolType.CPR:
                                             compressionRateY = 597;
                                             columnTitleRate = 530;
                                             ventilationDataY = 389;
                                             ventilationY = 456;
                                             ventilationRateY = 0;
                                             break;
-                                        case ResuscitationProtocolType.BLS:
+                                        case ResuscitationProtocolType.Compressions:
                                             compressionRateY = 455;
                                             columnTitleRate = 393;
                                             ventilationDataY = 0;
                                             ventilationY = 0;
                                             ventilationRateY = 0;
                                             break;
-                                        case ResuscitationProtocolType.RESCUER_RESCUSCITATION:
+                                        case ResuscitationProtocolType.Ventilations:
                                             compressionRateY = 355;
                                             columnTitleRate = 293;
                                             ventilationDataY = 60;
@@ -178,7 +178,7 @@ namespace SkillReporter.Forms.Services.Parsing.ParsingTypes
                                     // DrawPathLines, which DrawRate calls. Adding or removing Save
                                     // or Restore calls in this chain shifts the saved states.
                                     timelinePageCanvas.Save();
-                                    if (mainSession.Protocol != ResuscitationProtocolType.RESCUER_RESCUSCITATION)
+                                    if (mainSession.Protocol != ResuscitationProtocolType.Ventilations)
                                     {
                                         pageCommonSkia.Text(Resources.CompressionOnly, TimeLineTitlePaddingLeft, columnTitleY, 12, null, true);
                                         DrawInactivity();
@@ -190,11 +190,11 @@ namespace SkillReporter.Forms.Services.Parsing.ParsingTypes
                                         DrawRate(progressX, mainSession.Limits.CompressionRateLimits.UpperLimit, mainSession.Limits.CompressionRateLimits.LowerLimit, mainSession.CompressionRateChartData?.Paths);
                                     }
 
-                                    if (mainSession.Protocol != ResuscitationProtocolType.BLS)
+                                    if (mainSession.Protocol != ResuscitationProtocolType.Compressions)
                                     {
                                         DrawVentilation(ventilationY);
 
-                                        if (mainSession.Protocol == ResuscitationProtocolType.RESCUER_RESCUSCITATION)
+                                        if (mainSession.Protocol == ResuscitationProtocolType.Ventilations)
                                         {
                                             pageCommonSkia.Text(Resources.VentilationOnly, TimeLineTitlePaddingLeft, ventilationDataY, 12, null, true);
                                             DrawRate(ventilationRateY, mainSession.Limits.VentilationRateLimits.UpperLimit, mainSession.Limits.VentilationRateLimits.LowerLimit, mainSession.VentilationRateChartData.Paths);
@@ -842,7 +842,7 @@ namespace SkillReporter.Forms.Services.Parsing.ParsingTypes
             var totalScore = (int)mainSession.CurrentScore;
             // Only ACLS adult shows a second circle for compression fraction. Every other protocol
             // centres the single CPR score circle.
-            if (mainSession.Protocol != ResuscitationProtocolType.ACLS_ADULT)
+            if (mainSession.Protocol != ResuscitationProtocolType.HPCPR)
             {
                 int leftScoreCircleScoreX = mainCardWidth / 2 - 80;
                 int leftScoreCircleY = mainCardHeight / 2 - 80;
@@ -860,12 +860,12 @@ namespace SkillReporter.Forms.Services.Parsing.ParsingTypes
                 int rightScoreCircleX = mainCardWidth / 2 + 12;
                 int rightScoreCircleY = mainCardHeight / 2 - 80;
                 // A BLS compression target draws the fraction circle at size 70 instead of 80.
-                int rightScroreHeight = mainSession.ChestCompressionTarget == ChestCompressionTargetType.BLS ? 70 : 80;
+                int rightScroreHeight = mainSession.ChestCompressionTarget == ChestCompressionTargetType.SingleRescuer ? 70 : 80;
                 pageCommonSkia.ScoreView(chestCompression, Resources.SummaryScoreView_CCF_Score, rightScoreCircleX, rightScoreCircleY, rightScroreHeight);
             }
 
             var subtitle = mainSession.Protocol.ToResources();
-            if (mainSession.Protocol == ResuscitationProtocolType.ACLS_PEDIATRIC)
+            if (mainSession.Protocol == ResuscitationProtocolType.CPR)
             {
                 subtitle = mainSession.CprType.ToResources() + " " + mainSession.Protocol.ToResources();
             }
@@ -919,7 +919,7 @@ namespace SkillReporter.Forms.Services.Parsing.ParsingTypes
             int mainCardY = 374;
             int mainCardX = 48;
             int mainCardHeight = 393;
-            int mainCardWidth = mainSession.Protocol == ResuscitationProtocolType.BLS ? 503 : 329;
+            int mainCardWidth = mainSession.Protocol == ResuscitationProtocolType.Compressions ? 503 : 329;
 
             int activeCircleY = 72;
             int activeCircleWidth = 96;
@@ -1088,9 +1088,9 @@ namespace SkillReporter.Forms.Services.Parsing.ParsingTypes
         private void VentilationCard()
         {
             int mainCardY = 374;
-            int mainCardX = mainSession.Protocol == ResuscitationProtocolType.RESCUER_RESCUSCITATION ? 48 : 397;
+            int mainCardX = mainSession.Protocol == ResuscitationProtocolType.Ventilations ? 48 : 397;
             int mainCardHeight = 393;
-            int mainCardWidth = mainSession.Protocol == ResuscitationProtocolType.RESCUER_RESCUSCITATION ? 1027 : 329;
+            int mainCardWidth = mainSession.Protocol == ResuscitationProtocolType.Ventilations ? 1027 : 329;
 
             int rightX = mainCardWidth / 2 + 35;
             int tagWidth = 64;
@@ -1133,14 +1133,14 @@ namespace SkillReporter.Forms.Services.Parsing.ParsingTypes
             pageCommonSkia.ScoreTag(tagGreatX, tagY, mainSession.Score.VentilationScore);
 
             // Statistic
-            var maxVenlimit = mainSession.DeviceInfo.DeviceFirmwareType == DeviceFirmwareType.V3 ? $"{mainSession.Limits.VentilationLimits.UpperLimit} {Resources.Ml}" : Resources.High;
-            var minVentlimit = mainSession.DeviceInfo.DeviceFirmwareType == DeviceFirmwareType.V3 ? $"{mainSession.Limits.VentilationLimits.LowerLimit} {Resources.Ml}" : Resources.Good;
+            var maxVenlimit = mainSession.DeviceInfo.DeviceFirmwareType == DeviceFirmwareType.Resusci ? $"{mainSession.Limits.VentilationLimits.UpperLimit} {Resources.Ml}" : Resources.High;
+            var minVentlimit = mainSession.DeviceInfo.DeviceFirmwareType == DeviceFirmwareType.Resusci ? $"{mainSession.Limits.VentilationLimits.LowerLimit} {Resources.Ml}" : Resources.Good;
 
             DrawVentilationData(firstPageCanvas, maxVenlimit, minVentlimit, mainSession.SessionStatistic?.SummaryStatisticVentilation?.VentilationLowCount ?? 0, mainSession.SessionStatistic?.SummaryStatisticVentilation?.VentilationGoodCount ?? 0, mainSession.SessionStatistic?.SummaryStatisticVentilation?.VentilationHighCount ?? 0, mainCardWidth);
 
             var leftX = mainCardWidth / 2 - PaddingBetweenStatisticData - paddingTagBetween;
 
-            if (mainSession.Protocol == ResuscitationProtocolType.ACLS_PEDIATRIC)
+            if (mainSession.Protocol == ResuscitationProtocolType.CPR)
             {
                 pageCommonSkia.StatisticIconTitle(leftX, StatisticDataY,
                     separatorY, paddingForStatistic, "average_cycle.svg", Resources.ResultDetailsView_Average_Cycle,
@@ -1192,9 +1192,9 @@ namespace SkillReporter.Forms.Services.Parsing.ParsingTypes
         private void ChestCompressionFractionCard()
         {
             int mainCardY = 374;
-            int mainCardX = mainSession.Protocol == ResuscitationProtocolType.BLS ? 572 : 746;
+            int mainCardX = mainSession.Protocol == ResuscitationProtocolType.Compressions ? 572 : 746;
             int mainCardHeight = 393;
-            int mainCardWidth = mainSession.Protocol == ResuscitationProtocolType.BLS ? 503 : 329;
+            int mainCardWidth = mainSession.Protocol == ResuscitationProtocolType.Compressions ? 503 : 329;
 
             int separatorY = 45;
             int paddingForStatistic = 50;
@@ -1258,7 +1258,7 @@ namespace SkillReporter.Forms.Services.Parsing.ParsingTypes
         {
             var left = 15;
             var top = 21;
-            var width = mainSession.Protocol == ResuscitationProtocolType.BLS ? 421 : 247;
+            var width = mainSession.Protocol == ResuscitationProtocolType.Compressions ? 421 : 247;
             var paddingForProgress = 10;
             var paddingForTimeText = 15;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using SkillReporter.Core.Infrastructure.Models;
 using SkillReporter.Core.Infrastructure.Events;
 using SkillReporter.Core.Presentation.ViewModels;
 using SkillReporter.Core.Presentation.ViewModels.Race.Items;
@@ -75,7 +74,7 @@ namespace SkillReporter.Forms.Views.Race.Cells
 
         void SetSpeed(double totalScore)
         {
-            AbortAnimation(this, AmbulanceAnimationName);
+            this.AbortAnimation(AmbulanceAnimationName);
             // Every speed update cancels the running animation first, so a zero score or a stopped
             // race leaves the vehicle where it is rather than finishing its old run.
             if (Math.Round(totalScore, 2) == 0 || !ViewModel.IsRunning)

@@ -26,7 +26,7 @@ namespace SkillReporter.Forms.Views.Race.Cells
 		#region Bindings
 
         public static readonly BindableProperty TipTypeProperty =
-		BindableProperty.Create(nameof(TipType), typeof(RaceTipType), typeof(RaceTipCell), RaceTipType.NoTip,
+		BindableProperty.Create(nameof(TipType), typeof(RaceTipType), typeof(RaceTipCell), RaceTipType.Undefined,
                                 propertyChanged: RefreshSurface, defaultBindingMode: BindingMode.OneWay);
 
         public RaceTipType TipType
@@ -105,9 +105,9 @@ namespace SkillReporter.Forms.Views.Race.Cells
             SKCanvas canvas = e.Surface.Canvas;
             Assembly assembly = Assembly.GetExecutingAssembly();
 
-            // Any tip other than NoTip overwrites Text and ImageSource on every paint, so values
-            // set directly only show while TipType is NoTip.
-            if (TipType != RaceTipType.NoTip)
+            // Any tip other than Undefined overwrites Text and ImageSource on every paint, so values
+            // set directly only show while TipType is Undefined.
+            if (TipType != RaceTipType.Undefined)
             {
                 ImageSource = (string)imageConverter.Convert(TipType, null, null, null);
                 Text = (string)textConverter.Convert(TipType, null, null, null);

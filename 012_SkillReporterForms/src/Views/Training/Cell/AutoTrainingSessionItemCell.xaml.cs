@@ -53,7 +53,7 @@ namespace SkillReporter.Forms.Views.Training.Cell {
             }
         }
 
-        public override VentilationBarStack.View.VentilationStackView GetVentilationStack()
+        public override Zalrevel.LifeDesign.XamarinQcpr.Components.VentilationBarStack.View.VentilationStackView GetVentilationStack()
         {
             // The stack lives inside the XAML-defined sensor controls.
             return SensorControls.VentilationStack;

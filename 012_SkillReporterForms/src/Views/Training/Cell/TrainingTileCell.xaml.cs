@@ -1,5 +1,6 @@
 using SkillReporter.Core.Models.Enums;
 using SkillReporter.Core.Presentation.Localization;
+using AppResources = SkillReporter.Core.Presentation.Localization.Resources;
 using SkillReporter.Core.Presentation.ViewModels.Training.Items;
 using System;
 using System.Threading.Tasks;
@@ -69,15 +70,15 @@ namespace SkillReporter.Forms.Views.Training.Cell
 
         private static string GetText(TrainingNavigationType type)
         {
-            // An unlisted type gives an empty title. The AedOnlyGame title is a fixed string, not
+            // An unlisted type gives an empty title. The Aed title is a fixed string, not
             // a localized resource.
             return type switch
             {
-                TrainingNavigationType.Cpr => Resources.CPR,
-                TrainingNavigationType.Hpcpr => Resources.HPCPR,
-                TrainingNavigationType.ChokingInfant => Resources.TrainingView_Choking_Infant,
-                TrainingNavigationType.CprGame => Resources.ManikinView_Training_CPRGame,
-                TrainingNavigationType.AedOnlyGame => "AED Trainer",
+                TrainingNavigationType.CPR => AppResources.CPR,
+                TrainingNavigationType.HPCPR => AppResources.HPCPR,
+                TrainingNavigationType.ChokingBaby => AppResources.TrainingView_Choking_Infant,
+                TrainingNavigationType.CPRGame => AppResources.ManikinView_Training_CPRGame,
+                TrainingNavigationType.Aed => "AED Trainer",
                 _ => string.Empty,
             };
         }
@@ -88,11 +89,11 @@ namespace SkillReporter.Forms.Views.Training.Cell
             // assembly, so renaming or moving a file breaks it.
             return type switch
             {
-                TrainingNavigationType.AedOnlyGame => "resource://SkillReporter.Forms.Resources.aed_only.svg",
-                TrainingNavigationType.Cpr => "resource://SkillReporter.Forms.Resources.cpr.svg",
-                TrainingNavigationType.Hpcpr => "resource://SkillReporter.Forms.Resources.hpcpr.svg",
-                TrainingNavigationType.ChokingInfant => "resource://SkillReporter.Forms.Resources.choking_infant.svg",
-                TrainingNavigationType.CprGame => "resource://SkillReporter.Forms.Resources.cpr_game.svg",
+                TrainingNavigationType.Aed => "resource://SkillReporter.Forms.Resources.aed_only.svg",
+                TrainingNavigationType.CPR => "resource://SkillReporter.Forms.Resources.cpr.svg",
+                TrainingNavigationType.HPCPR => "resource://SkillReporter.Forms.Resources.hpcpr.svg",
+                TrainingNavigationType.ChokingBaby => "resource://SkillReporter.Forms.Resources.choking_infant.svg",
+                TrainingNavigationType.CPRGame => "resource://SkillReporter.Forms.Resources.cpr_game.svg",
                 _ => string.Empty,
             };
         }
