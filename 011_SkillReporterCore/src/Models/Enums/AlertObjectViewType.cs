@@ -14,6 +14,8 @@ namespace SkillReporter.Core.Models.Enums
         RenameSession,
         Download,
         SignIn,
-        ExternalLink
+        ExternalLink,
+        Graduation,
+        ManageAccount
     }
 }
