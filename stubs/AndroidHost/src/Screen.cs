@@ -19,6 +19,7 @@ namespace AndroidHost
             public string Text;
             public string Line;
             public int Depth;
+            public bool StartsItem;
         }
 
         private static Platform Platform => Platform.Current ?? throw new InvalidOperationException("No activity is showing the app.");
@@ -35,7 +36,8 @@ namespace AndroidHost
                 foreach (var toolbarItem in shown.SelectMany(p => p.ToolbarItems))
                     lines.Add($"  [toolbar: {toolbarItem.Text}]");
                 foreach (var shownPage in shown)
-                    lines.AddRange(Visible(shownPage).Where(i => i.Line != null).Select(i => new string(' ', 2 * i.Depth) + i.Line));
+                    lines.AddRange(Visible(shownPage).Where(i => i.Line != null).Select(i => i.StartsItem
+                        ? new string(' ', 2 * (i.Depth - 1)) + "- " + i.Line : new string(' ', 2 * i.Depth) + i.Line));
             }
             if (Platform.Focused is Picker picker)
                 lines.AddRange(new[] { $"-- picker dialog '{picker.Title}'" }.Concat(picker.Items.Select(i => "- " + i)));
@@ -46,6 +48,8 @@ namespace AndroidHost
         private static IEnumerable<Item> Visible(Page page)
         {
             var result = new List<Item>();
+            string lastLabel = null;
+            var itemStarts = false;
             void Walk(Element element, int depth, bool listItem)
             {
                 if (element is VisualElement visual && !visual.IsVisible)
@@ -53,13 +57,23 @@ namespace AndroidHost
                 if (element is Page && element != page)
                     return;
 
-                var (text, line) = Describe(element);
+                var (text, line) = Describe(element, lastLabel);
+                if (element is Label)
+                    lastLabel = text ?? lastLabel;
                 if (listItem)
-                    line = "- " + (line ?? "");
-                result.Add(new Item { Element = element, Text = text, Line = line, Depth = depth });
+                {
+                    // A list item's lines sit one step in; its first line carries the item's mark.
+                    depth++;
+                    itemStarts = true;
+                }
+                var item = new Item { Element = element, Text = text, Line = line, Depth = depth, StartsItem = line != null && itemStarts };
+                itemStarts &= line == null;
+                result.Add(item);
                 var isList = element is ListView || element is ItemsView || BindableLayout.GetItemsSource(element) != null;
                 foreach (var child in Platform.Children(element))
                     Walk(child, line == null ? depth : depth + 1, isList && !(child is Cell c && IsGroupHeader(c)));
+                if (isList)
+                    itemStarts = false;
             }
             Walk(page, 0, false);
             return result;
@@ -67,7 +81,8 @@ namespace AndroidHost
 
         private static bool IsGroupHeader(Cell cell) => cell.Parent is ListView list && list.IsGroupingEnabled && cell.BindingContext is System.Collections.IEnumerable;
 
-        private static (string Text, string Line) Describe(Element element)
+        /// <summary>The text an element shows and its line on screen; a field without placeholder is named by the label before it.</summary>
+        private static (string Text, string Line) Describe(Element element, string labelBefore = null)
         {
             switch (element)
             {
@@ -77,11 +92,13 @@ namespace AndroidHost
                 case Button button:
                     return (button.Text, $"[{button.Text}]" + (button.IsEnabled ? "" : " (disabled)"));
                 case ImageButton imageButton:
-                    return (imageButton.AutomationId, $"[image {imageButton.AutomationId}]");
+                    return (SourceName(imageButton) ?? imageButton.AutomationId, $"[image {SourceName(imageButton) ?? imageButton.AutomationId}]");
                 case Entry entry:
-                    return (entry.Placeholder, $"entry '{entry.Placeholder ?? entry.AutomationId}': {(entry.IsPassword ? new string('*', entry.Text?.Length ?? 0) : entry.Text)}{(entry.IsFocused ? " (focused)" : "")}");
+                    var entryName = FieldName(entry, labelBefore);
+                    return (entryName, $"entry '{entryName}': {(entry.IsPassword ? new string('*', entry.Text?.Length ?? 0) : entry.Text)}{(entry.IsFocused ? " (focused)" : "")}");
                 case Editor editor:
-                    return (editor.Placeholder, $"editor '{editor.Placeholder ?? editor.AutomationId}': {editor.Text}");
+                    var editorName = FieldName(editor, labelBefore);
+                    return (editorName, $"editor '{editorName}': {editor.Text}");
                 case SearchBar searchBar:
                     return (searchBar.Placeholder, $"search '{searchBar.Placeholder}': {searchBar.Text}");
                 case Switch toggle:
@@ -98,11 +115,27 @@ namespace AndroidHost
                     return (null, indicator.IsRunning ? "(busy)" : null);
                 case TextCell textCell:
                     return (textCell.Text, string.IsNullOrEmpty(textCell.Detail) ? textCell.Text : $"{textCell.Text} ({textCell.Detail})");
+                case View view when SourceName(view) is string source:
+                    return (source, $"(image {source})");
                 case View view when view.GetType().GetMethod("SaveSnapshot") != null:
                     return (view.AutomationId, $"(canvas {view.AutomationId ?? view.GetType().Name} {view.Width:0}x{view.Height:0})");
                 default:
                     return (element.AutomationId, null);
             }
+        }
+
+        private static string FieldName(InputView field, string labelBefore) =>
+            !string.IsNullOrEmpty(field.Placeholder) ? field.Placeholder : !string.IsNullOrEmpty(field.AutomationId) ? field.AutomationId : labelBefore;
+
+        /// <summary>The name of the image a view shows (its Source's file name without folder and extension), so icons can be tapped.</summary>
+        private static string SourceName(View view)
+        {
+            var source = view.GetType().GetProperty("Source")?.GetValue(view);
+            var path = source as string ?? (source as FileImageSource)?.File ?? source?.GetType().GetProperty("Uri")?.GetValue(source)?.ToString();
+            if (string.IsNullOrEmpty(path))
+                return null;
+            var name = Path.GetFileNameWithoutExtension(path);
+            return name.Substring(name.LastIndexOf('.') + 1);
         }
 
         private static Item Find(string text, Func<Item, bool> candidate)
@@ -191,14 +224,14 @@ namespace AndroidHost
             return $"'{Describe(target).Text}' does not react to a tap";
         }
 
-        /// <summary>The user types into the field whose placeholder (or automation id) starts the words; the rest is the text.</summary>
+        /// <summary>The user types into the field whose name (placeholder, automation id, else the label before it) starts the words; the rest is the text.</summary>
         public static string Type(string words)
         {
-            var fields = Platform.ScreenPages.SelectMany(Platform.ShownPages).SelectMany(Visible).Select(i => i.Element)
-                .OfType<InputView>().ToList();
-            foreach (var field in fields.OrderByDescending(f => Name(f)?.Length ?? 0))
+            var fields = Platform.ScreenPages.SelectMany(Platform.ShownPages).SelectMany(Visible).Where(i => i.Element is InputView).ToList();
+            foreach (var item in fields.OrderByDescending(i => i.Text?.Length ?? 0))
             {
-                foreach (var name in new[] { Name(field), field.AutomationId }.Where(n => !string.IsNullOrEmpty(n)))
+                var field = (InputView)item.Element;
+                foreach (var name in new[] { item.Text, field.AutomationId }.Where(n => !string.IsNullOrEmpty(n)))
                 {
                     if (!words.StartsWith(name, StringComparison.OrdinalIgnoreCase) || (words.Length > name.Length && words[name.Length] != ' '))
                         continue;
@@ -213,8 +246,6 @@ namespace AndroidHost
             }
             return $"no field named like '{words}'";
         }
-
-        private static string Name(InputView field) => field.Placeholder;
 
         /// <summary>The user picks an item: of a picker, else of a list (as a tap on it).</summary>
         public static string Select(string text)
