@@ -285,13 +285,13 @@ namespace AndroidHost
             return false;
         }
 
-        /// <summary>Saves each canvas on screen as a PNG in the folder; returns the files written.</summary>
+        /// <summary>Saves each canvas on screen (charts; not images) as a PNG in the folder; returns the files written.</summary>
         public static IEnumerable<string> Snapshot(string folder)
         {
             Directory.CreateDirectory(folder);
             var files = new List<string>();
             var canvases = Platform.ScreenPages.SelectMany(Platform.ShownPages).SelectMany(Visible).Select(i => i.Element)
-                .OfType<View>().Where(v => v.GetType().GetMethod("SaveSnapshot") != null);
+                .OfType<View>().Where(v => v.GetType().GetMethod("SaveSnapshot") != null && SourceName(v) == null);
             foreach (var canvas in canvases)
             {
                 canvas.GetType().GetMethod("InvalidateSurface")?.Invoke(canvas, null);
