@@ -30,19 +30,29 @@ namespace AndroidHost
             foreach (var root in Platform.ScreenPages)
             {
                 var shown = Platform.ShownPages(root).ToList();
-                var page = shown.Last();
+                var page = shown.Last(p => !InMenu(p));
                 var title = string.IsNullOrEmpty(page.Title) ? "" : page.Title + " ";
                 lines.Add(root is PopupPage ? $"-- popup {title}({page.GetType().Name})" : $"== {title}({page.GetType().Name})");
                 foreach (var toolbarItem in shown.SelectMany(p => p.ToolbarItems))
                     lines.Add($"  [toolbar: {toolbarItem.Text}]");
+                if (shown.OfType<MasterDetailPage>().Any(m => m.Master != null && !m.IsPresented))
+                    lines.Add("  [menu]");
                 foreach (var shownPage in shown)
+                {
+                    if (InMenu(shownPage) && !(shownPage is IPageContainer<Page>))
+                        lines.Add($"-- menu {shownPage.Title} ({shownPage.GetType().Name})");
                     lines.AddRange(Visible(shownPage).Where(i => i.Line != null).Select(i => i.StartsItem
                         ? new string(' ', 2 * (i.Depth - 1)) + "- " + i.Line : new string(' ', 2 * i.Depth) + i.Line));
+                }
             }
             if (Platform.Focused is Picker picker)
                 lines.AddRange(new[] { $"-- picker dialog '{picker.Title}'" }.Concat(picker.Items.Select(i => "- " + i)));
             return string.Join(Environment.NewLine, lines);
         }
+
+        /// <summary>True for a master-detail page's master (the menu drawer) and the pages in it.</summary>
+        private static bool InMenu(Element page) =>
+            page?.Parent != null && (page.Parent is MasterDetailPage drawer && drawer.Master == page || InMenu(page.Parent));
 
         /// <summary>The visible elements under a page in screen order (pages shown inside it excluded), list items marked.</summary>
         private static IEnumerable<Item> Visible(Page page)
@@ -81,7 +91,7 @@ namespace AndroidHost
 
         private static bool IsGroupHeader(Cell cell) => cell.Parent is ListView list && list.IsGroupingEnabled && cell.BindingContext is System.Collections.IEnumerable;
 
-        /// <summary>The text an element shows and its line on screen; a field without placeholder is named by the label before it.</summary>
+        /// <summary>The text an element shows and its line on screen; a control without placeholder or automation id is named by the label before it.</summary>
         private static (string Text, string Line) Describe(Element element, string labelBefore = null)
         {
             switch (element)
@@ -94,21 +104,24 @@ namespace AndroidHost
                 case ImageButton imageButton:
                     return (SourceName(imageButton) ?? imageButton.AutomationId, $"[image {SourceName(imageButton) ?? imageButton.AutomationId}]");
                 case Entry entry:
-                    var entryName = FieldName(entry, labelBefore);
+                    var entryName = string.IsNullOrEmpty(entry.Placeholder) ? Name(entry, labelBefore) : entry.Placeholder;
                     return (entryName, $"entry '{entryName}': {(entry.IsPassword ? new string('*', entry.Text?.Length ?? 0) : entry.Text)}{(entry.IsFocused ? " (focused)" : "")}");
                 case Editor editor:
-                    var editorName = FieldName(editor, labelBefore);
+                    var editorName = string.IsNullOrEmpty(editor.Placeholder) ? Name(editor, labelBefore) : editor.Placeholder;
                     return (editorName, $"editor '{editorName}': {editor.Text}");
                 case SearchBar searchBar:
                     return (searchBar.Placeholder, $"search '{searchBar.Placeholder}': {searchBar.Text}");
                 case Switch toggle:
-                    return (toggle.AutomationId, $"switch {toggle.AutomationId}: {(toggle.IsToggled ? "on" : "off")}");
+                    var switchName = Name(toggle, labelBefore);
+                    return (switchName, $"switch '{switchName}': {(toggle.IsToggled ? "on" : "off")}");
                 case CheckBox checkBox:
-                    return (checkBox.AutomationId, $"checkbox {checkBox.AutomationId}: {(checkBox.IsChecked ? "checked" : "unchecked")}");
+                    var checkBoxName = Name(checkBox, labelBefore);
+                    return (checkBoxName, $"checkbox '{checkBoxName}': {(checkBox.IsChecked ? "checked" : "unchecked")}");
                 case Picker picker:
                     return (picker.Title, $"picker '{picker.Title}': {picker.SelectedItem} (items: {string.Join(" | ", picker.Items)})");
                 case Slider slider:
-                    return (slider.AutomationId, $"slider {slider.AutomationId}: {slider.Value} ({slider.Minimum}..{slider.Maximum})");
+                    var sliderName = Name(slider, labelBefore);
+                    return (sliderName, $"slider '{sliderName}': {slider.Value} ({slider.Minimum}..{slider.Maximum})");
                 case ProgressBar progressBar:
                     return (null, $"progress: {progressBar.Progress:P0}");
                 case ActivityIndicator indicator:
@@ -124,8 +137,9 @@ namespace AndroidHost
             }
         }
 
-        private static string FieldName(InputView field, string labelBefore) =>
-            !string.IsNullOrEmpty(field.Placeholder) ? field.Placeholder : !string.IsNullOrEmpty(field.AutomationId) ? field.AutomationId : labelBefore;
+        /// <summary>A control's name: its automation id, else the label before it.</summary>
+        private static string Name(View control, string labelBefore) =>
+            string.IsNullOrEmpty(control.AutomationId) ? labelBefore : control.AutomationId;
 
         /// <summary>The name of the image a view shows (its Source's file name without folder and extension), so icons can be tapped.</summary>
         private static string SourceName(View view)
@@ -138,12 +152,13 @@ namespace AndroidHost
             return name.Substring(name.LastIndexOf('.') + 1);
         }
 
-        private static Item Find(string text, Func<Item, bool> candidate)
+        /// <summary>The elements showing the text (or with it as automation id), top popup first; those showing part of it after.</summary>
+        private static List<Item> Find(string text, Func<Item, bool> candidate)
         {
             var items = Platform.ScreenPages.Reverse().SelectMany(Platform.ShownPages).SelectMany(Visible).Where(candidate).ToList();
-            return items.FirstOrDefault(i => string.Equals(i.Text?.Trim(), text, StringComparison.OrdinalIgnoreCase)
+            return items.Where(i => string.Equals(i.Text?.Trim(), text, StringComparison.OrdinalIgnoreCase)
                         || string.Equals(i.Element.AutomationId, text, StringComparison.OrdinalIgnoreCase))
-                ?? items.FirstOrDefault(i => i.Text?.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0);
+                .Concat(items.Where(i => i.Text?.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0)).Distinct().ToList();
         }
 
         /// <summary>The user taps what shows the text: a button, a toolbar item, a switch, or the nearest tappable element around it.</summary>
@@ -157,10 +172,20 @@ namespace AndroidHost
                 return null;
             }
 
-            var item = Find(text, i => i.Text != null);
-            if (item == null)
+            var items = Find(text, i => i.Text != null);
+            var drawer = Platform.ScreenPages.SelectMany(Platform.ShownPages).OfType<MasterDetailPage>().FirstOrDefault(m => m.Master != null && !m.IsPresented);
+            if (items.Count == 0 && drawer != null && string.Equals(text, "menu", StringComparison.OrdinalIgnoreCase))
+            {
+                // The drawer toggle (or a swipe from the edge) opens the master page.
+                drawer.IsPresented = true;
+                return null;
+            }
+            if (items.Count == 0)
                 return $"nothing shows '{text}'";
-            return TapElement(item.Element);
+
+            // A label that does not react may name the switch or checkbox after it.
+            var failures = items.Select(i => TapElement(i.Element)).TakeWhile(failure => failure != null).ToList();
+            return failures.Count < items.Count ? null : failures[0];
         }
 
         private static string TapElement(Element target)
@@ -262,7 +287,7 @@ namespace AndroidHost
                 }
             }
 
-            var item = Find(text, i => i.Text != null && InList(i.Element));
+            var item = Find(text, i => i.Text != null && InList(i.Element)).FirstOrDefault();
             return item == null ? $"no item '{text}' on screen" : TapElement(item.Element);
         }
 

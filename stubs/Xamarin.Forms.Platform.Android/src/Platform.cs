@@ -122,13 +122,13 @@ namespace Xamarin.Forms.Platform.Android
             }
         }
 
-        /// <summary>The pages actually shown inside a page: the page, then the current page of a navigation or tabbed page, or a master-detail page's detail (and master when presented).</summary>
+        /// <summary>The pages actually shown inside a page: the page, then the current page of a navigation or tabbed page, or a master-detail page's detail (and its master over it when presented).</summary>
         public static IEnumerable<Page> ShownPages(Page page)
         {
             yield return page;
             var inner = page switch
             {
-                MasterDetailPage masterDetail => (masterDetail.IsPresented ? new[] { masterDetail.Master } : new Page[0]).Append(masterDetail.Detail),
+                MasterDetailPage masterDetail => new[] { masterDetail.Detail }.Concat(masterDetail.IsPresented ? new[] { masterDetail.Master } : new Page[0]),
                 IPageContainer<Page> container => new[] { container.CurrentPage },
                 _ => new Page[0],
             };
@@ -284,9 +284,19 @@ namespace Xamarin.Forms.Platform.Android
             attached.Clear();
         }
 
-        /// <summary>The top modal page (else the root page) takes the back button; a modal page that does not is closed.</summary>
+        /// <summary>
+        /// An open drawer (a master-detail page's master) closes on the back button; else the top modal
+        /// page (else the root page) takes it, and a modal page that does not is closed.
+        /// </summary>
         internal bool SendBackButtonPressed()
         {
+            var drawer = shown.OfType<MasterDetailPage>().LastOrDefault(m => m.IsPresented);
+            if (drawer != null)
+            {
+                drawer.IsPresented = false;
+                return true;
+            }
+
             var modals = application.MainPage?.Navigation.ModalStack;
             if (modals?.Count > 0)
             {
