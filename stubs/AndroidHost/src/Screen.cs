@@ -34,9 +34,9 @@ namespace AndroidHost
                 var title = string.IsNullOrEmpty(page.Title) ? "" : page.Title + " ";
                 lines.Add(root is PopupPage ? $"-- popup {title}({page.GetType().Name})" : $"== {title}({page.GetType().Name})");
                 foreach (var toolbarItem in shown.SelectMany(p => p.ToolbarItems))
-                    lines.Add($"  [toolbar: {toolbarItem.Text}]");
+                    lines.Add($"[toolbar: {toolbarItem.Text}]");
                 if (shown.OfType<MasterDetailPage>().Any(m => m.Master != null && !m.IsPresented))
-                    lines.Add("  [menu]");
+                    lines.Add("[menu]");
                 foreach (var shownPage in shown)
                 {
                     if (InMenu(shownPage) && !(shownPage is IPageContainer<Page>))
