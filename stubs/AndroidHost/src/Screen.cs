@@ -32,7 +32,7 @@ namespace AndroidHost
                 var shown = Platform.ShownPages(root).ToList();
                 var page = shown.Last(p => !InMenu(p));
                 var title = string.IsNullOrEmpty(page.Title) ? "" : page.Title + " ";
-                lines.Add(root is PopupPage ? $"-- popup {title}({page.GetType().Name})" : $"== {title}({page.GetType().Name})");
+                lines.Add(root is PopupPage ? $"-- popup {title}({TypeName(page)})" : $"== {title}({TypeName(page)})");
                 foreach (var toolbarItem in shown.SelectMany(p => p.ToolbarItems))
                     lines.Add($"[toolbar: {toolbarItem.Text}]");
                 if (shown.OfType<MasterDetailPage>().Any(m => m.Master != null && !m.IsPresented))
@@ -40,7 +40,7 @@ namespace AndroidHost
                 foreach (var shownPage in shown)
                 {
                     if (InMenu(shownPage) && !(shownPage is IPageContainer<Page>))
-                        lines.Add($"-- menu {shownPage.Title} ({shownPage.GetType().Name})");
+                        lines.Add($"-- menu {shownPage.Title} ({TypeName(shownPage)})");
                     lines.AddRange(Visible(shownPage).Where(i => i.Line != null).Select(i => i.StartsItem
                         ? new string(' ', 2 * (i.Depth - 1)) + "- " + i.Line : new string(' ', 2 * i.Depth) + i.Line));
                 }
@@ -49,6 +49,10 @@ namespace AndroidHost
                 lines.AddRange(new[] { $"-- picker dialog '{picker.Title}'" }.Concat(picker.Items.Select(i => "- " + i)));
             return string.Join(Environment.NewLine, lines);
         }
+
+        /// <summary>The page's type, or the view's that a plain content page was made to show.</summary>
+        private static string TypeName(Page page) =>
+            page.GetType() == typeof(ContentPage) && ((ContentPage)page).Content is View view ? view.GetType().Name : page.GetType().Name;
 
         /// <summary>True for a master-detail page's master (the menu drawer) and the pages in it.</summary>
         private static bool InMenu(Element page) =>
