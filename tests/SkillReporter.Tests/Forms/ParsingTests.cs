@@ -23,7 +23,14 @@ using Zalrevel.LifeDesign.XamarinQcpr.Components.Common;
 
 namespace SkillReporter.Tests.Forms
 {
+    /// <summary>The Forms tests share the MvvmCross container and run alone.</summary>
+    [CollectionDefinition("Forms", DisableParallelization = true)]
+    public class FormsCollection
+    {
+    }
+
     /// <summary>A session exported in each format reads back with its values.</summary>
+    [Collection("Forms")]
     public class ParsingTests
     {
         private static readonly DateTime Start = new DateTime(2024, 5, 6, 9, 30, 0);
