@@ -35,7 +35,7 @@ namespace SkillReporter.Tests.Forms
     {
         private static readonly DateTime Start = new DateTime(2024, 5, 6, 9, 30, 0);
 
-        private static TraningSessionDataModel Session()
+        internal static TraningSessionDataModel Session()
         {
             var session = new TraningSessionDataModel
             {
