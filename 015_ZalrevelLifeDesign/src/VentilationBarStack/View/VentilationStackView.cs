@@ -7,14 +7,15 @@ namespace Zalrevel.LifeDesign.XamarinQcpr.Components.VentilationBarStack.View
 {
     /// <summary>
     /// One bar per ventilation: the current one follows the volume; when a ventilation completes its
-    /// bar stays, green within the limits, orange outside them.
+    /// bar stays, green within the limits, orange outside them. Little manikins give only each
+    /// ventilation's peak volume (OnVentilationCompleteEventForLittles; 0 when reset).
     /// </summary>
     public class VentilationStackView : ContentView
     {
         public static readonly BindableProperty LimitsProperty = BindableProperty.Create(nameof(Limits), typeof(Limits), typeof(VentilationStackView), null);
         public static readonly BindableProperty VentilationValueProperty = BindableProperty.Create(nameof(VentilationValue), typeof(double), typeof(VentilationStackView), 0d, propertyChanged: (b, o, n) => ((VentilationStackView)b).ShowCurrent((double)n));
         public static readonly BindableProperty VentilationCompleteProperty = BindableProperty.Create(nameof(VentilationComplete), typeof(bool), typeof(VentilationStackView), false, propertyChanged: (b, o, n) => { if ((bool)n) ((VentilationStackView)b).AddBar(((VentilationStackView)b).VentilationValue); });
-        public static readonly BindableProperty OnVentilationCompleteEventForLittlesProperty = BindableProperty.Create(nameof(OnVentilationCompleteEventForLittles), typeof(double), typeof(VentilationStackView), 0d, propertyChanged: (b, o, n) => ((VentilationStackView)b).AddBar((double)n));
+        public static readonly BindableProperty OnVentilationCompleteEventForLittlesProperty = BindableProperty.Create(nameof(OnVentilationCompleteEventForLittles), typeof(double), typeof(VentilationStackView), 0d, propertyChanged: (b, o, n) => { if ((double)n > 0) ((VentilationStackView)b).AddBar((double)n); });
 
         private readonly StackLayout bars = new StackLayout { Orientation = StackOrientation.Horizontal, Spacing = 4 };
         private readonly VentilationBar current = new VentilationBar();
