@@ -13,6 +13,7 @@ using EAedCommandParameters = Zalrevel.Ble.Commands.Broadcaster.IAedBroadcastPay
 namespace SkillReporter.Tests.Ble
 {
     /// <summary>Zalrevel.Ble against the simulated radio; one class, so the shared scanner and radio are used by one test at a time.</summary>
+    [Collection("App")]
     public class BleTests : IAsyncLifetime
     {
         private SimulatedPeripheral _peripheral;
