@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Threading.Tasks;
 using MvvmCross;
 using MvvmCross.IoC;
+using MvvmCross.Navigation;
 using MvvmCross.Plugin.Messenger;
 using SkillReporter.Core;
 using SkillReporter.Core.Services.Analytics;
@@ -45,6 +46,8 @@ namespace SkillReporter.Tests.Core
             Mvx.IoCProvider.ConstructAndRegisterSingleton<IEnvironmentConfigurationService, EnvironmentConfigurationService>();
             Mvx.IoCProvider.RegisterSingleton(Fake<IPhoneActionService>.Create());
             Mvx.IoCProvider.RegisterSingleton(Fake<ISuspendingService>.Create());
+            // The pages are not here: navigation is recorded (view model and parameter) instead of shown.
+            Mvx.IoCProvider.RegisterSingleton(Fake<IMvxNavigationService>.Create());
             new App().Initialize();
 
             // AppStart configures analytics; its client names a non-local Event Hubs host, and the code
