@@ -1,9 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using Android.Simulation;
 using MvvmCross;
+using SkillReporter.Core.Infrastructure.Helpers;
 using SkillReporter.Core.Models.Devices.Manikins;
 using SkillReporter.Core.Models.Enums;
+using SkillReporter.Core.Models.Training;
 using SkillReporter.Core.Services.Guidelines;
 using Xunit;
 using Zalrevel.Ble;
@@ -62,6 +65,42 @@ namespace SkillReporter.Tests.Core
             Assert.Equal((100, 120, 220), (limits.CompressionRateLimits.LowerLimit, limits.CompressionRateLimits.UpperLimit, limits.CompressionRateLimits.MaxLimit));
             Assert.Equal(compressionsPerCycle, (await GuidelinesServiceDefinition.CompressionCount.ReadAsync(manikin.BleDevice)).NumberOfCompressionsPerCycleForSingleRescuerCpr);
             Assert.Equal(flowTimePercentage, (await GuidelinesServiceDefinition.CompressionInactivity.ReadAsync(manikin.BleDevice)).MinimumAcceptedFlowTimePercentageForSingleRescuerCpr);
+        }
+
+        /// <summary>
+        /// After a session the statistics and score are read from the manikin, which scored 3 of 4 compressions at
+        /// a good depth (one too shallow: 10 points off); the compression/release ratio comes from the recorded events.
+        /// </summary>
+        [Fact]
+        public async Task ASessionsStatisticsAndScoreAreReadFromTheManikin()
+        {
+            var manikin = await ConnectedAsync(ZalrevelDeviceType.ResusciAnneQcpr);
+            var session = new TraningSessionDataModel
+            {
+                Manikin = manikin,
+                Protocol = ResuscitationProtocolType.Compressions,
+                Limits = await guidelines.GetLimitsAsync(manikin),
+                CompressionData = new List<CompressionEventModel>
+                {
+                    new CompressionEventModel { StartTime = 0, TimeToPeak = 150, TimeToStop = 375 },
+                    new CompressionEventModel { StartTime = 545, TimeToPeak = 150, TimeToStop = 375 },
+                },
+            };
+
+            await manikin.StartSessionAsync(false);
+            await simulated.CompressAsync(depthInMm: 55, ratePerMinute: 110, count: 3);
+            await simulated.CompressAsync(depthInMm: 40, ratePerMinute: 110);
+            await manikin.StopSessionAsync(false);
+            await SessionHelper.UpdatedScoreStatisticDataAsync(session, TimeSpan.FromSeconds(3), DateTime.Now, ConnectionDeviceType.Ble, false);
+
+            var compression = session.SessionStatistic.SummaryStatisticCompression;
+            Assert.True(session.IsUpdatedResult);
+            Assert.Equal((75, 25, 0), (compression.CompressionGoodDepthPercent, compression.CompressionToShallowPercent, compression.CompressionToDeepPercent));
+            Assert.Equal(51, compression.CompressionMeanDepth);
+            Assert.Equal(110, compression.CompressionRate);
+            Assert.Equal(0.4 / 0.6, compression.CompressionDecompressionRatio, 6);
+            Assert.Same(session.Limits.CompressionLimits, compression.CompressionLimits);
+            Assert.Equal((90, 90), (session.Score.TotalScore, session.Score.CompressionScore));
         }
     }
 }
