@@ -9,7 +9,8 @@ namespace SkillReporter.Core.Infrastructure.JsonConverters
 {
     /// <summary>
     /// Reads chart data whose paths are all of one path model; areas and points are read with the
-    /// serializer's own settings. Writing is left to the serializer.
+    /// serializer's own settings. Writing is left to the serializer, so the list names are matched
+    /// in any case (after sign-in JsonConvert's defaults write them camel-cased).
     /// </summary>
     public abstract class AsyncSafeChartDataJsonConverter<TPath> : JsonConverter<AsyncSafeChartData>
         where TPath : IChartPath
@@ -26,11 +27,11 @@ namespace SkillReporter.Core.Infrastructure.JsonConverters
             var json = JObject.Load(reader);
             var data = new AsyncSafeChartData();
 
-            foreach (var area in Items(json[nameof(AsyncSafeChartData.Areas)]))
+            foreach (var area in Items(json.GetValue(nameof(AsyncSafeChartData.Areas), StringComparison.OrdinalIgnoreCase)))
                 data.Areas.Add(area.ToObject<IChartArea>(serializer));
-            foreach (var point in Items(json[nameof(AsyncSafeChartData.Points)]))
+            foreach (var point in Items(json.GetValue(nameof(AsyncSafeChartData.Points), StringComparison.OrdinalIgnoreCase)))
                 data.Points.Add(point.ToObject<IChartPoint>(serializer));
-            foreach (var path in Items(json[nameof(AsyncSafeChartData.Paths)]))
+            foreach (var path in Items(json.GetValue(nameof(AsyncSafeChartData.Paths), StringComparison.OrdinalIgnoreCase)))
                 data.Paths.Add(path.ToObject<TPath>(serializer));
 
             return data;
