@@ -18,12 +18,13 @@ using Xunit;
 namespace SkillReporter.Tests.Core
 {
     /// <summary>
-    /// The tests that share the app's statics (IoC container, preferences, Bluetooth radio and scanner) run one at a time.
+    /// The tests that share the app's statics (IoC container, preferences, Bluetooth radio and scanner) run one at a time,
+    /// with the Bluetooth and firmware tests.
     /// </summary>
     [CollectionDefinition(Name)]
     public class AppCollection : ICollectionFixture<AppFixture>
     {
-        public const string Name = "App";
+        public const string Name = "Radio";
     }
 
     /// <summary>
