@@ -35,8 +35,11 @@ namespace SkillReporter.Tests.BackEnd
             listener.Stop();
 
             var serverFolder = AppContext.BaseDirectory.Replace(Path.Combine("tests", "SkillReporter.Tests"), Path.Combine("stubs", "ApiServer"));
-            var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
-            foreach (var argument in new[] { Path.Combine(serverFolder, "ApiServer.dll"), "--urls", Address, "--accounts", Path.Combine(folder, "accounts.json"),
+            // Through a shell that stops the server (and removes its folder) when the test process's end of its input
+            // closes, so a crashed test run leaves no server behind.
+            var start = new ProcessStartInfo("sh") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
+            foreach (var argument in new[] { "-c", "dotnet \"$@\" & server=$!; cat > /dev/null; kill $server; wait $server; rm -rf \"$0\"", folder,
+                         Path.Combine(serverFolder, "ApiServer.dll"), "--urls", Address, "--accounts", Path.Combine(folder, "accounts.json"),
                          "--add-user", PaidEmail, Password, "Pat", "Paid", "paid" })
                 start.ArgumentList.Add(argument);
             server = Process.Start(start);
