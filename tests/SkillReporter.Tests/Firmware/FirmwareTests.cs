@@ -29,9 +29,9 @@ namespace SkillReporter.Tests.Firmware
     {
         private SimulatedPeripheral _peripheral;
 
+        // The app data lives in the Radio collection's temp folder (AppFixture).
         static FirmwareTests()
         {
-            FileSystem.HostFolder = Path.Combine(Path.GetTempPath(), "skillreporter-firmware-tests");
             FirmwarePackages.Add(Zalrevel.Ble.Firmware.LittleManikins.Packages.Latest);
         }
 
