@@ -110,11 +110,14 @@ namespace SkillReporter.Tests.Forms
             var stream = new MemoryStream();
             new SSJParser().ParserSession(stream, Session()).GetAwaiter().GetResult();
 
+            // Sign-in sets camel case as Json.NET's default for the process, so names are read in any case.
             var json = JObject.Parse(Encoding.Unicode.GetString(stream.ToArray()).TrimStart('\uFEFF'));
-            Assert.Equal("LA-1001", (string)json["ManikinInformation"]["SerialNumber"]);
-            Assert.Equal(87, (int)json["Score"]["TotalScore"]);
-            Assert.Equal(3, json["Events"]["CompressionEvents"].Count());
-            Assert.Equal(550, (int)json["Events"]["VentilationEvents"][0]["PeakVolume"]);
+            JToken Get(JToken token, params string[] path) =>
+                path.Aggregate(token, (t, name) => ((JObject)t).GetValue(name, StringComparison.OrdinalIgnoreCase));
+            Assert.Equal("LA-1001", (string)Get(json, "ManikinInformation", "SerialNumber"));
+            Assert.Equal(87, (int)Get(json, "Score", "TotalScore"));
+            Assert.Equal(3, Get(json, "Events", "CompressionEvents").Count());
+            Assert.Equal(550, (int)Get(Get(json, "Events", "VentilationEvents")[0], "PeakVolume"));
         }
 
         [Theory]
