@@ -1019,12 +1019,14 @@ namespace Zalrevel.Usb
                 return;
             }
 
-            // The buffer is sized from the bytes available before waiting for the semaphore; bytes
-            // that arrive later are left for the next event.
+            await _readWriteSemaphore.WaitAsync();
+
+            // The buffer is sized from the bytes available once the semaphore is held: an event
+            // whose bytes an earlier one has read then reads none instead of waiting, semaphore
+            // held, for bytes that only come after a write. Bytes that arrive later are left for
+            // the next event.
             var bytesAvailable = port.BytesToRead;
             var buffer = new byte[bytesAvailable];
-
-            await _readWriteSemaphore.WaitAsync();
 
             try
             {

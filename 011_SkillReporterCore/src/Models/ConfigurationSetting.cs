@@ -14,6 +14,8 @@ namespace SkillReporter.Core.Models
         public string ApplicationVersionCheckBaseApi { get; set; }
         public string ApplicationVersionCheckBaseApiPRIVIVIK { get; set; }
         public string WorldClockApi { get; set; }
+        // Event hub of the analytics events; AnalyticProvider falls back to its own when missing.
+        public string AnalyticsConnectionString { get; set; }
 
         public string AndroidAppCenterIdDebug { get; set; }
         public string AndroidAppCenterIdRelease { get; set; }

@@ -90,9 +90,9 @@ namespace SkillReporter.Core.Services.Analytics
                 ApplicationVersion = AppInfo.Version.ToString()
             };
 
-            // Only the production hub is used here; the test connection constants are not
-            // referenced in this file.
-            producerClient = new EventHubProducerClient(ProdConnectionString, ProdEntityPath);
+            // The production hub unless the settings name another; the test connection constants
+            // are not referenced in this file.
+            producerClient = new EventHubProducerClient(ConfigurationService.Configuration?.AnalyticsConnectionString ?? ProdConnectionString, ProdEntityPath);
         }
 
         public static void TrackApplicationOpenEvent()
