@@ -9,7 +9,6 @@ using SkillReporter.Forms;
 using SkillReporter.Core.Services;
 using SkillReporter.Core.Services.Files;
 using SkillReporter.Core.Services.Runtime;
-using SkillReporter.Core.Models.Callback;
 using SkillReporter.Core.Infrastructure.Permissions;
 using SkillReporter.Core.Services.EnvironmentConfiguration;
 using SkillReporter.Forms.Presenters;

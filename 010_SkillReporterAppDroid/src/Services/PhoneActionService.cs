@@ -191,7 +191,7 @@ namespace SkillReporter.App.Droid.Services
                     else
                     {
                         if (promptInformation)
-                            await dialogService.ShowComfirmAsync(Core.Presentation.Localization.Resources.LocationPermissionPopup_Title, RequireLocationAlways ? Core.Presentation.Localization.Resources.LocationAlwaysPermissionPopup_Message_Mask : Core.Presentation.Localization.Resources.LocationPermissionPopup_Message_Mask, Core.Presentation.Localization.Resources.Okay, AlertObjectViewType.Normal);
+                            await dialogService.ShowComfirmAsync(Core.Presentation.Localization.Resources.LocationPermissionPopup_Title, RequireLocationAlways ? Core.Presentation.Localization.Resources.LocationAlwaysPermissionPopup_Message_Mask : Core.Presentation.Localization.Resources.LocationPermissionPopup_Message_Mask, Core.Presentation.Localization.Resources.Okay, AlertObjectViewType.None);
 
                         await OpenApplicationSettingsAsync();
                         // HaveLocationAccessAsync also checks "always" on Android 10–11, so this
@@ -317,7 +317,7 @@ namespace SkillReporter.App.Droid.Services
                     return true;
 
                 if (promptInformation)
-                   await dialogService.ShowComfirmAsync(Core.Presentation.Localization.Resources.LocationPermissionPopup_Title, RequireLocationAlways ? Core.Presentation.Localization.Resources.LocationAlwaysPermissionPopup_Message_Mask : Core.Presentation.Localization.Resources.LocationPermissionPopup_Message_Mask, Core.Presentation.Localization.Resources.Okay, AlertObjectViewType.Normal);
+                   await dialogService.ShowComfirmAsync(Core.Presentation.Localization.Resources.LocationPermissionPopup_Title, RequireLocationAlways ? Core.Presentation.Localization.Resources.LocationAlwaysPermissionPopup_Message_Mask : Core.Presentation.Localization.Resources.LocationPermissionPopup_Message_Mask, Core.Presentation.Localization.Resources.Okay, AlertObjectViewType.None);
 
                 // The flag for "always" is kept separately from when-in-use, so each permission
                 // gets one forced system prompt.

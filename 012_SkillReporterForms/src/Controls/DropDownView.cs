@@ -1,5 +1,5 @@
 using System;
-using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using SkillReporter.Core.Models;
 using Xamarin.Forms;
 
@@ -11,7 +11,7 @@ namespace SkillReporter.Forms.Controls
     /// </summary>
     public class DropDownView : View
     {
-        public static readonly BindableProperty ItemsSourceProperty = BindableProperty.Create(nameof(ItemsSource), typeof(IList<SpinnerModel>), typeof(DropDownView));
+        public static readonly BindableProperty ItemsSourceProperty = BindableProperty.Create(nameof(ItemsSource), typeof(ObservableCollection<SpinnerModel>), typeof(DropDownView));
 
         public static readonly BindableProperty SelectedItemProperty = BindableProperty.Create(nameof(SelectedItem), typeof(SpinnerModel), typeof(DropDownView), null, BindingMode.TwoWay);
 
@@ -28,9 +28,9 @@ namespace SkillReporter.Forms.Controls
             GestureRecognizers.Add(tap);
         }
 
-        public IList<SpinnerModel> ItemsSource
+        public ObservableCollection<SpinnerModel> ItemsSource
         {
-            get => (IList<SpinnerModel>)GetValue(ItemsSourceProperty);
+            get => (ObservableCollection<SpinnerModel>)GetValue(ItemsSourceProperty);
             set => SetValue(ItemsSourceProperty, value);
         }
 

@@ -21,6 +21,29 @@ namespace Android
             _ => "x86_64",
         };
 
+        /// <summary>The display's density (pixels per dp).</summary>
+        public static double Density { get; set; } = 2.625;
+
+        /// <summary>Build.VERSION.SDK_INT: Android 13.</summary>
+        public static int SdkInt { get; set; } = 33;
+
+        /// <summary>The package name of the app the phone runs.</summary>
+        public static string PackageName { get; set; } = "com.skillreporter.app";
+
+        private static bool isLocationOn = true;
+
+        /// <summary>The location setting; switching it tells apps with the providers-changed broadcast.</summary>
+        public static bool IsLocationOn
+        {
+            get => isLocationOn;
+            set
+            {
+                if (isLocationOn == value) return;
+                isLocationOn = value;
+                Simulation.Radio.Broadcast(new Android.Content.Intent(Android.Locations.LocationManager.ProvidersChangedAction));
+            }
+        }
+
         /// <summary>Build.MODEL of this phone.</summary>
         public static string Model { get; set; } = "sdk_gphone64";
 

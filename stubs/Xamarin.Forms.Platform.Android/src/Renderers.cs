@@ -55,6 +55,9 @@ namespace Xamarin.Forms.Platform.Android
         {
         }
 
+        /// <summary>The element's background colour property, which the renderer follows.</summary>
+        protected static readonly BindableProperty BackgroundColorProperty = VisualElement.BackgroundColorProperty;
+
         public TElement Element { get; private set; }
 
         VisualElement IVisualElementRenderer.Element => Element;

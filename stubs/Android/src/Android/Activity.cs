@@ -5,6 +5,14 @@ namespace Android.App
 {
     public class Activity : Android.Content.Context
     {
+        /// <summary>The activity last created: the one on the screen.</summary>
+        internal static Activity Foreground { get; private set; }
+
+        public Activity()
+        {
+            Foreground = this;
+        }
+
         /// <summary>True once the activity has been asked to finish (e.g. back on the first page).</summary>
         public bool IsFinishing { get; private set; }
 
@@ -34,6 +42,11 @@ namespace Android.App
         }
 
         public virtual void OnWindowFocusChanged(bool hasFocus)
+        {
+        }
+
+        /// <summary>The user answered the permission request the activity made.</summary>
+        public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Android.Content.PM.Permission[] grantResults)
         {
         }
 

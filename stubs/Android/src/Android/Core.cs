@@ -8,7 +8,7 @@ namespace Android.Content
         internal readonly Dictionary<string, string> SecureSettings = new Dictionary<string, string>();
     }
 
-    public class Context
+    public partial class Context
     {
         public ContentResolver ContentResolver { get; } = new ContentResolver();
     }
@@ -32,7 +32,7 @@ namespace Android.App
 
 namespace Android.Provider
 {
-    public static class Settings
+    public static partial class Settings
     {
         public static class Secure
         {
@@ -49,7 +49,7 @@ namespace Android.Provider
 
 namespace Android.OS
 {
-    public static class Build
+    public static partial class Build
     {
         public static string CpuAbi => Phone.CpuAbi;
 
@@ -64,7 +64,7 @@ namespace Android.Content.Res
         public Java.Util.Locale Locale => new Java.Util.Locale(Phone.Locale);
     }
 
-    public class Resources
+    public partial class Resources
     {
         public static Resources System { get; } = new Resources();
         public Configuration Configuration { get; } = new Configuration();

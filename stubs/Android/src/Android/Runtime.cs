@@ -8,6 +8,21 @@ namespace Android.Runtime
         IntPtr Handle { get; }
     }
 
+    public enum JniHandleOwnership
+    {
+        DoNotTransfer = 0,
+        TransferLocalRef = 1,
+        TransferGlobalRef = 2,
+    }
+
+    /// <summary>Remaps library resource ids into the app's; here every id is already the app's own.</summary>
+    public static class ResourceIdManager
+    {
+        public static void UpdateIdValues()
+        {
+        }
+    }
+
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Interface | AttributeTargets.Method | AttributeTargets.Property | AttributeTargets.Constructor | AttributeTargets.Field)]
     public sealed class RegisterAttribute : Attribute
     {

@@ -42,10 +42,15 @@ namespace Android.Simulation
                     lock (Sync) { Scans.Clear(); Advertisements.Clear(); }
                     foreach (var peripheral in Peripherals) peripheral.DropAll();
                 }
-                var intent = new Intent(BluetoothAdapter.ActionStateChanged).PutExtra(BluetoothAdapter.ExtraState, (int)(value ? State.On : State.Off));
-                foreach (var r in Receivers.Where(r => r.Action == intent.Action).ToList())
-                    r.Receiver.OnReceive(r.Context, intent);
+                Broadcast(new Intent(BluetoothAdapter.ActionStateChanged).PutExtra(BluetoothAdapter.ExtraState, (int)(value ? State.On : State.Off)));
             }
+        }
+
+        /// <summary>The phone's broadcast to the receivers registered for its action.</summary>
+        internal static void Broadcast(Intent intent)
+        {
+            foreach (var r in Receivers.Where(r => r.Action == intent.Action).ToList())
+                r.Receiver.OnReceive(r.Context, intent);
         }
 
         public static T Add<T>(T peripheral) where T : SimulatedPeripheral

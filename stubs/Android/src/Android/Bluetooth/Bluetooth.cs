@@ -21,7 +21,7 @@ namespace Android.Bluetooth
 
     public enum GattWriteType { NoResponse = 1, Default = 2 }
 
-    public sealed class BluetoothAdapter
+    public sealed partial class BluetoothAdapter
     {
         public const string ActionStateChanged = "android.bluetooth.adapter.action.STATE_CHANGED";
         public const string ExtraState = "android.bluetooth.adapter.extra.STATE";

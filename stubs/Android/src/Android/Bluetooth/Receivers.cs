@@ -6,7 +6,7 @@ using Android.Simulation;
 
 namespace Android.Content
 {
-    public class Intent
+    public partial class Intent
     {
         private readonly Dictionary<string, int> _extras = new Dictionary<string, int>();
 
