@@ -105,3 +105,14 @@ namespace FFImageLoading.Svg.Forms
         }
     }
 }
+
+namespace FFImageLoading.Forms.Platform
+{
+    /// <summary>The Android renderer's start-up call; the views here draw themselves, so it has nothing to register.</summary>
+    public static class CachedImageRenderer
+    {
+        public static void Init(bool? enableFastRenderer)
+        {
+        }
+    }
+}
