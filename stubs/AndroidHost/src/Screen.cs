@@ -194,11 +194,13 @@ namespace AndroidHost
         /// <summary>The user types into the field whose placeholder (or automation id) starts the words; the rest is the text.</summary>
         public static string Type(string words)
         {
-            var fields = Platform.ScreenPages.SelectMany(Platform.ShownPages).SelectMany(Visible).Select(i => i.Element)
-                .OfType<InputView>().ToList();
+            var items = Platform.ScreenPages.SelectMany(Platform.ShownPages).SelectMany(Visible).ToList();
+            var fields = items.Select(i => i.Element).OfType<InputView>().ToList();
+            // A field without a placeholder goes by the label shown just above it.
+            string Label(InputView field) => items.Take(items.FindIndex(i => i.Element == field)).LastOrDefault(i => i.Text != null)?.Element is Label label ? label.Text : null;
             foreach (var field in fields.OrderByDescending(f => Name(f)?.Length ?? 0))
             {
-                foreach (var name in new[] { Name(field), field.AutomationId }.Where(n => !string.IsNullOrEmpty(n)))
+                foreach (var name in new[] { Name(field), field.AutomationId, Label(field) }.Where(n => !string.IsNullOrEmpty(n)))
                 {
                     if (!words.StartsWith(name, StringComparison.OrdinalIgnoreCase) || (words.Length > name.Length && words[name.Length] != ' '))
                         continue;
