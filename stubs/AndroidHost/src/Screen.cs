@@ -21,6 +21,9 @@ namespace AndroidHost
             public int Depth;
         }
 
+        /// <summary>The drawer button a master-detail page shows in its navigation bar.</summary>
+        private const string MenuButton = "menu";
+
         private static Platform Platform => Platform.Current ?? throw new InvalidOperationException("No activity is showing the app.");
 
         public static string Print()
@@ -32,6 +35,8 @@ namespace AndroidHost
                 var page = shown.Last();
                 var title = string.IsNullOrEmpty(page.Title) ? "" : page.Title + " ";
                 lines.Add(root is PopupPage ? $"-- popup {title}({page.GetType().Name})" : $"== {title}({page.GetType().Name})");
+                if (shown.OfType<MasterDetailPage>().Any())
+                    lines.Add($"  [toolbar: {MenuButton}]");
                 foreach (var toolbarItem in shown.SelectMany(p => p.ToolbarItems))
                     lines.Add($"  [toolbar: {toolbarItem.Text}]");
                 foreach (var shownPage in shown)
@@ -61,6 +66,9 @@ namespace AndroidHost
                 foreach (var child in Platform.Children(element))
                     Walk(child, line == null ? depth : depth + 1, isList && !(child is Cell c && IsGroupHeader(c)));
             }
+            // The page's title view shows in the navigation bar above it.
+            if (NavigationPage.GetTitleView(page) is View titleView)
+                Walk(titleView, 0, false);
             Walk(page, 0, false);
             return result;
         }
@@ -116,6 +124,13 @@ namespace AndroidHost
         /// <summary>The user taps what shows the text: a button, a toolbar item, a switch, or the nearest tappable element around it.</summary>
         public static string Tap(string text)
         {
+            var masterDetail = Platform.ScreenPages.SelectMany(Platform.ShownPages).OfType<MasterDetailPage>().LastOrDefault();
+            if (masterDetail != null && string.Equals(text, MenuButton, StringComparison.OrdinalIgnoreCase))
+            {
+                masterDetail.IsPresented = !masterDetail.IsPresented;
+                return null;
+            }
+
             var toolbarItem = Platform.ScreenPages.SelectMany(Platform.ShownPages).SelectMany(p => p.ToolbarItems)
                 .FirstOrDefault(t => string.Equals(t.Text, text, StringComparison.OrdinalIgnoreCase));
             if (toolbarItem != null)

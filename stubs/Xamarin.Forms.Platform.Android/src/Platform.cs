@@ -243,6 +243,10 @@ namespace Xamarin.Forms.Platform.Android
             var display = Device.Info.ScaledScreenSize;
             foreach (var page in roots)
                 page.Layout(new Rectangle(0, 0, display.Width, display.Height));
+            // A master-detail page leaves its pages' layout to its renderer: the detail fills it, the drawer too.
+            foreach (var masterDetail in roots.SelectMany(ShownPages).OfType<MasterDetailPage>().ToList())
+                foreach (var page in new[] { masterDetail.Detail, masterDetail.Master }.Where(p => p != null))
+                    page.Layout(masterDetail.Bounds);
 
             var nowShown = roots.SelectMany(ShownPages).Distinct().ToList();
             var hidden = shown.Except(nowShown).Reverse().ToList();

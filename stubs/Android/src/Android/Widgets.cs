@@ -53,14 +53,15 @@ namespace Android.Content.Res
         {
             if (ids == null)
             {
-                ids = new Dictionary<int, (Assembly, string, string)>();
+                var found = new Dictionary<int, (Assembly, string, string)>();
                 foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
                 {
                     var designer = assembly.GetCustomAttribute<Android.Runtime.ResourceDesignerAttribute>();
-                    foreach (var type in assembly.GetType(designer?.FullName ?? "", false)?.GetNestedTypes() ?? Type.EmptyTypes)
+                    foreach (var type in designer == null ? Type.EmptyTypes : assembly.GetType(designer.FullName, true).GetNestedTypes())
                         foreach (var field in type.GetFields().Where(f => f.IsLiteral && f.FieldType == typeof(int)))
-                            ids[(int)field.GetRawConstantValue()] = (assembly, type.Name.ToLowerInvariant(), field.Name);
+                            found[(int)field.GetRawConstantValue()] = (assembly, type.Name.ToLowerInvariant(), field.Name);
                 }
+                ids = found;
             }
             return ids.TryGetValue(id, out var resource) ? resource : throw new NotFoundException($"Resource ID #0x{id:x}");
         }
