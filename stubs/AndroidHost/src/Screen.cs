@@ -66,9 +66,6 @@ namespace AndroidHost
                 foreach (var child in Platform.Children(element))
                     Walk(child, line == null ? depth : depth + 1, isList && !(child is Cell c && IsGroupHeader(c)));
             }
-            // The page's title view shows in the navigation bar above it.
-            if (NavigationPage.GetTitleView(page) is View titleView)
-                Walk(titleView, 0, false);
             Walk(page, 0, false);
             return result;
         }

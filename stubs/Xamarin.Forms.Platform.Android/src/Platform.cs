@@ -137,8 +137,9 @@ namespace Xamarin.Forms.Platform.Android
         }
 
         /// <summary>
-        /// The children Android shows for an element: its logical children, a list view's cells and
-        /// a collection view's items made from its item template (or its empty view).
+        /// The children Android shows for an element: its logical children (a page's title view
+        /// first), a list view's cells and a collection view's items made from its item template (or
+        /// its empty view).
         /// </summary>
         public static IEnumerable<Element> Children(Element element)
         {
@@ -154,6 +155,9 @@ namespace Xamarin.Forms.Platform.Android
                     return new Element[] { viewCell.View }.Where(v => v != null);
                 case ItemsView itemsView:
                     return RealiseItems(itemsView);
+                case Page page when NavigationPage.GetTitleView(page) is View titleView:
+                    // The navigation bar above the page shows its title view.
+                    return new Element[] { titleView }.Concat(((IElementController)page).LogicalChildren);
                 default:
                     return ((IElementController)element).LogicalChildren;
             }
@@ -247,6 +251,9 @@ namespace Xamarin.Forms.Platform.Android
             foreach (var masterDetail in roots.SelectMany(ShownPages).OfType<MasterDetailPage>().ToList())
                 foreach (var page in new[] { masterDetail.Detail, masterDetail.Master }.Where(p => p != null))
                     page.Layout(masterDetail.Bounds);
+            // A navigation page shows its page's title view in its bar (Android's 56 dp action bar).
+            foreach (var page in roots.SelectMany(ShownPages).ToList())
+                (NavigationPage.GetTitleView(page) as View)?.Layout(new Rectangle(0, 0, display.Width, 56));
 
             var nowShown = roots.SelectMany(ShownPages).Distinct().ToList();
             var hidden = shown.Except(nowShown).Reverse().ToList();
