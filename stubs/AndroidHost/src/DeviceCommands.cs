@@ -12,7 +12,7 @@ namespace AndroidHost
 {
     public static class DeviceCommands
     {
-        public const string Help = "grant <permission> | deny <permission> | battery <percent> | bluetooth on|off | devices | " +
+        public const string Help = "grant <permission> | deny <permission> | battery <percent> | bluetooth on|off | location on|off | devices | " +
             "add <device type> [name] | remove <device> | compress <manikin> <depth mm> [rate] [count] [incomplete] | ventilate <manikin> <volume ml> [count]";
 
         private static int added;
@@ -37,6 +37,11 @@ namespace AndroidHost
                     // Android tells the app about the adapter's state on its main thread.
                     ui.Run(() => Radio.IsOn = argument.Equals("on", StringComparison.OrdinalIgnoreCase));
                     Console.WriteLine($"[phone] Bluetooth {(Radio.IsOn ? "on" : "off")}");
+                    return true;
+                case "location":
+                    // Android broadcasts the change of location providers on its main thread.
+                    ui.Run(() => Android.Phone.IsLocationOn = argument.Equals("on", StringComparison.OrdinalIgnoreCase));
+                    Console.WriteLine($"[phone] location {(Android.Phone.IsLocationOn ? "on" : "off")}");
                     return true;
                 case "devices":
                     foreach (var device in Radio.Peripherals)
