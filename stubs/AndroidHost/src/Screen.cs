@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Android.Widget;
 using Rg.Plugins.Popup.Pages;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
@@ -44,6 +45,8 @@ namespace AndroidHost
             }
             if (Platform.Focused is Picker picker)
                 lines.AddRange(new[] { $"-- picker dialog '{picker.Title}'" }.Concat(picker.Items.Select(i => "- " + i)));
+            if (ListPopupWindow.Showing is ListPopupWindow list)
+                lines.AddRange(new[] { "-- list popup" }.Concat(list.Rows.Select(r => "- " + RowText(r) + (r.Enabled ? "" : " (disabled)"))));
             return string.Join(Environment.NewLine, lines);
         }
 
@@ -101,6 +104,11 @@ namespace AndroidHost
                     return (null, $"progress: {progressBar.Progress:P0}");
                 case ActivityIndicator indicator:
                     return (null, indicator.IsRunning ? "(busy)" : null);
+                case View view when view.GetType().BaseType == typeof(View) && view.GetType().GetProperty("ItemsSource") != null:
+                    // A drop-down: the app's renderer opens its list popup when it is tapped.
+                    var selected = view.GetType().GetProperty("SelectedItem")?.GetValue(view)?.ToString();
+                    var choices = ((System.Collections.IEnumerable)view.GetType().GetProperty("ItemsSource").GetValue(view))?.Cast<object>() ?? new object[0];
+                    return (selected, $"dropdown: {selected} (items: {string.Join(" | ", choices)})");
                 case TextCell textCell:
                     return (textCell.Text, string.IsNullOrEmpty(textCell.Detail) ? textCell.Text : $"{textCell.Text} ({textCell.Detail})");
                 case View view when view.GetType().GetMethod("SaveSnapshot") != null:
@@ -233,6 +241,15 @@ namespace AndroidHost
         /// <summary>The user picks an item: of a picker, else of a list (as a tap on it).</summary>
         public static string Select(string text)
         {
+            if (ListPopupWindow.Showing is ListPopupWindow list)
+            {
+                var row = list.Rows.Select(RowText).ToList().FindIndex(t => string.Equals(t, text, StringComparison.OrdinalIgnoreCase));
+                if (row < 0)
+                    return $"no item '{text}' in the list popup";
+                list.PerformItemClick(row);
+                return null;
+            }
+
             var pickers = Platform.ScreenPages.SelectMany(Platform.ShownPages).SelectMany(Visible).Select(i => i.Element).OfType<Picker>();
             foreach (var picker in new[] { Platform.Focused as Picker }.Where(p => p != null).Concat(pickers))
             {
@@ -252,11 +269,24 @@ namespace AndroidHost
         /// <summary>The back button closes an open picker dialog; false when none is open.</summary>
         public static bool ClosePickerDialog()
         {
+            if (ListPopupWindow.Showing is ListPopupWindow list)
+            {
+                list.Dismiss();
+                return true;
+            }
             if (!(Platform.Focused is Picker picker))
                 return false;
             picker.Unfocus();
             return true;
         }
+
+        /// <summary>The text a list popup's row shows: its first text view with text.</summary>
+        private static string RowText(Android.Views.View row) => row switch
+        {
+            Android.Widget.TextView text => text.Text,
+            Android.Views.ViewGroup group => Enumerable.Range(0, group.ChildCount).Select(i => RowText(group.GetChildAt(i))).FirstOrDefault(t => !string.IsNullOrEmpty(t)),
+            _ => null,
+        };
 
         private static bool InList(Element element)
         {

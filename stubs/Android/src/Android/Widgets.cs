@@ -267,6 +267,9 @@ namespace Android.Widget
         {
         }
 
+        /// <summary>The list popup on the phone's screen, if one is open.</summary>
+        public static ListPopupWindow Showing { get; private set; }
+
         public View AnchorView { get; set; }
 
         public int ContentWidth { get; private set; }
@@ -287,12 +290,15 @@ namespace Android.Widget
             var list = new FrameLayout(AnchorView?.Context);
             Rows = Enumerable.Range(0, adapter?.Count ?? 0).Select(i => adapter.GetView(i, null, list)).ToList();
             IsShowing = true;
+            Showing = this;
         }
 
         public void Dismiss()
         {
             IsShowing = false;
             Rows = new View[0];
+            if (Showing == this)
+                Showing = null;
         }
 
         /// <summary>The user clicks the row (an enabled one).</summary>
