@@ -20,10 +20,8 @@ namespace AndroidHost
             public string Text;
             public string Line;
             public int Depth;
+            public bool StartsItem;
         }
-
-        /// <summary>The drawer button a master-detail page shows in its navigation bar.</summary>
-        private const string MenuButton = "menu";
 
         private static Platform Platform => Platform.Current ?? throw new InvalidOperationException("No activity is showing the app.");
 
@@ -33,15 +31,20 @@ namespace AndroidHost
             foreach (var root in Platform.ScreenPages)
             {
                 var shown = Platform.ShownPages(root).ToList();
-                var page = shown.Last();
+                var page = shown.Last(p => !InMenu(p));
                 var title = string.IsNullOrEmpty(page.Title) ? "" : page.Title + " ";
-                lines.Add(root is PopupPage ? $"-- popup {title}({page.GetType().Name})" : $"== {title}({page.GetType().Name})");
-                if (shown.OfType<MasterDetailPage>().Any())
-                    lines.Add($"  [toolbar: {MenuButton}]");
+                lines.Add(root is PopupPage ? $"-- popup {title}({TypeName(page)})" : $"== {title}({TypeName(page)})");
                 foreach (var toolbarItem in shown.SelectMany(p => p.ToolbarItems))
-                    lines.Add($"  [toolbar: {toolbarItem.Text}]");
+                    lines.Add($"[toolbar: {toolbarItem.Text}]");
+                if (shown.OfType<MasterDetailPage>().Any(m => m.Master != null && !m.IsPresented))
+                    lines.Add("[menu]");
                 foreach (var shownPage in shown)
-                    lines.AddRange(Visible(shownPage).Where(i => i.Line != null).Select(i => new string(' ', 2 * i.Depth) + i.Line));
+                {
+                    if (InMenu(shownPage) && !(shownPage is IPageContainer<Page>))
+                        lines.Add($"-- menu {shownPage.Title} ({TypeName(shownPage)})");
+                    lines.AddRange(Visible(shownPage).Where(i => i.Line != null).Select(i => i.StartsItem
+                        ? new string(' ', 2 * (i.Depth - 1)) + "- " + i.Line : new string(' ', 2 * i.Depth) + i.Line));
+                }
             }
             if (Platform.Focused is Picker picker)
                 lines.AddRange(new[] { $"-- picker dialog '{picker.Title}'" }.Concat(picker.Items.Select(i => "- " + i)));
@@ -50,10 +53,20 @@ namespace AndroidHost
             return string.Join(Environment.NewLine, lines);
         }
 
+        /// <summary>The page's type, or the view's that a plain content page was made to show.</summary>
+        private static string TypeName(Page page) =>
+            page.GetType() == typeof(ContentPage) && ((ContentPage)page).Content is View view ? view.GetType().Name : page.GetType().Name;
+
+        /// <summary>True for a master-detail page's master (the menu drawer) and the pages in it.</summary>
+        private static bool InMenu(Element page) =>
+            page?.Parent != null && (page.Parent is MasterDetailPage drawer && drawer.Master == page || InMenu(page.Parent));
+
         /// <summary>The visible elements under a page in screen order (pages shown inside it excluded), list items marked.</summary>
         private static IEnumerable<Item> Visible(Page page)
         {
             var result = new List<Item>();
+            string lastLabel = null;
+            var itemStarts = false;
             void Walk(Element element, int depth, bool listItem)
             {
                 if (element is VisualElement visual && !visual.IsVisible)
@@ -61,13 +74,23 @@ namespace AndroidHost
                 if (element is Page && element != page)
                     return;
 
-                var (text, line) = Describe(element);
+                var (text, line) = Describe(element, lastLabel);
+                if (element is Label)
+                    lastLabel = text ?? lastLabel;
                 if (listItem)
-                    line = "- " + (line ?? "");
-                result.Add(new Item { Element = element, Text = text, Line = line, Depth = depth });
+                {
+                    // A list item's lines sit one step in; its first line carries the item's mark.
+                    depth++;
+                    itemStarts = true;
+                }
+                var item = new Item { Element = element, Text = text, Line = line, Depth = depth, StartsItem = line != null && itemStarts };
+                itemStarts &= line == null;
+                result.Add(item);
                 var isList = element is ListView || element is ItemsView || BindableLayout.GetItemsSource(element) != null;
                 foreach (var child in Platform.Children(element))
                     Walk(child, line == null ? depth : depth + 1, isList && !(child is Cell c && IsGroupHeader(c)));
+                if (isList)
+                    itemStarts = false;
             }
             Walk(page, 0, false);
             return result;
@@ -75,7 +98,8 @@ namespace AndroidHost
 
         private static bool IsGroupHeader(Cell cell) => cell.Parent is ListView list && list.IsGroupingEnabled && cell.BindingContext is System.Collections.IEnumerable;
 
-        private static (string Text, string Line) Describe(Element element)
+        /// <summary>The text an element shows and its line on screen; a control without placeholder or automation id is named by the label before it.</summary>
+        private static (string Text, string Line) Describe(Element element, string labelBefore = null)
         {
             switch (element)
             {
@@ -85,21 +109,26 @@ namespace AndroidHost
                 case Button button:
                     return (button.Text, $"[{button.Text}]" + (button.IsEnabled ? "" : " (disabled)"));
                 case ImageButton imageButton:
-                    return (imageButton.AutomationId, $"[image {imageButton.AutomationId}]");
+                    return (SourceName(imageButton) ?? imageButton.AutomationId, $"[image {SourceName(imageButton) ?? imageButton.AutomationId}]");
                 case Entry entry:
-                    return (entry.Placeholder, $"entry '{entry.Placeholder ?? entry.AutomationId}': {(entry.IsPassword ? new string('*', entry.Text?.Length ?? 0) : entry.Text)}{(entry.IsFocused ? " (focused)" : "")}");
+                    var entryName = string.IsNullOrEmpty(entry.Placeholder) ? Name(entry, labelBefore) : entry.Placeholder;
+                    return (entryName, $"entry '{entryName}': {(entry.IsPassword ? new string('*', entry.Text?.Length ?? 0) : entry.Text)}{(entry.IsFocused ? " (focused)" : "")}");
                 case Editor editor:
-                    return (editor.Placeholder, $"editor '{editor.Placeholder ?? editor.AutomationId}': {editor.Text}");
+                    var editorName = string.IsNullOrEmpty(editor.Placeholder) ? Name(editor, labelBefore) : editor.Placeholder;
+                    return (editorName, $"editor '{editorName}': {editor.Text}");
                 case SearchBar searchBar:
                     return (searchBar.Placeholder, $"search '{searchBar.Placeholder}': {searchBar.Text}");
                 case Switch toggle:
-                    return (toggle.AutomationId, $"switch {toggle.AutomationId}: {(toggle.IsToggled ? "on" : "off")}");
+                    var switchName = Name(toggle, labelBefore);
+                    return (switchName, $"switch '{switchName}': {(toggle.IsToggled ? "on" : "off")}");
                 case CheckBox checkBox:
-                    return (checkBox.AutomationId, $"checkbox {checkBox.AutomationId}: {(checkBox.IsChecked ? "checked" : "unchecked")}");
+                    var checkBoxName = Name(checkBox, labelBefore);
+                    return (checkBoxName, $"checkbox '{checkBoxName}': {(checkBox.IsChecked ? "checked" : "unchecked")}");
                 case Picker picker:
                     return (picker.Title, $"picker '{picker.Title}': {picker.SelectedItem} (items: {string.Join(" | ", picker.Items)})");
                 case Slider slider:
-                    return (slider.AutomationId, $"slider {slider.AutomationId}: {slider.Value} ({slider.Minimum}..{slider.Maximum})");
+                    var sliderName = Name(slider, labelBefore);
+                    return (sliderName, $"slider '{sliderName}': {slider.Value} ({slider.Minimum}..{slider.Maximum})");
                 case ProgressBar progressBar:
                     return (null, $"progress: {progressBar.Progress:P0}");
                 case ActivityIndicator indicator:
@@ -111,6 +140,8 @@ namespace AndroidHost
                     return (selected, $"dropdown: {selected} (items: {string.Join(" | ", choices)})");
                 case TextCell textCell:
                     return (textCell.Text, string.IsNullOrEmpty(textCell.Detail) ? textCell.Text : $"{textCell.Text} ({textCell.Detail})");
+                case View view when SourceName(view) is string source:
+                    return (source, $"(image {source})");
                 case View view when view.GetType().GetMethod("SaveSnapshot") != null:
                     return (view.AutomationId, $"(canvas {view.AutomationId ?? view.GetType().Name} {view.Width:0}x{view.Height:0})");
                 default:
@@ -118,24 +149,33 @@ namespace AndroidHost
             }
         }
 
-        private static Item Find(string text, Func<Item, bool> candidate)
+        /// <summary>A control's name: its automation id, else the label before it.</summary>
+        private static string Name(View control, string labelBefore) =>
+            string.IsNullOrEmpty(control.AutomationId) ? labelBefore : control.AutomationId;
+
+        /// <summary>The name of the image a view shows (its Source's file name without folder and extension), so icons can be tapped.</summary>
+        private static string SourceName(View view)
+        {
+            var source = view.GetType().GetProperty("Source")?.GetValue(view);
+            var path = source as string ?? (source as FileImageSource)?.File ?? source?.GetType().GetProperty("Uri")?.GetValue(source)?.ToString();
+            if (string.IsNullOrEmpty(path))
+                return null;
+            var name = Path.GetFileNameWithoutExtension(path);
+            return name.Substring(name.LastIndexOf('.') + 1);
+        }
+
+        /// <summary>The elements showing the text (or with it as automation id), top popup first; those showing part of it after.</summary>
+        private static List<Item> Find(string text, Func<Item, bool> candidate)
         {
             var items = Platform.ScreenPages.Reverse().SelectMany(Platform.ShownPages).SelectMany(Visible).Where(candidate).ToList();
-            return items.FirstOrDefault(i => string.Equals(i.Text?.Trim(), text, StringComparison.OrdinalIgnoreCase)
+            return items.Where(i => string.Equals(i.Text?.Trim(), text, StringComparison.OrdinalIgnoreCase)
                         || string.Equals(i.Element.AutomationId, text, StringComparison.OrdinalIgnoreCase))
-                ?? items.FirstOrDefault(i => i.Text?.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0);
+                .Concat(items.Where(i => i.Text?.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0)).Distinct().ToList();
         }
 
         /// <summary>The user taps what shows the text: a button, a toolbar item, a switch, or the nearest tappable element around it.</summary>
         public static string Tap(string text)
         {
-            var masterDetail = Platform.ScreenPages.SelectMany(Platform.ShownPages).OfType<MasterDetailPage>().LastOrDefault();
-            if (masterDetail != null && string.Equals(text, MenuButton, StringComparison.OrdinalIgnoreCase))
-            {
-                masterDetail.IsPresented = !masterDetail.IsPresented;
-                return null;
-            }
-
             var toolbarItem = Platform.ScreenPages.SelectMany(Platform.ShownPages).SelectMany(p => p.ToolbarItems)
                 .FirstOrDefault(t => string.Equals(t.Text, text, StringComparison.OrdinalIgnoreCase));
             if (toolbarItem != null)
@@ -144,10 +184,20 @@ namespace AndroidHost
                 return null;
             }
 
-            var item = Find(text, i => i.Text != null);
-            if (item == null)
+            var items = Find(text, i => i.Text != null);
+            var drawer = Platform.ScreenPages.SelectMany(Platform.ShownPages).OfType<MasterDetailPage>().FirstOrDefault(m => m.Master != null && !m.IsPresented);
+            if (items.Count == 0 && drawer != null && string.Equals(text, "menu", StringComparison.OrdinalIgnoreCase))
+            {
+                // The drawer toggle (or a swipe from the edge) opens the master page.
+                drawer.IsPresented = true;
+                return null;
+            }
+            if (items.Count == 0)
                 return $"nothing shows '{text}'";
-            return TapElement(item.Element);
+
+            // A label that does not react may name the switch or checkbox after it.
+            var failures = items.Select(i => TapElement(i.Element)).TakeWhile(failure => failure != null).ToList();
+            return failures.Count < items.Count ? null : failures[0];
         }
 
         private static string TapElement(Element target)
@@ -211,16 +261,14 @@ namespace AndroidHost
             return $"'{Describe(target).Text}' does not react to a tap";
         }
 
-        /// <summary>The user types into the field whose placeholder (or automation id) starts the words; the rest is the text.</summary>
+        /// <summary>The user types into the field whose name (placeholder, automation id, else the label before it) starts the words; the rest is the text.</summary>
         public static string Type(string words)
         {
-            var items = Platform.ScreenPages.SelectMany(Platform.ShownPages).SelectMany(Visible).ToList();
-            var fields = items.Select(i => i.Element).OfType<InputView>().ToList();
-            // A field without a placeholder goes by the label shown just above it.
-            string Label(InputView field) => items.Take(items.FindIndex(i => i.Element == field)).LastOrDefault(i => i.Text != null)?.Element is Label label ? label.Text : null;
-            foreach (var field in fields.OrderByDescending(f => Name(f)?.Length ?? 0))
+            var fields = Platform.ScreenPages.SelectMany(Platform.ShownPages).SelectMany(Visible).Where(i => i.Element is InputView).ToList();
+            foreach (var item in fields.OrderByDescending(i => i.Text?.Length ?? 0))
             {
-                foreach (var name in new[] { Name(field), field.AutomationId, Label(field) }.Where(n => !string.IsNullOrEmpty(n)))
+                var field = (InputView)item.Element;
+                foreach (var name in new[] { item.Text, field.AutomationId }.Where(n => !string.IsNullOrEmpty(n)))
                 {
                     if (!words.StartsWith(name, StringComparison.OrdinalIgnoreCase) || (words.Length > name.Length && words[name.Length] != ' '))
                         continue;
@@ -235,8 +283,6 @@ namespace AndroidHost
             }
             return $"no field named like '{words}'";
         }
-
-        private static string Name(InputView field) => field.Placeholder;
 
         /// <summary>The user picks an item: of a picker, else of a list (as a tap on it).</summary>
         public static string Select(string text)
@@ -262,7 +308,7 @@ namespace AndroidHost
                 }
             }
 
-            var item = Find(text, i => i.Text != null && InList(i.Element));
+            var item = Find(text, i => i.Text != null && InList(i.Element)).FirstOrDefault();
             return item == null ? $"no item '{text}' on screen" : TapElement(item.Element);
         }
 
@@ -298,13 +344,13 @@ namespace AndroidHost
             return false;
         }
 
-        /// <summary>Saves each canvas on screen as a PNG in the folder; returns the files written.</summary>
+        /// <summary>Saves each canvas on screen (charts; not images) as a PNG in the folder; returns the files written.</summary>
         public static IEnumerable<string> Snapshot(string folder)
         {
             Directory.CreateDirectory(folder);
             var files = new List<string>();
             var canvases = Platform.ScreenPages.SelectMany(Platform.ShownPages).SelectMany(Visible).Select(i => i.Element)
-                .OfType<View>().Where(v => v.GetType().GetMethod("SaveSnapshot") != null);
+                .OfType<View>().Where(v => v.GetType().GetMethod("SaveSnapshot") != null && SourceName(v) == null);
             foreach (var canvas in canvases)
             {
                 canvas.GetType().GetMethod("InvalidateSurface")?.Invoke(canvas, null);

@@ -23,12 +23,19 @@ using Zalrevel.LifeDesign.XamarinQcpr.Components.Common;
 
 namespace SkillReporter.Tests.Forms
 {
+    /// <summary>The Forms tests share the MvvmCross container and run alone.</summary>
+    [CollectionDefinition("Forms", DisableParallelization = true)]
+    public class FormsCollection
+    {
+    }
+
     /// <summary>A session exported in each format reads back with its values.</summary>
+    [Collection("Forms")]
     public class ParsingTests
     {
         private static readonly DateTime Start = new DateTime(2024, 5, 6, 9, 30, 0);
 
-        private static TraningSessionDataModel Session()
+        internal static TraningSessionDataModel Session()
         {
             var session = new TraningSessionDataModel
             {

@@ -4,13 +4,11 @@ using Xunit;
 
 namespace SkillReporter.Tests.Start
 {
-    [CollectionDefinition("Start", DisableParallelization = true)]
-    public class StartCollection
-    {
-    }
-
-    /// <summary>The phone host starts the app from its MainLauncher activity, as a user runs it, with commands on its input.</summary>
-    [Collection("Start")]
+    /// <summary>
+    /// The phone host starts the app from its MainLauncher activity, as a user runs it, with commands on its input
+    /// (in the Forms tests' collection: the MvvmCross container and the Forms application are process-wide).
+    /// </summary>
+    [Collection("Forms")]
     public class StartTests
     {
         [Fact]

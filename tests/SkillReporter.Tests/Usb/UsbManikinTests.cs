@@ -74,6 +74,8 @@ namespace SkillReporter.Tests.Usb
             Assert.Equal(DeviceState.OPER, device.DeviceState);
             Assert.Equal(5400, compressionEvent.PeekDepth);
             Assert.Equal(5400, deepestSample);
+            // A last round trip: every byte the manikin sent is read before the port closes.
+            await device.ExchangeAlivePingAsync();
         }
     }
 }
