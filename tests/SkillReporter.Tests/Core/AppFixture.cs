@@ -49,7 +49,7 @@ namespace SkillReporter.Tests.Core
             Mvx.IoCProvider.RegisterSingleton(Fake<ISuspendingService>.Create());
             // The pages are not here: navigation is recorded (view model and parameter) instead of shown.
             Mvx.IoCProvider.RegisterSingleton(Fake<IMvxNavigationService>.Create());
-            new App().Initialize();
+            new SkillReporter.Core.App().Initialize();
 
             // AppStart configures analytics; its client names a non-local Event Hubs host, and the code
             // has no setting to keep events local: the app's own CloseClientAsync closes the client before

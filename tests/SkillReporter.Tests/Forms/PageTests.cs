@@ -118,7 +118,7 @@ namespace SkillReporter.Tests.Forms
                 .Where(f => f.IsDefined(typeof(System.CodeDom.Compiler.GeneratedCodeAttribute)) && typeof(Element).IsAssignableFrom(f.FieldType))
                 .Select(f => (Element)f.GetValue(view));
 
-        private class Setup : MvxFormsAndroidSetup<Core.App, SkillReporter.Forms.App>
+        private class Setup : MvxFormsAndroidSetup<SkillReporter.Core.App, SkillReporter.Forms.App>
         {
             protected override void InitializeFirstChance()
             {
