@@ -16,6 +16,8 @@ namespace Android.App
         /// <summary>True once the activity has been asked to finish (e.g. back on the first page).</summary>
         public bool IsFinishing { get; private set; }
 
+        public string Title { get; set; }
+
         /// <summary>Called by the phone (the host) when it creates the activity.</summary>
         protected virtual void OnCreate(Android.OS.Bundle savedInstanceState)
         {

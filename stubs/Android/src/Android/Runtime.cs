@@ -1,4 +1,4 @@
-// Stand-in for Mono.Android's Android.Runtime binding types (Java object handle, Register attribute).
+// Stand-in for Mono.Android's Android.Runtime binding types (Java object handle, Register and Preserve attributes).
 using System;
 
 namespace Android.Runtime
@@ -21,6 +21,13 @@ namespace Android.Runtime
         public static void UpdateIdValues()
         {
         }
+    }
+
+    /// <summary>Tells Android's linker to keep a type (all its members with AllMembers); nothing links here.</summary>
+    [AttributeUsage(AttributeTargets.All)]
+    public sealed class PreserveAttribute : Attribute
+    {
+        public bool AllMembers { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Interface | AttributeTargets.Method | AttributeTargets.Property | AttributeTargets.Constructor | AttributeTargets.Field)]

@@ -36,6 +36,10 @@ namespace Android.Views
 
         public bool Enabled { get; set; } = true;
 
+        public string ContentDescription { get; set; }
+
+        public event EventHandler Click;
+
         public Android.Graphics.Drawables.Drawable Background { get; private set; }
 
         public int PaddingLeft { get; private set; }
@@ -140,6 +144,10 @@ namespace Android.Text
 
         public string Text { get; }
     }
+
+    public class AfterTextChangedEventArgs : EventArgs
+    {
+    }
 }
 
 namespace Android.Widget
@@ -154,6 +162,8 @@ namespace Android.Widget
 
         public event EventHandler<Android.Text.TextChangedEventArgs> TextChanged;
 
+        public event EventHandler<Android.Text.AfterTextChangedEventArgs> AfterTextChanged;
+
         /// <summary>What the view shows; the user's typing sets it too.</summary>
         public string Text
         {
@@ -163,6 +173,7 @@ namespace Android.Widget
                 if (text == (value ?? "")) return;
                 text = value ?? "";
                 TextChanged?.Invoke(this, new Android.Text.TextChangedEventArgs(text));
+                AfterTextChanged?.Invoke(this, new Android.Text.AfterTextChangedEventArgs());
             }
         }
 
@@ -202,6 +213,21 @@ namespace Android.Widget
         {
         }
 
+        private int progress;
+
+        public event EventHandler<ProgressChangedEventArgs> ProgressChanged;
+
+        public int Progress
+        {
+            get => progress;
+            set
+            {
+                if (progress == value) return;
+                progress = value;
+                ProgressChanged?.Invoke(this, new ProgressChangedEventArgs(value));
+            }
+        }
+
         /// <summary>False: the track runs on under the thumb.</summary>
         public bool SplitTrack { get; set; } = true;
 
@@ -210,6 +236,16 @@ namespace Android.Widget
         public Android.Graphics.Drawables.Drawable Thumb { get; private set; }
 
         public void SetThumb(Android.Graphics.Drawables.Drawable thumb) => Thumb = thumb;
+
+        public class ProgressChangedEventArgs : EventArgs
+        {
+            public ProgressChangedEventArgs(int progress)
+            {
+                Progress = progress;
+            }
+
+            public int Progress { get; }
+        }
     }
 }
 
