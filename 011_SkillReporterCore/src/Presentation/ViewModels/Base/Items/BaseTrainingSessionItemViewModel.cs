@@ -958,6 +958,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.Base.Items
             {
                 var limits = await GuidelinesService.GetLimitsAsync(Manikin).ConfigureAwait(true);
                 Limits = limits;
+                InitializeTrendingCalculators();
 
                 // With no configured timeout, the warning timeout becomes 0, so the pause start
                 // falls back to now when no compressions exist.

@@ -330,6 +330,15 @@ namespace SkillReporter.Core.Presentation.ViewModels.Training.Items
 
         #region Helpers
 
+        protected override void OnCompressionWaveChanged(CompressionWave newValue)
+        {
+            // An auto-started session begins with its first compression.
+            if (IsSessionStarted && !IsPrewSession && SessionStartTime == default(DateTime))
+                StartTraining();
+
+            base.OnCompressionWaveChanged(newValue);
+        }
+
         private void StartTraining()
         {
             // A preview session has already set the start time, so it is kept. Only a session
