@@ -18,7 +18,7 @@ namespace SkillReporter.Tests.BackEnd
     /// The built back-end stand-in (stubs/ApiServer) on a free 127.0.0.1 port with its own accounts file, holding
     /// one verified account with a paid organisation; stopped with the fixture.
     /// </summary>
-    public sealed class ApiServerFixture : IDisposable
+    public class ApiServerFixture : IDisposable
     {
         public const string PaidEmail = "pat.paid@example.test";
         public const string Password = "violet-Harbour-42-lantern";
@@ -27,9 +27,14 @@ namespace SkillReporter.Tests.BackEnd
         private readonly List<string> output = new List<string>();
         private readonly string folder = Directory.CreateTempSubdirectory("apiserver-tests-").FullName;
 
-        public ApiServerFixture()
+        public ApiServerFixture() : this(0, PaidEmail, "paid")
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
+        }
+
+        /// <summary>On the given port (0: a free one), holding one verified account of the given kind (free or paid).</summary>
+        protected ApiServerFixture(int port, string email, string kind)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, port);
             listener.Start();
             Address = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}";
             listener.Stop();
@@ -40,7 +45,7 @@ namespace SkillReporter.Tests.BackEnd
             var start = new ProcessStartInfo("sh") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
             foreach (var argument in new[] { "-c", "dotnet \"$@\" & server=$!; cat > /dev/null; kill $server; wait $server; rm -rf \"$0\"", folder,
                          Path.Combine(serverFolder, "ApiServer.dll"), "--urls", Address, "--accounts", Path.Combine(folder, "accounts.json"),
-                         "--add-user", PaidEmail, Password, "Pat", "Paid", "paid" })
+                         "--add-user", email, Password, "Pat", "Paid", kind })
                 start.ArgumentList.Add(argument);
             server = Process.Start(start);
             server.OutputDataReceived += (s, e) => { lock (output) output.Add(e.Data); };
