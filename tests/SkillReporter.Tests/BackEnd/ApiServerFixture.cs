@@ -32,10 +32,21 @@ namespace SkillReporter.Tests.BackEnd
         }
 
         /// <summary>On the given port (0: a free one), holding one verified account of the given kind (free or paid).</summary>
+        /// <remarks>
+        /// A server a developer already runs on that port is used as it is (it must hold the account; nothing is printed).
+        /// </remarks>
         protected ApiServerFixture(int port, string email, string kind)
         {
             var listener = new TcpListener(IPAddress.Loopback, port);
-            listener.Start();
+            try
+            {
+                listener.Start();
+            }
+            catch (SocketException) when (port != 0)
+            {
+                Address = $"http://127.0.0.1:{port}";
+                return;
+            }
             Address = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}";
             listener.Stop();
 
@@ -103,9 +114,9 @@ namespace SkillReporter.Tests.BackEnd
 
         public void Dispose()
         {
-            server.Kill(true);
-            server.WaitForExit();
-            server.Dispose();
+            server?.Kill(true);
+            server?.WaitForExit();
+            server?.Dispose();
             Directory.Delete(folder, true);
         }
     }
