@@ -185,16 +185,9 @@ namespace SkillReporter.Core.Presentation.ViewModels.Base
                 // Mirrors the state into the shared runtime values. Every state other than
                 // Started, including Preview, writes false.
                 RuntimeValues.IsSessionStarted = value == SessionState.Started;
-                // These three properties are notified only when the state becomes Started. Any
-                // other state change leaves them to the notifications below or to device status
-                // messages.
-                if (value == SessionState.Started)
-                {
-                    RaisePropertyChanged(() => IsArrowAvailable);
-                    RaisePropertyChanged(() => CanChangeSessionSettings);
-                    RaisePropertyChanged(() => IsProtocolEnabled);
-                }
-
+                RaisePropertyChanged(() => IsArrowAvailable);
+                RaisePropertyChanged(() => CanChangeSessionSettings);
+                RaisePropertyChanged(() => IsProtocolEnabled);
                 RaisePropertyChanged(() => CanStartSession);
                 RaisePropertyChanged(() => CanBackCommand);
                 RaisePropertyChanged(() => IsAnyDevicesConnected);

@@ -50,7 +50,16 @@ namespace SkillReporter.Core.Presentation.ViewModels.Training
             }
         }
         public override string AnalyticsTitle => "Auto Training View";
-        public override SessionTimeType SelectedTimeType => base.SelectedTimeType;
+        public override SessionTimeType SelectedTimeType
+        {
+            get => base.SelectedTimeType;
+            set
+            {
+                // Each manikin counts its own session down from the chosen time.
+                base.SelectedTimeType = value;
+                ItemSource.Cast<AutoTrainingSessionItemViewModel>().ForEach(item => item.TimeType = value);
+            }
+        }
         public override TrainingView TrainingView => base.TrainingView;
 
         public AutoTrainingViewModel(
@@ -163,9 +172,9 @@ namespace SkillReporter.Core.Presentation.ViewModels.Training
                 IsBusy = true;
                 await base.OnStopSessionAsync();
 
-                // If no connected item has moved past the Session state, nothing was recorded. The
-                // empty stop runs instead, and it returns to preview without opening results.
-                if (!ItemSource.Cast<AutoTrainingSessionItemViewModel>().Any(item => item.IsManikinConnected && item.State != AutoTrainingItemState.Session))
+                // If no connected item has results, nothing was recorded. The empty stop runs
+                // instead, and it returns to preview without opening results.
+                if (!ItemSource.Any(item => item.IsManikinConnected && item.SessionData.HasResults()))
                 {
                     await StopEmptySessionAsync();
                     return;

@@ -60,6 +60,14 @@ namespace SkillReporter.Core.Presentation.ViewModels.Training
         public override SessionState SessionState
         {
             get => base.SessionState;
+            set
+            {
+                // The countdown starts whenever the session becomes Started.
+                var isStarting = value == SessionState.Started && base.SessionState != value;
+                base.SessionState = value;
+                if (isStarting)
+                    StartTick();
+            }
         }
 
         public override TimeSpan TickTime
