@@ -13,7 +13,7 @@ namespace AndroidHost
     public static class DeviceCommands
     {
         public const string Help = "grant <permission> | deny <permission> | battery <percent> | bluetooth on|off | location on|off | devices | " +
-            "add <device type> [name] | remove <device> | compress <manikin> <depth mm> [rate] [count] [incomplete] | ventilate <manikin> <volume ml> [count]";
+            "add <device type> [name] | remove <device> | compress <manikin> <depth mm> [rate] [count] [incomplete] [misplaced] | ventilate <manikin> <volume ml> [count]";
 
         private static int added;
 
@@ -63,7 +63,7 @@ namespace AndroidHost
                 case "compress":
                     var manikin = (SimulatedManikin)Find(argument, out var values);
                     manikin.CompressAsync((byte)Number(values[0]), values.Length > 1 ? (byte)Number(values[1]) : (byte)110,
-                        values.Length > 2 ? (int)Number(values[2]) : 1, values.Contains("incomplete")).Wait();
+                        values.Length > 2 ? (int)Number(values[2]) : 1, values.Contains("incomplete"), values.Contains("misplaced")).Wait();
                     return true;
                 case "ventilate":
                     var ventilated = (SimulatedManikin)Find(argument, out var volumes);

@@ -23,8 +23,13 @@ namespace Android.Simulation
         private static readonly Guid SecureDfu = StandardId(0xFE59), DfuControlPoint = Guid.Parse("8ec90001-f315-4f60-9fb8-838830daea50"),
             DfuPacket = Guid.Parse("8ec90002-f315-4f60-9fb8-838830daea50"), ButtonlessDfu = Guid.Parse("8ec90003-f315-4f60-9fb8-838830daea50");
 
-        private readonly List<(byte Depth, byte Rate, bool IncompleteRelease)> _compressions = new List<(byte, byte, bool)>();
-        private readonly List<ushort> _ventilations = new List<ushort>();
+        private readonly List<(byte Depth, byte Rate, bool IncompleteRelease, bool IncorrectHandPosition)> _compressions = new List<(byte, byte, bool, bool)>();
+        private readonly List<(ushort Volume, byte Rate, ushort InflationTime)> _ventilations = new List<(ushort, byte, ushort)>();
+        // Compressions (true) and ventilations (false) per cycle: a cycle of each starts where the other kind ends.
+        private readonly List<(bool Compressions, int Count)> _cycles = new List<(bool, int)>();
+        private uint? _sessionStart;
+        private uint _sessionEnd, _lastCompression;
+        private ushort _pauses;
         private int _advertisementIndex;
         private uint _lifetimeCompressions, _lifetimeVentilations;
         private Dictionary<Guid, Dictionary<Guid, SimulatedCharacteristic>> _application;
@@ -48,7 +53,7 @@ namespace Android.Simulation
             Serve(Session, CustomId(0x0403), R | N, new byte[19]);
             Serve(Session, CustomId(0x0404), R | N, new byte[4]);
             Serve(Session, CustomId(0x0405), W, new byte[1]);
-            foreach (var id in new ushort[] { 0x0406, 0x0407, 0x0408, 0x0409, 0x040B, 0x040C, 0x040D }) Serve(Session, CustomId(id), R, new byte[0]);
+            foreach (var id in new ushort[] { 0x0406, 0x0407, 0x0408, 0x0409, 0x040A, 0x040B, 0x040C, 0x040D }) Serve(Session, CustomId(id), R, new byte[0]);
             Serve(Session, CustomId(0x040F), W, new byte[1]);
 
             Serve(Guidelines, CustomId(0x0501), R, new byte[] { 1 });
@@ -96,13 +101,17 @@ namespace Android.Simulation
         /// <summary>
         /// Runs compressions at the given rate (per minute): a depth wave, a complete event and a
         /// feedback per compression, then the score of all compressions and ventilations so far.
+        /// A pause of 3 s after them is reported as compression inactivity, each second, until the
+        /// next compression or the session's end.
         /// </summary>
-        public async Task CompressAsync(byte depthInMm, byte ratePerMinute = 110, int count = 1, bool incompleteRelease = false)
+        public async Task CompressAsync(byte depthInMm, byte ratePerMinute = 110, int count = 1, bool incompleteRelease = false, bool incorrectHandPosition = false)
         {
             var period = 60000 / Math.Max((int)ratePerMinute, 1);
             for (var i = 0; i < count; i++)
             {
-                var start = Clock;
+                var start = _lastCompression = Clock;
+                if (IsSessionRunning) _sessionStart ??= start;
+                AddToCycle(true);
                 var releaseDepth = (byte)(incompleteRelease ? 8 : 0);
                 for (var step = 1; step <= 10; step++)
                 {
@@ -111,14 +120,14 @@ namespace Android.Simulation
                     await Task.Delay(period / 20);
                 }
 
-                _compressions.Add((depthInMm, ratePerMinute, incompleteRelease));
+                _compressions.Add((depthInMm, ratePerMinute, incompleteRelease, incorrectHandPosition));
                 _lifetimeCompressions++;
                 Notify(Compression, CustomId(0x0102), Bytes(w =>
                 {
                     w.AddRange(BitConverter.GetBytes(start));
                     w.AddRange(BitConverter.GetBytes((ushort)(period / 4)));
                     w.AddRange(BitConverter.GetBytes((ushort)(period / 2)));
-                    w.AddRange(new[] { depthInMm, releaseDepth, ratePerMinute, (byte)0, (byte)(incompleteRelease ? 1 : 0) });
+                    w.AddRange(new[] { depthInMm, releaseDepth, ratePerMinute, (byte)(incorrectHandPosition ? 1 : 0), (byte)(incompleteRelease ? 1 : 0) });
                 }));
                 var depthLimits = Characteristic(Guidelines, CustomId(0x0504)).Value;
                 Notify(Feedback, CustomId(0x0301), depthInMm > depthLimits[1] ? new byte[] { 3, 1 }
@@ -126,6 +135,7 @@ namespace Android.Simulation
                 await Task.Delay(period / 2);
             }
             UpdateScore();
+            ReportInactivity(_lastCompression = Clock);
         }
 
         /// <summary>Gives ventilations of the given volume (ml): a volume wave and a complete event each, then the score.</summary>
@@ -134,6 +144,7 @@ namespace Android.Simulation
             for (var i = 0; i < count; i++)
             {
                 var start = Clock;
+                AddToCycle(false);
                 for (var step = 1; step <= 10; step++)
                 {
                     var volume = (int)(step <= 5 ? volumeInMl * step / 5 : volumeInMl * (10 - step) / 5);
@@ -141,7 +152,7 @@ namespace Android.Simulation
                     await Task.Delay(inflationTimeInMs / 5);
                 }
 
-                _ventilations.Add(volumeInMl);
+                _ventilations.Add((volumeInMl, ratePerMinute, inflationTimeInMs));
                 _lifetimeVentilations++;
                 Notify(Ventilation, CustomId(0x0202), Bytes(w =>
                 {
@@ -224,15 +235,42 @@ namespace Android.Simulation
                 case start: case autoStart: case forceStart:
                     _compressions.Clear();
                     _ventilations.Clear();
+                    _cycles.Clear();
+                    _pauses = 0;
+                    // An auto-started episode begins with its first compression.
+                    _sessionStart = value.FirstOrDefault() == autoStart ? null : Clock;
                     IsSessionRunning = true;
                     UpdateScore();
                     break;
                 case stop: case abort:
+                    UpdateScore();
                     IsSessionRunning = false;
                     break;
             }
             Notify(Session, CustomId(0x0401), value);
         }
+
+        private void AddToCycle(bool compression)
+        {
+            if (_cycles.Count == 0 || _cycles[^1].Compressions != compression) _cycles.Add((compression, 0));
+            _cycles[^1] = (compression, _cycles[^1].Count + 1);
+        }
+
+        /// <summary>After 3 s without compressions: the inactivity start, then the seconds of inactivity each second.</summary>
+        private void ReportInactivity(uint lastCompression) => Task.Run(async () =>
+        {
+            await Task.Delay(3000);
+            if (_lastCompression == lastCompression && IsSessionRunning)
+            {
+                _pauses++;
+                Notify(Compression, CustomId(0x0104), BitConverter.GetBytes(Clock));
+            }
+            while (_lastCompression == lastCompression && IsSessionRunning && IsConnected)
+            {
+                Notify(Compression, CustomId(0x0103), BitConverter.GetBytes((ushort)((Clock - lastCompression) / 1000)));
+                await Task.Delay(1000);
+            }
+        });
 
         private bool IsGoodDepth(byte depth)
         {
@@ -254,17 +292,21 @@ namespace Android.Simulation
             var tooSlow = _compressions.Count(c => c.Rate < rateLimits[0]);
             var tooFast = _compressions.Count(c => c.Rate > rateLimits[1]);
             var incomplete = _compressions.Count(c => c.IncompleteRelease);
-            var shallowVentilations = _ventilations.Count(x => x < BitConverter.ToUInt16(volumeLimits, 0));
-            var excessiveVentilations = _ventilations.Count(x => x > BitConverter.ToUInt16(volumeLimits, 2));
+            var ventilationRateLimits = Characteristic(Guidelines, CustomId(0x0509)).Value;
+            var shallowVentilations = _ventilations.Count(x => x.Volume < BitConverter.ToUInt16(volumeLimits, 0));
+            var excessiveVentilations = _ventilations.Count(x => x.Volume > BitConverter.ToUInt16(volumeLimits, 2));
+            var slowVentilations = _ventilations.Count(x => x.Rate < ventilationRateLimits[0]);
+            var fastVentilations = _ventilations.Count(x => x.Rate > ventilationRateLimits[1]);
+            var incorrectHandPositions = _compressions.Count(c => c.IncorrectHandPosition);
 
-            var reductions = new[] { Pct(tooShallow, n) * 40 / 100, Pct(tooDeep, n) * 20 / 100, Pct(tooSlow, n) * 20 / 100, Pct(tooFast, n) * 20 / 100, Pct(incomplete, n) * 20 / 100 };
+            var reductions = new[] { Pct(tooShallow, n) * 40 / 100, Pct(tooDeep, n) * 20 / 100, Pct(tooSlow, n) * 20 / 100, Pct(tooFast, n) * 20 / 100, Pct(incomplete, n) * 20 / 100, Pct(incorrectHandPositions, n) * 20 / 100 };
             var compressionScore = _compressions.Count == 0 ? 0 : Math.Max(0, 100 - reductions.Sum());
             var ventilationReductions = new[] { Pct(shallowVentilations, v) / 2, Pct(excessiveVentilations, v) / 2 };
             var ventilationScore = _ventilations.Count == 0 ? 0 : 100 - ventilationReductions.Sum();
             var totalScore = _ventilations.Count == 0 ? compressionScore : (compressionScore + ventilationScore) / 2;
 
             Notify(Session, CustomId(0x0403), new[] { (byte)totalScore, (byte)compressionScore, (byte)ventilationScore, (byte)0,
-                (byte)reductions[0], (byte)reductions[1], (byte)0, (byte)reductions[2], (byte)reductions[3], (byte)reductions[4], (byte)0, (byte)0,
+                (byte)reductions[0], (byte)reductions[1], (byte)0, (byte)reductions[2], (byte)reductions[3], (byte)reductions[4], (byte)reductions[5], (byte)0,
                 (byte)ventilationReductions[0], (byte)ventilationReductions[1], (byte)0, (byte)0, (byte)0, (byte)0, (byte)0 });
             Notify(Session, CustomId(0x0404), new byte[4]);
 
@@ -280,8 +322,34 @@ namespace Android.Simulation
                 w.Add(averageRate); w.AddRange(BitConverter.GetBytes(0f));
                 w.AddRange(new[] { Pct(_compressions.Count - tooSlow - tooFast, n), Pct(tooFast, n), Pct(tooSlow, n) });
             });
-            Characteristic(Session, CustomId(0x0407)).Value = BitConverter.GetBytes((ushort)_compressions.Count);
-            Characteristic(Session, CustomId(0x040B)).Value = BitConverter.GetBytes((ushort)_ventilations.Count);
+            // The episode: from the session's start (or first compression) to its end, or to now while it runs.
+            if (IsSessionRunning) _sessionEnd = Clock;
+            var start = _sessionStart ?? _sessionEnd;
+            var episode = Math.Max(_sessionEnd - start, 1);
+            var handsOn = _compressions.Sum(c => 60000 / Math.Max((int)c.Rate, 1));
+            Characteristic(Session, CustomId(0x0406)).Value = Bytes(w => { w.AddRange(BitConverter.GetBytes((long)start)); w.AddRange(BitConverter.GetBytes((long)_sessionEnd)); w.AddRange(BitConverter.GetBytes((long)(_sessionEnd - start))); });
+            ushort[] PerCycle(bool compressions)
+            {
+                var counts = _cycles.Where(c => c.Compressions == compressions).Select(c => c.Count).DefaultIfEmpty(0).ToList();
+                return new[] { (ushort)counts.Count(c => c > 0), (ushort)counts.Average(), (ushort)counts.Max(), (ushort)counts.Min() };
+            }
+            Characteristic(Session, CustomId(0x0407)).Value = new[] { (ushort)_compressions.Count }.Concat(PerCycle(true))
+                .Concat(new[] { (ushort)_compressions.Count(c => IsGoodDepth(c.Depth) && c.Rate >= rateLimits[0] && c.Rate <= rateLimits[1] && !c.IncompleteRelease && !c.IncorrectHandPosition),
+                    (ushort)(handsOn / 1000), (ushort)Math.Min(100, Math.Round(100.0 * handsOn / episode)), _pauses })
+                .SelectMany(BitConverter.GetBytes).ToArray();
+            Characteristic(Session, CustomId(0x040A)).Value = new[] { Pct(_compressions.Count - incorrectHandPositions, n) };
+            Characteristic(Session, CustomId(0x040B)).Value = new[] { (ushort)_ventilations.Count }.Concat(PerCycle(false))
+                .Concat(new[] { (ushort)(_ventilations.Count == 0 ? 0 : _ventilations.Average(x => x.InflationTime)) }).SelectMany(BitConverter.GetBytes).ToArray();
+            Characteristic(Session, CustomId(0x040C)).Value = Bytes(w =>
+            {
+                w.AddRange(BitConverter.GetBytes((ushort)(_ventilations.Count == 0 ? 0 : _ventilations.Average(x => x.Volume)))); w.AddRange(BitConverter.GetBytes(0f));
+                w.AddRange(new[] { Pct(_ventilations.Count - shallowVentilations - excessiveVentilations, v), Pct(excessiveVentilations, v), Pct(shallowVentilations, v) });
+            });
+            Characteristic(Session, CustomId(0x040D)).Value = Bytes(w =>
+            {
+                w.Add((byte)(_ventilations.Count == 0 ? 0 : _ventilations.Average(x => x.Rate))); w.AddRange(BitConverter.GetBytes(0f));
+                w.AddRange(new[] { Pct(_ventilations.Count - slowVentilations - fastVentilations, v), Pct(fastVentilations, v), Pct(slowVentilations, v) });
+            });
             Characteristic(LifeTime, CustomId(0x0601)).Value = BitConverter.GetBytes(_lifetimeCompressions).Concat(BitConverter.GetBytes(_lifetimeVentilations)).ToArray();
         }
 

@@ -73,6 +73,11 @@ namespace SkillReporter.Core.Presentation.ViewModels.Training
         public override TimeSpan TickTime
         {
             get => base.TickTime;
+            set
+            {
+                base.TickTime = value;
+                UpdateProgress();
+            }
         }
 
         public double SessionProgress
