@@ -63,5 +63,19 @@ namespace SkillReporter.Forms.Views.Base
         protected virtual void OnViewModelSet()
         {
         }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            ViewModel?.ViewAppearing();
+            ViewModel?.ViewAppeared();
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            ViewModel?.ViewDisappearing();
+            ViewModel?.ViewDisappeared();
+        }
     }
 }

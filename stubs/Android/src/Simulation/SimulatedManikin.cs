@@ -95,7 +95,8 @@ namespace Android.Simulation
 
         /// <summary>
         /// Runs compressions at the given rate (per minute): a depth wave, a complete event and a
-        /// feedback per compression, then the score of all compressions and ventilations so far.
+        /// feedback per compression (and its score too in moving-average scoring mode), then the score
+        /// of all compressions and ventilations so far.
         /// </summary>
         public async Task CompressAsync(byte depthInMm, byte ratePerMinute = 110, int count = 1, bool incompleteRelease = false)
         {
@@ -123,6 +124,7 @@ namespace Android.Simulation
                 var depthLimits = Characteristic(Guidelines, CustomId(0x0504)).Value;
                 Notify(Feedback, CustomId(0x0301), depthInMm > depthLimits[1] ? new byte[] { 3, 1 }
                     : new byte[] { 0, (byte)(depthInMm < depthLimits[0] || incompleteRelease ? 1 : 0) });
+                if (Characteristic(Session, CustomId(0x0405)).Value[0] == 1) UpdateScore();
                 await Task.Delay(period / 2);
             }
             UpdateScore();

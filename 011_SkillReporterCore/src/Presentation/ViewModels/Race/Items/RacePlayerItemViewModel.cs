@@ -236,8 +236,8 @@ namespace SkillReporter.Core.Presentation.ViewModels.Race.Items
                 // with each other.
                 startSessionTime = DateTime.UtcNow.ConvertToGregorianCalendar();
                 IsSessionStarted = true;
-                // Seeds the idle timer at start so the first UpdateScore call is not treated as
-                // idle before any score arrives.
+                // Seeds the idle timer at start, so the score kept from the last race counts as
+                // fresh for the first UpdateScore calls.
                 lastScoreTime = DateTime.Now;
             }
             catch (Exception ex)
@@ -294,8 +294,8 @@ namespace SkillReporter.Core.Presentation.ViewModels.Race.Items
                 return;
             }
 
-            // 2 seconds idle detection
-            if ((DateTime.Now - lastScoreTime).TotalMilliseconds > IdleTime)
+            // 2 seconds idle detection; a player without a score yet is idle too
+            if (Scoring == null || (DateTime.Now - lastScoreTime).TotalMilliseconds > IdleTime)
             {
                 AmbulanceMovement?.Invoke(0);
                 return;
