@@ -41,6 +41,8 @@ namespace AndroidHost
                 }
             }
 
+            // On Android the app's LocalApplicationData (its database) is its own files folder.
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Xamarin.Essentials.FileSystem.AppDataDirectory);
             HttpRequests.Watch();
             ui = new UiThread();
             Android.App.Application.SynchronizationContext = ui;
