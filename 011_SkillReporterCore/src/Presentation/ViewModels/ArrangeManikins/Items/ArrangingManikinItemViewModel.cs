@@ -4,6 +4,7 @@ using SkillReporter.Core.Models.Devices.Manikins;
 using SkillReporter.Core.Models.Enums;
 using SkillReporter.Core.Presentation.ViewModels.Base.Items;
 using SkillReporter.Core.Infrastructure.Helpers;
+using SkillReporter.Core.Infrastructure.Messages;
 using Zalrevel.LifeDesign.XamarinQcpr.Components.Common;
 using SkillReporter.Core.Services.Settings;
 using SkillReporter.Core.Services.Runtime;
@@ -33,7 +34,20 @@ namespace SkillReporter.Core.Presentation.ViewModels.ArrangeManikins.Items
             }
         }
 
-        public override CompressionComplete CompressionComplete => base.CompressionComplete;
+        public override CompressionComplete CompressionComplete
+        {
+            get => base.CompressionComplete;
+            set
+            {
+                base.CompressionComplete = value;
+                // The first compression on a manikin still to be arranged puts it next in the order.
+                if (value == null || State == ArrangingManikinState.Done || State == ArrangingManikinState.Disconnected)
+                    return;
+
+                State = ArrangingManikinState.Done;
+                mvxMessenger.Publish(new ManikinCompressedMessage(this, Id));
+            }
+        }
 
 
         public ArrangingManikinItemViewModel(
