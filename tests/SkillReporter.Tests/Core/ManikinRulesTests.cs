@@ -68,17 +68,24 @@ namespace SkillReporter.Tests.Core
         }
 
         /// <summary>
-        /// After a session the statistics and score are read from the manikin, which scored 3 of 4 compressions at
-        /// a good depth (one too shallow: 10 points off); the compression/release ratio comes from the recorded events.
+        /// After a session the statistics and score are read from the manikin, which got 2 compressions in range, one
+        /// too shallow (40 mm) and one too deep (65 mm) at 130/min with incomplete release and the hands misplaced
+        /// (compression score 70); the compression/release ratio comes from the recorded events. Hand position is read
+        /// only where the manikin offers it, ventilations only for a protocol with ventilations: one ventilation each
+        /// in range, too much and too little (ventilation score 68).
         /// </summary>
-        [Fact]
-        public async Task ASessionsStatisticsAndScoreAreReadFromTheManikin()
+        [Theory]
+        [InlineData(ResuscitationProtocolType.Compressions, false, new int[0], 0, 0, 0, 0, 70)]
+        [InlineData(ResuscitationProtocolType.CPR, true, new[] { 500, 700, 300 }, 75, 1, 1, 1, 69)]
+        public async Task ASessionsStatisticsAndScoreAreReadFromTheManikin(ResuscitationProtocolType protocol, bool handPosition, int[] ventilations,
+            int handPositionPercent, int goodVentilations, int highVentilations, int lowVentilations, int totalScore)
         {
             var manikin = await ConnectedAsync(ZalrevelDeviceType.ResusciAnneQcpr);
             var session = new TraningSessionDataModel
             {
                 Manikin = manikin,
-                Protocol = ResuscitationProtocolType.Compressions,
+                Protocol = protocol,
+                IsHandPositionAvailable = handPosition,
                 Limits = await guidelines.GetLimitsAsync(manikin),
                 CompressionData = new List<CompressionEventModel>
                 {
@@ -88,19 +95,26 @@ namespace SkillReporter.Tests.Core
             };
 
             await manikin.StartSessionAsync(false);
-            await simulated.CompressAsync(depthInMm: 55, ratePerMinute: 110, count: 3);
+            await simulated.CompressAsync(depthInMm: 55, ratePerMinute: 110, count: 2);
             await simulated.CompressAsync(depthInMm: 40, ratePerMinute: 110);
+            await simulated.CompressAsync(depthInMm: 65, ratePerMinute: 130, incompleteRelease: true, incorrectHandPosition: true);
+            foreach (var volume in ventilations)
+                await simulated.VentilateAsync((ushort)volume, inflationTimeInMs: 100);
             await manikin.StopSessionAsync(false);
             await SessionHelper.UpdatedScoreStatisticDataAsync(session, TimeSpan.FromSeconds(3), DateTime.Now, ConnectionDeviceType.Ble, false);
 
             var compression = session.SessionStatistic.SummaryStatisticCompression;
+            var ventilation = session.SessionStatistic.SummaryStatisticVentilation;
             Assert.True(session.IsUpdatedResult);
-            Assert.Equal((75, 25, 0), (compression.CompressionGoodDepthPercent, compression.CompressionToShallowPercent, compression.CompressionToDeepPercent));
-            Assert.Equal(51, compression.CompressionMeanDepth);
-            Assert.Equal(110, compression.CompressionRate);
+            Assert.Equal((50, 25, 25, 75), (compression.CompressionGoodDepthPercent, compression.CompressionToShallowPercent, compression.CompressionToDeepPercent, compression.CompressionGoodReleasePercent));
+            Assert.Equal(53, compression.CompressionMeanDepth);
+            Assert.Equal((115, 75, 25, 0), (compression.CompressionRate, compression.AdequateCompressionRatePercentage, compression.CompressionRateToFastPercent, compression.CompressionRateToSlowPercent));
             Assert.Equal(0.4 / 0.6, compression.CompressionDecompressionRatio, 6);
             Assert.Same(session.Limits.CompressionLimits, compression.CompressionLimits);
-            Assert.Equal((90, 90), (session.Score.TotalScore, session.Score.CompressionScore));
+            Assert.Equal(handPositionPercent, compression.HandPositionGoodPercent);
+            Assert.Equal((ventilations.Length, goodVentilations, highVentilations, lowVentilations),
+                (ventilation.VentilationsTotalCount, ventilation.VentilationGoodCount, ventilation.VentilationHighCount, ventilation.VentilationLowCount));
+            Assert.Equal((totalScore, 70), (session.Score.TotalScore, session.Score.CompressionScore));
         }
     }
 }
