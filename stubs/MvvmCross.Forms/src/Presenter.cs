@@ -98,14 +98,17 @@ namespace MvvmCross.Forms.Presenters
             viewType.GetCustomAttributes(typeof(MvxBasePresentationAttribute), true).FirstOrDefault() as MvxBasePresentationAttribute
             ?? new MvxContentPagePresentationAttribute();
 
-        /// <summary>Creates the view bound to the request's view model; a view that is no page is shown inside a ContentPage.</summary>
+        /// <summary>
+        /// Creates the view bound to the request's view model; a view that is no page is shown inside a page
+        /// of the same view model, which tells it when it appears and disappears.
+        /// </summary>
         protected virtual Page CreatePage(Type viewType, MvxViewModelRequest request, MvxPagePresentationAttribute attribute)
         {
             var view = Activator.CreateInstance(viewType);
             if (view is IMvxView mvxView)
                 mvxView.ViewModel = request.ViewModelInstance;
 
-            var page = view as Page ?? new ContentPage { Content = (View)view };
+            var page = view as Page ?? new MvxContentPage { Content = (View)view, DataContext = request.ViewModelInstance };
             if (!string.IsNullOrEmpty(attribute.Icon))
                 page.IconImageSource = attribute.Icon;
             return page;

@@ -6,17 +6,22 @@ namespace SkillReporter.Forms.Views.Base
 {
     /// <summary>
     /// A view hosted inside an MvxNestableContentPage; the page gives it its nested view model and
-    /// passes on its own appearing and disappearing.
+    /// passes on its own appearing and disappearing, which the view
+    /// hands on to its view model.
     /// </summary>
     public abstract class MvxNestableContentView<TViewModel> : MvxContentView<TViewModel>, IMvxNestableContentView
         where TViewModel : class, IMvxViewModel
     {
         public virtual void OnAppearing()
         {
+            ViewModel?.ViewAppearing();
+            ViewModel?.ViewAppeared();
         }
 
         public virtual void OnDisappearing()
         {
+            ViewModel?.ViewDisappearing();
+            ViewModel?.ViewDisappeared();
         }
     }
 }
