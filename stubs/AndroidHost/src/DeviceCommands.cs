@@ -45,7 +45,9 @@ namespace AndroidHost
                     return true;
                 case "devices":
                     foreach (var device in Radio.Peripherals)
-                        Console.WriteLine($"[phone] {device.Name} ({device.SerialNumber}, {(ZalrevelDeviceType)device.DeviceType}){(device.IsConnected ? " connected" : "")}");
+                        Console.WriteLine($"[phone] {device.Name} ({device.SerialNumber}, {(ZalrevelDeviceType)device.DeviceType}){(device.IsConnected ? " connected" : "")}" +
+                            (device is SimulatedAedTrainer aed ? $": scenario {aed.ScenarioIndex}, pause {aed.CprPauseDuration}, language {aed.AudioLanguageId}, volume {aed.AudioVolume}, " +
+                                $"pads {aed.PadsOverride}, child mode {aed.IsChildMode}, fully automatic {aed.IsFullyAutomatic}, metronome {aed.IsMetronomeOn}, session {aed.ScenarioState}" : ""));
                     return true;
                 case "add":
                     var words = argument.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);

@@ -184,7 +184,13 @@ namespace AndroidHost
                 return null;
             }
 
+            // "<text> #n": the n-th element showing exactly the text (several controls may show the same).
+            var at = text.LastIndexOf(" #", StringComparison.Ordinal);
+            var nth = at > 0 && int.TryParse(text.Substring(at + 2), out var n) ? n : 0;
+            text = nth > 0 ? text.Substring(0, at) : text;
             var items = Find(text, i => i.Text != null);
+            if (nth > 0)
+                items = items.Where(i => string.Equals(i.Text?.Trim(), text, StringComparison.OrdinalIgnoreCase)).Skip(nth - 1).Take(1).ToList();
             var drawer = Platform.ScreenPages.SelectMany(Platform.ShownPages).OfType<MasterDetailPage>().FirstOrDefault(m => m.Master != null && !m.IsPresented);
             if (items.Count == 0 && drawer != null && string.Equals(text, "menu", StringComparison.OrdinalIgnoreCase))
             {
@@ -261,18 +267,28 @@ namespace AndroidHost
             return $"'{Describe(target).Text}' does not react to a tap";
         }
 
-        /// <summary>The user types into the field whose name (placeholder, automation id, else the label before it) starts the words; the rest is the text.</summary>
+        /// <summary>
+        /// The user types into the field (or drags the slider) whose name (placeholder, automation id, else the label before it)
+        /// starts the words; the rest is the text.
+        /// </summary>
         public static string Type(string words)
         {
-            var fields = Platform.ScreenPages.SelectMany(Platform.ShownPages).SelectMany(Visible).Where(i => i.Element is InputView).ToList();
-            foreach (var item in fields.OrderByDescending(i => i.Text?.Length ?? 0))
+            var fields = Platform.ScreenPages.SelectMany(Platform.ShownPages).SelectMany(Visible).Where(i => i.Element is InputView || i.Element is Slider).ToList();
+            // Of fields with the same name (a code typed into boxes of one character) the first empty one.
+            foreach (var item in fields.OrderByDescending(i => i.Text?.Length ?? 0).ThenBy(i => (i.Element as InputView)?.Text?.Length > 0))
             {
-                var field = (InputView)item.Element;
+                var field = (View)item.Element;
                 foreach (var name in new[] { item.Text, field.AutomationId }.Where(n => !string.IsNullOrEmpty(n)))
                 {
                     if (!words.StartsWith(name, StringComparison.OrdinalIgnoreCase) || (words.Length > name.Length && words[name.Length] != ' '))
                         continue;
                     var text = words.Length > name.Length ? words.Substring(name.Length + 1) : "";
+                    if (field is Slider slider)
+                    {
+                        // The user drags the slider to the value.
+                        slider.Value = double.Parse(text, System.Globalization.CultureInfo.InvariantCulture);
+                        return null;
+                    }
                     field.Focus();
                     if (Platform.GetRenderer(field) is EntryRenderer renderer && renderer.Control != null)
                         renderer.Control.Text = text;

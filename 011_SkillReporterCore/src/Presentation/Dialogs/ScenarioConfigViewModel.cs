@@ -113,13 +113,13 @@ namespace SkillReporter.Core.Presentation.Dialogs {
                 await GoBack.ExecuteAsync();
             } catch (System.Exception e) { AsyncErrorHandler.HandleException(e); throw; }
         }
-        async Task OnSetPauseDurationAsync(bool isCprStandart) {
+        async Task OnSetPauseDurationAsync(bool isNorwegian) {
             try {
                 IsBusy = true;
 
-                // true selects International and false selects Norwegian; the value is kept so
-                // OnSelectScenarioAsync returns it with the scenario.
-                CycleDuration = isCprStandart ? CPRCycleDuration.International : CPRCycleDuration.Norwegian;
+                // true (the view's "On" half, 3 min) selects Norwegian and false (2 min) selects
+                // International; the value is kept so OnSelectScenarioAsync returns it with the scenario.
+                CycleDuration = isNorwegian ? CPRCycleDuration.Norwegian : CPRCycleDuration.International;
                 AnalyticProvider.TrackEvent(AnalyticsTitle, InteractionType.Touch, "Celect Pause", Zalrevel.Events.Models.Enums.EventType.Command, CycleDuration.ToString());
 
                 // With all devices selected a single broadcast call replaces the per-device loop,

@@ -24,6 +24,7 @@ namespace Android.Simulation
             : base(deviceType, name, serialNumber)
         {
             Serve(Smp, SmpCharacteristic, GattProperty.WriteNoResponse | GattProperty.Notify, new byte[0], OnSmpRequest);
+            Serve(CustomId(0x0900), CustomId(0x0903), GattProperty.Write, new byte[0], v => Name = Encoding.UTF8.GetString(v));
         }
 
         public Version FirmwareVersion { get; set; } = new Version(2, 1, 0, 37);
@@ -33,6 +34,8 @@ namespace Android.Simulation
         public byte ScenarioIndex { get; private set; } = 1;
         public byte ScenarioState { get; private set; }
         public byte AudioLanguageId { get; private set; }
+        public byte PadsOverride { get; private set; }
+        public byte CprPauseDuration { get; private set; } = 1;
         public bool IsFullyAutomatic { get; private set; }
         public bool IsChildMode { get; private set; }
         public bool IsMetronomeOn { get; private set; } = true;
@@ -72,6 +75,8 @@ namespace Android.Simulation
                 case 5: IsChildMode = parameter == 2; break;
                 case 6: IsMetronomeOn = parameter == 1; break;
                 case 7: IsFullyAutomatic = parameter == 1; break;
+                case 8: PadsOverride = (byte)parameter; break;
+                case 9: CprPauseDuration = (byte)parameter; break;
                 case 10: ScenarioState = (byte)parameter; break;
                 case 12: Name = $"{(char)(parameter & 0xFF)}{(char)((parameter >> 8) & 0xFF)}"; break;
                 case 13: IsConfigured = parameter == 1; break;
@@ -111,7 +116,7 @@ namespace Android.Simulation
         internal override byte[] NextAdvertisement()
         {
             const byte aedExtendedResponse = 5;
-            var flags = (byte)((IsFullyAutomatic ? 1 << 3 : 0) | (IsChildMode ? 1 << 4 : 0) | (IsMetronomeOn ? 1 << 5 : 0) | (IsConfigured ? 1 << 6 : 0));
+            var flags = (byte)((PadsOverride == 1 ? 3 : 0) | (IsFullyAutomatic ? 1 << 3 : 0) | (IsChildMode ? 1 << 4 : 0) | (IsMetronomeOn ? 1 << 5 : 0) | (IsConfigured ? 1 << 6 : 0));
             var serial = Encoding.UTF8.GetBytes(SerialNumber).Take(15).ToArray();
             var payload = new[] { aedExtendedResponse }.Concat(BitConverter.GetBytes(Clock)).Concat(BitConverter.GetBytes(PairedCentralId))
                 .Concat(new byte[] { AudioVolume, NumberOfScenarios, ScenarioIndex, 0, AudioLanguageId, flags, 0, 0, 0 })

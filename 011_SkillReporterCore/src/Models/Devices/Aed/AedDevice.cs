@@ -45,6 +45,7 @@ namespace SkillReporter.Core.Models.Devices.Aed
 		{
 			// The serial number comes from advertised AED info, so a device without it fails here.
 			SerialNumber = BleDevice.AdvertisedAedInfo.SerialNumber;
+			State = BleDevice.ConnectionState.ToDeviceState();
 		}
 
 		#endregion
