@@ -274,14 +274,26 @@ namespace AndroidHost
                         continue;
                     var text = words.Length > name.Length ? words.Substring(name.Length + 1) : "";
                     field.Focus();
-                    if (Platform.GetRenderer(field) is EntryRenderer renderer && renderer.Control != null)
-                        renderer.Control.Text = text;
+                    if (text.Length <= field.MaxLength)
+                        Enter(field, text);
                     else
-                        ((IElementController)field).SetValueFromRenderer(InputView.TextProperty, text);
+                        // More keys than the field takes: key by key into the field with the focus, as far as it takes them
+                        // (a one-time code's boxes move the focus on).
+                        foreach (var key in text)
+                            if (Platform.Focused is InputView focused && (focused.Text?.Length ?? 0) < focused.MaxLength)
+                                Enter(focused, focused.Text + key);
                     return null;
                 }
             }
             return $"no field named like '{words}'";
+        }
+
+        private static void Enter(InputView field, string text)
+        {
+            if (Platform.GetRenderer(field) is EntryRenderer renderer && renderer.Control != null)
+                renderer.Control.Text = text;
+            else
+                ((IElementController)field).SetValueFromRenderer(InputView.TextProperty, text);
         }
 
         /// <summary>The user picks an item: of a picker, else of a list (as a tap on it).</summary>
