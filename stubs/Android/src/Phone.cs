@@ -2,6 +2,7 @@
 // The host (stubs/AndroidHost) sets it up; tests may set its values too.
 using System;
 using System.Globalization;
+using System.Linq;
 using System.Runtime.InteropServices;
 
 namespace Android
@@ -10,7 +11,7 @@ namespace Android
     {
         /// <summary>Settings.Secure.ANDROID_ID of this phone: stable for one machine and user.</summary>
         public static string AndroidId { get; set; } =
-            ((uint)(Environment.MachineName + Environment.UserName).GetHashCode()).ToString("x8") + "a0d1c2b3";
+            (Environment.MachineName + Environment.UserName).Aggregate(17u, (hash, c) => hash * 31u + c).ToString("x8") + "a0d1c2b3";
 
         /// <summary>The ABI Android reports for the processor this runs on.</summary>
         public static string CpuAbi { get; set; } = RuntimeInformation.ProcessArchitecture switch
