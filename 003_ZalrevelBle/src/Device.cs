@@ -305,7 +305,7 @@ namespace Zalrevel.Ble
         public async Task RenameAsync(string name)
         {
             await ControlServiceDefinition.DeviceName.WriteAsync(this, name);
-            CachedName = name;
+            AdvertisedName = CachedName = name;
         }
 
         #endregion

@@ -22,8 +22,9 @@ namespace Xamarin.Essentials
         /// <summary>The host's permission table: what the user answers for each Android permission.</summary>
         public static Dictionary<string, PermissionStatus> Table { get; } = new Dictionary<string, PermissionStatus>();
 
-        /// <summary>Permissions the app has asked the user for; only those can call for a rationale.</summary>
-        static readonly HashSet<string> Asked = new HashSet<string>();
+        /// <summary>How often the user denied each permission the app asked for: after one denial Android calls for a
+        /// rationale; after the second it asks no more (the app must send the user to its settings).</summary>
+        static readonly Dictionary<string, int> Denials = new Dictionary<string, int>();
 
         static PermissionStatus Answer(string permission)
         {
@@ -62,14 +63,14 @@ namespace Xamarin.Essentials
                 if (missing.Count > 0)
                 {
                     Console.WriteLine($"[Permissions] request {string.Join(", ", missing)}: denied");
-                    lock (Asked) Asked.UnionWith(missing);
+                    lock (Denials) missing.ForEach(p => Denials[p] = Denials.GetValueOrDefault(p) + 1);
                 }
                 return CheckStatusAsync();
             }
 
             public override bool ShouldShowRationale()
             {
-                lock (Asked) return RuntimePermissions.Any(p => Asked.Contains(p) && Answer(p) != PermissionStatus.Granted);
+                lock (Denials) return RuntimePermissions.Any(p => Denials.GetValueOrDefault(p) == 1 && Answer(p) != PermissionStatus.Granted);
             }
         }
 

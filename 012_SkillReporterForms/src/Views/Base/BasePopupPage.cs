@@ -50,6 +50,7 @@ namespace SkillReporter.Forms.Views.Base
             set
             {
                 DataContext = value;
+                OnPropertyChanged(nameof(ViewModel));
                 OnViewModelSet();
             }
         }

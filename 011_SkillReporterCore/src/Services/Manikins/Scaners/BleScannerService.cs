@@ -680,19 +680,18 @@ namespace SkillReporter.Core.Services.Manikins.Scaners
         /// </summary>
         private bool DevicesFilter(Zalrevel.Ble.Device device)
         {
-            // A null IsFreeUser falls back to the learner flag. Free users also do not see
-            // TrueStandTsml or BrayderHstAutomatic devices, and AED devices are hidden for every
-            // user.
+            // A null IsFreeUser falls back to the learner flag. Free users do not see
+            // TrueStandTsml or BrayderHstAutomatic devices; AED trainers pass for every user
+            // (GetNewScannedDevices wraps them as AedDevice).
             var isFreeUser = settingService.IsFreeUser ?? settingService.IsLearnerUser;
             
             if (isFreeUser )
             {
-                return !device.DeviceType.ToDeviceFirmware().Equals(DeviceFirmwareType.Aed) &&
-                       device.DeviceType != Zalrevel.Ble.Constants.Enums.ZalrevelDeviceType.TrueStandTsml &&
+                return device.DeviceType != Zalrevel.Ble.Constants.Enums.ZalrevelDeviceType.TrueStandTsml &&
                        device.DeviceType != Zalrevel.Ble.Constants.Enums.ZalrevelDeviceType.BrayderHstAutomatic;
             }
             
-            return !device.DeviceType.ToDeviceFirmware().Equals(DeviceFirmwareType.Aed);
+            return true;
         }
     }
 }
