@@ -681,8 +681,7 @@ namespace SkillReporter.Core.Services.Manikins.Scaners
         private bool DevicesFilter(Zalrevel.Ble.Device device)
         {
             // A null IsFreeUser falls back to the learner flag. Free users do not see
-            // TrueStandTsml or BrayderHstAutomatic devices; AED trainers pass for every user
-            // (GetNewScannedDevices wraps them as AedDevice).
+            // TrueStandTsml or BrayderHstAutomatic devices.
             var isFreeUser = settingService.IsFreeUser ?? settingService.IsLearnerUser;
             
             if (isFreeUser )
