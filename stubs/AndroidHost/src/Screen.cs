@@ -274,16 +274,15 @@ namespace AndroidHost
         public static string Type(string words)
         {
             var fields = Platform.ScreenPages.SelectMany(Platform.ShownPages).SelectMany(Visible).Where(i => i.Element is InputView || i.Element is Slider).ToList();
-            // Of fields with the same name (a code typed into boxes of one character) the first empty one.
-            foreach (var item in fields.OrderByDescending(i => i.Text?.Length ?? 0).ThenBy(i => (i.Element as InputView)?.Text?.Length > 0))
+            foreach (var item in fields.OrderByDescending(i => i.Text?.Length ?? 0))
             {
-                var field = (View)item.Element;
-                foreach (var name in new[] { item.Text, field.AutomationId }.Where(n => !string.IsNullOrEmpty(n)))
+                var field = item.Element as InputView;
+                foreach (var name in new[] { item.Text, item.Element.AutomationId }.Where(n => !string.IsNullOrEmpty(n)))
                 {
                     if (!words.StartsWith(name, StringComparison.OrdinalIgnoreCase) || (words.Length > name.Length && words[name.Length] != ' '))
                         continue;
                     var text = words.Length > name.Length ? words.Substring(name.Length + 1) : "";
-                    if (field is Slider slider)
+                    if (item.Element is Slider slider)
                     {
                         // The user drags the slider to the value.
                         slider.Value = double.Parse(text, System.Globalization.CultureInfo.InvariantCulture);
