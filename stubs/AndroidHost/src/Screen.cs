@@ -53,9 +53,9 @@ namespace AndroidHost
             return string.Join(Environment.NewLine, lines);
         }
 
-        /// <summary>The page's type, or the view's that a plain content page (Forms' or MvvmCross') was made to show.</summary>
+        /// <summary>The page's type, or the view's that a plain content page was made to show.</summary>
         private static string TypeName(Page page) =>
-            page.GetType().Name is nameof(ContentPage) or "MvxContentPage" && ((ContentPage)page).Content is View view ? view.GetType().Name : page.GetType().Name;
+            page.GetType() == typeof(ContentPage) && ((ContentPage)page).Content is View view ? view.GetType().Name : page.GetType().Name;
 
         /// <summary>True for a master-detail page's master (the menu drawer) and the pages in it.</summary>
         private static bool InMenu(Element page) =>

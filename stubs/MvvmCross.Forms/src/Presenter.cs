@@ -99,8 +99,8 @@ namespace MvvmCross.Forms.Presenters
             ?? new MvxContentPagePresentationAttribute();
 
         /// <summary>
-        /// Creates the view bound to the request's view model; a view that is no page is shown inside a page
-        /// of the same view model, which tells it when it appears and disappears.
+        /// Creates the view bound to the request's view model; a view that is no page is shown inside a ContentPage,
+        /// which tells the view model when it appears and disappears.
         /// </summary>
         protected virtual Page CreatePage(Type viewType, MvxViewModelRequest request, MvxPagePresentationAttribute attribute)
         {
@@ -108,7 +108,14 @@ namespace MvvmCross.Forms.Presenters
             if (view is IMvxView mvxView)
                 mvxView.ViewModel = request.ViewModelInstance;
 
-            var page = view as Page ?? new MvxContentPage { Content = (View)view, DataContext = request.ViewModelInstance };
+            var page = view as Page;
+            if (page == null)
+            {
+                var viewModel = request.ViewModelInstance;
+                page = new ContentPage { Content = (View)view };
+                page.Appearing += (sender, e) => { viewModel?.ViewAppearing(); viewModel?.ViewAppeared(); };
+                page.Disappearing += (sender, e) => { viewModel?.ViewDisappearing(); viewModel?.ViewDisappeared(); };
+            }
             if (!string.IsNullOrEmpty(attribute.Icon))
                 page.IconImageSource = attribute.Icon;
             return page;
