@@ -6,8 +6,7 @@ namespace SkillReporter.Forms.Views.Base
 {
     /// <summary>
     /// A view hosted inside an MvxNestableContentPage; the page gives it its nested view model and
-    /// passes on its own appearing and disappearing, which the view
-    /// hands on to its view model.
+    /// passes on its own appearing and disappearing, which the view hands on to its view model.
     /// </summary>
     public abstract class MvxNestableContentView<TViewModel> : MvxContentView<TViewModel>, IMvxNestableContentView
         where TViewModel : class, IMvxViewModel

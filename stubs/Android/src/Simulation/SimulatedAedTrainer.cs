@@ -1,8 +1,9 @@
 // Stand-in for an AED trainer: it advertises its state (extended response with serial number and
 // firmware chunks) and obeys the remote commands a phone broadcasts as a 128-bit service UUID
 // ("9c3c1ee208" + parameter, command, central id, short peripheral id, client type in hex),
-// changing the state it advertises. Over a connection it takes firmware through the McuMgr (SMP)
-// service: image upload, test/confirm and reset, after which it runs and advertises the new image.
+// changing the state it advertises. Over a connection it takes a new name (the control service's name
+// characteristic) and firmware through the McuMgr (SMP) service: image upload, test/confirm and reset,
+// after which it runs and advertises the new image.
 using System;
 using System.Linq;
 using System.Collections.Generic;
