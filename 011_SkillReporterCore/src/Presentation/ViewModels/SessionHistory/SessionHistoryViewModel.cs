@@ -111,9 +111,6 @@ namespace SkillReporter.Core.Presentation.ViewModels.SessionHistory
             get => sortedBy;
             set
             {
-                if (sortedBy == value)
-                    return;
-
                 if (!SetProperty(ref sortedBy, value))
                     OrderBy = OrderBy == OrderBy.Ascending ? OrderBy.Descending : OrderBy.Ascending;
             }

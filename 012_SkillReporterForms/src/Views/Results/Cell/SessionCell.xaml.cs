@@ -50,6 +50,8 @@ namespace SkillReporter.Forms.Views.Results.Cell
 
 		async void OnSessionCellTapped(object sender, System.EventArgs e)
 		{
+			// The row's session goes to the command the page binds (ShowResultDetailsCommand).
+			Command?.Execute(BindingContext);
 			// Only the container shown for this idiom by OnIdiom is faded.
 			var cell = (Grid)(Device.Idiom == TargetIdiom.Phone ? SessionCellContainerPhone : SessionCellContainerTablet);
 			var originalColor = cell.BackgroundColor;
