@@ -1,0 +1,141 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using MvvmCross;
+using MvvmCross.Navigation;
+using SkillReporter.Core.Models;
+using SkillReporter.Core.Models.Enums;
+using SkillReporter.Core.Models.Training;
+using SkillReporter.Core.Presentation.Navigation.Parameters;
+using SkillReporter.Core.Presentation.ViewModels;
+using SkillReporter.Core.Presentation.ViewModels.SessionHistory;
+using SkillReporter.Core.Services.Analytics;
+using SkillReporter.Core.Services.Database;
+using SkillReporter.Core.Services.Dialogs;
+using SkillReporter.Core.Services.EnvironmentConfiguration;
+using SkillReporter.Core.Services.Files;
+using SkillReporter.Core.Services.Parsing;
+using SkillReporter.Core.Services.Runtime;
+using SkillReporter.Core.Services.Sessions;
+using SkillReporter.Core.Services.Settings;
+using SkillReporter.Tests.Core;
+using Xunit;
+using Zalrevel.Ble.ServiceDefinitions.Session;
+using Zalrevel.LifeDesign.XamarinQcpr.Components.Common;
+
+namespace SkillReporter.Tests.Results
+{
+    /// <summary>The result history's sorting and compare rule, and the Pro gates of the history and a result's details.</summary>
+    [Collection(AppCollection.Name)]
+    public class ResultsRulesTests
+    {
+        // Each key orders the three sessions differently (ascending: Name ABC, Date CAB, Duration BAC, Score ACB, Protocol BCA, manikin CBA).
+        private static readonly TraningSessionDataModel[] Sessions =
+        {
+            Session("Alpha", 2, 120, 70, ResuscitationProtocolType.Compressions, "Resusci Anne"),
+            Session("Bravo", 3, 60, 90, ResuscitationProtocolType.HPCPR, "Little Baby"),
+            Session("Charlie", 1, 180, 80, ResuscitationProtocolType.CPR, "Little Anne"),
+        };
+
+        [Theory]
+        [InlineData(SortedBy.Name, "Alpha Bravo Charlie")]
+        [InlineData(SortedBy.Date, "Charlie Alpha Bravo")]
+        [InlineData(SortedBy.Duration, "Bravo Alpha Charlie")]
+        [InlineData(SortedBy.Score, "Alpha Charlie Bravo")]
+        [InlineData(SortedBy.Protocol, "Bravo Charlie Alpha")]
+        [InlineData(SortedBy.ManikinType, "Charlie Bravo Alpha")]
+        public async Task AKeySortsTheHistoryInTheCurrentDirectionAndTappingItAgainReversesIt(SortedBy key, string ascending)
+        {
+            var history = await History(Fake<IDialogService>.Create());
+            var descending = string.Join(" ", ascending.Split(' ').Reverse());
+            Assert.Equal("Bravo Alpha Charlie", Titles(history));
+
+            // The history opens newest first (date, descending): another key keeps the direction, the same key reverses it.
+            history.SetSortCommand.Execute(key);
+            Assert.Equal(key == SortedBy.Date ? ascending : descending, Titles(history));
+            history.SetSortCommand.Execute(key);
+            Assert.Equal(key == SortedBy.Date ? descending : ascending, Titles(history));
+        }
+
+        [Fact]
+        public async Task CompareOpensForExactlyTwoSelectedSessionsElseTheDialogExplainsIt()
+        {
+            var dialog = Fake<IDialogService>.Create();
+            var navigation = Fake<IMvxNavigationService>.Of(Mvx.IoCProvider.Resolve<IMvxNavigationService>());
+            var history = await History(dialog);
+            history.ItemSource[0].ToggleSelectedItemCommand.Execute();
+
+            await history.ShowCompareCommand.ExecuteAsync();
+            Assert.Equal(nameof(IDialogService.ShowComfirmAsync), Fake<IDialogService>.Of(dialog).Calls.Single().Name);
+
+            history.ItemSource[2].ToggleSelectedItemCommand.Execute();
+            var before = navigation.Calls.Count;
+            await history.ShowCompareCommand.ExecuteAsync();
+            var parameter = Assert.IsType<CompareParameter>(navigation.Arguments.Skip(before).Single()[0]);
+            Assert.Equal(new[] { "Bravo", "Charlie" }, new[] { parameter.FirstSession.Title, parameter.SecondSession.Title });
+            Assert.Single(Fake<IDialogService>.Of(dialog).Calls);
+        }
+
+        /// <summary>
+        /// History export and compare, and a result's CSV export, are for a signed-in non-learner paid user only (the
+        /// edition, FreeWithLogin, unlocks none); a result's PDF export is for everyone.
+        /// </summary>
+        [Theory]
+        [InlineData(true, true, false, false)]
+        [InlineData(true, false, false, true)]
+        [InlineData(true, false, true, false)]
+        [InlineData(false, false, false, false)]
+        public async Task OnlyAProUserMayExportTablesCsvAndCompare(bool signedIn, bool free, bool learner, bool pro)
+        {
+            var settings = Mvx.IoCProvider.Resolve<ISettingService>();
+            settings.IsUserLogIn = signedIn;
+            settings.IsFreeUser = free;
+            settings.IsLearnerUser = learner;
+            try
+            {
+                var history = await History(Fake<IDialogService>.Create());
+                var details = new SessionDetailsViewModel(Mvx.IoCProvider.Resolve<MvvmCross.Plugin.Messenger.IMvxMessenger>(), Fake<IDatabaseService>.Create(),
+                    Fake<IDialogService>.Create(), Fake<IParsingService>.Create(), Fake<IFileService>.Create(), Fake<ISessionsService>.Create(),
+                    new RuntimeValuesService(), Mvx.IoCProvider.Resolve<IEnvironmentConfigurationService>());
+                details.Prepare(new SessionDetailsParameter(Sessions[0], "Results", false));
+                await details.Initialize();
+
+                Assert.Equal(pro, history.IsAllowExport);
+                Assert.Equal(pro, history.IsAllowCompare);
+                Assert.Equal(pro ? new[] { FileType.Csv, FileType.Pdf } : new[] { FileType.Pdf },
+                    details.ExportTypesItemSource.Select(i => (FileType)i.EnumValue));
+            }
+            finally
+            {
+                settings.IsUserLogIn = false;
+                settings.IsFreeUser = null;
+                settings.IsLearnerUser = false;
+            }
+        }
+
+        private static TraningSessionDataModel Session(string title, int day, int seconds, byte score, ResuscitationProtocolType protocol, string manikin)
+        {
+            var session = new TraningSessionDataModel
+            {
+                Title = title,
+                CreatedAt = new DateTime(2026, 3, day, 10, 0, 0),
+                Protocol = protocol,
+                Score = new Scoring { TotalScore = score },
+                DeviceInfo = new DeviceInfo { ManikinType = manikin },
+            };
+            session.SessionStatistic.SummaryStatisticChestCompressionFraction.SessionDuration = TimeSpan.FromSeconds(seconds);
+            session.SessionStatistic.SummaryStatisticCompression.CompressionRateLimits = new Limits { MaxLimit = 150 };
+            return session;
+        }
+
+        private static async Task<SessionHistoryViewModel> History(IDialogService dialog)
+        {
+            var history = new SessionHistoryViewModel(Fake<IDatabaseService>.Create(), Fake<IParsingService>.Create(), dialog, Fake<ICrashAnalyticsService>.Create(),
+                Fake<IFileService>.Create(), new RuntimeValuesService { SessionsHistory = Sessions.ToList() }, Mvx.IoCProvider.Resolve<IEnvironmentConfigurationService>());
+            await history.Initialize();
+            return history;
+        }
+
+        private static string Titles(SessionHistoryViewModel history) => string.Join(" ", history.ItemSource.Select(i => i.Title));
+    }
+}
