@@ -1,4 +1,5 @@
 using System;
+using SkillReporter.Core.Converters;
 using SkillReporter.Core.Infrastructure.Helpers;
 using Xamarin.Forms;
 using AppResources = SkillReporter.Core.Presentation.Localization.Resources;
@@ -38,10 +39,11 @@ namespace SkillReporter.Forms.Components.StatisticControls.Session
 
             var details = new StackLayout { Spacing = 4 };
             details.SetBinding(StackLayout.OrientationProperty, new Binding(nameof(LabelViewOrientation), source: this));
-            foreach (var (path, format) in new[] { (nameof(Protocol), "{0}"), (nameof(CprType), "{0}"), (nameof(Guideline), "{0}"), (nameof(ManikinType), "{0}"), (nameof(CreatedAt), "{0:g}"), (nameof(Duration), "{0}") })
+            foreach (var (path, format, converter) in new (string, string, IValueConverter)[] { (nameof(Protocol), "{0}", new ResuscitationProtocolToStringConverter()), (nameof(CprType), "{0}", null),
+                (nameof(Guideline), "{0}", new GuidelineTypeToStringConverter()), (nameof(ManikinType), "{0}", null), (nameof(CreatedAt), "{0:g}", null), (nameof(Duration), "{0}", new DurationConverter()) })
             {
                 var detail = new Label { TextColor = StyleHelper.GetColor("DarkGray") };
-                detail.SetBinding(Label.TextProperty, new Binding(path, source: this, stringFormat: format));
+                detail.SetBinding(Label.TextProperty, new Binding(path, converter: converter, source: this, stringFormat: format));
                 details.Children.Add(detail);
             }
 
