@@ -29,6 +29,9 @@ namespace SkillReporter.Tests.Results
                 Assert.Contains("== (SessionHistoryPage)", screens[2]);
                 Assert.Contains($"- (image uncheck)\n  Little Anne LittleAnneQcpr\n  30:2 CPR · ", screens[2]);
                 Assert.Contains($"\n  {score}\n", screens[2]);
+                // The free user is offered neither compare nor the table export; a result's export is the PDF alone.
+                Assert.DoesNotContain("(image ic_compare)", screens[2]);
+                Assert.DoesNotContain("dropdown:", screens[2] + screens[3]);
                 Assert.Contains("== (SessionDetailsPage)", screens[3]);
                 Assert.Contains($"\n{score}%\nTotal score\n", screens[3]);
                 Assert.Contains("Export complete", screens[4]);
