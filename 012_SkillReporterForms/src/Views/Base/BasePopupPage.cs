@@ -50,6 +50,7 @@ namespace SkillReporter.Forms.Views.Base
             set
             {
                 DataContext = value;
+                OnPropertyChanged(nameof(ViewModel));
                 OnViewModelSet();
             }
         }
@@ -62,6 +63,20 @@ namespace SkillReporter.Forms.Views.Base
 
         protected virtual void OnViewModelSet()
         {
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            ViewModel?.ViewAppearing();
+            ViewModel?.ViewAppeared();
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            ViewModel?.ViewDisappearing();
+            ViewModel?.ViewDisappeared();
         }
     }
 }
