@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using MvvmCross;
 using MvvmCross.Navigation;
@@ -76,6 +78,46 @@ namespace SkillReporter.Tests.Results
             Assert.Single(Fake<IDialogService>.Of(dialog).Calls);
         }
 
+        /// <summary>Deleting asks first, then removes the selected sessions from the database and for good from the list.</summary>
+        [Fact]
+        public async Task DeletedSessionsLeaveTheDatabaseAndStayOutOfTheListWhenItIsSortedAgain()
+        {
+            var database = Fake<IDatabaseService>.Create();
+            var history = await History(DispatchProxy.Create<IDialogService, Agreeing>(), database);
+            history.ToggleSelectionItemsCommand.Execute();
+            history.ItemSource[1].ToggleSelectedItemCommand.Execute();
+
+            await history.DeleteResultsCommand.ExecuteAsync();
+            history.SetSortCommand.Execute(SortedBy.Name);
+
+            Assert.Equal("Alpha", Titles(history));
+            var calls = Fake<IDatabaseService>.Of(database);
+            var delete = calls.Calls.FindIndex(m => m.Name == nameof(IDatabaseService.DeleteAsync));
+            Assert.Equal(new[] { 3, 1 }, calls.Arguments[delete][0] as IEnumerable<int>);
+        }
+
+        /// <summary>A table export (CSV here) takes the selected sessions, or every one shown, in the list's order.</summary>
+        [Theory]
+        [InlineData(false, "Bravo Alpha Charlie")]
+        [InlineData(true, "Charlie")]
+        public async Task TheTableExportTakesTheSelectedSessionsElseAllInTheShownOrder(bool selectOne, string exported)
+        {
+            var parsing = Fake<IParsingService>.Create();
+            var history = await History(Fake<IDialogService>.Create(), parsing: parsing);
+            if (selectOne)
+            {
+                history.ToggleSelectionItemsCommand.Execute();
+                history.ItemSource[0].ToggleSelectedItemCommand.Execute();
+                history.ItemSource[1].ToggleSelectedItemCommand.Execute();
+            }
+
+            history.SelectedExportType = history.ExportTypesItemSource.Single(i => (FileType)i.EnumValue == FileType.Csv);
+
+            var call = Fake<IParsingService>.Of(parsing);
+            Assert.Equal(nameof(IParsingService.ToCsvAsync), call.Calls.Single().Name);
+            Assert.Equal(exported, string.Join(" ", ((TraningSessionDataModel[])call.Arguments.Single()[0]).Select(s => s.Title)));
+        }
+
         /// <summary>
         /// History export and compare, and a result's CSV export, are for a signed-in non-learner paid user only (the
         /// edition, FreeWithLogin, unlocks none); a result's PDF export is for everyone.
@@ -117,6 +159,7 @@ namespace SkillReporter.Tests.Results
         {
             var session = new TraningSessionDataModel
             {
+                Id = day,
                 Title = title,
                 CreatedAt = new DateTime(2026, 3, day, 10, 0, 0),
                 Protocol = protocol,
@@ -128,12 +171,19 @@ namespace SkillReporter.Tests.Results
             return session;
         }
 
-        private static async Task<SessionHistoryViewModel> History(IDialogService dialog)
+        private static async Task<SessionHistoryViewModel> History(IDialogService dialog, IDatabaseService database = null, IParsingService parsing = null)
         {
-            var history = new SessionHistoryViewModel(Fake<IDatabaseService>.Create(), Fake<IParsingService>.Create(), dialog, Fake<ICrashAnalyticsService>.Create(),
+            var history = new SessionHistoryViewModel(database ?? Fake<IDatabaseService>.Create(), parsing ?? Fake<IParsingService>.Create(), dialog, Fake<ICrashAnalyticsService>.Create(),
                 Fake<IFileService>.Create(), new RuntimeValuesService { SessionsHistory = Sessions.ToList() }, Mvx.IoCProvider.Resolve<IEnvironmentConfigurationService>());
             await history.Initialize();
             return history;
+        }
+
+        /// <summary>A user who answers yes to every question.</summary>
+        public class Agreeing : Fake<IDialogService>
+        {
+            protected override object Invoke(MethodInfo method, object[] args) =>
+                method.ReturnType == typeof(Task<bool>) ? Task.FromResult(true) : base.Invoke(method, args);
         }
 
         private static string Titles(SessionHistoryViewModel history) => string.Join(" ", history.ItemSource.Select(i => i.Title));
