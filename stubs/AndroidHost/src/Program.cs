@@ -41,7 +41,7 @@ namespace AndroidHost
                 }
             }
 
-            // On Android the app's LocalApplicationData (its database) is its own files folder.
+            // Android's LocalApplicationData is the app's files folder (the database, exported files): here under --data.
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Xamarin.Essentials.FileSystem.AppDataDirectory);
             HttpRequests.Watch();
             ui = new UiThread();

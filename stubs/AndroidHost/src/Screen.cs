@@ -137,7 +137,7 @@ namespace AndroidHost
                     // A drop-down: the app's renderer opens its list popup when it is tapped.
                     var selected = view.GetType().GetProperty("SelectedItem")?.GetValue(view)?.ToString();
                     var choices = ((System.Collections.IEnumerable)view.GetType().GetProperty("ItemsSource").GetValue(view))?.Cast<object>() ?? new object[0];
-                    return (selected, $"dropdown: {selected} (items: {string.Join(" | ", choices)})");
+                    return (selected ?? view.AutomationId, $"dropdown: {selected} (items: {string.Join(" | ", choices)})");
                 case TextCell textCell:
                     return (textCell.Text, string.IsNullOrEmpty(textCell.Detail) ? textCell.Text : $"{textCell.Text} ({textCell.Detail})");
                 case View view when SourceName(view) is string source:
@@ -184,7 +184,13 @@ namespace AndroidHost
                 return null;
             }
 
+            // "<text> #n": the n-th element showing exactly the text (several controls may show the same).
+            var at = text.LastIndexOf(" #", StringComparison.Ordinal);
+            var nth = at > 0 && int.TryParse(text.Substring(at + 2), out var n) ? n : 0;
+            text = nth > 0 ? text.Substring(0, at) : text;
             var items = Find(text, i => i.Text != null);
+            if (nth > 0)
+                items = items.Where(i => string.Equals(i.Text?.Trim(), text, StringComparison.OrdinalIgnoreCase)).Skip(nth - 1).Take(1).ToList();
             var drawer = Platform.ScreenPages.SelectMany(Platform.ShownPages).OfType<MasterDetailPage>().FirstOrDefault(m => m.Master != null && !m.IsPresented);
             if (items.Count == 0 && drawer != null && string.Equals(text, "menu", StringComparison.OrdinalIgnoreCase))
             {
@@ -261,27 +267,48 @@ namespace AndroidHost
             return $"'{Describe(target).Text}' does not react to a tap";
         }
 
-        /// <summary>The user types into the field whose name (placeholder, automation id, else the label before it) starts the words; the rest is the text.</summary>
+        /// <summary>
+        /// The user types into the field (or drags the slider) whose name (placeholder, automation id, else the label before it)
+        /// starts the words; the rest is the text.
+        /// </summary>
         public static string Type(string words)
         {
-            var fields = Platform.ScreenPages.SelectMany(Platform.ShownPages).SelectMany(Visible).Where(i => i.Element is InputView).ToList();
+            var fields = Platform.ScreenPages.SelectMany(Platform.ShownPages).SelectMany(Visible).Where(i => i.Element is InputView || i.Element is Slider).ToList();
             foreach (var item in fields.OrderByDescending(i => i.Text?.Length ?? 0))
             {
-                var field = (InputView)item.Element;
-                foreach (var name in new[] { item.Text, field.AutomationId }.Where(n => !string.IsNullOrEmpty(n)))
+                var field = item.Element as InputView;
+                foreach (var name in new[] { item.Text, item.Element.AutomationId }.Where(n => !string.IsNullOrEmpty(n)))
                 {
                     if (!words.StartsWith(name, StringComparison.OrdinalIgnoreCase) || (words.Length > name.Length && words[name.Length] != ' '))
                         continue;
                     var text = words.Length > name.Length ? words.Substring(name.Length + 1) : "";
+                    if (item.Element is Slider slider)
+                    {
+                        // The user drags the slider to the value.
+                        slider.Value = double.Parse(text, System.Globalization.CultureInfo.InvariantCulture);
+                        return null;
+                    }
                     field.Focus();
-                    if (Platform.GetRenderer(field) is EntryRenderer renderer && renderer.Control != null)
-                        renderer.Control.Text = text;
+                    if (text.Length <= field.MaxLength)
+                        Enter(field, text);
                     else
-                        ((IElementController)field).SetValueFromRenderer(InputView.TextProperty, text);
+                        // More keys than the field takes: key by key into the field with the focus, as far as it takes them
+                        // (a one-time code's boxes move the focus on).
+                        foreach (var key in text)
+                            if (Platform.Focused is InputView focused && (focused.Text?.Length ?? 0) < focused.MaxLength)
+                                Enter(focused, focused.Text + key);
                     return null;
                 }
             }
             return $"no field named like '{words}'";
+        }
+
+        private static void Enter(InputView field, string text)
+        {
+            if (Platform.GetRenderer(field) is EntryRenderer renderer && renderer.Control != null)
+                renderer.Control.Text = text;
+            else
+                ((IElementController)field).SetValueFromRenderer(InputView.TextProperty, text);
         }
 
         /// <summary>The user picks an item: of a picker, else of a list (as a tap on it).</summary>

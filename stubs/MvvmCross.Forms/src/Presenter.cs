@@ -98,14 +98,24 @@ namespace MvvmCross.Forms.Presenters
             viewType.GetCustomAttributes(typeof(MvxBasePresentationAttribute), true).FirstOrDefault() as MvxBasePresentationAttribute
             ?? new MvxContentPagePresentationAttribute();
 
-        /// <summary>Creates the view bound to the request's view model; a view that is no page is shown inside a ContentPage.</summary>
+        /// <summary>
+        /// Creates the view bound to the request's view model; a view that is no page is shown inside a ContentPage,
+        /// which tells the view model when it appears and disappears.
+        /// </summary>
         protected virtual Page CreatePage(Type viewType, MvxViewModelRequest request, MvxPagePresentationAttribute attribute)
         {
             var view = Activator.CreateInstance(viewType);
             if (view is IMvxView mvxView)
                 mvxView.ViewModel = request.ViewModelInstance;
 
-            var page = view as Page ?? new ContentPage { Content = (View)view };
+            var page = view as Page;
+            if (page == null)
+            {
+                var viewModel = request.ViewModelInstance;
+                page = new ContentPage { Content = (View)view };
+                page.Appearing += (sender, e) => { viewModel?.ViewAppearing(); viewModel?.ViewAppeared(); };
+                page.Disappearing += (sender, e) => { viewModel?.ViewDisappearing(); viewModel?.ViewDisappeared(); };
+            }
             if (!string.IsNullOrEmpty(attribute.Icon))
                 page.IconImageSource = attribute.Icon;
             return page;
