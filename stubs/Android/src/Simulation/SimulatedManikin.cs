@@ -53,7 +53,9 @@ namespace Android.Simulation
             Serve(Session, CustomId(0x0403), R | N, new byte[19]);
             Serve(Session, CustomId(0x0404), R | N, new byte[4]);
             Serve(Session, CustomId(0x0405), W, new byte[1]);
-            foreach (var id in new ushort[] { 0x0406, 0x0407, 0x0408, 0x0409, 0x040A, 0x040B, 0x040C, 0x040D }) Serve(Session, CustomId(id), R, new byte[0]);
+            foreach (var id in new ushort[] { 0x0406, 0x0407, 0x0408, 0x0409, 0x040B, 0x040C, 0x040D }) Serve(Session, CustomId(id), R, new byte[0]);
+            // Hand position is sensed by the Resusci family (types 10 and up) and Little Baby (4).
+            if (deviceType >= 10 || deviceType == 4) Serve(Session, CustomId(0x040A), R, new byte[0]);
             Serve(Session, CustomId(0x040F), W, new byte[1]);
 
             Serve(Guidelines, CustomId(0x0501), R, new byte[] { 1 });
@@ -338,7 +340,7 @@ namespace Android.Simulation
                 .Concat(new[] { (ushort)_compressions.Count(c => IsGoodDepth(c.Depth) && c.Rate >= rateLimits[0] && c.Rate <= rateLimits[1] && !c.IncompleteRelease && !c.IncorrectHandPosition),
                     (ushort)(handsOn / 1000), (ushort)Math.Min(100, Math.Round(100.0 * handsOn / episode)), _pauses })
                 .SelectMany(BitConverter.GetBytes).ToArray();
-            Characteristic(Session, CustomId(0x040A)).Value = new[] { Pct(_compressions.Count - incorrectHandPositions, n) };
+            if (Services[Session].ContainsKey(CustomId(0x040A))) Characteristic(Session, CustomId(0x040A)).Value = new[] { Pct(_compressions.Count - incorrectHandPositions, n) };
             Characteristic(Session, CustomId(0x040B)).Value = new[] { (ushort)_ventilations.Count }.Concat(PerCycle(false))
                 .Concat(new[] { (ushort)(_ventilations.Count == 0 ? 0 : _ventilations.Average(x => x.InflationTime)) }).SelectMany(BitConverter.GetBytes).ToArray();
             Characteristic(Session, CustomId(0x040C)).Value = Bytes(w =>
