@@ -132,8 +132,10 @@ namespace Android.Simulation
                     w.AddRange(new[] { depthInMm, releaseDepth, ratePerMinute, (byte)(incorrectHandPosition ? 1 : 0), (byte)(incompleteRelease ? 1 : 0) });
                 }));
                 var depthLimits = Characteristic(Guidelines, CustomId(0x0504)).Value;
-                Notify(Feedback, CustomId(0x0301), depthInMm > depthLimits[1] ? new byte[] { 3, 1 }
-                    : new byte[] { 0, (byte)(depthInMm < depthLimits[0] || incompleteRelease ? 1 : 0) });
+                // Too deep, too shallow (hands off), incomplete release (hands released), else a plain compression
+                // (whose level marks inactivity).
+                Notify(Feedback, CustomId(0x0301), depthInMm > depthLimits[1] ? new byte[] { 3, 1 } : depthInMm < depthLimits[0] ? new byte[] { 1, 1 }
+                    : incompleteRelease ? new byte[] { 2, 1 } : new byte[] { 0, 0 });
                 if (Characteristic(Session, CustomId(0x0405)).Value[0] == 1) UpdateScore();
                 await Task.Delay(period / 2);
             }
