@@ -41,6 +41,8 @@ namespace AndroidHost
                 }
             }
 
+            // Android's LocalApplicationData is the app's files folder: the app's database lives there.
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Xamarin.Essentials.FileSystem.AppDataDirectory);
             HttpRequests.Watch();
             ui = new UiThread();
             Android.App.Application.SynchronizationContext = ui;

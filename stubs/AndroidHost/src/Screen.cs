@@ -121,6 +121,8 @@ namespace AndroidHost
                 case Switch toggle:
                     var switchName = Name(toggle, labelBefore);
                     return (switchName, $"switch '{switchName}': {(toggle.IsToggled ? "on" : "off")}");
+                case RadioButton radio:
+                    return (radio.Content?.ToString(), $"radio '{radio.Content}': {(radio.IsChecked ? "on" : "off")}");
                 case CheckBox checkBox:
                     var checkBoxName = Name(checkBox, labelBefore);
                     return (checkBoxName, $"checkbox '{checkBoxName}': {(checkBox.IsChecked ? "checked" : "unchecked")}");
