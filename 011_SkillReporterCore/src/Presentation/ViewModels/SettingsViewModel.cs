@@ -3,6 +3,7 @@ using AutoMapper;
 using MvvmCross.Commands;
 using MvvmCross.Plugin.Messenger;
 using MvvmCross.ViewModels;
+using Newtonsoft.Json;
 using SkillReporter.Core.Models.Devices.Manikins;
 using System;
 using System.Linq;
@@ -64,7 +65,7 @@ namespace SkillReporter.Core.Presentation.ViewModels
         private bool hasPreVentilationTurnedOn;
 
         /// <summary>
-        /// These three hold either a guideline's preset settings or SettingService's own settings,
+        /// These three hold either a guideline's preset settings or copies of SettingService's settings,
         /// depending on the selected guideline. Many getters below dereference them without a null
         /// check, so they must be assigned before the view binds.
         /// </summary>
@@ -873,9 +874,9 @@ namespace SkillReporter.Core.Presentation.ViewModels
                     break;
 
                 case GuidelineType.Custom:
-                    adultSetting = SettingService.AdultSetting;
-                    childSetting = SettingService.ChildSetting;
-                    babySetting = SettingService.BabySetting;
+                    adultSetting = Copy(SettingService.AdultSetting);
+                    childSetting = Copy(SettingService.ChildSetting);
+                    babySetting = Copy(SettingService.BabySetting);
                     HasHandPositionFeedbackTurnOn = SettingService.HasHandPositionFeedbackTurnOn;
                     HasPreVentilationEnabled = true;
                     HasPreVentilationTurnedOn = false;
@@ -934,6 +935,12 @@ namespace SkillReporter.Core.Presentation.ViewModels
             RaisePropertyChanged(nameof(ChildCprSpinnerModel));
         }
 
+        /// <summary>
+        /// The settings are edited as copies, so SettingService keeps the saved values until
+        /// SaveDataCommand runs and CheckChanges can tell them apart.
+        /// </summary>
+        private static ManikinSettingData Copy(ManikinSettingData setting) => JsonConvert.DeserializeObject<ManikinSettingData>(JsonConvert.SerializeObject(setting));
+
         private void OnSetDepthUnits(DepthUnits obj)
         {
             SelectedDepthUnits = obj;
@@ -983,9 +990,9 @@ namespace SkillReporter.Core.Presentation.ViewModels
                 SettingService.ChestCompressionTarget = SelectedChestCompressionTargetType;
                 SettingService.HasHandPositionFeedbackTurnOn = HasHandPositionFeedbackTurnOn;
                 SettingService.HasPreVentilationTurnedOn = HasPreVentilationTurnedOn;
-                SettingService.AdultSetting = adultSetting;
-                SettingService.ChildSetting = childSetting;
-                SettingService.BabySetting = babySetting;
+                SettingService.AdultSetting = Copy(adultSetting);
+                SettingService.ChildSetting = Copy(childSetting);
+                SettingService.BabySetting = Copy(babySetting);
                 SettingService.SessionStartType = sessionStartType;
 
                 // Depth units are written only when they differ from the stored value.
@@ -1033,9 +1040,9 @@ namespace SkillReporter.Core.Presentation.ViewModels
 
             // Assigned after the property setters so that stored values win over any guideline
             // preset loaded earlier.
-            adultSetting = SettingService.AdultSetting;
-            childSetting = SettingService.ChildSetting;
-            babySetting = SettingService.BabySetting;
+            adultSetting = Copy(SettingService.AdultSetting);
+            childSetting = Copy(SettingService.ChildSetting);
+            babySetting = Copy(SettingService.BabySetting);
 
             SelectedGuideline = SettingService.Guideline;
 
@@ -1057,14 +1064,15 @@ namespace SkillReporter.Core.Presentation.ViewModels
             SelectedChestCompressionTargetType = SettingService.ChestCompressionTarget;
             HasHandPositionFeedbackTurnOn = SettingService.HasHandPositionFeedbackTurnOn;
             HasPreVentilationTurnedOn = SettingService.HasPreVentilationTurnedOn;
-            adultSetting = SettingService.AdultSetting;
-            childSetting = SettingService.ChildSetting;
-            babySetting = SettingService.BabySetting;
+            adultSetting = Copy(SettingService.AdultSetting);
+            childSetting = Copy(SettingService.ChildSetting);
+            babySetting = Copy(SettingService.BabySetting);
             SelectedDepthUnits = SettingService.DepthUnits.GetValue();
             SelectedGuideline = SettingService.Guideline;
 
             SessionStartTypeSpinnerModel = SessionStartTypeItemSource.FirstOrDefault(i => (SessionStartType)i.EnumValue == SettingService.SessionStartType);
             ChestCompressionTargetSpinnerModel = ChestCompressionTargetItemSource.FirstOrDefault(i => (ChestCompressionTargetType)i.EnumValue == SettingService.ChestCompressionTarget);
+            UpdateAdultCpr();
 
             RaiseAllPropertiesChanged();
             HasChanges = false;
