@@ -45,7 +45,7 @@ namespace AndroidHost
                     return true;
                 case "devices":
                     foreach (var device in Radio.Peripherals)
-                        Console.WriteLine($"[phone] {device.Name} ({device.SerialNumber}, {(ZalrevelDeviceType)device.DeviceType}){(device.IsConnected ? " connected" : "")}");
+                        Console.WriteLine($"[phone] {device.Name} ({device.SerialNumber}, {(ZalrevelDeviceType)device.DeviceType}){(device.IsConnected ? " connected" : "")}{(device is SimulatedManikin m ? ", depth " + m.DepthLimits : "")}");
                     return true;
                 case "add":
                     var words = argument.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);

@@ -66,7 +66,13 @@ namespace Android.Simulation
             Serve(Guidelines, CustomId(0x050D), R | W, new byte[3]);
             Serve(Guidelines, CustomId(0x050E), R, new byte[] { 1, 1, 1, 1, 0 });
             Serve(Guidelines, CustomId(0x050F), R | W, new byte[] { 1, 1, 1, 0 });
-            Serve(Guidelines, CustomId(0x0510), R | W, new byte[] { 0, 0xE4, 0x07, 1, 0, 0, 0, 0xE4, 0x07, 1, 1 });
+            // An official guideline's description (not user-defined) loads its limits: those the manikin started with.
+            var official = Enumerable.Range(0x0503, 11).Select(id => CustomId((ushort)id)).Where(id => Characteristic(Guidelines, id).Properties.HasFlag(W))
+                .ToDictionary(id => id, id => Characteristic(Guidelines, id).Value);
+            Serve(Guidelines, CustomId(0x0510), R | W, new byte[] { 0, 0xE4, 0x07, 1, 0, 0, 0, 0xE4, 0x07, 1, 1 }, v =>
+            {
+                if (v[6] == 0) foreach (var limit in official) Characteristic(Guidelines, limit.Key).Value = limit.Value.ToArray();
+            });
             Serve(Guidelines, CustomId(0x0511), R, new byte[] { 100, 0 });
 
             Serve(LifeTime, CustomId(0x0601), R, new byte[8]);
@@ -92,6 +98,9 @@ namespace Android.Simulation
         }
 
         public bool IsSessionRunning { get; private set; }
+
+        /// <summary>The compression depth limits (mm) of the active guideline, as last written.</summary>
+        public string DepthLimits => $"{Characteristic(Guidelines, CustomId(0x0504)).Value[0]}-{Characteristic(Guidelines, CustomId(0x0504)).Value[1]} mm";
 
         /// <summary>
         /// Runs compressions at the given rate (per minute): a depth wave, a complete event and a
