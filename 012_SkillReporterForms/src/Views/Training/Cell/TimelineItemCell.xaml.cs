@@ -12,6 +12,7 @@ using Xamarin.Forms.Xaml;
 
 namespace SkillReporter.Forms.Views.Training.Cell
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class TimelineItemCell : BaseTrainingSessionItemCell
     {
         public TimelineItemCell()
