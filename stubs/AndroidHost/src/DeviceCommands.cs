@@ -47,7 +47,8 @@ namespace AndroidHost
                     foreach (var device in Radio.Peripherals)
                         Console.WriteLine($"[phone] {device.Name} ({device.SerialNumber}, {(ZalrevelDeviceType)device.DeviceType}){(device.IsConnected ? " connected" : "")}" +
                             (device is SimulatedAedTrainer aed ? $": scenario {aed.ScenarioIndex}, pause {aed.CprPauseDuration}, language {aed.AudioLanguageId}, volume {aed.AudioVolume}, " +
-                                $"pads {aed.PadsOverride}, child mode {aed.IsChildMode}, fully automatic {aed.IsFullyAutomatic}, metronome {aed.IsMetronomeOn}, session {aed.ScenarioState}" : ""));
+                                $"pads {aed.PadsOverride}, child mode {aed.IsChildMode}, fully automatic {aed.IsFullyAutomatic}, metronome {aed.IsMetronomeOn}, session {aed.ScenarioState}" : "") +
+                            (device is SimulatedManikin m ? ", depth " + m.DepthLimits : ""));
                     return true;
                 case "add":
                     var words = argument.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
