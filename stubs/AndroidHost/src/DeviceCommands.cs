@@ -12,8 +12,8 @@ namespace AndroidHost
 {
     public static class DeviceCommands
     {
-        public const string Help = "grant <permission> | deny <permission> | battery <percent> | bluetooth on|off | location on|off | devices | " +
-            "add <device type> [name] | remove <device> | compress <manikin> <depth mm> [rate] [count] [incomplete] | ventilate <manikin> <volume ml> [count]";
+        public const string Help = "grant <permission> | deny <permission> | battery [manikin] <percent> | bluetooth on|off | location on|off | devices | " +
+            "add <device type> [name] [firmware version] | remove <device> | compress <manikin> <depth mm> [rate] [count] [incomplete] | ventilate <manikin> <volume ml> [count]";
 
         private static int added;
 
@@ -28,6 +28,11 @@ namespace AndroidHost
                     lock (Permissions.Table)
                         Permissions.Table[permission] = verb == "grant" ? PermissionStatus.Granted : PermissionStatus.Denied;
                     Console.WriteLine($"[phone] {permission}: {Permissions.Table[permission]}");
+                    return true;
+                case "battery" when !char.IsDigit(argument[0]):
+                    var charged = (SimulatedManikin)Find(argument, out var level);
+                    charged.BatteryLevel = (byte)Number(level[0].TrimEnd('%'));
+                    Console.WriteLine($"[phone] {charged.Name}'s battery at {charged.BatteryLevel}%");
                     return true;
                 case "battery":
                     Battery.ChargeLevel = Number(argument.TrimEnd('%')) / 100;
@@ -51,10 +56,14 @@ namespace AndroidHost
                     var words = argument.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
                     var type = Enum.Parse<ZalrevelDeviceType>(words[0], true);
                     var name = words.Length > 1 ? words[1] : type.ToString();
+                    // A manikin's firmware version may end the command, e.g. "add LittleAnne 1.4.1.127".
+                    var last = name.LastIndexOf(' ') + 1;
+                    var firmware = name[last..].Count(c => c == '.') == 3 ? Version.Parse(name[last..]) : null;
+                    if (firmware != null) name = last > 0 ? name[..(last - 1)] : type.ToString();
                     var serial = $"SIM-{++added:0000}";
                     Radio.Add(ZalrevelDeviceTypes.AedFamily.Contains(type)
                         ? new SimulatedAedTrainer((byte)type, name, serial)
-                        : (SimulatedPeripheral)new SimulatedManikin((byte)type, name, serial));
+                        : (SimulatedPeripheral)new SimulatedManikin((byte)type, name, serial, firmware));
                     Console.WriteLine($"[phone] {name} ({serial}) switched on near the phone");
                     return true;
                 case "remove":

@@ -137,7 +137,7 @@ namespace AndroidHost
                     // A drop-down: the app's renderer opens its list popup when it is tapped.
                     var selected = view.GetType().GetProperty("SelectedItem")?.GetValue(view)?.ToString();
                     var choices = ((System.Collections.IEnumerable)view.GetType().GetProperty("ItemsSource").GetValue(view))?.Cast<object>() ?? new object[0];
-                    return (selected, $"dropdown: {selected} (items: {string.Join(" | ", choices)})");
+                    return (selected ?? view.AutomationId, $"dropdown: {selected} (items: {string.Join(" | ", choices)})");
                 case TextCell textCell:
                     return (textCell.Text, string.IsNullOrEmpty(textCell.Detail) ? textCell.Text : $"{textCell.Text} ({textCell.Detail})");
                 case View view when SourceName(view) is string source:

@@ -184,7 +184,9 @@ namespace Android.Simulation
         {
             FirmwareVersion = version;
             Characteristic(StandardId(0x180A), StandardId(0x2A26)).Value = Characteristic(StandardId(0x180A), StandardId(0x2A28)).Value = Encoding.UTF8.GetBytes(version.ToString(3));
-            Characteristic(Control, CustomId(0x0904)).Value = new byte[] { 1, (byte)version.Major, (byte)version.Minor, (byte)version.Build, (byte)version.Revision };
+            // Its application (Little packages) and main (Resusci packages) modules run the one image.
+            var numbers = new[] { (byte)version.Major, (byte)version.Minor, (byte)version.Build, (byte)version.Revision };
+            Characteristic(Control, CustomId(0x0904)).Value = new byte[] { 1 }.Concat(numbers).Concat(new byte[] { 7 }).Concat(numbers).ToArray();
         }
 
         private void EnterBootloader() => Restart(() =>

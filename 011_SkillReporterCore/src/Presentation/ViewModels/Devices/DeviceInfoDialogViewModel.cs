@@ -301,11 +301,11 @@ namespace SkillReporter.Core.Presentation.ViewModels.Devices
                 }
             }
 
-            // Only a force-updatable state yields Outdated or Available. Every other state,
-            // including a null BLE device, counts as Updated.
-            if (Device.BleDevice?.FirmwareUpdateState == FirmwareUpdateState.ForceUpdatable)
+            // Only a device whose modules await a package (PreparingForDfu) yields Outdated or
+            // Available. Every other state, including a null BLE device, counts as Updated.
+            if (Device.BleDevice?.FirmwareUpdateState == FirmwareUpdateState.PreparingForDfu)
             {
-                // On iOS, or for any non-Little device, a force-updatable device is always shown
+                // On iOS, or for any non-Little device, such a device is always shown
                 // as Available and never as Outdated.
                 if (Xamarin.Forms.Device.RuntimePlatform != "iOS" && 
                     Device.DeviceFirmwareType == DeviceFirmwareType.Little &&
