@@ -268,17 +268,10 @@ namespace Zalrevel.Ble
 
         public async Task RunFirmwareInstallationAsync(FirmwareInstallation firmwareInstallation)
         {
+            // A failed installation leaves the device preparing for DFU: its modules still await the package.
             FirmwareUpdateState = FirmwareUpdateState.PreparingForDfu;
-            try
-            {
-                await firmwareInstallation.RunAsync();
-                FirmwareUpdateState = FirmwareUpdateState.PostDfu;
-            }
-            catch
-            {
-                FirmwareUpdateState = FirmwareUpdateState.None;
-                throw;
-            }
+            await firmwareInstallation.RunAsync();
+            FirmwareUpdateState = FirmwareUpdateState.PostDfu;
         }
 
         /// <summary>The battery level (0..1) last read.</summary>

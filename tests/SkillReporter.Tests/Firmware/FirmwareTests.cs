@@ -97,7 +97,27 @@ namespace SkillReporter.Tests.Firmware
 
             Assert.Equal(MaintenanceOperationState.Failed, installation.State);
             Assert.Equal(DfuError.DeviceDisconnected, installation.DfuError);
-            Assert.Equal(FirmwareUpdateState.None, device.FirmwareUpdateState);
+            Assert.Equal(FirmwareUpdateState.PreparingForDfu, device.FirmwareUpdateState);
+        }
+
+        [Fact]
+        public async Task TryingAgainAfterTheManikinVanishedMidwayInstallsOnceItIsBack()
+        {
+            var manikin = new SimulatedManikin((byte)ZalrevelDeviceType.LittleJunior, "Little Junior", "LJ-2043", new Version(1, 4, 2, 134));
+            var device = await AppearedAsync(manikin);
+            await ReconnectAsync(device);
+            var service = Service();
+            var reports = 0;
+            var vanishing = new Progress(_ =>
+            {
+                if (++reports == 2) Radio.Remove(manikin);
+            });
+
+            await Assert.ThrowsAnyAsync<Exception>(() => service.UpdateFirmwareAsync(new ManikinDevice(device), vanishing).WaitAsync(TimeSpan.FromSeconds(20)));
+            Radio.Add(manikin);
+
+            Assert.True(await service.UpdateFirmwareAsync(new ManikinDevice(device), new Reports()).WaitAsync(TimeSpan.FromSeconds(20)));
+            Assert.Equal(new Version(1, 4, 2, 159), manikin.FirmwareVersion);
         }
 
         [Fact]
@@ -120,6 +140,16 @@ namespace SkillReporter.Tests.Firmware
                 Assert.True(waited < 5000, $"still advertising {device.AdvertisedAedInfo.FirmwareVersionFullFormat}");
                 await Task.Delay(20);
             }
+        }
+
+        /// <summary>Each report handed to an action as it is made.</summary>
+        private sealed class Progress : IProgress<UpdatingFirmwareProgress>
+        {
+            private readonly Action<UpdatingFirmwareProgress> _report;
+
+            public Progress(Action<UpdatingFirmwareProgress> report) => _report = report;
+
+            public void Report(UpdatingFirmwareProgress value) => _report(value);
         }
 
         /// <summary>The progress percentages reported, in order.</summary>
