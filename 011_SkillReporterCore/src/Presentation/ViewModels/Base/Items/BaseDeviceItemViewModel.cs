@@ -531,10 +531,10 @@ namespace SkillReporter.Core.Presentation.ViewModels.Base.Items
                     // it again for an outdated Junior or Anne.
                     Device.HasLimitedFunctionality = false;
                     // Runs the required-update flow when the device is in DFU mode, or when it is
-                    // a legacy device with a force-updatable version whose update state is
-                    // ForceUpdateAvailable.
+                    // a legacy device with a force-updatable version whose modules await a
+                    // package (PreparingForDfu).
                     if (Device.BleDevice != null && IsInDFUMode ||
-                        (Device.BleDevice.IsLegacyDevice() && Device.BleDevice.HasForceUpdatableVersion() && Device.BleDevice.FirmwareUpdateState == FirmwareUpdateState.ForceUpdateAvailable))
+                        (Device.BleDevice.IsLegacyDevice() && Device.BleDevice.HasForceUpdatableVersion() && Device.BleDevice.FirmwareUpdateState == FirmwareUpdateState.PreparingForDfu))
                     {
                         await HandleDeviceFirmwareRequiredUpdateAsync();
                     }
