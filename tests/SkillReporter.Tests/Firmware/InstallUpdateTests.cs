@@ -5,15 +5,15 @@ using System.Threading.Tasks;
 using Android.Simulation;
 using MvvmCross;
 using SkillReporter.Core.Models.Devices;
-using SkillReporter.Core.Models.Devices.Manikins;
+using SkillReporter.Core.Models.Enums;
 using SkillReporter.Core.Presentation.ViewModels.Devices.Items;
 using SkillReporter.Core.Services.ApplicationServices.PhoneAction;
 using SkillReporter.Core.Services.Dialogs;
+using SkillReporter.Core.Services.Manikins;
 using SkillReporter.Core.Services.Settings;
 using SkillReporter.Tests.Start;
 using Xamarin.Essentials;
 using Xunit;
-using Zalrevel.Ble;
 using Zalrevel.Ble.Constants.Enums;
 using Resources = SkillReporter.Core.Presentation.Localization.Resources;
 
@@ -39,23 +39,61 @@ namespace SkillReporter.Tests.Firmware
         }
     }
 
-    /// <summary>What the device item's "Install update" checks before it asks to update (BaseDeviceItemViewModel).</summary>
+    /// <summary>What the device item checks before it asks to update, and when a manikin it connects is outdated (BaseDeviceItemViewModel).</summary>
     [Collection(Core.AppCollection.Name)]
     public class InstallUpdateRulesTests : IAsyncLifetime
     {
+        private readonly IManikinsService manikins = Mvx.IoCProvider.Resolve<IManikinsService>();
+        private readonly List<(string Method, object[] Arguments)> dialogs = new List<(string, object[])>();
         private SimulatedManikin simulated;
 
-        public Task InitializeAsync() => Scanner.Instance.StartScanningAsync();
+        static InstallUpdateRulesTests()
+        {
+            Zalrevel.Ble.FirmwarePackages.Add(Zalrevel.Ble.Firmware.LittleManikins.Packages.Latest);
+        }
+
+        public Task InitializeAsync() => manikins.StartSearchingDevicesAsync(ConnectionDeviceType.Ble);
 
         public async Task DisposeAsync()
         {
+            await manikins.DisconnectAllDevices();
             if (simulated != null) Radio.Remove(simulated);
-            await Scanner.Instance.StopScanningAsync();
+            await manikins.StopSearchingDevicesAsync(ConnectionDeviceType.Ble);
+        }
+
+        /// <summary>The manikin's item on the device list, built with the dialogs recorded (answered by default: no choice) and storage granted or not.</summary>
+        private async Task<BleDeviceItemViewModel> ItemAsync(ZalrevelDeviceType type, Version firmware, int rssi = -60, bool storage = true)
+        {
+            simulated = Radio.Add(new SimulatedManikin((byte)type, type.ToString(), $"SN-{Guid.NewGuid():N}", firmware) { Rssi = rssi });
+            ZalrevelDevice device;
+            for (var waited = 0; (device = manikins.GetScannedManikins(ConnectionDeviceType.Ble).FirstOrDefault(m => m.Id == simulated.Address)) == null; waited += 50)
+            {
+                Assert.True(waited < 5000, "manikin not found within 5 s");
+                manikins.UpdateNewDevicesAsync(ConnectionDeviceType.Ble);
+                await Task.Delay(50);
+            }
+            var appServices = (Mvx.IoCProvider.Resolve<IDialogService>(), Mvx.IoCProvider.Resolve<IPhoneActionService>());
+            Mvx.IoCProvider.RegisterSingleton(FirmwareTests.Fake<IDialogService>.With((method, args) =>
+            {
+                lock (dialogs) dialogs.Add((method.Name, args));
+                return null;
+            }));
+            Mvx.IoCProvider.RegisterSingleton(FirmwareTests.Fake<IPhoneActionService>.With((method, args) =>
+                method.Name == nameof(IPhoneActionService.RequestStoragePermissionAsync) ? Task.FromResult(storage) : null));
+            try
+            {
+                return new BleDeviceItemViewModel(device, true, "Devices");
+            }
+            finally
+            {
+                Mvx.IoCProvider.RegisterSingleton(appServices.Item1);
+                Mvx.IoCProvider.RegisterSingleton(appServices.Item2);
+            }
         }
 
         public enum Refusal { None, Learner, PhoneBattery, ManikinBatteryLow, ManikinBatteryCritical, Signal, Storage }
 
-        /// <summary>The first dialog the item shows: the first refusal checked, else the confirmation.</summary>
+        /// <summary>The first dialog "Install update" shows: the first refusal checked, else the confirmation.</summary>
         [Theory]
         [InlineData(Refusal.Learner, nameof(Resources.SignInUpdateDialog_Title))]
         [InlineData(Refusal.PhoneBattery, nameof(Resources.DialogView_Device_Battery_Title))]
@@ -66,44 +104,42 @@ namespace SkillReporter.Tests.Firmware
         [InlineData(Refusal.None, nameof(Resources.DialogView_Confirm_Update_Title))]
         public async Task InstallUpdateAsksInTurnForASignedInUserChargedBatteriesASignalAndStorage(Refusal refusal, string title)
         {
-            simulated = new SimulatedManikin((byte)ZalrevelDeviceType.ResusciAnneQcpr, "Resusci Anne", $"SN-{Guid.NewGuid():N}", new Version(1, 22, 0, 163))
-            {
-                Rssi = refusal == Refusal.Signal ? -90 : -60,
-            };
-            var device = await Scanner.Instance.WaitForDeviceToAppearAsync(Radio.Add(simulated).Address).WaitAsync(TimeSpan.FromSeconds(5));
-            var titles = new List<string>();
-            var dialogs = FirmwareTests.Fake<IDialogService>.With((method, args) =>
-            {
-                if (method.Name.StartsWith("Show")) titles.Add(args.FirstOrDefault() as string);
-                return null;
-            });
-            var phone = FirmwareTests.Fake<IPhoneActionService>.With((method, args) =>
-                method.Name == nameof(IPhoneActionService.RequestStoragePermissionAsync) ? Task.FromResult(refusal != Refusal.Storage) : null);
+            var item = await ItemAsync(ZalrevelDeviceType.ResusciAnneQcpr, new Version(1, 22, 0, 163), refusal == Refusal.Signal ? -90 : -60, refusal != Refusal.Storage);
+            item.BatteryState = refusal == Refusal.ManikinBatteryLow ? DeviceBatteryState.Low
+                : refusal == Refusal.ManikinBatteryCritical ? DeviceBatteryState.Critical : DeviceBatteryState.Full;
             var settings = Mvx.IoCProvider.Resolve<ISettingService>();
-            var (appDialogs, appPhone) = (Mvx.IoCProvider.Resolve<IDialogService>(), Mvx.IoCProvider.Resolve<IPhoneActionService>());
-            Mvx.IoCProvider.RegisterSingleton(dialogs);
-            Mvx.IoCProvider.RegisterSingleton(phone);
             settings.IsLearnerUser = refusal == Refusal.Learner;
             Battery.ChargeLevel = refusal == Refusal.PhoneBattery ? 0.09 : 0.5;
             try
             {
-                var item = new BleDeviceItemViewModel(new ManikinDevice(device), true, "Devices")
-                {
-                    BatteryState = refusal == Refusal.ManikinBatteryLow ? DeviceBatteryState.Low
-                        : refusal == Refusal.ManikinBatteryCritical ? DeviceBatteryState.Critical : DeviceBatteryState.Full,
-                };
-
                 await item.InstallUpdateCommand.ExecuteAsync();
             }
             finally
             {
-                Mvx.IoCProvider.RegisterSingleton(appDialogs);
-                Mvx.IoCProvider.RegisterSingleton(appPhone);
                 settings.IsLearnerUser = false;
                 Battery.ChargeLevel = 1.0;
             }
 
-            Assert.Equal(typeof(Resources).GetProperty(title).GetValue(null), titles.First());
+            Assert.Equal(typeof(Resources).GetProperty(title).GetValue(null), dialogs.First().Arguments[0]);
+        }
+
+        /// <summary>
+        /// Connecting a Little Anne or Junior whose firmware awaits a package: below the outdated version it is restricted
+        /// (and disconnected when the user does not update), at that version a Junior is limited; newer firmware is not mentioned.
+        /// </summary>
+        [Theory]
+        [InlineData(ZalrevelDeviceType.LittleAnne, "1.4.1.126", FirmwareRestrictionType.Restricted)]
+        [InlineData(ZalrevelDeviceType.LittleAnne, "1.4.1.127", FirmwareRestrictionType.None)]
+        [InlineData(ZalrevelDeviceType.LittleJunior, "1.4.1.127", FirmwareRestrictionType.Limited)]
+        [InlineData(ZalrevelDeviceType.LittleAnne, "1.4.2.134", null)]
+        public async Task ConnectingAnOutdatedLittleManikinTellsHowFarItIsRestricted(ZalrevelDeviceType type, string firmware, FirmwareRestrictionType? restriction)
+        {
+            var item = await ItemAsync(type, Version.Parse(firmware));
+
+            await item.ConnectCommand.ExecuteAsync();
+
+            Assert.Equal(restriction, dialogs.Where(d => d.Method == nameof(IDialogService.ShowFirmwareUpdateInfoAsync)).Select(d => (FirmwareRestrictionType?)d.Arguments[1]).FirstOrDefault());
+            Assert.Equal(restriction == FirmwareRestrictionType.Restricted ? DeviceState.Available : DeviceState.Connected, item.Device.State);
         }
     }
 }
