@@ -189,6 +189,7 @@ namespace Zalrevel.Dfu
         {
             private readonly string _deviceId;
             private TaskCompletionSource _operation;
+            private BluetoothGattCharacteristic _written;
             private bool _awaitsAnswer;
 
             public GattCallback(string deviceId) => _deviceId = deviceId;
@@ -201,6 +202,7 @@ namespace Zalrevel.Dfu
             public Task WriteAsync(BluetoothGatt gatt, BluetoothGattCharacteristic characteristic, byte[] value, bool awaitsAnswer)
             {
                 _awaitsAnswer = awaitsAnswer;
+                _written = characteristic;
                 var operation = _operation = new TaskCompletionSource();
                 characteristic.SetValue(value);
                 if (!gatt.WriteCharacteristic(characteristic))
@@ -221,7 +223,8 @@ namespace Zalrevel.Dfu
 
             public override void OnCharacteristicWrite(BluetoothGatt gatt, BluetoothGattCharacteristic characteristic, GattStatus status)
             {
-                if (!_awaitsAnswer) _operation?.TrySetResult();
+                // The acknowledgement of an answered write may come after the next write began: it is not that one's.
+                if (!_awaitsAnswer && characteristic == _written) _operation?.TrySetResult();
             }
 
             public override void OnCharacteristicChanged(BluetoothGatt gatt, BluetoothGattCharacteristic characteristic) => _operation?.TrySetResult();
