@@ -28,10 +28,12 @@ namespace SkillReporter.Tests.Firmware
         {
             var screens = Phone.Run(null, Phone.SignIn.Concat(new[]
             {
-                "add ResusciAnneQcpr Resusci Anne 1.22.0.163", "tap menu", "tap Devices", "tap add_circle",
+                "add ResusciAnneQcpr Resusci Anne 1.22.0.163", "tap menu", "tap Devices", "tap add_circle", "tap Options", "select Manikin info", "back",
                 "tap Options", "select Install update", "tap Update", "wait 8000", "tap OK", "tap Options", "select Manikin info",
             }).ToArray());
 
+            Assert.Contains("Main firmware\n1.22.0.163\n", screens[^9]);
+            Assert.Contains("Install update", screens[^9].Split("-- popup (DeviceInfoView)")[1]);
             Assert.Contains("The manikin restarts during the update.", screens[^6]);
             Assert.Contains("The manikin was updated.", screens[^4]);
             Assert.Contains("Main firmware\n1.22.0.164\n", screens[^1]);
