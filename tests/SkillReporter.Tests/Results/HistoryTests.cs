@@ -19,7 +19,7 @@ namespace SkillReporter.Tests.Results
                 var session = Phone.Run(data, Phone.SignIn.Concat(new[]
                 {
                     "add LittleAnneQcpr", "tap CPR", "tap Little Anne LittleAnneQcpr", "wait 2000", "tap Continue", "tap Start session",
-                    "wait 3000", "compress SIM-0001 55 110 30", "wait 60000", "wait 50000",
+                    "wait 1000", "compress SIM-0001 55 110 4", "tap Stop session",
                 }).ToArray())[^1];
                 var score = Regex.Match(session, @"\n(\d+)%\nTotal score\n").Groups[1].Value;
                 Assert.True(score.Length > 0, session);
