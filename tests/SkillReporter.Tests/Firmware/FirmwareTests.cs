@@ -135,9 +135,11 @@ namespace SkillReporter.Tests.Firmware
 
             Assert.Equal(100, progress.Last());
             var latest = Zalrevel.Ble.Firmware.Aeds.Packages.Latest.First().Version;
-            for (var waited = 0; device.AdvertisedAedInfo.FirmwareVersionFullFormat != latest; waited += 20)
+            // Looked up by its id: a trainer that restarts slowly may disappear and come back as a new scanned device.
+            Version Advertised() => Scanner.Instance.GetDeviceOrDefault(device.Id)?.AdvertisedAedInfo.FirmwareVersionFullFormat;
+            for (var waited = 0; Advertised() != latest; waited += 20)
             {
-                Assert.True(waited < 5000, $"still advertising {device.AdvertisedAedInfo.FirmwareVersionFullFormat}");
+                Assert.True(waited < 20000, $"still advertising {Advertised()}");
                 await Task.Delay(20);
             }
         }
