@@ -1,17 +1,22 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
+using Android.Simulation;
 using MvvmCross;
 using MvvmCross.IoC;
 using MvvmCross.Navigation;
 using MvvmCross.Plugin.Messenger;
 using SkillReporter.Core;
+using SkillReporter.Core.Models.Devices;
+using SkillReporter.Core.Models.Enums;
 using SkillReporter.Core.Services.Analytics;
 using SkillReporter.Core.Services.ApplicationServices;
 using SkillReporter.Core.Services.ApplicationServices.PhoneAction;
 using SkillReporter.Core.Services.EnvironmentConfiguration;
+using SkillReporter.Core.Services.Manikins;
 using Xamarin.Essentials;
 using Xunit;
 
@@ -68,6 +73,28 @@ namespace SkillReporter.Tests.Core
         private class EnvironmentConfigurationService : BaseEnvironmentConfigurationService
         {
             public override string ConfigurationJsonName => "appsettings.json";
+        }
+    }
+
+    /// <summary>Simulated devices as the app's ManikinsService scans them.</summary>
+    public static class Scanning
+    {
+        /// <summary>
+        /// Waits (5 s at most, for all of them) until ManikinsService lists the devices in range, refreshing the list as the
+        /// screens do; returns the listed manikins and AED trainers in the peripherals' order.
+        /// </summary>
+        public static async Task<List<ZalrevelDevice>> ScannedAsync(this IManikinsService manikins, params SimulatedPeripheral[] peripherals)
+        {
+            for (var waited = 0; ; waited += 50)
+            {
+                manikins.UpdateNewDevicesAsync(ConnectionDeviceType.Ble);
+                var scanned = manikins.GetScannedManikins(ConnectionDeviceType.Ble).Concat<ZalrevelDevice>(manikins.GetScannedAedDevices()).ToList();
+                var found = peripherals.Select(p => scanned.FirstOrDefault(d => d.Id == p.Address)).ToList();
+                if (found.All(d => d != null))
+                    return found;
+                Assert.True(waited < 5000, "devices not found within 5 s");
+                await Task.Delay(50);
+            }
         }
     }
 

@@ -59,15 +59,7 @@ namespace SkillReporter.Tests.Devices
                     : (SimulatedPeripheral)new SimulatedManikin((byte)t, t.ToString(), $"SN-{Guid.NewGuid():N}")))
                 .ToList();
             inRange.AddRange(added);
-            for (var waited = 0; ; waited += 50)
-            {
-                manikins.UpdateNewDevicesAsync(ConnectionDeviceType.Ble);
-                var found = added.Select(p => Scanned().FirstOrDefault(d => d.Id == p.Address)).ToList();
-                if (found.All(d => d != null))
-                    return found;
-                Assert.True(waited < 5000, "devices not found within 5 s");
-                await Task.Delay(50);
-            }
+            return await manikins.ScannedAsync(added.ToArray());
         }
 
         /// <summary>CPR takes every manikin; HPCPR no Little firmware; choking infant only a Little Baby: a tap connects only those.</summary>

@@ -11,6 +11,7 @@ using SkillReporter.Core.Services.ApplicationServices.PhoneAction;
 using SkillReporter.Core.Services.Dialogs;
 using SkillReporter.Core.Services.Manikins;
 using SkillReporter.Core.Services.Settings;
+using SkillReporter.Tests.Core;
 using SkillReporter.Tests.Start;
 using Xamarin.Essentials;
 using Xunit;
@@ -67,13 +68,7 @@ namespace SkillReporter.Tests.Firmware
         private async Task<BleDeviceItemViewModel> ItemAsync(ZalrevelDeviceType type, Version firmware, int rssi = -60, bool storage = true)
         {
             simulated = Radio.Add(new SimulatedManikin((byte)type, type.ToString(), $"SN-{Guid.NewGuid():N}", firmware) { Rssi = rssi });
-            ZalrevelDevice device;
-            for (var waited = 0; (device = manikins.GetScannedManikins(ConnectionDeviceType.Ble).FirstOrDefault(m => m.Id == simulated.Address)) == null; waited += 50)
-            {
-                Assert.True(waited < 5000, "manikin not found within 5 s");
-                manikins.UpdateNewDevicesAsync(ConnectionDeviceType.Ble);
-                await Task.Delay(50);
-            }
+            var device = (await manikins.ScannedAsync(simulated)).Single();
             var appServices = (Mvx.IoCProvider.Resolve<IDialogService>(), Mvx.IoCProvider.Resolve<IPhoneActionService>());
             Mvx.IoCProvider.RegisterSingleton(FirmwareTests.Fake<IDialogService>.With((method, args) =>
             {

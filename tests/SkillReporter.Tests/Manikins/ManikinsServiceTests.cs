@@ -39,15 +39,7 @@ namespace SkillReporter.Tests.Manikins
                 .Select(i => Radio.Add(new SimulatedManikin((byte)ZalrevelDeviceType.ResusciAnneQcpr, $"Anne {i}", $"RA-{Guid.NewGuid():N}")))
                 .ToList();
             inRange.AddRange(added);
-            for (var waited = 0; ; waited += 50)
-            {
-                manikins.UpdateNewDevicesAsync(ConnectionDeviceType.Ble);
-                var found = added.Select(p => manikins.GetScannedManikins(ConnectionDeviceType.Ble).FirstOrDefault(m => m.Id == p.Address)).ToList();
-                if (found.All(m => m != null))
-                    return found;
-                Assert.True(waited < 5000, "manikins not found within 5 s");
-                await Task.Delay(50);
-            }
+            return (await manikins.ScannedAsync(added.ToArray())).Cast<ManikinDevice>().ToList();
         }
 
         private List<ManikinDevice> Mine(IEnumerable<ZalrevelDevice> devices) =>

@@ -31,13 +31,7 @@ namespace SkillReporter.Tests.Race
             await manikins.StartSearchingDevicesAsync(ConnectionDeviceType.Ble);
             try
             {
-                ManikinDevice manikin = null;
-                for (var waited = 0; manikin == null && waited < 5000; waited += 50)
-                {
-                    await Task.Delay(50);
-                    manikins.UpdateNewDevicesAsync(ConnectionDeviceType.Ble);
-                    manikin = manikins.GetScannedManikins(ConnectionDeviceType.Ble).FirstOrDefault(m => m.Id == simulated.Address);
-                }
+                var manikin = (ManikinDevice)(await manikins.ScannedAsync(simulated)).Single();
                 Assert.Equal(DeviceState.Connected, await manikins.ConnectDeviceAsync(manikin));
                 var player = new RacePlayerItemViewModel(new RacePlayer(manikin, 1), Mvx.IoCProvider.Resolve<ISessionsService>(), Mvx.IoCProvider.Resolve<ISettingService>(),
                     Mvx.IoCProvider.Resolve<IGuidelinesService>(), Mvx.IoCProvider.Resolve<IRuntimeValuesService>(), manikins);
