@@ -19,7 +19,7 @@ using Zalrevel.Ble.Constants.Enums;
 
 namespace SkillReporter.Tests.Race
 {
-    /// <summary>A race player's score: the manikin's moving-average score sampled on each tick of the race, averaged at the stop.</summary>
+    /// <summary>A race player's score: the manikin's moving-average score sampled on each tick of the race, averaged at the stop; each race on its own.</summary>
     [Collection(AppCollection.Name)]
     public class RaceScoreTests
     {
@@ -52,6 +52,17 @@ namespace SkillReporter.Tests.Race
                 Assert.Equal(93.333, player.TotalScore);
                 Assert.Equal(93, player.Player.SessionData.Score.TotalScore);
                 Assert.Equal(93.333, player.Player.Score);
+
+                // Play again: a tick before this race's first score samples nothing of the last race.
+                await player.StartSessionAsync();
+                player.UpdateScore();
+                await simulated.CompressAsync(30, count: 4);
+                await Task.Delay(100);
+                player.UpdateScore();
+                await player.StopSessionAsync(TimeSpan.FromSeconds(5));
+
+                Assert.Equal(new byte[] { 60 }, player.ScoreCollection.Select(s => s.TotalScore));
+                Assert.Equal(60, player.TotalScore);
             }
             finally
             {

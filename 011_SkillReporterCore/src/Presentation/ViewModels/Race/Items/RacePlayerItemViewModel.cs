@@ -219,6 +219,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.Race.Items
             // at zero with an empty collection and not finished.
             IsFinished = false;
             ScoreCollection.Clear();
+            Scoring = null;
 
             try
             {
@@ -236,8 +237,8 @@ namespace SkillReporter.Core.Presentation.ViewModels.Race.Items
                 // with each other.
                 startSessionTime = DateTime.UtcNow.ConvertToGregorianCalendar();
                 IsSessionStarted = true;
-                // Seeds the idle timer at start, so the score kept from the last race counts as
-                // fresh for the first UpdateScore calls.
+                // Seeds the idle timer at start; the last race's score was cleared above, so only
+                // this race's scores are sampled.
                 lastScoreTime = DateTime.Now;
             }
             catch (Exception ex)
