@@ -48,6 +48,10 @@ namespace Android
         /// <summary>Build.MODEL of this phone.</summary>
         public static string Model { get; set; } = "sdk_gphone64";
 
+        /// <summary>Whether the user granted the app a runtime permission (by its Android name); the Xamarin.Essentials
+        /// stand-in answers from the host's permission table.</summary>
+        public static Func<string, bool> IsGranted { get; set; } = permission => true;
+
         /// <summary>The phone's system locale; by default the host's culture.</summary>
         public static CultureInfo Locale { get; set; } = CultureInfo.CurrentCulture.Name.Length == 0
             ? new CultureInfo("en-US") : CultureInfo.CurrentCulture;

@@ -26,6 +26,9 @@ namespace Xamarin.Essentials
         /// rationale; after the second it asks no more (the app must send the user to its settings).</summary>
         static readonly Dictionary<string, int> Denials = new Dictionary<string, int>();
 
+        // The phone asks the same table, e.g. before it lets the app scan.
+        static Permissions() => Android.Phone.IsGranted = permission => Answer(permission) == PermissionStatus.Granted;
+
         static PermissionStatus Answer(string permission)
         {
             lock (Table) return Table.TryGetValue(permission, out var status) ? status : PermissionStatus.Granted;

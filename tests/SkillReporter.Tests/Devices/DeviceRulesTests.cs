@@ -24,7 +24,7 @@ namespace SkillReporter.Tests.Devices
 {
     /// <summary>
     /// The device screens' own rules with simulated Bluetooth devices in range: which manikins a training type
-    /// enables, which devices and tiles the user's edition gets, the list's six-device limit.
+    /// enables, which devices and tiles the user's edition gets, the list's six-device limit, a failed connect tried again.
     /// </summary>
     [Collection(AppCollection.Name)]
     public class DeviceRulesTests : IAsyncLifetime
@@ -112,6 +112,29 @@ namespace SkillReporter.Tests.Devices
             Assert.Equal(!isFree, Scanned().Contains(found[0]));
             Assert.Contains(found[1], manikins.GetScannedAedDevices());
             Assert.Equal(!isFree, choice.ItemSource.OfType<TrainingNavigationItemViewModel>().Any(t => t.TrainingType == TrainingNavigationType.HPCPR));
+        }
+
+        /// <summary>A manikin whose connect failed (Bluetooth off) is offered again by the search that Bluetooth back on starts: its item connects it.</summary>
+        [Fact]
+        public async Task AManikinWhoseConnectFailedConnectsOnceBluetoothIsBack()
+        {
+            var manikin = (await FoundAsync(ZalrevelDeviceType.LittleAnneQcpr)).Single();
+            var item = new BleDeviceItemViewModel(manikin, true, "Training Devices View");
+            Radio.IsOn = false;
+            try
+            {
+                await item.ConnectCommand.ExecuteAsync();
+            }
+            finally
+            {
+                Radio.IsOn = true;
+            }
+            Assert.Equal(DeviceState.Failed, manikin.State);
+
+            await manikins.StartSearchingDevicesAsync(ConnectionDeviceType.Ble);
+            await item.ConnectCommand.ExecuteAsync();
+
+            Assert.Equal(DeviceState.Connected, manikin.State);
         }
 
         /// <summary>With six devices connected a listed seventh offers no connect; tapped, it shows the limit's prompt and stays unconnected.</summary>

@@ -172,7 +172,17 @@ namespace SkillReporter.Core.Services.Manikins
             }
         }
 
-        public Task StartSearchingDevicesAsync(ConnectionDeviceType connectionType) => GetScanner(connectionType).StartSearchingDevicesAsync();
+        public Task StartSearchingDevicesAsync(ConnectionDeviceType connectionType)
+        {
+            // A device whose connection failed is offered again by the next search (a device page
+            // opening, Bluetooth back on): the device items connect only an available device.
+            foreach (var device in GetDevices(connectionType, DeviceState.Failed))
+            {
+                SetState(device, DeviceState.Available);
+            }
+
+            return GetScanner(connectionType).StartSearchingDevicesAsync();
+        }
 
         public Task StopSearchingDevicesAsync(ConnectionDeviceType connectionType) => GetScanner(connectionType).StopSearchingDevicesAsync();
 

@@ -47,7 +47,13 @@ namespace Android.Bluetooth.LE
     {
         internal static readonly BluetoothLeScanner Instance = new BluetoothLeScanner();
 
-        public void StartScan(ScanCallback callback) => Radio.StartScan(callback);
+        /// <summary>Android refuses a scan to an app without the scan permission.</summary>
+        public void StartScan(ScanCallback callback)
+        {
+            if (!Phone.IsGranted("android.permission.BLUETOOTH_SCAN"))
+                throw new System.Security.SecurityException("Need android.permission.BLUETOOTH_SCAN permission");
+            Radio.StartScan(callback);
+        }
 
         public void StopScan(ScanCallback callback) => Radio.StopScan(callback);
     }
