@@ -312,19 +312,35 @@ namespace Zalrevel.Ble
         /// <summary>Smallest volume (ml) the device counts as a ventilation.</summary>
         public ushort VentilationDetection { get => GetValue<ushort>(); private set => SetValue(value); }
 
-        /// <summary>Reads the active guideline from the guideline characteristics; it becomes ActiveGuideline.</summary>
+        /// <summary>
+        /// Reads the device's guidelines: the official ones it keeps, each with its own limits, then the
+        /// active one from the guideline characteristics, which becomes ActiveGuideline.
+        /// </summary>
         public async Task<IList<Guideline>> ReadGuidelinesAsync()
         {
-            var depth = await GuidelinesServiceDefinition.CompressionDepth.ReadAsync(this);
-            var rate = await GuidelinesServiceDefinition.CompressionRate.ReadAsync(this);
-            var count = await GuidelinesServiceDefinition.CompressionCount.ReadAsync(this);
-            var inactivity = await GuidelinesServiceDefinition.CompressionInactivity.ReadAsync(this);
-            var ventilationRate = await GuidelinesServiceDefinition.VentilationRate.ReadAsync(this);
-            var volume = await GuidelinesServiceDefinition.VentilationVolume.ReadAsync(this);
-            var ventilationCount = await GuidelinesServiceDefinition.VentilationCount.ReadAsync(this);
-            ActiveGuideline = new Guideline
+            ActiveGuideline = ToGuideline(new StoredGuideline
             {
                 Description = await GuidelinesServiceDefinition.Description.ReadAsync(this),
+                CompressionCount = await GuidelinesServiceDefinition.CompressionCount.ReadAsync(this),
+                CompressionDepth = await GuidelinesServiceDefinition.CompressionDepth.ReadAsync(this),
+                CompressionRate = await GuidelinesServiceDefinition.CompressionRate.ReadAsync(this),
+                CompressionInactivity = await GuidelinesServiceDefinition.CompressionInactivity.ReadAsync(this),
+                VentilationRate = await GuidelinesServiceDefinition.VentilationRate.ReadAsync(this),
+                VentilationVolume = await GuidelinesServiceDefinition.VentilationVolume.ReadAsync(this),
+                VentilationCount = await GuidelinesServiceDefinition.VentilationCount.ReadAsync(this),
+            });
+            var guidelines = (await GuidelinesServiceDefinition.OfficialGuidelines.TryReadAsync(this) ?? new List<StoredGuideline>()).Select(ToGuideline).ToList();
+            guidelines.Add(ActiveGuideline);
+            return guidelines;
+        }
+
+        private static Guideline ToGuideline(StoredGuideline stored)
+        {
+            var (depth, rate, count, inactivity) = (stored.CompressionDepth, stored.CompressionRate, stored.CompressionCount, stored.CompressionInactivity);
+            var (ventilationRate, volume, ventilationCount) = (stored.VentilationRate, stored.VentilationVolume, stored.VentilationCount);
+            return new Guideline
+            {
+                Description = stored.Description,
                 Details = new GuidelineDetails
                 {
                     CompressionDepthGuideline_LowerLimit = depth.LowerLimit,
@@ -351,7 +367,6 @@ namespace Zalrevel.Ble
                     VentilationCountGuideline_MinimumNumberOfVentilationsForVentilationsOnly = ventilationCount.MinimumNumberOfVentilationsForVentilationsOnly,
                 },
             };
-            return new List<Guideline> { ActiveGuideline };
         }
 
         public async Task ActivateOfficialGuidelineAsync(GuidelinesOrganisation organisation)

@@ -159,8 +159,8 @@ namespace Zalrevel.Ble.CharacteristicAccess
 
     /// <summary>
     /// Little-endian value layouts: numbers and enums by their size, bool as one byte, string as
-    /// UTF-8, and a value class as its public settable properties in declaration order. Missing
-    /// trailing bytes read as zero.
+    /// UTF-8, a value class as its public settable properties in declaration order, a list as its
+    /// items up to the end. Missing trailing bytes read as zero.
     /// </summary>
     internal static class ValueCodec
     {
@@ -196,6 +196,13 @@ namespace Zalrevel.Ble.CharacteristicAccess
             }
             if (type.IsEnum)
                 return Enum.ToObject(type, Read(Enum.GetUnderlyingType(type), bytes, ref index));
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+            {
+                var list = (System.Collections.IList)Activator.CreateInstance(type);
+                while (index < bytes.Length)
+                    list.Add(Read(type.GetGenericArguments()[0], bytes, ref index));
+                return list;
+            }
             if (type.IsClass)
             {
                 var value = Activator.CreateInstance(type);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using Zalrevel.Ble.CharacteristicAccess;
 using Zalrevel.Ble.ServiceDefinitions.Compression;
@@ -131,6 +132,8 @@ namespace Zalrevel.Ble.ServiceDefinitions
         public static CharacteristicAccessService<GuidelinesDescription> Description { get; } = Ids.Of<GuidelinesDescription>(Name, 0x0500, nameof(Description), 0x0510);
         /// <summary>Smallest volume (ml) counted as a ventilation.</summary>
         public static CharacteristicAccessService<ushort> VentilationDetection { get; } = Ids.Of<ushort>(Name, 0x0500, nameof(VentilationDetection), 0x0511);
+        /// <summary>The official guidelines the device keeps, each with its own limits.</summary>
+        public static CharacteristicAccessService<List<StoredGuideline>> OfficialGuidelines { get; } = Ids.Of<List<StoredGuideline>>(Name, 0x0500, nameof(OfficialGuidelines), 0x0512);
     }
 
     public static class DeviceLifeTimeDataServiceDefinition

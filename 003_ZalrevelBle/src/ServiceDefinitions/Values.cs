@@ -135,6 +135,19 @@ namespace Zalrevel.Ble.ServiceDefinitions.Guideline
         public byte MaximumNumber { get; set; }
     }
 
+    /// <summary>A guideline the device keeps: its description, then its limits as the guideline characteristics hold them.</summary>
+    public class StoredGuideline
+    {
+        public GuidelinesDescription Description { get; set; }
+        public CompressionCountGuideline CompressionCount { get; set; }
+        public CompressionDepthGuideline CompressionDepth { get; set; }
+        public CompressionRateGuideline CompressionRate { get; set; }
+        public CompressionInactivityGuideline CompressionInactivity { get; set; }
+        public VentilationRateGuideline VentilationRate { get; set; }
+        public VentilationVolumeGuideline VentilationVolume { get; set; }
+        public VentilationCountGuideline VentilationCount { get; set; }
+    }
+
     public class GuidelinesDescription
     {
         public GuidelinesOrganisation Organization { get; set; }

@@ -81,6 +81,18 @@ namespace SkillReporter.Forms.Components
                 propertyChanged: null);
 
         /// <summary>
+        /// Like IsUpperEnable, for the lower slider.
+        /// </summary>
+        public static readonly BindableProperty IsLowerEnableProperty =
+            BindableProperty.Create(
+                nameof(IsLowerEnable),
+                typeof(bool),
+                typeof(TitleRangeSliderView),
+                true,
+                BindingMode.OneWay,
+                propertyChanged: null);
+
+        /// <summary>
         /// MaximumValue and MinimumValue each have their own handler, so setting both fires two
         /// separate callbacks, one per assignment, in the order assigned.
         /// </summary>
@@ -177,6 +189,11 @@ namespace SkillReporter.Forms.Components
         {
             get => (bool)GetValue(IsUpperEnableProperty);
             set => SetValue(IsUpperEnableProperty, value);
+        }
+        public bool IsLowerEnable
+        {
+            get => (bool)GetValue(IsLowerEnableProperty);
+            set => SetValue(IsLowerEnableProperty, value);
         }
         public double MaximumValue
         {

@@ -130,7 +130,7 @@ namespace AndroidHost
                     return (picker.Title, $"picker '{picker.Title}': {picker.SelectedItem} (items: {string.Join(" | ", picker.Items)})");
                 case Slider slider:
                     var sliderName = Name(slider, labelBefore);
-                    return (sliderName, $"slider '{sliderName}': {slider.Value} ({slider.Minimum}..{slider.Maximum})");
+                    return (sliderName, $"slider '{sliderName}': {slider.Value} ({slider.Minimum}..{slider.Maximum})" + (Enabled(slider) ? "" : " (disabled)"));
                 case ProgressBar progressBar:
                     return (null, $"progress: {progressBar.Progress:P0}");
                 case ActivityIndicator indicator:
@@ -276,6 +276,7 @@ namespace AndroidHost
         public static string Type(string words)
         {
             var fields = Platform.ScreenPages.SelectMany(Platform.ShownPages).SelectMany(Visible).Where(i => i.Element is InputView || i.Element is Slider).ToList();
+            string disabled = null;
             foreach (var item in fields.OrderByDescending(i => i.Text?.Length ?? 0))
             {
                 var field = item.Element as InputView;
@@ -286,6 +287,11 @@ namespace AndroidHost
                     var text = words.Length > name.Length ? words.Substring(name.Length + 1) : "";
                     if (item.Element is Slider slider)
                     {
+                        if (!Enabled(slider))
+                        {
+                            disabled ??= $"slider '{name}' is disabled";
+                            continue;
+                        }
                         // The user drags the slider to the value.
                         slider.Value = double.Parse(text, System.Globalization.CultureInfo.InvariantCulture);
                         return null;
@@ -302,8 +308,12 @@ namespace AndroidHost
                     return null;
                 }
             }
-            return $"no field named like '{words}'";
+            return disabled ?? $"no field named like '{words}'";
         }
+
+        /// <summary>Whether the user can use the element: it and the views around it are enabled.</summary>
+        private static bool Enabled(Element element) =>
+            !(element is VisualElement visual && !visual.IsEnabled) && (element.Parent == null || element.Parent is Page || Enabled(element.Parent));
 
         private static void Enter(InputView field, string text)
         {

@@ -39,7 +39,8 @@ namespace SkillReporter.Tests.Core
         }
 
         /// <summary>
-        /// The manikin starts with depth 50-60 mm, 30 compressions a cycle and a 60 % single-rescuer flow-time target.
+        /// The manikin starts with its family's depth (50-60 mm, an infant 35-45 mm), 30 compressions a cycle and a 60 %
+        /// single-rescuer flow-time target.
         /// Resusci firmware: SRFAC lowers the depth to 40 mm except for Baby, Custom writes the family's settings.
         /// Little firmware keeps its depth; Anne is left alone, Junior's flow target is 60 % under ERC (else 70 %),
         /// ERC gives Junior and Baby 15 compressions a cycle.
@@ -47,12 +48,12 @@ namespace SkillReporter.Tests.Core
         [Theory]
         [InlineData(ZalrevelDeviceType.ResusciAnneQcpr, GuidelineType.Aha, 50, 60, 30, 60)]
         [InlineData(ZalrevelDeviceType.ResusciAnneQcpr, GuidelineType.Srfac, 40, 60, 30, 60)]
-        [InlineData(ZalrevelDeviceType.ResusciBaby, GuidelineType.Srfac, 50, 60, 30, 60)]
+        [InlineData(ZalrevelDeviceType.ResusciBaby, GuidelineType.Srfac, 35, 45, 30, 60)]
         [InlineData(ZalrevelDeviceType.ResusciBaby, GuidelineType.Custom, 35, 45, 30, 60)]
         [InlineData(ZalrevelDeviceType.LittleAnne, GuidelineType.Erc, 50, 60, 30, 60)]
         [InlineData(ZalrevelDeviceType.LittleJunior, GuidelineType.Aha, 50, 60, 30, 70)]
         [InlineData(ZalrevelDeviceType.LittleJunior, GuidelineType.Erc, 50, 60, 15, 60)]
-        [InlineData(ZalrevelDeviceType.LittleBaby, GuidelineType.Erc, 50, 60, 15, 70)]
+        [InlineData(ZalrevelDeviceType.LittleBaby, GuidelineType.Erc, 35, 45, 15, 70)]
         public async Task TheGuidelineWrittenDependsOnTheManikinsFamilyAndFirmware(ZalrevelDeviceType type, GuidelineType guideline,
             int lowerDepth, int upperDepth, int compressionsPerCycle, int flowTimePercentage)
         {
@@ -65,6 +66,19 @@ namespace SkillReporter.Tests.Core
             Assert.Equal((100, 120, 220), (limits.CompressionRateLimits.LowerLimit, limits.CompressionRateLimits.UpperLimit, limits.CompressionRateLimits.MaxLimit));
             Assert.Equal(compressionsPerCycle, (await GuidelinesServiceDefinition.CompressionCount.ReadAsync(manikin.BleDevice)).NumberOfCompressionsPerCycleForSingleRescuerCpr);
             Assert.Equal(flowTimePercentage, (await GuidelinesServiceDefinition.CompressionInactivity.ReadAsync(manikin.BleDevice)).MinimumAcceptedFlowTimePercentageForSingleRescuerCpr);
+        }
+
+        /// <summary>ERC takes the manikin's official guideline as its template, so after SRFAC (40-60 mm) an adult gets ERC's 50-60 mm.</summary>
+        [Fact]
+        public async Task ERCAfterAnotherGuidelineWritesItsOwnLimits()
+        {
+            var manikin = await ConnectedAsync(ZalrevelDeviceType.ResusciAnneQcpr);
+
+            await guidelines.SetGuidelineAsync(manikin, GuidelineType.Srfac);
+            await guidelines.SetGuidelineAsync(manikin, GuidelineType.Erc);
+            var limits = await guidelines.GetLimitsAsync(manikin);
+
+            Assert.Equal((50, 60), (limits.CompressionLimits.LowerLimit, limits.CompressionLimits.UpperLimit));
         }
 
         /// <summary>

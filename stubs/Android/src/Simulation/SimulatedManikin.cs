@@ -58,17 +58,19 @@ namespace Android.Simulation
             if (deviceType >= 10 || deviceType == 4) Serve(Session, CustomId(0x040A), R, new byte[0]);
             Serve(Session, CustomId(0x040F), W, new byte[1]);
 
+            // Its family's official limits: adult, child (Junior) or infant (Baby).
+            var family = deviceType is 4 or 15 or 16 ? 2 : deviceType is 3 or 6 or 17 or 20 ? 1 : 0;
             Serve(Guidelines, CustomId(0x0501), R, new byte[] { 1 });
             Serve(Guidelines, CustomId(0x0502), W, new byte[1]);
             Serve(Guidelines, CustomId(0x0503), R | W, new byte[] { 30, 30, 30 });
-            Serve(Guidelines, CustomId(0x0504), R | W, new byte[] { 50, 60, 0 });
+            Serve(Guidelines, CustomId(0x0504), R | W, family == 2 ? new byte[] { 35, 45, 0 } : new byte[] { 50, 60, 0 });
             Serve(Guidelines, CustomId(0x0505), R, new byte[] { 10, 5 });
             Serve(Guidelines, CustomId(0x0506), R | W, new byte[] { 100, 120 });
             Serve(Guidelines, CustomId(0x0507), R, new byte[] { 5, 2 });
             Serve(Guidelines, CustomId(0x0508), R | W, new byte[] { 5, 7, 9, 10, 60, 80, 80 });
             Serve(Guidelines, CustomId(0x0509), R | W, new byte[] { 8, 10 });
             Serve(Guidelines, CustomId(0x050A), R, new byte[] { 0xE8, 0x03, 0xD0, 0x07 });
-            Serve(Guidelines, CustomId(0x050B), R | W, new byte[] { 0xF4, 0x01, 0x58, 0x02 });
+            Serve(Guidelines, CustomId(0x050B), R | W, new[] { new ushort[] { 500, 600 }, new ushort[] { 300, 400 }, new ushort[] { 30, 50 } }[family].SelectMany(BitConverter.GetBytes).ToArray());
             Serve(Guidelines, CustomId(0x050C), R | W, new byte[] { 2, 2, 2 });
             Serve(Guidelines, CustomId(0x050D), R | W, new byte[3]);
             Serve(Guidelines, CustomId(0x050E), R, new byte[] { 1, 1, 1, 1, 0 });
@@ -76,11 +78,14 @@ namespace Android.Simulation
             // An official guideline's description (not user-defined) loads its limits: those the manikin started with.
             var official = Enumerable.Range(0x0503, 11).Select(id => CustomId((ushort)id)).Where(id => Characteristic(Guidelines, id).Properties.HasFlag(W))
                 .ToDictionary(id => id, id => Characteristic(Guidelines, id).Value);
-            Serve(Guidelines, CustomId(0x0510), R | W, new byte[] { 0, 0xE4, 0x07, 1, 0, 0, 0, 0xE4, 0x07, 1, 1 }, v =>
+            Serve(Guidelines, CustomId(0x0510), R | W, new byte[] { 0, 0xE4, 0x07, 1, 0, (byte)family, 0, 0xE4, 0x07, 1, 1 }, v =>
             {
                 if (v[6] == 0) foreach (var limit in official) Characteristic(Guidelines, limit.Key).Value = limit.Value.ToArray();
             });
             Serve(Guidelines, CustomId(0x0511), R, new byte[] { 100, 0 });
+            // The official guidelines it keeps (AHA, ERC): each one's description, then its limits in the characteristics' order.
+            Serve(Guidelines, CustomId(0x0512), R, new byte[] { 0, 1 }.SelectMany(organisation => new byte[] { organisation, 0xE4, 0x07, 1, 0, (byte)family, 0, 0xE4, 0x07, 1, 1 }
+                .Concat(official.Where(limit => limit.Key != CustomId(0x050D)).SelectMany(limit => limit.Value))).ToArray());
 
             Serve(LifeTime, CustomId(0x0601), R, new byte[8]);
             foreach (var id in new ushort[] { 0x0602, 0x0603, 0x0604 }) Serve(LifeTime, CustomId(id), R, new byte[0]);
