@@ -56,9 +56,9 @@ namespace SkillReporter.Tests.Core
             Mvx.IoCProvider.RegisterSingleton(Fake<IMvxNavigationService>.Create());
             new SkillReporter.Core.App().Initialize();
 
-            // AppStart configures analytics; its client names a non-local Event Hubs host, and the code
-            // has no setting to keep events local: the app's own CloseClientAsync closes the client before
-            // any event, so each event is built and its send fails at once (swallowed by SendEvent).
+            // AppStart configures analytics; its client names the settings' Event Hubs address (127.0.0.1, where
+            // nothing answers): the app's own CloseClientAsync closes the client before any event, so each event
+            // is built and its send fails at once instead of retrying (swallowed by SendEvent).
             AnalyticProvider.Configure();
             AnalyticProvider.CloseClientAsync().GetAwaiter().GetResult();
         }
