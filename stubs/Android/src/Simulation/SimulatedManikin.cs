@@ -60,6 +60,7 @@ namespace Android.Simulation
 
             // Its family's official limits: adult, child (Junior) or infant (Baby).
             var family = deviceType is 4 or 15 or 16 ? 2 : deviceType is 3 or 6 or 17 or 20 ? 1 : 0;
+            byte[] Description(byte organisation) => new byte[] { organisation, 0xE4, 0x07, 1, 0, (byte)family, 0, 0xE4, 0x07, 1, 1 };
             Serve(Guidelines, CustomId(0x0501), R, new byte[] { 1 });
             Serve(Guidelines, CustomId(0x0502), W, new byte[1]);
             Serve(Guidelines, CustomId(0x0503), R | W, new byte[] { 30, 30, 30 });
@@ -78,13 +79,13 @@ namespace Android.Simulation
             // An official guideline's description (not user-defined) loads its limits: those the manikin started with.
             var official = Enumerable.Range(0x0503, 11).Select(id => CustomId((ushort)id)).Where(id => Characteristic(Guidelines, id).Properties.HasFlag(W))
                 .ToDictionary(id => id, id => Characteristic(Guidelines, id).Value);
-            Serve(Guidelines, CustomId(0x0510), R | W, new byte[] { 0, 0xE4, 0x07, 1, 0, (byte)family, 0, 0xE4, 0x07, 1, 1 }, v =>
+            Serve(Guidelines, CustomId(0x0510), R | W, Description(0), v =>
             {
                 if (v[6] == 0) foreach (var limit in official) Characteristic(Guidelines, limit.Key).Value = limit.Value.ToArray();
             });
             Serve(Guidelines, CustomId(0x0511), R, new byte[] { 100, 0 });
             // The official guidelines it keeps (AHA, ERC): each one's description, then its limits in the characteristics' order.
-            Serve(Guidelines, CustomId(0x0512), R, new byte[] { 0, 1 }.SelectMany(organisation => new byte[] { organisation, 0xE4, 0x07, 1, 0, (byte)family, 0, 0xE4, 0x07, 1, 1 }
+            Serve(Guidelines, CustomId(0x0512), R, new byte[] { 0, 1 }.SelectMany(organisation => Description(organisation)
                 .Concat(official.Where(limit => limit.Key != CustomId(0x050D)).SelectMany(limit => limit.Value))).ToArray());
 
             Serve(LifeTime, CustomId(0x0601), R, new byte[8]);
