@@ -43,9 +43,10 @@ namespace Zalrevel.Ble.Firmware
                 if (!device.IsConnected)
                     throw new Exception("Failed to connect!");
 
-                // Already in DFU mode: the preparation commands are still sent below, but
-                // authentication and bonding are skipped.
-                if (await device.ReadIsInDfuModeAsync())
+                // Already in DFU mode: the preparation commands below, authentication and bonding
+                // are skipped.
+                var isInDfuMode = await device.ReadIsInDfuModeAsync();
+                if (isInDfuMode)
                 {
                     await device.DisconnectAsync();
                 }
@@ -77,21 +78,24 @@ namespace Zalrevel.Ble.Firmware
                 Scanner.Instance.DeviceAppeared += OnDfuTargDeviceAppeared;
                 Scanner.Instance.AdvertisementInfoReceived += OnDfuTargDeviceSeenVialegacyZalrevelMechanismAppeared;
 
-                await device.CprMeterInterface.SendCommandMessageAsync(new CprMeterCommandLogResetCdSeqBuf());
-                await Task.Delay(2000); //NOTE: Give the command some time before you disconnect
-                
-                await device.CprMeterInterface.StopListeningForMessagesAsync();
-                await Task.Delay(2000); //NOTE: Give the stop command some time before you disconnect
+                if (!isInDfuMode)
+                {
+                    await device.CprMeterInterface.SendCommandMessageAsync(new CprMeterCommandLogResetCdSeqBuf());
+                    await Task.Delay(2000); //NOTE: Give the command some time before you disconnect
+                    
+                    await device.CprMeterInterface.StopListeningForMessagesAsync();
+                    await Task.Delay(2000); //NOTE: Give the stop command some time before you disconnect
 
-                try
-                {
-                    // A missing service is only logged, so the procedure still goes on to look for
-                    // a DfuTarg device.
-                    await device.CprMeterInterface.SendCommandMessageAsync(new CprMeterCommandBootloaderNordic());
-                }
-                catch (ServiceNotFoundInDeviceException ex)
-                {
-                    device.Error($"SendCommandMessageAsync<CprMeterCommandBootloaderNordic> failed", ex);
+                    try
+                    {
+                        // A missing service is only logged, so the procedure still goes on to look for
+                        // a DfuTarg device.
+                        await device.CprMeterInterface.SendCommandMessageAsync(new CprMeterCommandBootloaderNordic());
+                    }
+                    catch (ServiceNotFoundInDeviceException ex)
+                    {
+                        device.Error($"SendCommandMessageAsync<CprMeterCommandBootloaderNordic> failed", ex);
+                    }
                 }
 
                 await Task.Delay(1000);
