@@ -32,13 +32,13 @@ namespace Zalrevel.Life.Charts
 
         public double MapDistanceToValue(float value)
         {
-            var valueDimensionConvertor = VerticalSpan / DrawingRect.Width;
+            var valueDimensionConvertor = VerticalSpan / DrawingRect.Height;
             return Math.Abs(valueDimensionConvertor * value);
         }
 
         public float MapValueToDistance(double value)
         {
-            var valueDimensionConvertor = DrawingRect.Width / VerticalSpan;
+            var valueDimensionConvertor = DrawingRect.Height / VerticalSpan;
             return (float)(value * valueDimensionConvertor);
         }
 
