@@ -177,14 +177,14 @@ namespace Zalrevel.Life.Charts
             drawingContext.Canvas.DrawRect(rect, BadBackgroundPaint);
             drawingContext.Canvas.DrawRect(rect, BorderPaint);
 
-            // Stripes are 45° diagonals from y=0 down to y=rect.Height, one every StripesInterval.
+            // Stripes are 45° diagonals from rect.Top down to rect.Bottom, one every StripesInterval.
             // The loop runs 100 px past the right edge so lines that start to the right still
             // sweep across the box. The clip set above cuts everything to the rectangle.
             for (var i = rect.Left; i < rect.Right + 100; i += StripesInterval)
             {
                 drawingContext.Canvas.DrawLine(
-                    new SKPoint(i, 0),
-                    new SKPoint(i - rect.Height, rect.Height),
+                    new SKPoint(i, rect.Top),
+                    new SKPoint(i - rect.Height, rect.Bottom),
                     LinePaint);
             }
 
