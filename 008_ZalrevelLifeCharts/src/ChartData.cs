@@ -106,7 +106,7 @@ namespace Zalrevel.Life.Charts
         public double GetMinDataValue()
         {
             var minPointValue = Points.OrderBy(point => point.Value).FirstOrDefault();
-            var minAreaValue = Areas.Where(area => !double.IsInfinity(area.Max)).OrderBy(point => point.Min).FirstOrDefault();
+            var minAreaValue = Areas.Where(area => !double.IsInfinity(area.Min)).OrderBy(point => point.Min).FirstOrDefault();
             var minLinePointValue = Paths.SelectMany(path => path.Values).OrderBy(pathPointKey => pathPointKey.Value).FirstOrDefault();
             return new[]
             {

@@ -124,7 +124,7 @@ namespace Zalrevel.Life.Charts
         public double GetMinDataValue()
         {
             var minPointValue = Points.OrderBy(point => point.Value).FirstOrDefault();
-            var minEnclosingAreaValue = Areas.Where(area => !double.IsInfinity(area.Max)).OrderBy(point => point.Min).FirstOrDefault();
+            var minEnclosingAreaValue = Areas.Where(area => !double.IsInfinity(area.Min)).OrderBy(point => point.Min).FirstOrDefault();
             var minPathValue = Paths.SelectMany(path => path.Values).OrderBy(pathPointKey => pathPointKey.Value).FirstOrDefault();
 
             return new[]
