@@ -198,7 +198,7 @@ namespace Zalrevel.Life.Charts
             {
                 var firstElement = path.VisiblePoints.FirstOrDefault();
                 var lastElement = path.VisiblePoints.LastOrDefault();
-                List<IChartPoint> simplifiedPoints = new List<IChartPoint> { (IChartPoint)firstElement, (IChartPoint)lastElement };
+                List<ILifeChartPoint> simplifiedPoints = new List<ILifeChartPoint> { firstElement, lastElement };
                 
                 DrawPathLine(simplifiedPoints, drawingContext);
             }
@@ -355,7 +355,7 @@ namespace Zalrevel.Life.Charts
             var top = zero.GetInvertedSafe(IsChartInverted,canvasHeight);
             float bottom;
 
-            if (IsContainsMask)
+            if (!IsContainsMask)
             {
                 bottom = drawingContext.MapValueToPosition(point.Value).GetInvertedSafe(IsChartInverted,canvasHeight);
             }
