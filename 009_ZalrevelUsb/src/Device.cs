@@ -422,7 +422,7 @@ namespace Zalrevel.Usb
         }
 
         /// <summary>
-        /// As an async void method, the exception rethrown below cannot be awaited by the caller.
+        /// As an async void method, it cannot be awaited by the caller; failures are only logged.
         /// IsReady becomes true only if every read succeeds.
         /// </summary>
         public async void StartZalrevelInteraction()
@@ -448,7 +448,7 @@ namespace Zalrevel.Usb
             catch (Exception ex)
             {
                 this.Warn(ex.Message, "Scanning", ex);
-                throw;
+                return;
             }
             finally { RemoveIsBusy(nameof(StartZalrevelInteraction)); }
         }
@@ -1027,12 +1027,19 @@ namespace Zalrevel.Usb
             // the next event.
             var bytesAvailable = port.BytesToRead;
             var buffer = new byte[bytesAvailable];
+            var bytesRead = 0;
 
             try
             {
-                // The read may return fewer bytes than requested. The rest of the buffer stays
-                // zero, and a zero is treated as a frame boundary when parsing.
-                await port.BaseStream.ReadAsync(buffer, 0, bytesAvailable);
+                // A read may return fewer bytes than requested, so reads go on until every
+                // available byte is in; only the bytes actually read are parsed.
+                while (bytesRead < bytesAvailable)
+                {
+                    var count = await port.BaseStream.ReadAsync(buffer, bytesRead, bytesAvailable - bytesRead);
+                    if (count == 0)
+                        break;
+                    bytesRead += count;
+                }
                 await port.BaseStream.FlushAsync();
             }
             catch (Exception ex)
@@ -1047,7 +1054,7 @@ namespace Zalrevel.Usb
                 _readWriteSemaphore.Release();
             }
 
-            OnDataReceived(buffer.ToArray());
+            OnDataReceived(buffer.Take(bytesRead).ToArray());
         }
 
         private void StartReading()
