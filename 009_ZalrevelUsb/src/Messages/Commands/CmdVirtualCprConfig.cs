@@ -21,7 +21,7 @@ namespace Zalrevel.Usb.Messages.Commands
         /// Every setting is passed at once. This constructor is the only way to produce a Modify
         /// command, because the properties are get-only.
         /// </summary>
-        public CmdVirtualCprConfig(byte compressionDepth, byte compressionRelease, byte compressionRate, byte wrongHandPositionPrc, byte ventilationVolume, byte inflationTimeInMs, byte ventilationRate, byte numberOfPreVentilation, byte numberOfCompressionPerSet, byte numberOfVentilationPerSet, ushort compressionToVentilationTransitionTimeInMs, ushort ventilationToCompressionTransitionTimeInMs)
+        public CmdVirtualCprConfig(byte compressionDepth, byte compressionRelease, byte compressionRate, byte wrongHandPositionPrc, ushort ventilationVolume, ushort inflationTimeInMs, byte ventilationRate, byte numberOfPreVentilation, byte numberOfCompressionPerSet, byte numberOfVentilationPerSet, ushort compressionToVentilationTransitionTimeInMs, ushort ventilationToCompressionTransitionTimeInMs)
         {
             CompressionDepth = compressionDepth;
             CompressionRelease = compressionRelease;
@@ -74,15 +74,7 @@ namespace Zalrevel.Usb.Messages.Commands
         public byte CompressionRelease { get; }
         public byte CompressionRate { get; }
         public byte WrongHandPositionPrc { get; }
-        /// <summary>
-        /// This is declared ushort, but the constructor takes it as a byte. Callers can therefore
-        /// only supply 0 to 255.
-        /// </summary>
         public ushort VentilationVolume { get; }
-        /// <summary>
-        /// This is also ushort while its constructor argument is a byte, so the range passed in is
-        /// 0 to 255 ms.
-        /// </summary>
         public ushort InflationTimeInMs { get; }
         public byte VentilationRate { get; }
         public byte NumberOfPreVentilation { get; }
