@@ -50,7 +50,7 @@ namespace Zalrevel.Usb.Messages.Replies
         #region Rfid
 
         // The secondary firmware of the rfid reader
-        public Version RfidFirmwareVersion => new Version(Parameters.ToByte(17), Parameters.ToByte(18), 0, Parameters.ToByte(19));
+        public Version RfidFirmwareVersion => new Version(Parameters.ToByte(18), Parameters.ToByte(17), 0, Parameters.ToByte(19));
         #endregion
 
         #region Guides
@@ -58,7 +58,7 @@ namespace Zalrevel.Usb.Messages.Replies
         /// <summary>
         /// If both bytes are zero the version is 0.0, and IsSkillGuideConnected reads as false.
         /// </summary>
-        public Version SkillGuideFirmwareVersion => new Version(Parameters.ToByte(20), Parameters.ToByte(21));
+        public Version SkillGuideFirmwareVersion => new Version(Parameters.ToByte(21), Parameters.ToByte(20));
 
         public bool IsSkillGuideConnected => Parameters.ToByte(20) != 0 || Parameters.ToByte(21) != 0;
 
