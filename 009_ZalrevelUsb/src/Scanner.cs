@@ -297,7 +297,7 @@ public class Scanner : BindableObject, IScanner
         }
         catch (Exception)
         {
-            // The device is disposed before the exception is rethrown to the tick's catch.
+            // The device is disposed before the exception is rethrown to the removal loop's catch.
             removedDevice.Dispose();
             throw;
         }
@@ -307,18 +307,27 @@ public class Scanner : BindableObject, IScanner
     private async Task<RplVersionInfo> CheckIsZalrevelAsync(SerialPort port)
     {
         var read_tcs = new TaskCompletionSource<RplVersionInfo>();
+        var received = new List<byte>();
         // Subscribe before writing the request so that a quick reply is not missed.
         port.DataReceived += DataReceivedHandler;
+        try
+        {
+            var command = new CmdReqVersionInfo();
             
-        var command = new CmdReqVersionInfo();
-            
-        var bytes = command.Framed;
-        await port.BaseStream.WriteAsync(bytes, 0, bytes.Length);
-        await port.BaseStream.FlushAsync();
+            var bytes = command.Framed;
+            await port.BaseStream.WriteAsync(bytes, 0, bytes.Length);
+            await port.BaseStream.FlushAsync();
 
-        // Waits at most 5000 ms for a version reply.
-        var result = await read_tcs.Task.WithTimeoutInMs(5000);
-        return result;
+            // Waits at most 5000 ms for a version reply.
+            var result = await read_tcs.Task.WithTimeoutInMs(5000);
+            return result;
+        }
+        finally
+        {
+            // The handler detaches once a version reply is in or the wait gave up, before the
+            // caller may close the port.
+            port.DataReceived -= DataReceivedHandler;
+        }
 
         async void DataReceivedHandler(object sender, SerialDataReceivedEventArgs e)
         {
@@ -332,21 +341,24 @@ public class Scanner : BindableObject, IScanner
             var bytes_to_read = port.BytesToRead;
             var buffer = new byte[bytes_to_read];
 
-            await port.BaseStream.ReadAsync(
+            var bytes_read = await port.BaseStream.ReadAsync(
                 buffer: buffer,
                 offset: 0,
                 count: bytes_to_read);
             await port.BaseStream.FlushAsync();
 
-            var messages = Device.ExtractMessagesFromByteArray(buffer);
+            byte[] collected;
+            lock (received)
+            {
+                received.AddRange(buffer.Take(bytes_read));
+                collected = received.ToArray();
+            }
+
+            var messages = Device.ExtractMessagesFromByteArray(collected);
             if (messages.Any(message => message is RplVersionInfo))
             {
                 read_tcs.TrySetResult(messages.First(message => message is RplVersionInfo) as RplVersionInfo);
             }
-
-            // The handler detaches after its first Chars event, whether or not that chunk held a
-            // version reply.
-            port.DataReceived -= DataReceivedHandler;
         }
     }
 
@@ -423,6 +435,7 @@ public class Scanner : BindableObject, IScanner
                 var device = await CheckIsZalrevelAsync(port);
                 if (device == null)
                 {
+                    port.Close();
                     continue;
                 }
 
@@ -430,6 +443,7 @@ public class Scanner : BindableObject, IScanner
                 // a device.
                 if (RplVersionInfoFilter?.Invoke(device) == false)
                 {
+                    port.Close();
                     continue;
                 }
 
@@ -441,6 +455,7 @@ public class Scanner : BindableObject, IScanner
             catch (Exception)
             {
                 client?.Dispose();
+                port?.Close();
             }
             port = null;
             client = null;
@@ -451,7 +466,14 @@ public class Scanner : BindableObject, IScanner
         var virtual_devices_to_remove = GetDevices(x => !ports_found.Contains(x.Id));
         foreach (var device in virtual_devices_to_remove)
         {
-            OnDeviceRemoved(device);
+            try
+            {
+                OnDeviceRemoved(device);
+            }
+            catch (Exception ex)
+            {
+                this.Warn($"Removing {device} failed", "Scanning", ex);
+            }
         }            
     }
 }
