@@ -31,7 +31,7 @@ namespace SkillReporter.App.Droid.Controls
         public SelectedAdapter(Context context, int resource, int textViewResourceId) : base(context, resource, textViewResourceId) { }
 
         /// <summary>
-        /// Only this constructor fills itemSource. GetItemView indexes that list, so the other
+        /// Only the constructors taking an IList fill itemSource. GetItemView indexes that list, so the other
         /// constructors leave it null.
         /// </summary>
         public SelectedAdapter(Context context, int resource, IList objects) : base(context, resource, objects) 
@@ -41,7 +41,10 @@ namespace SkillReporter.App.Droid.Controls
 
         public SelectedAdapter(Context context, int resource, Java.Lang.Object[] objects) : base(context, resource, objects) { }
 
-        public SelectedAdapter(Context context, int resource, int textViewResourceId, IList objects) : base(context, resource, textViewResourceId, objects) { }
+        public SelectedAdapter(Context context, int resource, int textViewResourceId, IList objects) : base(context, resource, textViewResourceId, objects) 
+        {
+            itemSource = objects;
+        }
 
         public SelectedAdapter(Context context, int resource, int textViewResourceId, Java.Lang.Object[] objects) : base(context, resource, textViewResourceId, objects) { }
 
