@@ -49,7 +49,7 @@ namespace SkillReporter.App.Droid.Renderers
             UpdatePlaceholderFont();
 
             // Select-all is only ever switched on here; a later false value does not turn it off.
-            if (CustomElement.IsAllSelected)
+            if (CustomElement != null && CustomElement.IsAllSelected)
             {
                 (Control as TextView)?.SetSelectAllOnFocus(true);
             }
