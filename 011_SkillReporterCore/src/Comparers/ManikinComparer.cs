@@ -21,9 +21,9 @@ namespace SkillReporter.Core.Comparers
             if (y.BleDevice == null && y.UsbDevice == null)
                 return false;
 
-            // The wireless identifier decides when x has one. Otherwise cable identifiers are
+            // The wireless identifier decides when either device has one. Otherwise cable identifiers are
             // matched, and a missing identifier on both sides counts as a match.
-            if (x.BleDevice == null)
+            if (x.BleDevice == null && y.BleDevice == null)
                 return x.UsbDevice?.Id == y.UsbDevice?.Id;
 
             return x.BleDevice?.Id == y.BleDevice?.Id;
