@@ -21,7 +21,8 @@ namespace SkillReporter.Core.Infrastructure.Extensions
                 return new DateTime(
                     gregorian.GetYear(dateTime),
                     gregorian.GetMonth(dateTime),
-                    gregorian.GetDayOfMonth(dateTime));
+                    gregorian.GetDayOfMonth(dateTime),
+                    0, 0, 0, dateTime.Kind).Add(dateTime.TimeOfDay);
             }
 
             return dateTime;
