@@ -56,7 +56,7 @@ namespace SkillReporter.Core.Infrastructure.Extensions
             var result = string.Empty;
             if (!string.IsNullOrEmpty(txt))
             {
-                result = Regex.Replace(txt, @"([\u2700-\u27BF] |[\uE000-\uF8FF] |\uD83C[\uDC00-\uDFFF]|\uD83D[\uDC00-\uDFFF]|[\u2011-\u26FF] |\uD83E[\uDD10-\uDDFF])", string.Empty, RegexOptions.Singleline);
+                result = Regex.Replace(txt, @"([\u2700-\u27BF]|[\uE000-\uF8FF]|\uD83C[\uDC00-\uDFFF]|\uD83D[\uDC00-\uDFFF]|[\u2011-\u26FF]|\uD83E[\uDD10-\uDDFF])", string.Empty, RegexOptions.Singleline);
             }
 
             return result;
