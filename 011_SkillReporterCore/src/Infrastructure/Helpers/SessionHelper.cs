@@ -666,7 +666,7 @@ namespace SkillReporter.Core.Infrastructure.Helpers
                     };
 
                     sessionStats.SummaryStatisticCompression.CompressionRate = result.GuidelineIndependentBasic.MeanCompressionRate;
-                    sessionStats.SummaryStatisticCompression.CompressionRateToFastPercent = (byte)result.GuidelineDependentBasic.CompRateOkPerformance;
+                    sessionStats.SummaryStatisticCompression.CompressionRateToFastPercent = (byte)Math.Max(0, 100 - result.GuidelineDependentBasic.CompRateOkPerformance - result.GuidelineDependentBasic.CompRateLowPerformance);
                     sessionStats.SummaryStatisticCompression.CompressionRateToSlowPercent = (byte)result.GuidelineDependentBasic.CompRateLowPerformance;
                     sessionStats.SummaryStatisticCompression.CompressionRateLimits = sessionData.Limits.CompressionRateLimits;
                     sessionStats.SummaryStatisticCompression.AdequateCompressionRatePercentage = (byte)result.GuidelineDependentBasic.CompRateOkPerformance;
@@ -716,15 +716,14 @@ namespace SkillReporter.Core.Infrastructure.Helpers
                     sessionStats.SummaryStatisticVentilation.AverageVentilationVolume = (ushort)result.GuidelineIndependentBasic.MeanVentilationVolume;
                     sessionStats.SummaryStatisticVentilation.AverageNumberOfVentilationsPerCycle = result.AverageNumberOfVentilationsPerCycle;
                     sessionStats.SummaryStatisticVentilation.VentilationGoodCount = Convert.ToInt32(result.NumVentsTotal * (Convert.ToDouble(result.VolumeAdequatePerformance) / 100.0));
-                    // PreVentilationCount is still 0 here, since it is assigned a few lines below.
-                    // The subtraction therefore removes nothing, and the result is not floored at
-                    // 0.
-                    sessionStats.SummaryStatisticVentilation.VentilationHighCount = Convert.ToInt32(result.NumVentsTotal * (Convert.ToDouble(sessionStats.SummaryStatisticVentilation.VentilationHighPercent) / 100.0) - sessionStats.SummaryStatisticVentilation.PreVentilationCount);
+                    // Pre-ventilations are taken off the high count here, floored at 0, and are
+                    // counted back in by their own volume below.
+                    sessionStats.SummaryStatisticVentilation.PreVentilationCount = result.NumPreVents;
+                    sessionStats.SummaryStatisticVentilation.VentilationHighCount = Math.Max(0, Convert.ToInt32(result.NumVentsTotal * (Convert.ToDouble(sessionStats.SummaryStatisticVentilation.VentilationHighPercent) / 100.0) - sessionStats.SummaryStatisticVentilation.PreVentilationCount));
                     sessionStats.SummaryStatisticVentilation.VentilationLowCount = Convert.ToInt32(result.NumVentsTotal * (Convert.ToDouble(sessionStats.SummaryStatisticVentilation.VentilationLowPercent) / 100.0));
                     sessionStats.SummaryStatisticVentilation.VentilationLimits = sessionData.Limits.VentilationLimits;
                     sessionStats.SummaryStatisticVentilation.AverageInspiratoryTime = TimeSpan.FromMilliseconds(result.MeanVentilationInflationTime).TotalSeconds;
                     sessionStats.SummaryStatisticVentilation.VentilationsTotalCount = result.NumVentsTotal;
-                    sessionStats.SummaryStatisticVentilation.PreVentilationCount = result.NumPreVents;
 
                     if (sessionStats.SummaryStatisticVentilation.PreVentilationCount > 0)
                     {
