@@ -42,11 +42,10 @@ public class RegistrationResponseModel
     public DateTime Created { get; set; }
 
     /// <summary>
-    /// An int holds seconds only until 2038 and cannot hold a millisecond value, while the other
-    /// timestamps here are long.
+    /// Read as long like the other timestamps here, so a millisecond value fits.
     /// </summary>
     [JsonProperty("createdTimestamp")]
-    public int CreatedTimestamp { get; set; }
+    public long CreatedTimestamp { get; set; }
 
     [JsonProperty("emails")]
     public Emails Emails { get; set; }
