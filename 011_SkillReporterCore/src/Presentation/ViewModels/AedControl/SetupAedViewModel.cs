@@ -375,6 +375,9 @@ namespace SkillReporter.Core.Presentation.ViewModels.AedControl
                 case SetupAedViewType.Connection:
                     // A low battery stops the flow at Connection and shows the battery popup
                     // instead of moving on. TryAgain only hides that popup.
+                    if (aedDevice == null)
+                        break;
+
                     if (aedDevice.IsBatteryLow)
                     {
                         IsBatteryLowAvailable = true;
@@ -403,10 +406,9 @@ namespace SkillReporter.Core.Presentation.ViewModels.AedControl
                     break;
 
                 case SetupAedViewType.Rename:
-                    await RenameDevice().ConfigureAwait(false);
-                    // When the name fails validation, the flow stays on Rename so the error flags
-                    // remain visible.
-                    if (IsError)
+                    // When the name fails validation or the rename fails, the flow stays on Rename
+                    // so the error flags or the warning remain visible.
+                    if (!await RenameDevice().ConfigureAwait(false))
                     {
                         break;
                     }
@@ -474,7 +476,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.AedControl
             }
         }
 
-        private async Task RenameDevice()
+        private async Task<bool> RenameDevice()
         {
             // Each symbol must be non-empty. Both flags are worked out before IsError, so the view
             // can mark each empty field on its own.
@@ -482,7 +484,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.AedControl
             IsErrorSecondSymbol = string.IsNullOrEmpty(SecondSymbol);
             IsError = IsErrorFirstSymbol || IsErrorSecondSymbol;
             if (IsError)
-                return;
+                return false;
 
             // The name is rejected only when both symbols equal UnConfiguredAEDValue. In that case
             // just the second field is marked.
@@ -490,7 +492,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.AedControl
             {
                 IsError = true;
                 IsErrorSecondSymbol = true;
-                return;
+                return false;
             }
 
             try
@@ -517,11 +519,12 @@ namespace SkillReporter.Core.Presentation.ViewModels.AedControl
                         .ShowComfirmAsync(Resources.Warning, "Could not rename manikin", Resources.Okay,
                             AlertObjectViewType.Warning)
                         .ConfigureAwait(false);
-                    return;
+                    return false;
                 }
 
                 // The unit is disconnected only after a successful rename.
                 await ManikinsService.DisconnectDeviceAsync(aedDevice, true).ConfigureAwait(false);
+                return true;
             }
             finally
             {
@@ -557,7 +560,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.AedControl
             if (message.Device.State == DeviceState.Connected
                 && message.Device is AedDevice device)
             {
-                if (aedDevice != null)
+                if (aedDevice != null && aedDevice.Id != device.Id)
                     DisconnectAedDevice(aedDevice).Forget();
 
                 aedDevice = device;
