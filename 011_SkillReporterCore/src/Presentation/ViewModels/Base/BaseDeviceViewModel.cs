@@ -475,7 +475,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.Base
                 }
 
                 // These are the devices whose cells are no longer among the scanned devices.
-                var removeDevices = currentDevices.Except(devices, new ManikinComparer()).Select(i => i.BleDevice);
+                var removeDevices = currentDevices.Except(devices, new ManikinComparer());
 
                 if (removeDevices.Count() > 0)
                 {
