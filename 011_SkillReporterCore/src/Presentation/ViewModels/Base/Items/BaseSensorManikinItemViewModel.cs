@@ -409,8 +409,8 @@ namespace SkillReporter.Core.Presentation.ViewModels.Base.Items
             try
             {
                 // The flag is set before the await, so a second call made while subscription is
-                // still pending returns early instead of subscribing twice. It is not reset if
-                // SubscribeEventsAsync throws.
+                // still pending returns early instead of subscribing twice. It is reset if
+                // subscribing throws, so a later call can try again.
                 isEventsSubscribe = true;
                 subscriptionEventHandler = await SessionsService.SubscribeEventsAsync(Manikin);
                 // Little-firmware manikins get a handler that clamps depth to the upper
@@ -434,6 +434,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.Base.Items
             }
             catch (Exception ex)
             {
+                isEventsSubscribe = false;
                 ex.HandleException();
             }
         }
