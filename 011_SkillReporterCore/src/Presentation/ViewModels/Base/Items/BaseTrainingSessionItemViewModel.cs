@@ -1656,17 +1656,17 @@ namespace SkillReporter.Core.Presentation.ViewModels.Base.Items
         /// </summary>
         private void RemoveInactivityWaveCompressionChartPoint()
         {
-             var lastValue = SessionData.CompressionsChartDataToDraw?.Paths?.LastOrDefault()?.VisiblePoints;
+             var lastValue = SessionData.CompressionsChartDataToDraw?.Paths?.LastOrDefault()?.Values;
              var lastInactivity = SessionData.PausesAxisData.Areas?.LastOrDefault();
 
             // This is a no-op when there is no path or no pause area yet.
             if (lastValue == null || lastInactivity == null) return;
 
             var tempPath = new CompressionPathModel();
-            // Keeps only the points positioned after the start of the last pause area. SkipWhile
+            // Keeps only the points positioned before the start of the last pause area. TakeWhile
             // stops at the first later point, so points are assumed to be ordered by position. The
             // last path is then replaced with the trimmed copy.
-            tempPath.AddRange(lastValue.SkipWhile(x => x.Position <= lastInactivity.From));
+            tempPath.AddRange(lastValue.TakeWhile(x => x.Position < lastInactivity.From));
             SessionData.CompressionsChartDataToDraw.Paths.RemoveAt(SessionData.CompressionsChartDataToDraw.Paths.Count - 1);
             SessionData.CompressionsChartDataToDraw.Paths.Add(tempPath);
         }
