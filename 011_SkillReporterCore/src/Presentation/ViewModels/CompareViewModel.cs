@@ -290,10 +290,10 @@ namespace SkillReporter.Core.Presentation.ViewModels
 
         public string SecondSessionUpperLimit => SecondSession.DeviceInfo.DeviceFirmwareType != DeviceFirmwareType.Resusci
             ? Resources.High
-            : $"{FirstSession.Limits.VentilationLimits.UpperLimit} {Resources.Ml}";
+            : $"{SecondSession.Limits.VentilationLimits.UpperLimit} {Resources.Ml}";
         public string SecondSessionLowerLimit => SecondSession.DeviceInfo.DeviceFirmwareType != DeviceFirmwareType.Resusci
             ? Resources.Good
-            : $"{FirstSession.Limits.VentilationLimits.LowerLimit} {Resources.Ml}";
+            : $"{SecondSession.Limits.VentilationLimits.LowerLimit} {Resources.Ml}";
 
         public SummaryStatisticCompressionModel SecondSessionSummaryStatisticCompression =>
             SecondSession.SessionStatistic?.SummaryStatisticCompression;
