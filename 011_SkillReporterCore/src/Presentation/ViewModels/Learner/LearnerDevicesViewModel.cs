@@ -62,6 +62,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.Learner
     }
 
     private bool isPreviewSession;
+    private bool isPreviewStarting;
     private SubscriptionEventHandler subscriptionEventHandler;
 
     private CompressionComplete compressionComplete;
@@ -318,9 +319,11 @@ namespace SkillReporter.Core.Presentation.ViewModels.Learner
     {
       // Guards against starting twice, since Connected messages can arrive more than once and each
       // would otherwise resubscribe the compression handler.
-      if (isPreviewSession || await IsUnsupportedManikin()) return;
+      if (isPreviewSession || isPreviewStarting) return;
+      isPreviewStarting = true;
       try
       {
+        if (await IsUnsupportedManikin()) return;
         IsBusy = true;
         var target = BleManikinsItemSource.Cast<LearnerManikinItemViewModel>().FirstOrDefault(i => i.Device.Id == currentManikin.Id);
         // Waits for the battery read to finish before subscribing, polling every 500 ms with no
@@ -346,6 +349,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.Learner
       }
       finally
       {
+        isPreviewStarting = false;
         IsBusy = false;
       }
     }
