@@ -182,9 +182,9 @@ namespace SkillReporter.Core.Presentation.ViewModels.Learner
                 if (manikin == null)
                     return false;
 
-                // Only manikins that are both on Little firmware or Junior fall through to the
+                // Only manikins that are both on Little firmware and Junior fall through to the
                 // force-update check; any other manikin always allows two rescuers.
-                if (manikin.DeviceFirmwareType != DeviceFirmwareType.Little &&
+                if (manikin.DeviceFirmwareType != DeviceFirmwareType.Little ||
                     manikin.FamilyType != ManikinFamilyType.Junior)
                 {
                     return true;
