@@ -37,6 +37,8 @@ namespace SkillReporter.Core.Presentation.ViewModels.Main
         private string _title = Resources.MenuView_Title;
         private MenuItemViewModel selectedMenuItem;
         private bool isEnable;
+        private MvvmCross.Plugin.Messenger.MvxSubscriptionToken selectMenuToken;
+        private MvvmCross.Plugin.Messenger.MvxSubscriptionToken toggleEnableMenuToken;
         #endregion
         #region properties
 
@@ -188,8 +190,8 @@ namespace SkillReporter.Core.Presentation.ViewModels.Main
             InitializeMenu();
 
             // Weak references keep the subscriptions from holding this view model alive.
-            Messenger.Subscribe<SelectMenuMessage>(OnSelectedMenuMessage,MvvmCross.Plugin.Messenger.MvxReference.Weak);
-            Messenger.Subscribe<ToggleEnableMenuMessage>(OnToggleAvailabilityMenuMessage, MvvmCross.Plugin.Messenger.MvxReference.Weak);
+            selectMenuToken = Messenger.Subscribe<SelectMenuMessage>(OnSelectedMenuMessage,MvvmCross.Plugin.Messenger.MvxReference.Weak);
+            toggleEnableMenuToken = Messenger.Subscribe<ToggleEnableMenuMessage>(OnToggleAvailabilityMenuMessage, MvvmCross.Plugin.Messenger.MvxReference.Weak);
 
             return base.Initialize();
         }
