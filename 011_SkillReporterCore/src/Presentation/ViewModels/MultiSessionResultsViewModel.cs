@@ -194,9 +194,9 @@ namespace SkillReporter.Core.Presentation.ViewModels
             if (result == null)
                 return;
 
-            // Only a non-blank updated title triggers a refresh of the Title binding.
+            // Only a non-blank updated title triggers a refresh of the session's Title binding.
             if (!string.IsNullOrWhiteSpace(result.UpdatedTitle))
-                await RaisePropertyChanged(() => Title);
+                await data.RaisePropertyChanged(() => data.Title);
         }
 
         private void OnRemoveTraningSessionDataMessage(RemoveTraningSessionDataMessage message)
