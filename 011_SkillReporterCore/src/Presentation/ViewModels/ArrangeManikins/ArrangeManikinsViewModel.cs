@@ -154,6 +154,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.ArrangeManikins
                     // On failure the flag is cleared so a later call may retry; StopPreviewSession
                     // then skips the abort.
                     isPreviewSession = false;
+                    UnsubscribeToCharacteristics();
 
                     analyticsService.TrackError(exception);
                 }

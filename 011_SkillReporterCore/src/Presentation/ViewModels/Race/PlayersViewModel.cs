@@ -354,6 +354,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.Race
                 // can try again; the error is only reported, never rethrown to the fire-and-forget
                 // caller.
                 IsPreviewSession = false;
+                UnsubscribeToCharacteristics();
                 analyticsService.TrackError(e);
             }
             finally
