@@ -452,7 +452,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.Race
         }
 
         /// <summary>
-        /// Finished players sort first (false orders before true, and the sort is ascending on
+        /// Finished players sort first (true orders before false, as the sort is descending on
         /// IsFinished), then by descending score. Disappeared players get place 0 and do not use up
         /// a number, so the remaining places stay consecutive from 1.
         /// </summary>
@@ -461,7 +461,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.Race
             var place = 1u;
 
             ItemSource
-                .OrderBy(i => i.IsFinished)
+                .OrderByDescending(i => i.IsFinished)
                 .ThenByDescending(i => i.TotalScore)
                 .ForEach(i =>
                 {
