@@ -231,7 +231,7 @@ namespace SkillReporter.Core.Presentation.ViewModels
         /// </summary>
         public bool FirstSessionMeanDepthBarAvailable => 
             FirstSessionSummaryStatisticCompression.CompressionRate >
-            FirstSessionSummaryStatisticCompression.CompressionRateLimits.MinimumValueForGoodRelease;
+            FirstSessionSummaryStatisticCompression.CompressionRateLimits?.MinimumValueForGoodRelease;
         public string FirstSessionManikinType => FirstSession.DeviceInfo?.ManikinType;
         /// <summary>
         /// Totals fall back to 0 when the session has no CPR data or no statistics of that kind.
@@ -382,7 +382,7 @@ namespace SkillReporter.Core.Presentation.ViewModels
         /// </summary>
         public bool SecondSessionMeanDepthBarAvailable =>
             SecondSessionSummaryStatisticCompression.CompressionRate >
-            SecondSessionSummaryStatisticCompression.CompressionRateLimits.MinimumValueForGoodRelease;
+            SecondSessionSummaryStatisticCompression.CompressionRateLimits?.MinimumValueForGoodRelease;
 
         public string SecondSessionManikinType => SecondSession.DeviceInfo?.ManikinType;
         /// <summary>

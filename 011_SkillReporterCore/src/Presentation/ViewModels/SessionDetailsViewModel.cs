@@ -907,8 +907,8 @@ namespace SkillReporter.Core.Presentation.ViewModels
                 .OrderBy(i => i.StartTransitionTimeStamp).ToList();
             // Other pauses are the total pause time minus the peri-shock and ventilation pauses.
             // For 40 s total, 10 s peri-shock and 12 s ventilation, this gives 18 s.
-            // SummaryStatisticChestCompressionFraction must not be null here.
-            OtherPauseDuration = SummaryStatisticChestCompressionFraction.PauseDuration
+            // It is zero when SummaryStatisticChestCompressionFraction is missing.
+            OtherPauseDuration = SummaryStatisticChestCompressionFraction == null ? TimeSpan.Zero : SummaryStatisticChestCompressionFraction.PauseDuration
                 - SummaryStatisticChestCompressionFraction.PeriShockPauseDuration
                 - SummaryStatisticChestCompressionFraction.VentilationPauseDuration;
             InitializeChartData();
@@ -1138,12 +1138,12 @@ namespace SkillReporter.Core.Presentation.ViewModels
         /// <summary>
         /// TryChangeCompressionRateLimits rebuilds the rate limits when the measured rate exceeds
         /// MaxLimit, making the rate the new maximum, LowerLimit a third of it, and UpperLimit two
-        /// thirds. A rate of 150 gives limits of 150, 50 and 100. The negated &lt;= also takes this
-        /// path when the rate or its limits are null.
+        /// thirds. A rate of 150 gives limits of 150, 50 and 100. Missing limits skip it.
         /// </summary>
         private void TryChangeCompressionRateLimits()
         {
             if (SummaryStatisticCompression != null
+                && SummaryStatisticCompression.CompressionRateLimits != null
                 && !(SummaryStatisticCompression?.CompressionRate <=
                 SummaryStatisticCompression?.CompressionRateLimits?.MaxLimit))
             {
@@ -1342,13 +1342,12 @@ namespace SkillReporter.Core.Presentation.ViewModels
 		        pauseStartTime = chartPauseArea.From;
 		    }
 
-			// An earliest time counts only when it is not default(DateTime). When all three are
-			// present, the earlier of compression and ventilation is chosen here and pause is
-			// compared on the last line. Otherwise compression wins over ventilation even when
-			// ventilation is earlier, and the result stays default when both are missing.
+			// An earliest time counts only when it is not default(DateTime). When compression and
+			// ventilation are both present, the earlier of them is chosen here and pause is
+			// compared on the last line. Otherwise whichever one is present is used, and the
+			// result stays default when both are missing.
 			var startTime =  compressionStartTime != default(DateTime) && 
-                             ventilationStartTime != default(DateTime) && 
-                             pauseStartTime != default(DateTime)
+                             ventilationStartTime != default(DateTime)
                     ? compressionStartTime < ventilationStartTime
                         ? compressionStartTime
                         : ventilationStartTime

@@ -977,7 +977,7 @@ namespace SkillReporter.Forms.Services.Parsing.ParsingTypes
                 mainPaint.Color = Xamarin.Forms.Color.White.ToSKColor();
                 firstPageCanvas.DrawRect(rect, mainPaint);
             }
-            else if (mainSession.SessionStatistic.SummaryStatisticCompression.CompressionRate > mainSession.SessionStatistic.SummaryStatisticCompression.CompressionRateLimits.MinimumValueForGoodRelease)
+            else if (mainSession.SessionStatistic.SummaryStatisticCompression.CompressionRate > mainSession.SessionStatistic.SummaryStatisticCompression.CompressionRateLimits?.MinimumValueForGoodRelease)
             {
                 // Example: height 179 gives 82.34 per unit ratio. A mean depth equal to the lower
                 // limit puts the indicator 82.34 below the stack top.
