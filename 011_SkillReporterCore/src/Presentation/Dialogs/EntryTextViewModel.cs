@@ -94,9 +94,9 @@ namespace SkillReporter.Core.Presentation.Dialogs
         {
             base.OnPositiveTapAsync();
 
-            // SetResult throws if the source has already completed, unlike the TrySet calls used
-            // elsewhere.
-            CloseCompletionSource.SetResult(new EntryTextResult(Value));
+            // Only the first result is kept; a tap after the dialog already completed is ignored.
+            if (!CloseCompletionSource.TrySetResult(new EntryTextResult(Value)))
+                return Task.CompletedTask;
 
             return GoBack.ExecuteAsync();
         }

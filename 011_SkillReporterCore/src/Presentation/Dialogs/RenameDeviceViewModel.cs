@@ -137,7 +137,8 @@ namespace SkillReporter.Core.Presentation.Dialogs {
         protected override void OnNegativeTap() {
             base.OnNegativeTap();
 
-            CloseCompletionSource.SetResult(new RenameDeviceResult(isRenamed: false));
+            if (!CloseCompletionSource.TrySetResult(new RenameDeviceResult(isRenamed: false)))
+                return;
             GoBack.ExecuteAsync().Forget();
         }
         protected override async Task OnPositiveTapAsync() {
@@ -158,9 +159,10 @@ namespace SkillReporter.Core.Presentation.Dialogs {
                     return;
                 }
 
-                // SetResult throws if the source already has a result, so this path must run only
-                // once per dialog.
-                CloseCompletionSource.SetResult(new RenameDeviceResult(isRenamed));
+                // Only the first result is kept; a tap after the dialog already completed is
+                // ignored.
+                if (!CloseCompletionSource.TrySetResult(new RenameDeviceResult(isRenamed)))
+                    return;
                 await GoBack.ExecuteAsync();
             } catch (System.Exception e) { AsyncErrorHandler.HandleException(e); throw; } finally {
                 IsBusy = false;

@@ -58,8 +58,9 @@ namespace SkillReporter.Core.Presentation.ViewModels.Shared
             base.OnNegativeTap();
 
             // The result is set before navigating back, so whoever awaits the dialog gets the
-            // choice as the dialog closes. SetResult throws if a result was already set.
-            CloseCompletionSource.SetResult(new DialogResult(ResultAlertType.Negative));
+            // choice as the dialog closes. Only the first result is kept; later taps are ignored.
+            if (!CloseCompletionSource.TrySetResult(new DialogResult(ResultAlertType.Negative)))
+                return;
             GoBack.ExecuteAsync().Forget();
         }
 
@@ -68,7 +69,8 @@ namespace SkillReporter.Core.Presentation.ViewModels.Shared
             // Calls the negative tap base handler from the positive path as well.
             base.OnNegativeTap();
 
-            CloseCompletionSource.SetResult(new DialogResult(ResultAlertType.Positive));
+            if (!CloseCompletionSource.TrySetResult(new DialogResult(ResultAlertType.Positive)))
+                return Task.CompletedTask;
             // Unlike the negative path, navigation back is returned to the caller so it can be
             // awaited.
             return GoBack.ExecuteAsync();

@@ -58,9 +58,10 @@ namespace SkillReporter.Core.Presentation.ViewModels.Shared
         {
             base.OnNegativeTap();
 
-            // Completes the awaited dialog result before closing; a second SetResult on the same
-            // source would throw.
-            CloseCompletionSource.SetResult(new DialogResult(ResultAlertType.Negative));
+            // Completes the awaited dialog result before closing. Only the first result is kept;
+            // later taps are ignored.
+            if (!CloseCompletionSource.TrySetResult(new DialogResult(ResultAlertType.Negative)))
+                return;
             GoBack.ExecuteAsync().Forget();
         }
 
@@ -69,7 +70,8 @@ namespace SkillReporter.Core.Presentation.ViewModels.Shared
             // The positive path also calls the negative tap base handler.
             base.OnNegativeTap();
 
-            CloseCompletionSource.SetResult(new DialogResult(ResultAlertType.Positive));
+            if (!CloseCompletionSource.TrySetResult(new DialogResult(ResultAlertType.Positive)))
+                return Task.CompletedTask;
             // Returns the back-navigation task so the command can await the close.
             return GoBack.ExecuteAsync();
         }
