@@ -505,7 +505,6 @@ namespace SkillReporter.Core.Presentation.ViewModels.SignIn
                 }
                 if (result == ResultAlertType.Negative)
                 {
-                    await GoBack.ExecuteAsync();
                     return false;
                 }
                 throw new OperationCanceledException();
