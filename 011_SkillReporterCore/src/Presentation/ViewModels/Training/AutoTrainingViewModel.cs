@@ -160,6 +160,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.Training
         }
         protected override async Task OnStopSessionAsync()
         {
+            var previousState = SessionState;
             try
             {
                 // Guards against re-entry. Both the stop command and the automatic stop from the
@@ -210,6 +211,8 @@ namespace SkillReporter.Core.Presentation.ViewModels.Training
             }
             catch (Exception exception)
             {
+                if (SessionState == SessionState.Stopping)
+                    SessionState = previousState;
                 AnalyticsService.TrackError(exception);
             }
             finally
@@ -266,9 +269,9 @@ namespace SkillReporter.Core.Presentation.ViewModels.Training
 
                     SetDefaultData(true, false);
 
-                    // ForEach with an async lambda does not wait for the starts to finish. The
-                    // following delay is the only pause before the state is set to Started.
-                    ItemSource.Where(manikin => manikin.IsManikinConnected).ForEach(async (item) => await item.StartSessionAsync());
+                    // Each start is awaited in turn before the state is set to Started.
+                    foreach (var item in ItemSource.Where(manikin => manikin.IsManikinConnected))
+                        await item.StartSessionAsync();
 
                     await Task.Delay(500);
                 }
