@@ -208,9 +208,9 @@ namespace SkillReporter.Core.Presentation.ViewModels.Training
 
         private void OnUpdateDeviceStatusMessage(UpdateDeviceStatusMessage message)
         {
-            // Messages about devices not on this screen are ignored.
+            // Messages about devices not on this screen are ignored unless they report a connection.
             var item = ItemSource.FirstOrDefault(i => i.Manikin.Id == message.Device.Id);
-            if (item == null)
+            if (item == null && message.Device.State != DeviceState.Connected)
             {
                 return;
             }
@@ -228,9 +228,13 @@ namespace SkillReporter.Core.Presentation.ViewModels.Training
                     break;
 
                 case DeviceState.Connected:
-                    if (item == null && !message.Device.IsInDFUMode)
+                    // A newly connected manikin joins on the same terms as in InitializeManikins.
+                    if (item == null && message.Device is ManikinDevice manikin
+                                     && manikin.DeviceFirmwareType == DeviceFirmwareType.Little
+                                     && manikin.FamilyType == ManikinFamilyType.Baby
+                                     && !manikin.IsInDFUMode)
                     {
-                        item = new BabyTrainingItemViewModel(message.Device as ManikinDevice, CryCommand, SettingService, dialogService);
+                        item = new BabyTrainingItemViewModel(manikin, CryCommand, SettingService, dialogService);
                         ItemSource.Add(item);
                         RaisePropertyChanged(() => CanStartSession);
                     }
