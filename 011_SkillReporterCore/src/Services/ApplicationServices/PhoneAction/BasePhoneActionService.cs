@@ -88,9 +88,9 @@ namespace SkillReporter.Core.Services.ApplicationServices.PhoneAction
                 return;
             }
 
-            // A device already in Landscape or PortraitFlipped keeps its current orientation; any
+            // A device already in Landscape or LandscapeFlipped keeps its current orientation; any
             // other orientation is forced to Landscape.
-            if (CrossDeviceOrientation.Current.CurrentOrientation == DeviceOrientations.Landscape ||  CrossDeviceOrientation.Current.CurrentOrientation == DeviceOrientations.PortraitFlipped)
+            if (CrossDeviceOrientation.Current.CurrentOrientation == DeviceOrientations.Landscape ||  CrossDeviceOrientation.Current.CurrentOrientation == DeviceOrientations.LandscapeFlipped)
             {
                 CrossDeviceOrientation.Current.LockOrientation(CrossDeviceOrientation.Current.CurrentOrientation);
                 return;
