@@ -33,6 +33,8 @@ namespace SkillReporter.Core.Services.Files
         {
             string fileNameWithPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), fileName);
             var stream = File.Create(fileNameWithPath);
+            stream.Write(bytes, 0, bytes.Length);
+            stream.Flush();
             return Task.FromResult(new FileData(fileNameWithPath, stream));
         }
         
