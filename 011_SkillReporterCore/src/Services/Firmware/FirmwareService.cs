@@ -290,8 +290,10 @@ namespace SkillReporter.Core.Services.Firmware
 
                 case DeviceFirmwareType.Little:
                     // FirstOrDefault returns null when no previous package fits this device type,
-                    // and the next line then dereferences it.
+                    // and no installation is returned then.
                     var lastPackage = Zalrevel.Ble.Firmware.LittleManikins.Packages.PreviousToLatestOnes.FirstOrDefault(i => i.CompatibleDeviceTypes.Contains(device.BleDevice.DeviceType));
+                    if (lastPackage == null)
+                        return null;
                     var littlePackage = new FirmwarePackage(lastPackage.SourceAssembly, lastPackage.ManifestResourceName);
                     return new FirmwareInstallationOnLittle(device.Id, littlePackage);
             }
