@@ -133,13 +133,17 @@ namespace SkillReporter.Core.Services.Manikins.Scaners
         public async Task<bool> ConnectDeviceAsync(ZalrevelDevice device)
         {
             var result = false;
+            var acquired = false;
             try
             {
-                // The result of WaitAsync is ignored, so after 60 seconds the connect carries on
-                // even if the semaphore was not acquired. The finally block still calls Release,
-                // so the count can rise above one and SemaphoreSlim(1, 1) then throws
-                // SemaphoreFullException.
-                await semaphoreSlim.WaitAsync(TimeSpan.FromMilliseconds(SyncTimeoutInMilliseconds));
+                // If the semaphore is not acquired within 60 seconds, the connect gives up and
+                // returns false without releasing it.
+                acquired = await semaphoreSlim.WaitAsync(TimeSpan.FromMilliseconds(SyncTimeoutInMilliseconds));
+                if (!acquired)
+                {
+                    return false;
+                }
+
                 this.connectingDevice = device;
                 result = await device.BleDevice.ConnectAsync();
                 if (result)
@@ -160,10 +164,13 @@ namespace SkillReporter.Core.Services.Manikins.Scaners
             }
             finally
             {
-                // The connecting device is cleared and the semaphore released on every path,
-                // including failures.
-                this.connectingDevice = null;
-                semaphoreSlim.Release();
+                // The connecting device is cleared and the semaphore released on every path where
+                // it was acquired, including failures.
+                if (acquired)
+                {
+                    this.connectingDevice = null;
+                    semaphoreSlim.Release();
+                }
             }
         }
 
@@ -201,11 +208,12 @@ namespace SkillReporter.Core.Services.Manikins.Scaners
 
         public async Task DisconnectDeviceAsync(ZalrevelDevice device)
         {
+            var acquired = false;
             try
             {
-                // Same timeout rule as in ConnectDeviceAsync: the boolean result is not checked,
-                // and Release in finally runs whether or not the wait succeeded.
-                await semaphoreSlim.WaitAsync(TimeSpan.FromMilliseconds(SyncTimeoutInMilliseconds));
+                // After 60 seconds without the semaphore the disconnect still runs, so the user's
+                // disconnect is not lost; Release in finally runs only if the wait succeeded.
+                acquired = await semaphoreSlim.WaitAsync(TimeSpan.FromMilliseconds(SyncTimeoutInMilliseconds));
                 await (device.BleDevice?.DisconnectAsync() ?? Task.CompletedTask);
             }
             catch (Exception e)
@@ -214,7 +222,10 @@ namespace SkillReporter.Core.Services.Manikins.Scaners
             }
             finally
             {
-                semaphoreSlim.Release();
+                if (acquired)
+                {
+                    semaphoreSlim.Release();
+                }
             }
         }
 
