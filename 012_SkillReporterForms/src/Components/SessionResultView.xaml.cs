@@ -20,7 +20,7 @@ namespace SkillReporter.Forms.Components
             set => SetValue(CountItemsProperty, value);
         }
 
-        public static readonly BindableProperty ScoreProperty = BindableProperty.Create(nameof(ScoreProperty), typeof(float),
+        public static readonly BindableProperty ScoreProperty = BindableProperty.Create(nameof(Score), typeof(float),
             typeof(SessionResultView), null, BindingMode.TwoWay);
 
         public float Score
