@@ -260,6 +260,7 @@ namespace SkillReporter.Forms.Components
             if (!(bindable is TitleRangeSliderView view))
                 return;
             view.LowerSlider.Minimum = double.Parse(newValue.ToString());
+            view.UpperSlider.Minimum = view.LowerSlider.Minimum;
         }
 
         private static void OnLowerValuePropertyChanged(BindableObject bindable, object oldValue, object newValue)
@@ -267,8 +268,7 @@ namespace SkillReporter.Forms.Components
             if (!(bindable is TitleRangeSliderView view))
                 return;
 
-            // The upper slider's minimum follows the lower slider's minimum, because MinimumValue
-            // only sets the lower slider.
+            // The upper slider's minimum follows the lower slider's minimum.
             if (view.UpperSlider.Minimum != view.LowerSlider.Minimum)
             {
                 view.UpperSlider.Minimum = view.LowerSlider.Minimum;
