@@ -13,7 +13,7 @@ namespace SkillReporter.Forms.Infrastructure.Helpers
         public static DeviceOrientation Orientation => Application.Current.MainPage.Width > Application.Current.MainPage.Height ? DeviceOrientation.Landscape : DeviceOrientation.Portrait;
         
         /// <summary>
-        /// Uses the first modal page if any exist, otherwise the main page, then descends into
+        /// Uses the top (last pushed) modal page if any exist, otherwise the main page, then descends into
         /// containers. Returns null if the page found is not an MvxContentPage.
         /// </summary>
         public static MvxContentPage GetCurrentPage()
@@ -24,7 +24,7 @@ namespace SkillReporter.Forms.Infrastructure.Helpers
 
             if (navigationStack.Any())
             {
-                lastPage = GetNextPage(navigationStack.FirstOrDefault());
+                lastPage = GetNextPage(navigationStack.LastOrDefault());
             }
             else
             {
