@@ -197,7 +197,7 @@ namespace SkillReporter.Forms.Services.Parsing.ParsingTypes
                                         if (mainSession.Protocol == ResuscitationProtocolType.Ventilations)
                                         {
                                             pageCommonSkia.Text(Resources.VentilationOnly, TimeLineTitlePaddingLeft, ventilationDataY, 12, null, true);
-                                            DrawRate(ventilationRateY, mainSession.Limits.VentilationRateLimits.UpperLimit, mainSession.Limits.VentilationRateLimits.LowerLimit, mainSession.VentilationRateChartData.Paths);
+                                            DrawRate(ventilationRateY, mainSession.Limits.VentilationRateLimits.UpperLimit, mainSession.Limits.VentilationRateLimits.LowerLimit, mainSession.VentilationRateChartData?.Paths);
                                         }
                                     }
                                     DrawTime(pageIndex - 1, columnTitleRate);
@@ -955,11 +955,11 @@ namespace SkillReporter.Forms.Services.Parsing.ParsingTypes
 
             // Circles
 
-            var totalCompressions = mainSession.CprData?.GeneralCompressionStatistics?.TotalNumberOfCompressions.ToString();
+            var totalCompressions = mainSession.CprData?.GeneralCompressionStatistics?.TotalNumberOfCompressions.ToString() ?? string.Empty;
             pageCommonSkia.Text(totalCompressions, totalCompressionTextY, compressionNumberY, 14, null, true);
 
             // The label offset grows 5 units per digit. If there are no compression statistics,
-            // totalCompressions is null and Length throws.
+            // totalCompressions is empty and the offset is zero.
             var totalCompresionCount = totalCompressions.Length * 5;
             pageCommonSkia.Text(Resources.ResultDetailsView_Total_Compressions, totalCompressionX + totalCompresionCount, compressionNumberY, 14, null, false);
 
@@ -1115,7 +1115,7 @@ namespace SkillReporter.Forms.Services.Parsing.ParsingTypes
             pageCommonSkia.Card("lungs.svg", 32, 32, Resources.Ventilation, mainCardWidth, mainCardHeight);
 
             // Circles
-            pageCommonSkia.Text(mainSession.CprData?.GeneralVentilationStatistics?.NumberOfVentilations.ToString(), totalCompressionTextY, compressionNumberY, 14, null, true);
+            pageCommonSkia.Text(mainSession.CprData?.GeneralVentilationStatistics?.NumberOfVentilations.ToString() ?? string.Empty, totalCompressionTextY, compressionNumberY, 14, null, true);
 
             // This is the digit count, not a pixel width, so the label is shifted only 1 unit per
             // digit.
@@ -1418,6 +1418,7 @@ namespace SkillReporter.Forms.Services.Parsing.ParsingTypes
             }
 
             canvas.Restore();
+            mainPaint.Style = SKPaintStyle.Fill;
 
             var middleItemMarginTop = gutterWidth + gutterColumnTextPadding;
 
