@@ -95,7 +95,7 @@ namespace SkillReporter.Forms.Views.Learner
             // The expand runs over the first half of the 1000 ms length, which is 500 ms.
             animation.Add(0, 0.5, expandAction);
             var backAction = new Xamarin.Forms.Animation(x => ConnectedManikinImage.Scale = x,
-                ConnectedManikinImage.Scale, 1, Easing.SinOut);
+                1.5, 1, Easing.SinOut);
             animation.Add(0.5, 1, backAction);
 
             // run new animation

@@ -64,7 +64,7 @@ namespace SkillReporter.Forms.Views.Race.Cells
             var up = new Animation(d => { AmbulanceImage.Scale = d; }, AmbulanceImage.Scale, 1.5, Easing.SinIn);
             animation.Add(0, 0.5, up);
 
-            var down = new Animation(d => { AmbulanceImage.Scale = d; }, AmbulanceImage.Scale, 1.0, Easing.SinOut);
+            var down = new Animation(d => { AmbulanceImage.Scale = d; }, 1.5, 1.0, Easing.SinOut);
             animation.Add(0.5, 1, down);
 
             // Frames run every 16 ms over 1000 ms, so the first half covers the first 500 ms and
