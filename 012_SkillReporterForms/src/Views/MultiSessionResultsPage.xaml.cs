@@ -161,7 +161,7 @@ namespace SkillReporter.Forms.Views
                         // A basis of about one sixth of the row width applies per card. The
                         // explicit width below then lets more cards extend the row.
                         basis = 0.167f;
-                        ScrollContainer.Orientation = ScrollOrientation.Neither;
+                        ScrollContainer.Orientation = ScrollOrientation.Horizontal;
                         // Each card reserves 108 units, so 5 cards give a 540-unit-wide container.
                         ItemsContainer.WidthRequest = 108 * ItemsContainer.Children.Count;
                     }
