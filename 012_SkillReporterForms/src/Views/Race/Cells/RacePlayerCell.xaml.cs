@@ -19,6 +19,7 @@ namespace SkillReporter.Forms.Views.Race.Cells
 
         List<CheckPoint> checkPoints;
         bool allCheckPointsPassed;
+        RacePlayerItemViewModel movementViewModel;
 
         public RacePlayerCell()
         {
@@ -27,7 +28,12 @@ namespace SkillReporter.Forms.Views.Race.Cells
         
         protected override void OnBindingContextChanged()
         {
-            // This handler is added on every binding context change and never removed.
+            // The handler is moved from the previous view model to the current one on every binding context change.
+            if (movementViewModel != null)
+            {
+                movementViewModel.AmbulanceMovement -= SetSpeed;
+            }
+            movementViewModel = ViewModel;
             ViewModel.AmbulanceMovement += SetSpeed;
             base.OnBindingContextChanged();
         }
