@@ -87,9 +87,8 @@ namespace SkillReporter.Forms.Views.Race.Cells
 
         private static void RefreshSurface(BindableObject bindable, object oldValue, object newValue)
         {
-            // Only a non-empty string value triggers a redraw, so changes to TipType,
-            // ImageScaleRequest, LabelHeight and FontSize return here without repainting.
-            if (string.IsNullOrEmpty(newValue as string)) return;
+            // An empty string value does not trigger a redraw; any other change repaints the surface.
+            if (newValue is string stringValue && string.IsNullOrEmpty(stringValue)) return;
 
             (bindable as RaceTipCell)?.Surface?.InvalidateSurface();
         }
