@@ -137,14 +137,12 @@ namespace SkillReporter.Forms.Views
 			switch (e.StatusType)
 			{
 				case GestureStatus.Running:
-					if ((currentPanPosition > 0 && currentPanPosition < 0) || (currentPanPosition < 0 && currentPanPosition > 0))
-					{
-						currentPanPosition = 0;
-					}
-					// TotalX is cumulative from the start of the gesture. currentPanPosition is
-					// passed by ref so the view model can keep its own progress across Running
-					// updates within one drag.
-					ViewModel.ScrollTimeline(e.TotalX, CompressionsChart.Width, ref currentPanPosition);
+					// TotalX is cumulative from the start of the gesture, so a drag that turns back
+					// needs no reset. currentPanPosition is the offset already applied in this drag;
+					// the view model returns the step still to apply.
+					var step = currentPanPosition;
+					ViewModel.ScrollTimeline(e.TotalX, CompressionsChart.Width, ref step);
+					currentPanPosition += step;
 					break;
 				case GestureStatus.Completed:
 					// Reset when the drag ends so the next drag starts from zero rather than from
