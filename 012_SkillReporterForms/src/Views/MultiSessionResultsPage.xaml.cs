@@ -109,6 +109,7 @@ namespace SkillReporter.Forms.Views
             // is kept, instead of the page failing.
             try
             {
+                ItemsContainer.WidthRequest = -1;
                 if (DeviceDisplay.MainDisplayInfo.Orientation == DisplayOrientation.Portrait)
                 {
                     if (ItemsContainer.Children.Count == 2)

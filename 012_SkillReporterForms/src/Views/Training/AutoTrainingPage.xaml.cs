@@ -174,6 +174,7 @@ namespace SkillReporter.Forms.Views.Training
 
         private void SetFlexLayoutParametersForPhone()
         {
+            ItemsContainer.WidthRequest = -1;
             var isPortrait = DeviceDisplay.MainDisplayInfo.Orientation == DisplayOrientation.Portrait;
             if (isPortrait)
             {

@@ -213,6 +213,7 @@ namespace SkillReporter.Forms.Views.Training
 
         private void SetFlexLayoutParametersForPhone()
         {
+            ItemsContainer.WidthRequest = -1;
             if (DeviceDisplay.MainDisplayInfo.Orientation == DisplayOrientation.Portrait)
             {
                 if (ItemsContainer.Children.Count == 1)
