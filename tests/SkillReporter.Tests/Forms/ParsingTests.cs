@@ -135,5 +135,19 @@ namespace SkillReporter.Tests.Forms
             Assert.StartsWith("%PDF", pdf);
             Assert.Equal(pages, System.Text.RegularExpressions.Regex.Matches(pdf, @"/Type\s*/Page\b").Count);
         }
+
+        [Fact]
+        public void Pdf_ExportsASessionWithoutCprStatisticsOrRateLimits()
+        {
+            Xamarin.Essentials.FileSystem.HostFolder = Directory.CreateTempSubdirectory().FullName;
+            MvvmCross.IoC.MvxIoCProvider.Initialize().RegisterSingleton<ISettingService>(new SettingService());
+            var session = Session();
+            session.CprData = null;
+            session.SessionStatistic.SummaryStatisticCompression.CompressionRateLimits = null;
+            var stream = new MemoryStream();
+            new PdfParser().ParserSession(stream, session, null, null, true);
+
+            Assert.StartsWith("%PDF", Encoding.ASCII.GetString(stream.ToArray()));
+        }
     }
 }

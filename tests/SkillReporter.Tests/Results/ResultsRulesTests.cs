@@ -6,12 +6,14 @@ using System.Threading.Tasks;
 using MvvmCross;
 using MvvmCross.Navigation;
 using SkillReporter.Core.Models;
+using SkillReporter.Core.Models.Devices;
 using SkillReporter.Core.Models.Enums;
 using SkillReporter.Core.Models.Training;
 using SkillReporter.Core.Presentation.Navigation.Parameters;
 using SkillReporter.Core.Presentation.ViewModels;
 using SkillReporter.Core.Presentation.ViewModels.SessionHistory;
 using SkillReporter.Core.Services.Analytics;
+using SkillReporter.Core.Services.ApplicationServices.PhoneAction;
 using SkillReporter.Core.Services.Database;
 using SkillReporter.Core.Services.Dialogs;
 using SkillReporter.Core.Services.EnvironmentConfiguration;
@@ -24,6 +26,7 @@ using SkillReporter.Tests.Core;
 using Xunit;
 using Zalrevel.Ble.ServiceDefinitions.Session;
 using Zalrevel.LifeDesign.XamarinQcpr.Components.Common;
+using Resources = SkillReporter.Core.Presentation.Localization.Resources;
 
 namespace SkillReporter.Tests.Results
 {
@@ -136,11 +139,7 @@ namespace SkillReporter.Tests.Results
             try
             {
                 var history = await History(Fake<IDialogService>.Create());
-                var details = new SessionDetailsViewModel(Mvx.IoCProvider.Resolve<MvvmCross.Plugin.Messenger.IMvxMessenger>(), Fake<IDatabaseService>.Create(),
-                    Fake<IDialogService>.Create(), Fake<IParsingService>.Create(), Fake<IFileService>.Create(), Fake<ISessionsService>.Create(),
-                    new RuntimeValuesService(), Mvx.IoCProvider.Resolve<IEnvironmentConfigurationService>());
-                details.Prepare(new SessionDetailsParameter(Sessions[0], "Results", false));
-                await details.Initialize();
+                var details = await Details(Sessions[0]);
 
                 Assert.Equal(pro, history.IsAllowExport);
                 Assert.Equal(pro, history.IsAllowCompare);
@@ -153,6 +152,34 @@ namespace SkillReporter.Tests.Results
                 settings.IsFreeUser = null;
                 settings.IsLearnerUser = false;
             }
+        }
+
+        [Fact]
+        public async Task CompareShowsEachSessionsOwnVentilationLimitsAndASessionWithoutRateLimitsOpens()
+        {
+            var first = Session("Alpha", 2, 120, 70, ResuscitationProtocolType.CPR, "Resusci Anne");
+            var second = Session("Bravo", 3, 60, 90, ResuscitationProtocolType.CPR, "Resusci Anne");
+            first.Limits = new LimitsSettingsModel { VentilationLimits = new Limits { LowerLimit = 400, UpperLimit = 700 } };
+            second.Limits = new LimitsSettingsModel { VentilationLimits = new Limits { LowerLimit = 500, UpperLimit = 600 } };
+            first.DeviceInfo.DeviceFirmwareType = second.DeviceInfo.DeviceFirmwareType = DeviceFirmwareType.Resusci;
+            second.SessionStatistic.SummaryStatisticCompression.CompressionRateLimits = null;
+
+            var compare = new CompareViewModel(Fake<ISessionsService>.Create(), Fake<IDialogService>.Create(), Fake<IPhoneActionService>.Create());
+            compare.Prepare(new CompareParameter(first, second));
+
+            Assert.Equal(new[] { $"500 {Resources.Ml}", $"600 {Resources.Ml}" }, new[] { compare.SecondSessionLowerLimit, compare.SecondSessionUpperLimit });
+            Assert.False(compare.SecondSessionMeanDepthBarAvailable);
+            Assert.Equal("Bravo", (await Details(second)).SessionIitle);
+        }
+
+        private static async Task<SessionDetailsViewModel> Details(TraningSessionDataModel session)
+        {
+            var details = new SessionDetailsViewModel(Mvx.IoCProvider.Resolve<MvvmCross.Plugin.Messenger.IMvxMessenger>(), Fake<IDatabaseService>.Create(),
+                Fake<IDialogService>.Create(), Fake<IParsingService>.Create(), Fake<IFileService>.Create(), Fake<ISessionsService>.Create(),
+                new RuntimeValuesService(), Mvx.IoCProvider.Resolve<IEnvironmentConfigurationService>());
+            details.Prepare(new SessionDetailsParameter(session, "Results", false));
+            await details.Initialize();
+            return details;
         }
 
         private static TraningSessionDataModel Session(string title, int day, int seconds, byte score, ResuscitationProtocolType protocol, string manikin)
