@@ -578,9 +578,9 @@ namespace SkillReporter.Core.Infrastructure.Extensions
         /// Unknown pad states fall back to leaving pad detection to the ECG, the same as
         /// NotOverriden.
         /// </summary>
-        public static EAedCommandParameters ToAedPads(this PadsType language)
+        public static EAedCommandParameters ToAedPads(this PadsType padsType)
         {
-            switch (language)
+            switch (padsType)
             {
                 case PadsType.NotOverriden: return EAedCommandParameters.PADS_BASED_ON_ECG;
                 case PadsType.OverridenAsPadsOff: return EAedCommandParameters.FORCE_PADS_OFF;
@@ -608,9 +608,9 @@ namespace SkillReporter.Core.Infrastructure.Extensions
         /// The default returns the pads-based-on-ECG parameter, not a CPR cycle parameter, so an
         /// unknown duration sends a pads command.
         /// </summary>
-        public static EAedCommandParameters ToAedCprPauseDuration(this CPRCycleDuration controlScenario)
+        public static EAedCommandParameters ToAedCprPauseDuration(this CPRCycleDuration cprPauseDuration)
         {
-            switch (controlScenario)
+            switch (cprPauseDuration)
             {
                 case CPRCycleDuration.International: return EAedCommandParameters.CPR_CYCLE_INTERNATIONAL;
                 case CPRCycleDuration.Norwegian: return EAedCommandParameters.CPR_CYCLE_NORWEGIAN;

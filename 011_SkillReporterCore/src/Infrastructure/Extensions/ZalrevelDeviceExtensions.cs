@@ -46,10 +46,10 @@ namespace SkillReporter.Core.Infrastructure.Extensions
                 return false;
             }
 
-            var outdatedFirmwareType = device.DeviceType.ToDeviceFirmware();
+            var firmwareType = device.DeviceType.ToDeviceFirmware();
             var manikinFamily = device.DeviceType.ToManikinFamily();
 
-            if (outdatedFirmwareType == DeviceFirmwareType.Little
+            if (firmwareType == DeviceFirmwareType.Little
                 && (manikinFamily == ManikinFamilyType.Anne
                     || manikinFamily == ManikinFamilyType.Junior))
             {

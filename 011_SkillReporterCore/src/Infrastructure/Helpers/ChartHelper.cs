@@ -91,12 +91,12 @@ namespace SkillReporter.Core.Infrastructure.Helpers
 
             try
             {
-                var first = from.FirstOrDefault(x => ((CompressionPointModel)x).PointType == CompressionPointType.MaxCompressionPoint);
-                var last = from.FirstOrDefault();
+                var maxPoint = from.FirstOrDefault(x => ((CompressionPointModel)x).PointType == CompressionPointType.MaxCompressionPoint);
+                var startPoint = from.FirstOrDefault();
 
                 // A gap of at least one second between the first point and the max point is drawn
                 // as a separate leading path, so a pause is not bent into the compression curve.
-                if (first is CompressionPointModel firstPoint && last is CompressionPointModel lastPoint && firstPoint?.TimeStamp - lastPoint?.TimeStamp >= 1000)
+                if (maxPoint is CompressionPointModel maxPointModel && startPoint is CompressionPointModel startPointModel && maxPointModel?.TimeStamp - startPointModel?.TimeStamp >= 1000)
                 {
                     var timeSpanPath = new CompressionPathModel {IsGood = true};
                     timeSpanPath.AddRange(from.TakeWhile(x => ((CompressionPointModel)x).PointType != CompressionPointType.MaxCompressionPoint));
@@ -248,9 +248,9 @@ namespace SkillReporter.Core.Infrastructure.Helpers
                 //INFO compression-path #2: up-to-min paths
 
                 var upToMin = new CompressionPathModel {IsCompression = true};
-                var skip2 = path.Values.SkipWhile(x => ((CompressionPointModel)x).PointType != CompressionPointType.MiddleUpPoint);
-                var take2 = skip2.TakeWhile(x => ((CompressionPointModel)x).PointType != CompressionPointType.MiddleDownPoint);
-                upToMin.AddRange(take2);
+                var fromMiddleUp = path.Values.SkipWhile(x => ((CompressionPointModel)x).PointType != CompressionPointType.MiddleUpPoint);
+                var middleUpToMiddleDown = fromMiddleUp.TakeWhile(x => ((CompressionPointModel)x).PointType != CompressionPointType.MiddleDownPoint);
+                upToMin.AddRange(middleUpToMiddleDown);
 
                 var middleDownPoint = path.Values.FirstOrDefault(x => ((CompressionPointModel)x).PointType == CompressionPointType.MiddleDownPoint);
                 if (middleDownPoint != null)
@@ -277,9 +277,9 @@ namespace SkillReporter.Core.Infrastructure.Helpers
                 {
                     minToRelease.Add(middleDownPointForRelease);
 
-                    var skip1 = path.Values.SkipWhile(x => ((CompressionPointModel)x).PointType != CompressionPointType.MiddleDownPoint);
-                    var take1 = skip1.TakeWhile(x => ((CompressionPointModel)x).PointType != CompressionPointType.RelaxationPoint);
-                    minToRelease.AddRange(take1);
+                    var fromMiddleDown = path.Values.SkipWhile(x => ((CompressionPointModel)x).PointType != CompressionPointType.MiddleDownPoint);
+                    var middleDownToRelease = fromMiddleDown.TakeWhile(x => ((CompressionPointModel)x).PointType != CompressionPointType.RelaxationPoint);
+                    minToRelease.AddRange(middleDownToRelease);
 
                     var releaseCompressionPoint = path.Values.FirstOrDefault(x => ((CompressionPointModel)x).PointType == CompressionPointType.RelaxationPoint);
                     if (releaseCompressionPoint is CompressionPointModel releasePoint)

@@ -173,9 +173,9 @@ namespace SkillReporter.Core.Infrastructure.Helpers
                     {
                         // Little firmware without the protocol characteristic keeps its current
                         // guideline, and the call returns without an error.
-                        var result = await SessionServiceDefinition.CprProtocol.HasCharacteristicAsync(manikin.BleDevice);
+                        var hasProtocolCharacteristic = await SessionServiceDefinition.CprProtocol.HasCharacteristicAsync(manikin.BleDevice);
 
-                        if (!result)
+                        if (!hasProtocolCharacteristic)
                         {
                             return;
                         }
@@ -860,11 +860,11 @@ namespace SkillReporter.Core.Infrastructure.Helpers
             var firstCompression = sessionData.CompressionData?.FirstOrDefault();
             // Only ventilations whose inflation ends before the first compression stroke stops are
             // counted. With no compressions, every ventilation is counted.
-            var allVentilations = firstCompression != null
+            var preVentilations = firstCompression != null
                 ? sessionData.VentilationData.Where(v => v.StartTime + v.InflationTime < firstCompression.StartTime + firstCompression.TimeToStop).ToList()
                 : sessionData.VentilationData;
 
-            foreach (var vent in allVentilations)
+            foreach (var vent in preVentilations)
             {
                 // A volume at or above the upper limit counts as high. From the lower limit up to
                 // the upper limit it counts as good, and below the lower limit it counts as low.

@@ -258,7 +258,7 @@ namespace SkillReporter.Core.Presentation.ViewModels
 
                     // Runs synchronously despite its name. It resets the child and baby CPR ratios
                     // to the ones tied to the rescuer count for the current guideline.
-                    UpdateChestCompressionTargetTypeAsync();
+                    UpdateChestCompressionTargetType();
                 }
             }
         }
@@ -890,10 +890,10 @@ namespace SkillReporter.Core.Presentation.ViewModels
             RaiseAllPropertiesChanged();
 
             // Moves the three CPR spinners onto the ratios stored in the newly loaded settings.
-            UpdateAdultCpr();
+            UpdateCprSpinnerModels();
         }
 
-        private void UpdateChestCompressionTargetTypeAsync()
+        private void UpdateChestCompressionTargetType()
         {
             // Until both settings are loaded there is nothing to update. This guard also covers
             // the target being set before the guideline is applied.
@@ -1047,7 +1047,7 @@ namespace SkillReporter.Core.Presentation.ViewModels
             SelectedGuideline = SettingService.Guideline;
 
             // This must run after the settings are assigned, because it dereferences all three.
-            UpdateAdultCpr();
+            UpdateCprSpinnerModels();
 
             // The setters above may have set HasChanges while the state was only partly loaded, so
             // it is cleared at the end.
@@ -1072,7 +1072,7 @@ namespace SkillReporter.Core.Presentation.ViewModels
 
             SessionStartTypeSpinnerModel = SessionStartTypeItemSource.FirstOrDefault(i => (SessionStartType)i.EnumValue == SettingService.SessionStartType);
             ChestCompressionTargetSpinnerModel = ChestCompressionTargetItemSource.FirstOrDefault(i => (ChestCompressionTargetType)i.EnumValue == SettingService.ChestCompressionTarget);
-            UpdateAdultCpr();
+            UpdateCprSpinnerModels();
 
             RaiseAllPropertiesChanged();
             HasChanges = false;
@@ -1120,7 +1120,7 @@ namespace SkillReporter.Core.Presentation.ViewModels
         /// A null setting throws here. This must only be called after all three settings are
         /// assigned.
         /// </summary>
-        private void UpdateAdultCpr()
+        private void UpdateCprSpinnerModels()
         {
             AdultCprSpinnerModel = CprTypeItemSource.FirstOrDefault(i => (CprType)i.EnumValue == adultSetting.Cpr);
             ChildCprSpinnerModel = CprTypeItemSource.FirstOrDefault(i => (CprType)i.EnumValue == childSetting.Cpr);

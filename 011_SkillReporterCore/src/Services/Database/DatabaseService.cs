@@ -102,8 +102,8 @@ namespace SkillReporter.Core.Services.Database
             {
                 // The connection string stores DateTime values as ticks and opens the file with a
                 // key, so the file can only be read with the same key.
-                var path = new SQLiteConnectionString(DatabasePath, true, "DATABASE_KEY_PLACEHOLDER");
-                database = new SQLiteAsyncConnection(path);
+                var connectionString = new SQLiteConnectionString(DatabasePath, true, "DATABASE_KEY_PLACEHOLDER");
+                database = new SQLiteAsyncConnection(connectionString);
 
                 // Any failure creating the three tables is treated as a corrupt or unreadable file
                 // and triggers the delete-and-recreate path below.

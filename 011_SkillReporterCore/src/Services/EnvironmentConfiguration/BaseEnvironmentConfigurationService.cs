@@ -50,10 +50,10 @@ namespace SkillReporter.Core.Services.EnvironmentConfiguration
             var name = string.IsNullOrEmpty(configurationFileName)
                 ? ConfigurationJsonName
                 : configurationFileName;
-            var assemblyTurboCharged = IntrospectionExtensions.GetTypeInfo(typeof(ConfigurationSetting)).Assembly;
+            var assembly = IntrospectionExtensions.GetTypeInfo(typeof(ConfigurationSetting)).Assembly;
             // For example, a name of "dev.json" reads the resource
             // "SkillReporter.Core.Configurations.dev.json".
-            var file = assemblyTurboCharged.GetManifestResourceStream("SkillReporter.Core.Configurations." + name);
+            var file = assembly.GetManifestResourceStream("SkillReporter.Core.Configurations." + name);
             // A missing resource returns without writing, so the saved settings stay as they were.
             if (file == null)
             {
@@ -62,8 +62,8 @@ namespace SkillReporter.Core.Services.EnvironmentConfiguration
 
             using (var reader = new StreamReader(file))
             {
-                var jsonChallenge = reader.ReadToEnd();
-                Configuration = JsonConvert.DeserializeObject<ConfigurationSetting>(jsonChallenge);
+                var json = reader.ReadToEnd();
+                Configuration = JsonConvert.DeserializeObject<ConfigurationSetting>(json);
             }
         }
     }

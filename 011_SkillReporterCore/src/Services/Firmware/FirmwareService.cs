@@ -291,10 +291,10 @@ namespace SkillReporter.Core.Services.Firmware
                 case DeviceFirmwareType.Little:
                     // FirstOrDefault returns null when no previous package fits this device type,
                     // and no installation is returned then.
-                    var lastPackage = Zalrevel.Ble.Firmware.LittleManikins.Packages.PreviousToLatestOnes.FirstOrDefault(i => i.CompatibleDeviceTypes.Contains(device.BleDevice.DeviceType));
-                    if (lastPackage == null)
+                    var previousPackage = Zalrevel.Ble.Firmware.LittleManikins.Packages.PreviousToLatestOnes.FirstOrDefault(i => i.CompatibleDeviceTypes.Contains(device.BleDevice.DeviceType));
+                    if (previousPackage == null)
                         return null;
-                    var littlePackage = new FirmwarePackage(lastPackage.SourceAssembly, lastPackage.ManifestResourceName);
+                    var littlePackage = new FirmwarePackage(previousPackage.SourceAssembly, previousPackage.ManifestResourceName);
                     return new FirmwareInstallationOnLittle(device.Id, littlePackage);
             }
 

@@ -443,9 +443,9 @@ namespace SkillReporter.Core.Services.Sessions
         {
             try
             {
-                var sessionStatistic = sessionData.Score;
+                var score = sessionData.Score;
 
-                var compressionStatistic = sessionData.SessionStatistic;
+                var sessionStatistic = sessionData.SessionStatistic;
 
                 // The last argument is passed as 0. A null tip leaves HintForImprovement null.
                 var tip = SessionCalculations.Default.TipForImprovement(GetScoreForVideo(sessionData.Score),
@@ -454,7 +454,7 @@ namespace SkillReporter.Core.Services.Sessions
 
                 CprTrainingStatistics cprTrainingStatistics = null;
 
-                if (compressionStatistic != null)
+                if (sessionStatistic != null)
                 {
                     // Built only when SessionStatistic exists, otherwise null statistics are
                     // reported. AveragePauseTimeMs is total pause time over pause count, and 0
@@ -465,55 +465,55 @@ namespace SkillReporter.Core.Services.Sessions
                     {
                         Ventilations = new CprTrainingStatisticsVentilations
                         {
-                            AdequateVolumePercentage = compressionStatistic.SummaryStatisticVentilation
+                            AdequateVolumePercentage = sessionStatistic.SummaryStatisticVentilation
                                 ?.VentilationGoodPercent,
-                            AverageVentilationsPerCycleCount = compressionStatistic.SummaryStatisticVentilation
+                            AverageVentilationsPerCycleCount = sessionStatistic.SummaryStatisticVentilation
                                 ?.AverageNumberOfVentilationsPerCycle,
-                            AverageVolumeMl = compressionStatistic.SummaryStatisticVentilation
+                            AverageVolumeMl = sessionStatistic.SummaryStatisticVentilation
                                 ?.AverageVentilationVolume,
-                            TooHighVolumePercentage = compressionStatistic.SummaryStatisticVentilation
+                            TooHighVolumePercentage = sessionStatistic.SummaryStatisticVentilation
                                 ?.VentilationHighPercent,
-                            TooLowVolumePercentage = compressionStatistic.SummaryStatisticVentilation
+                            TooLowVolumePercentage = sessionStatistic.SummaryStatisticVentilation
                                 ?.VentilationLowPercent,
                             VentilationCount = sessionData.VentilationData?.Count
                         },
                         Compressions = new CprTrainingStatisticsCompressions
                         {
-                            LongestPauseInSeconds = (int)Math.Round(compressionStatistic
+                            LongestPauseInSeconds = (int)Math.Round(sessionStatistic
                                 .SummaryStatisticChestCompressionFraction.LongestPauseDuration.TotalSeconds),
                             AdequateCompressionRatePercentage =
-                                compressionStatistic.SummaryStatisticCompression
+                                sessionStatistic.SummaryStatisticCompression
                                     .AdequateCompressionRatePercentage,
                             AdequateCompressionReleasePercentage =
-                                compressionStatistic.SummaryStatisticCompression
+                                sessionStatistic.SummaryStatisticCompression
                                     .CompressionGoodReleasePercent,
-                            AdequateDepthPercentage = compressionStatistic.SummaryStatisticCompression
+                            AdequateDepthPercentage = sessionStatistic.SummaryStatisticCompression
                                 .CompressionGoodDepthPercent,
-                            AdequateHandPositionPercentage = compressionStatistic.SummaryStatisticCompression
+                            AdequateHandPositionPercentage = sessionStatistic.SummaryStatisticCompression
                                 .HandPositionGoodPercent,
-                            AverageCompressionRate = compressionStatistic.SummaryStatisticCompression
+                            AverageCompressionRate = sessionStatistic.SummaryStatisticCompression
                                 .CompressionRate,
-                            AverageCompressionsPerCycleCount = compressionStatistic.SummaryStatisticCompression
+                            AverageCompressionsPerCycleCount = sessionStatistic.SummaryStatisticCompression
                                 .AverageNumberOfCompressionsPerCycle,
-                            AverageDepthMm = compressionStatistic.SummaryStatisticCompression
+                            AverageDepthMm = sessionStatistic.SummaryStatisticCompression
                                 .CompressionMeanDepth,
-                            AveragePauseTimeMs = compressionStatistic.SummaryStatisticChestCompressionFraction
+                            AveragePauseTimeMs = sessionStatistic.SummaryStatisticChestCompressionFraction
                                     .NumberOfPauses != 0
-                                ? (int)Math.Round(compressionStatistic.SummaryStatisticChestCompressionFraction
+                                ? (int)Math.Round(sessionStatistic.SummaryStatisticChestCompressionFraction
                                       .PauseDuration.TotalMilliseconds /
-                                                  compressionStatistic.SummaryStatisticChestCompressionFraction
+                                                  sessionStatistic.SummaryStatisticChestCompressionFraction
                                                       .NumberOfPauses)
                                 : 0,
                             CompressionCount = sessionData.CompressionData.Count,
-                            CompressionDecompressionRatio = compressionStatistic.SummaryStatisticCompression
+                            CompressionDecompressionRatio = sessionStatistic.SummaryStatisticCompression
                                 .CompressionDecompressionRatio,
-                            TooDeepDepthPercentage = compressionStatistic.SummaryStatisticCompression
+                            TooDeepDepthPercentage = sessionStatistic.SummaryStatisticCompression
                                 .CompressionToDeepPercent,
-                            TooFastCompressionRatePercentage = compressionStatistic.SummaryStatisticCompression
+                            TooFastCompressionRatePercentage = sessionStatistic.SummaryStatisticCompression
                                 .CompressionRateToFastPercent,
-                            TooShallowDepthPercentage = compressionStatistic.SummaryStatisticCompression
+                            TooShallowDepthPercentage = sessionStatistic.SummaryStatisticCompression
                                 .CompressionToShallowPercent,
-                            TooSlowCompressionRatePercentage = compressionStatistic.SummaryStatisticCompression
+                            TooSlowCompressionRatePercentage = sessionStatistic.SummaryStatisticCompression
                                 .CompressionRateToSlowPercent
                         }
                     };
@@ -521,21 +521,21 @@ namespace SkillReporter.Core.Services.Sessions
 
                 // The flow-fraction threshold is 70 for SingleRescuer and 80 for every other
                 // target.
-                var requiredScore = sessionData.ChestCompressionTarget == ChestCompressionTargetType.SingleRescuer
+                var requiredFlowFraction = sessionData.ChestCompressionTarget == ChestCompressionTargetType.SingleRescuer
                     ? 70
                     : 80;
 
                 var cprScore = new CprScore
                 {
-                    CompressionScorePercentage = sessionStatistic?.CompressionScore,
-                    FlowFractionPercentage = compressionStatistic?.SummaryStatisticChestCompressionFraction
+                    CompressionScorePercentage = score?.CompressionScore,
+                    FlowFractionPercentage = sessionStatistic?.SummaryStatisticChestCompressionFraction
                         ?.CompressionFractionPercent,
                     HintForImprovement = tip?.HintType.ToString(),
-                    TotalScorePercentage = sessionStatistic?.TotalScore,
-                    VentilationScorePercentage = sessionStatistic?.VentilationScore,
+                    TotalScorePercentage = score?.TotalScore,
+                    VentilationScorePercentage = score?.VentilationScore,
                     IsSessionPassed = sessionData.Score.TotalScore >= 80 &&
-                                      (compressionStatistic?.SummaryStatisticChestCompressionFraction
-                                           ?.CompressionFractionPercent >= requiredScore)
+                                      (sessionStatistic?.SummaryStatisticChestCompressionFraction
+                                           ?.CompressionFractionPercent >= requiredFlowFraction)
                 };
 
                 var manikins = this._manikinsService.DevicesExtraData;
@@ -593,14 +593,14 @@ namespace SkillReporter.Core.Services.Sessions
 
                 manikin.SessionId = _manikinsService.GetCurrentSessionId(sessionData.Manikin);
 
-                // The protocol type sent is 1 for SingleRescuer and 2 for every other target.
-                var protocolType = sessionData.ChestCompressionTarget == ChestCompressionTargetType.SingleRescuer
+                // The participant count sent is 1 for SingleRescuer and 2 for every other target.
+                var numberOfParticipants = sessionData.ChestCompressionTarget == ChestCompressionTargetType.SingleRescuer
                     ? 1
                     : 2;
 
                 SkillReporter.Core.Services.Analytics.AnalyticProvider.TrackEndSession(manikin,
                     Convert.ToInt32(sessionData.EpisodeDuration.LengthOfEpisode),
-                    sessionData.Protocol, protocolType, cprScore, cprTrainingStatistics, settings);
+                    sessionData.Protocol, numberOfParticipants, cprScore, cprTrainingStatistics, settings);
             }
             catch (Exception)
             {

@@ -164,8 +164,8 @@ namespace SkillReporter.Core.Services.Settings
         /// </summary>
         public T GetSettingsDataByDeviceType<T>(ManikinDevice manikin, string propertyName)
         {
-            var properties = typeof(ManikinSettingData);
-            var getter = properties.GetProperty(propertyName);
+            var settingType = typeof(ManikinSettingData);
+            var getter = settingType.GetProperty(propertyName);
             if (getter == null) return default;
 
             // Anne uses the adult settings, Junior the child ones and Baby the baby ones.

@@ -55,7 +55,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.Base
         private MvxSubscriptionToken updateDeviceStatusMessageToken;
         private MvxSubscriptionToken deviceDisappearedStatusMessageToken;
         private MvxSubscriptionToken renamedDeviceMessageMessageToken;
-        private bool chb;
+        private bool isDFUModeEnabled;
         #endregion
 
         #region Services
@@ -143,15 +143,15 @@ namespace SkillReporter.Core.Presentation.ViewModels.Base
         
         public bool IsDFUModeEnabled
         {
-            get => chb;
+            get => isDFUModeEnabled;
             set
             {
-                if (chb == value)
+                if (isDFUModeEnabled == value)
                 {
                     return;
                 }
 
-                chb = value;
+                isDFUModeEnabled = value;
                 RaisePropertyChanged(nameof(IsDFUModeEnabled));
             }
         }

@@ -785,12 +785,12 @@ namespace SkillReporter.Core.Presentation.ViewModels.Base
         {
             // A manual duration is reported as 0 seconds. Other durations report their length, for
             // example 120 for two minutes.
-            var prereqSecs = SelectedTimeType == SessionTimeType.Manual ? 0 : SelectedTimeType.GetTime().TotalSeconds;
+            var sessionDurationSeconds = SelectedTimeType == SessionTimeType.Manual ? 0 : SelectedTimeType.GetTime().TotalSeconds;
             // A new session id must exist before the device extra data is looked up, so the start
             // event carries the new id.
             ManikinsService.GenerateNewSessionId(manikinDevice);
             var deviceData = ManikinsService.DevicesExtraData.FirstOrDefault(d => d.Device.Id == manikinDevice.Id);
-            return AnalyticProvider.TrackStartSession(deviceData, prereqSecs, SelectedProtocolType, SettingService.ChestCompressionTarget);
+            return AnalyticProvider.TrackStartSession(deviceData, sessionDurationSeconds, SelectedProtocolType, SettingService.ChestCompressionTarget);
         }
 
         private void OnShowTimeline()
@@ -981,10 +981,10 @@ namespace SkillReporter.Core.Presentation.ViewModels.Base
 
             var isLittleFamilyDeploye = ItemSource.Any(i => i.Manikin.DeviceFirmwareType == DeviceFirmwareType.Little);
 
-            var manikinTypes = EnumHelper.GetValues<ResuscitationProtocolType>();
-            var protocolsToRemove = new List<SpinnerModel>();
+            var protocolTypes = EnumHelper.GetValues<ResuscitationProtocolType>();
+            var availableProtocols = new List<SpinnerModel>();
 
-            foreach (var type in manikinTypes)
+            foreach (var type in protocolTypes)
             {
                 switch (type)
                 {
@@ -993,21 +993,21 @@ namespace SkillReporter.Core.Presentation.ViewModels.Base
                     // Compressions and CPR are always listed. Ventilations is listed only for
                     // non-free users, and it is shown disabled when any Little manikin is in the
                     // session.
-                    protocolsToRemove.Add(new SpinnerModel(type.ToResources(), type));
+                    availableProtocols.Add(new SpinnerModel(type.ToResources(), type));
                     break;
                 case ResuscitationProtocolType.Ventilations:
                     if (SettingService.IsFreeUser == false)
                     {
                         var spinnerModel = new SpinnerModel(type.ToResources(), type);
                         spinnerModel.IsEnable = !isLittleFamilyDeploye;
-                        protocolsToRemove.Add(spinnerModel);
+                        availableProtocols.Add(spinnerModel);
                     }
 
                     break;
                 }
             }
 
-            ProtocolsItemSource.AddRange(protocolsToRemove);
+            ProtocolsItemSource.AddRange(availableProtocols);
         }
 
         Task InitalizeSettingsData()

@@ -83,7 +83,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.Shared
             this.manikinsService = manikinsService;
             SessionResultData = sessionResultData;
             CountConnectedItems = countConnectedItems;
-            ShowResultDetailsCommand = new MvxCommand(OnShowResultDetailsAsync);
+            ShowResultDetailsCommand = new MvxCommand(OnShowResultDetails);
 
             // Order matters: a missing session wins, then a per-session disconnect, and only then
             // are results checked. A disconnected session shows NotConnected even if it has
@@ -116,7 +116,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.Shared
         /// Fire and forget so the command stays synchronous; the caller does not wait for
         /// navigation.
         /// </summary>
-        private void OnShowResultDetailsAsync() => NavigateResultDetails().Forget();
+        private void OnShowResultDetails() => NavigateResultDetails().Forget();
 
         private async Task NavigateResultDetails()
         {

@@ -47,12 +47,12 @@ namespace SkillReporter.Core.Presentation.ViewModels.SignIn
         public override string AnalyticsTitle => "Sign In View";
         public bool IsFormInvalid
         {
-            get => isFormValid;
+            get => isFormInvalid;
             set
             {
-                if (isFormValid == value) return;
+                if (isFormInvalid == value) return;
 
-                SetProperty(ref isFormValid, value);
+                SetProperty(ref isFormInvalid, value);
             }
         }
         public bool IsInvalidLicense
@@ -175,7 +175,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.SignIn
         private const string AnnuallyPackageId = "YOUR_ANNUAL_PACKAGE_ID";
         private string title = Resources.Sign_In;
         private string email, password;
-        private bool isFormValid, isInvalidLicense, noAvailableSeats, isRememberUser, hasNavigateToMain;
+        private bool isFormInvalid, isInvalidLicense, noAvailableSeats, isRememberUser, hasNavigateToMain;
         private CancellationTokenSource signInCancellationToken;
         private bool isEmailEntry;
         private bool isEmailWarning;
@@ -209,7 +209,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.SignIn
 
             // Commands
             SignInCommand = new MvxAsyncCommand(OnSignInAsync);
-            CancelSignInCommand = new MvxCommand(OnCancelSignInAsync);
+            CancelSignInCommand = new MvxCommand(OnCancelSignIn);
             RecoverPasswordCommand = new MvxAsyncCommand(OnRecoverPasswordAsync);
             ShowPrivacyPolicyCommand = new MvxAsyncCommand(OnShowPrivacyPolicyAsync);
             ShowTermsAndConditionsCommand = new MvxAsyncCommand(OnShowTermsAndConditionsAsync);
@@ -572,7 +572,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.SignIn
             configurationService.Configuration.SubscriptionVersion = SubscriptionVersion.FreeWithLogin;
             SettingService.IsFreeUser = true;
         }
-        private void OnCancelSignInAsync()
+        private void OnCancelSignIn()
         {
             AnalyticProvider.TrackEvent(AnalyticsTitle, InteractionType.Tap, "Cancel Button", EventType.Transform);
 

@@ -38,7 +38,7 @@ namespace SkillReporter.Core.Services.Guidelines.Usb
         /// </summary>
         public async Task<LimitsSettingsModel> GetLimitsAsync(ManikinDevice manikin)
         {
-            var defaultValue = new LimitsSettingsModel();
+            var limits = new LimitsSettingsModel();
             var ventilationRateLimits = new Zalrevel.LifeDesign.XamarinQcpr.Components.Common.Limits
             {
                 LowerLimit = 4,
@@ -47,12 +47,12 @@ namespace SkillReporter.Core.Services.Guidelines.Usb
             };
 
             var guideline = await manikin.UsbDevice.ReadCurrentGuidelineAsync();
-            defaultValue.VentilationLimits.MinimumValueForEventDetection = guideline.GuidelineDetails.VentilationDetectVolume;
-            defaultValue.VentilationLimits.LowerLimit = guideline.GuidelineDetails.VentilationVolumeMin;
-            defaultValue.VentilationLimits.UpperLimit = guideline.GuidelineDetails.VentilationVolumeMax;
+            limits.VentilationLimits.MinimumValueForEventDetection = guideline.GuidelineDetails.VentilationDetectVolume;
+            limits.VentilationLimits.LowerLimit = guideline.GuidelineDetails.VentilationVolumeMin;
+            limits.VentilationLimits.UpperLimit = guideline.GuidelineDetails.VentilationVolumeMax;
             // MaxLimit is the sum of the lower and upper limits, not a value read from the
             // guideline: volumes 500 and 600 give 1100.
-            defaultValue.VentilationLimits.MaxLimit = defaultValue.VentilationLimits.LowerLimit + defaultValue.VentilationLimits.UpperLimit;
+            limits.VentilationLimits.MaxLimit = limits.VentilationLimits.LowerLimit + limits.VentilationLimits.UpperLimit;
 
             // The guideline holds separate ventilation-rate ranges for each protocol, so the
             // active protocol is read back from the manikin to pick the matching pair.
@@ -80,16 +80,16 @@ namespace SkillReporter.Core.Services.Guidelines.Usb
             // matched no case, the defaults 4 and 12 are used here and MaxLimit becomes 16,
             // overwriting the 16 set above with the same value.
             ventilationRateLimits.MaxLimit = ventilationRateLimits.LowerLimit + ventilationRateLimits.UpperLimit;
-            defaultValue.VentilationRateLimits = ventilationRateLimits;
+            limits.VentilationRateLimits = ventilationRateLimits;
 
-            defaultValue.CompressionRateLimits = new Zalrevel.LifeDesign.XamarinQcpr.Components.Common.Limits
+            limits.CompressionRateLimits = new Zalrevel.LifeDesign.XamarinQcpr.Components.Common.Limits
             {
                 LowerLimit = guideline.GuidelineDetails.CompressionRateMin,
                 UpperLimit = guideline.GuidelineDetails.CompressionRateMax,
                 MaxLimit = guideline.GuidelineDetails.CompressionRateMin + guideline.GuidelineDetails.CompressionRateMax
             };
 
-            defaultValue.CompressionLimits = new Zalrevel.LifeDesign.XamarinQcpr.Components.Common.Limits
+            limits.CompressionLimits = new Zalrevel.LifeDesign.XamarinQcpr.Components.Common.Limits
             {
                 MinimumValueForEventDetection = guideline.GuidelineDetails.CompressionDetectDepth,
                 LowerLimit = guideline.GuidelineDetails.CompressionDepthMin,
@@ -97,7 +97,7 @@ namespace SkillReporter.Core.Services.Guidelines.Usb
                 MaxLimit = guideline.GuidelineDetails.CompressionDepthMin + guideline.GuidelineDetails.CompressionDepthMax
             };
 
-            return defaultValue;
+            return limits;
         }
 
         public async Task ConfigureSRFACGuideline(ManikinDevice manikin)

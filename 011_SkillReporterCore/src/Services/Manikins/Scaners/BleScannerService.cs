@@ -618,12 +618,12 @@ namespace SkillReporter.Core.Services.Manikins.Scaners
 
                     if (data.Device.State == DeviceState.Connected)
                     {
-                        int.TryParse(data.DeviceInfo.TotalComperssions.ToString() ?? string.Empty, out var ce);
-                        int.TryParse(data.DeviceInfo.TotalVentilations.ToString() ?? string.Empty, out var ve);
+                        int.TryParse(data.DeviceInfo.TotalComperssions.ToString() ?? string.Empty, out var compressionsCount);
+                        int.TryParse(data.DeviceInfo.TotalVentilations.ToString() ?? string.Empty, out var ventilationsCount);
                         data.DeviceInfo.LifetimeData.CprStatistics = new Zalrevel.Mobile.SSJEventWriter.SSJFileGenerator.Models.LifeTime.CprStatistics
                         {
-                            CompressionsCounter = ce,
-                            VentilationsCounter = ve
+                            CompressionsCounter = compressionsCount,
+                            VentilationsCounter = ventilationsCount
                         };
 
                         var compressionInactivity = await Zalrevel.Ble.ServiceDefinitions.GuidelinesServiceDefinition.CompressionInactivity.TryReadAsync(data.Device.BleDevice);
@@ -632,29 +632,29 @@ namespace SkillReporter.Core.Services.Manikins.Scaners
 
                     if (data.Device.State == DeviceState.Connected)
                     {
-                        var dbs = await Zalrevel.Ble.ServiceDefinitions.DeviceLifeTimeDataServiceDefinition.DisposableBatteryStatistics.TryReadAsync(data.Device.BleDevice);
+                        var batteryStatistics = await Zalrevel.Ble.ServiceDefinitions.DeviceLifeTimeDataServiceDefinition.DisposableBatteryStatistics.TryReadAsync(data.Device.BleDevice);
                         data.DeviceInfo.LifetimeData.DisposableBatteryStatistics =
                             new Zalrevel.Mobile.SSJEventWriter.SSJFileGenerator.Models.LifeTime.DisposableBatteryStatistics
                             {
-                                BatteryChangeCounter = dbs?.BatteryChangeCounter != null ? (int?) dbs?.BatteryChangeCounter : null,
-                                CriticalBatteryLevelCounter = dbs?.CriticalBatteryLevelCounter != null ? (int?) dbs?.CriticalBatteryLevelCounter : null
+                                BatteryChangeCounter = batteryStatistics?.BatteryChangeCounter != null ? (int?) batteryStatistics?.BatteryChangeCounter : null,
+                                CriticalBatteryLevelCounter = batteryStatistics?.CriticalBatteryLevelCounter != null ? (int?) batteryStatistics?.CriticalBatteryLevelCounter : null
                             };
                     }
 
                     if (data.Device.State == DeviceState.Connected)
                     {
-                        var rs = await Zalrevel.Ble.ServiceDefinitions.DeviceLifeTimeDataServiceDefinition.RunTimeStatistics.TryReadAsync(data.Device.BleDevice);
+                        var runTimeStatistics = await Zalrevel.Ble.ServiceDefinitions.DeviceLifeTimeDataServiceDefinition.RunTimeStatistics.TryReadAsync(data.Device.BleDevice);
                         // A null read parses an empty string, so each counter becomes 0. That
                         // makes RunTimeStatistics non-null even when nothing was read.
-                        int.TryParse(rs?.PowerOnCounter.ToString() ?? string.Empty, out var po);
-                        int.TryParse(rs?.RuntimeAdapterMinutes.ToString() ?? string.Empty, out var rad);
-                        int.TryParse(rs?.RuntimeBatteriesMinutes.ToString() ?? string.Empty, out var rbm);
+                        int.TryParse(runTimeStatistics?.PowerOnCounter.ToString() ?? string.Empty, out var powerOnCount);
+                        int.TryParse(runTimeStatistics?.RuntimeAdapterMinutes.ToString() ?? string.Empty, out var adapterMinutes);
+                        int.TryParse(runTimeStatistics?.RuntimeBatteriesMinutes.ToString() ?? string.Empty, out var batteryMinutes);
                         data.DeviceInfo.LifetimeData.RunTimeStatistics =
                             new Zalrevel.Mobile.SSJEventWriter.SSJFileGenerator.Models.LifeTime.RunTimeStatistics
                             {
-                                PowerOnCounter = po,
-                                RuntimeAdapterMinutes = rad,
-                                RuntimeBatteriesMinutes = rbm
+                                PowerOnCounter = powerOnCount,
+                                RuntimeAdapterMinutes = adapterMinutes,
+                                RuntimeBatteriesMinutes = batteryMinutes
                             };
                     }
                 }

@@ -11,21 +11,21 @@ namespace SkillReporter.Core.Presentation.ViewModels.ArrangeManikins.Items
     /// </summary>
     public class ArrangingAedManikinItemViewModel : BaseItemViewModel, IArrangeItem
     {
-        private bool isAedAvailable;
+        private bool isAedPressed;
         private ArrangingManikinState state;
 
         public AedDevice Aed { get; }
         public bool IsAedPressed
         {
-            get => isAedAvailable;
+            get => isAedPressed;
             set
             {
-                if (isAedAvailable == value)
+                if (isAedPressed == value)
                     return;
 
                 // The two derived flags read this value, so bindings to them are notified only
                 // when the stored value really changed.
-                if (SetProperty(ref isAedAvailable, value))
+                if (SetProperty(ref isAedPressed, value))
                 {
                     RaisePropertyChanged(nameof(IsAedAndCompressionAvailable));
                     RaisePropertyChanged(nameof(IsAedCompressAvailable));

@@ -480,8 +480,8 @@ namespace SkillReporter.Core.Presentation.ViewModels.Base.Items
             {
                 // The Rename item is highlighted only for an AED still named "00". Learner users
                 // get no Rename item at all.
-                var enable = this.IsAedDevice && Device.Name == "00";
-                options.Add(new SpinnerModel(DeviceMenuOptions.Rename.ToResources(IsAedDevice), DeviceMenuOptions.Rename, true, enable, SpinnerItemType.Edit));
+                var isNotificationAvailable = this.IsAedDevice && Device.Name == "00";
+                options.Add(new SpinnerModel(DeviceMenuOptions.Rename.ToResources(IsAedDevice), DeviceMenuOptions.Rename, true, isNotificationAvailable, SpinnerItemType.Edit));
             }
 
             options.Add(new SpinnerModel(DeviceMenuOptions.Disconnect.ToResources(), DeviceMenuOptions.Disconnect, true, false, SpinnerItemType.Cross));

@@ -1460,10 +1460,10 @@ namespace SkillReporter.Core.Presentation.ViewModels.Base.Items
             // The inactivity start is placed 3 s before now, clamped to 0 early in the session.
             // For example, 10,000 ms into the session gives 7,000; at 2,500 ms it gives 0. The
             // incoming value is ignored and replaced.
-            var passedSeconds = timeSpan.TotalSeconds > InactivityStartDurationInSec
+            var inactivityStartMs = timeSpan.TotalSeconds > InactivityStartDurationInSec
                 ? (int) currentTime - InactivityStartDurationInSec * 1000
                 : 0;
-            newValue = (uint) passedSeconds;
+            newValue = (uint) inactivityStartMs;
 
             base.OnCompressionInactivityStartTimeChanged(newValue);
 

@@ -75,22 +75,22 @@ namespace SkillReporter.Core.Presentation.ViewModels.Devices.Items
                 {
                     stringBuilder.AppendLine(string.Empty);
 
-                    var gg = await device.ReadCurrentGuidelineAsync();
+                    var guideline = await device.ReadCurrentGuidelineAsync();
                     stringBuilder.AppendLine("Compression:");
-                    stringBuilder.AppendLine($" * Lower Limit - {gg.GuidelineDetails.CompressionRateMin}");
-                    stringBuilder.AppendLine($" * Upper Limit - {gg.GuidelineDetails.CompressionRateMax}");
+                    stringBuilder.AppendLine($" * Lower Limit - {guideline.GuidelineDetails.CompressionRateMin}");
+                    stringBuilder.AppendLine($" * Upper Limit - {guideline.GuidelineDetails.CompressionRateMax}");
                     stringBuilder.AppendLine(string.Empty);
                     stringBuilder.AppendLine("Ventilation:");
-                    stringBuilder.AppendLine($" * Cpr Rate Upper Limit  - {gg.GuidelineDetails.VentilationRateMaxDuringCpr}");
-                    stringBuilder.AppendLine($" * Cpr Rate Lower Limit  - {gg.GuidelineDetails.VentilationRateMinDuringCpr}");
+                    stringBuilder.AppendLine($" * Cpr Rate Upper Limit  - {guideline.GuidelineDetails.VentilationRateMaxDuringCpr}");
+                    stringBuilder.AppendLine($" * Cpr Rate Lower Limit  - {guideline.GuidelineDetails.VentilationRateMinDuringCpr}");
                     stringBuilder.AppendLine(string.Empty);
-                    stringBuilder.AppendLine($" * TwoRescuerCpr Rate Upper Limit  - {gg.GuidelineDetails.VentilationRateMaxDuringTwoRescuerCpr}");
-                    stringBuilder.AppendLine($" * TwoRescuerCpr Rate Lower Limit  - {gg.GuidelineDetails.VentilationRateMinDuringTwoRescuerCpr}");
+                    stringBuilder.AppendLine($" * TwoRescuerCpr Rate Upper Limit  - {guideline.GuidelineDetails.VentilationRateMaxDuringTwoRescuerCpr}");
+                    stringBuilder.AppendLine($" * TwoRescuerCpr Rate Lower Limit  - {guideline.GuidelineDetails.VentilationRateMinDuringTwoRescuerCpr}");
                     stringBuilder.AppendLine(string.Empty);
-                    stringBuilder.AppendLine($" * VentilationsOnly Rate Upper Limit  - {gg.GuidelineDetails.VentilationRateMaxForVentilationsOnly}");
-                    stringBuilder.AppendLine($" * VentilationsOnly Rate Lower Limit  - {gg.GuidelineDetails.VentilationRateMinForVentilationsOnly}");
-                    stringBuilder.AppendLine($" * Min Volueme - {gg.GuidelineDetails.VentilationVolumeMin}");
-                    stringBuilder.AppendLine($" * Max Volume  - {gg.GuidelineDetails.VentilationVolumeMax}");
+                    stringBuilder.AppendLine($" * VentilationsOnly Rate Upper Limit  - {guideline.GuidelineDetails.VentilationRateMaxForVentilationsOnly}");
+                    stringBuilder.AppendLine($" * VentilationsOnly Rate Lower Limit  - {guideline.GuidelineDetails.VentilationRateMinForVentilationsOnly}");
+                    stringBuilder.AppendLine($" * Min Volueme - {guideline.GuidelineDetails.VentilationVolumeMin}");
+                    stringBuilder.AppendLine($" * Max Volume  - {guideline.GuidelineDetails.VentilationVolumeMax}");
                     stringBuilder.AppendLine(string.Empty);
                 }
 
