@@ -66,16 +66,16 @@ namespace SkillReporter.Forms.Components
             // of it.
             var multY = e.Info.Height / (body.CanvasSize.Height + 12f);
 
-            var center1 = e.Info.Width / 2;
-            var center2 = e.Info.Height / 2;
+            var centerX = e.Info.Width / 2;
+            var centerY = e.Info.Height / 2;
 
             // Paint body
             using (SKPaint paintIcon = new SKPaint() { ColorFilter = SKColorFilter.CreateBlendMode(BodyColor.ToSKColor(), SKBlendMode.SrcIn) })
             {
-                var marginBottom1 = 10f * multY;
+                var marginTop = 10f * multY;
                 // Width is scaled by multX and height by multY independently, so the body
                 // stretches to fill the view rather than keeping its aspect ratio.
-                e.Surface.Canvas.Image(body, center1 - ((body.CanvasSize.Width * multX) / 2f), marginBottom1, body.CanvasSize.Height * multY, (float)e.Info.Width, paintIcon);
+                e.Surface.Canvas.Image(body, centerX - ((body.CanvasSize.Width * multX) / 2f), marginTop, body.CanvasSize.Height * multY, (float)e.Info.Width, paintIcon);
             }
 
             using (SKPaint paintIcon = new SKPaint() { ColorFilter = SKColorFilter.CreateBlendMode(SymbolColor.ToSKColor(), SKBlendMode.SrcIn) })
@@ -85,15 +85,15 @@ namespace SkillReporter.Forms.Components
 
                 // Dividing by 1.5 instead of 2 places the symbol left of the horizontal center,
                 // and margin1 lifts it above the vertical center.
-                e.Surface.Canvas.Image(AmbulanceSymbolSvg, center1 - (iconSize1 / 1.5f), center2 - (iconSize1 / 2f) - margin1, iconSize1, iconSize1, paintIcon);
+                e.Surface.Canvas.Image(AmbulanceSymbolSvg, centerX - (iconSize1 / 1.5f), centerY - (iconSize1 / 2f) - margin1, iconSize1, iconSize1, paintIcon);
             }
 
             using (SKPaint paintIcon = new SKPaint() { ColorFilter = SKColorFilter.CreateBlendMode(EmergencyLightColor.ToSKColor(), SKBlendMode.SrcIn) })
             {
                 var iconSize1 = 8f * multY;
-                var mirrorSymbol = 8f * multX;
+                var lightWidth = 8f * multX;
 
-                e.Surface.Canvas.Image(AmbulanceEmergencyLightSvg, center1, multY, iconSize1, mirrorSymbol, paintIcon);
+                e.Surface.Canvas.Image(AmbulanceEmergencyLightSvg, centerX, multY, iconSize1, lightWidth, paintIcon);
             }
         }
     }

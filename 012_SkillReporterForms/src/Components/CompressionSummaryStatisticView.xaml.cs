@@ -159,12 +159,12 @@ namespace SkillReporter.Forms.Components
             if (IsLargeView)
             {
                 var mediumFontStyle = StyleHelper.GetStyle("MediumFontStyle");
-                var boldLargeFontStyle = StyleHelper.GetStyle("BoldMediumFontStyle");
+                var boldMediumFontStyle = StyleHelper.GetStyle("BoldMediumFontStyle");
 
-                DepthUnitsLabel.Style = boldLargeFontStyle;
+                DepthUnitsLabel.Style = boldMediumFontStyle;
                 DepthUnitsTitleLabel.Style = mediumFontStyle;
-                GoodReleaseValueLabel.Style = boldLargeFontStyle;
-                GoodDepthValueLabel.Style = boldLargeFontStyle;
+                GoodReleaseValueLabel.Style = boldMediumFontStyle;
+                GoodDepthValueLabel.Style = boldMediumFontStyle;
                 GoodReleaseTitleLabel.Style = mediumFontStyle;
                 GoodDepthTitleLabel.Style = mediumFontStyle;
             }

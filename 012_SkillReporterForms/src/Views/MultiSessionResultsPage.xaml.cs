@@ -135,8 +135,8 @@ namespace SkillReporter.Forms.Views
                         {
                             // This branch runs for any count other than 2, so 0 or 1 cards get no
                             // bottom gap and 3 or more get 8 units between rows.
-                            var itemRow = ItemsContainer.Children.Count <= 2 ? 0 : 8;
-                            (i as SessionScoreCell).Padding = new Thickness(4, 0, 4, itemRow);
+                            var bottomPadding = ItemsContainer.Children.Count <= 2 ? 0 : 8;
+                            (i as SessionScoreCell).Padding = new Thickness(4, 0, 4, bottomPadding);
                             double viewHeight = ItemsContainer.Height - ItemsContainer.Padding.Top - ItemsContainer.Padding.Bottom;
                             // Three rows of cards fill the visible height. For example, a 600-unit
                             // container minus the phone padding of 6 top and 6 bottom gives 588,

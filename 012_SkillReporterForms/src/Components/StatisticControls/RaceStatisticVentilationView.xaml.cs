@@ -94,31 +94,31 @@ namespace SkillReporter.Forms.Components.StatisticControls
 
         private void DrawStripedBar(SKSurface surface, float height, float width, SKColor color)
         {
-            using SKPaint fl = new SKPaint
+            using SKPaint paint = new SKPaint
             {
                 Style = SKPaintStyle.Stroke,
                 StrokeWidth = NegativeBorder,
                 Color = color
             };
 
-            SKRoundRect r = new SKRoundRect(SKRect.Create( 0, 0, width, height), NegativeCornerRadius);
+            SKRoundRect cornerClip = new SKRoundRect(SKRect.Create( 0, 0, width, height), NegativeCornerRadius);
             // Clip to the rounded rect first so the hatch lines below are cut off at the bar's
             // rounded outline; antialiasing smooths that edge. The clip stays on the canvas for
             // the rest of this paint.
-            surface.Canvas.ClipRoundRect(r, SKClipOperation.Intersect, true);
+            surface.Canvas.ClipRoundRect(cornerClip, SKClipOperation.Intersect, true);
             // The border stroke is centred on the rect edge, so after the clip only the inner half
             // of its width shows.
-            surface.Canvas.DrawRoundRect(r, fl);
+            surface.Canvas.DrawRoundRect(cornerClip, paint);
                 
             // The same paint is reused for the hatch, with only the stroke width changed.
-            fl.Style = SKPaintStyle.Stroke;
-            fl.StrokeWidth = HatchStrokeWidth;
+            paint.Style = SKPaintStyle.Stroke;
+            paint.StrokeWidth = HatchStrokeWidth;
             for( int x = 0; x < height * 2; x+=10)
             {
                 // Each line drops one pixel left per pixel down, a 45° stripe, spaced 10 pixels
                 // apart. Starts run past the right edge so later lines still cross the bar: at
                 // height 40, x reaches 70 and draws (70,0) to (30,40).
-                surface.Canvas.DrawLine(new SKPoint(x, 0), new SKPoint(x - height, height), fl);
+                surface.Canvas.DrawLine(new SKPoint(x, 0), new SKPoint(x - height, height), paint);
             }
         }   
     }

@@ -263,11 +263,11 @@ namespace SkillReporter.Forms.Infrastructure.Skia
         public void StatisticIconTitle(float x, float y, int imageHeight, int imageWidth, string image, string title, string value, 
             bool isEnable = true,Color? imageColor = null, string topTitle = null)
         {
-            const int timeOffset = 107;
+            const int titleOffset = 107;
             const int cardWidth = 117;
             const int valueOffset = 76;
             
-            var textPaint = new SKRect();
+            var textBounds = new SKRect();
 
             Canvas.Save();
             Canvas.Translate(x, y);
@@ -282,13 +282,13 @@ namespace SkillReporter.Forms.Infrastructure.Skia
                 Paint.FakeBoldText = true;
                 Paint.Typeface = SkiaHelper.GetTypefaceByCurrentLocale(true);
                 Paint.Color = isEnable ? Color.Black.ToSKColor() : StyleHelper.GetColor("SlightlyLightGray").ToSKColor();
-                Paint.MeasureText(topTitle, ref textPaint);
+                Paint.MeasureText(topTitle, ref textBounds);
 
-                originX = cardWidth / 2f - textPaint.MidX;
+                originX = cardWidth / 2f - textBounds.MidX;
                 Canvas.DrawText(topTitle, originX, originY, Paint);
                 
                 // Moves the icon down by the height of the top title so the two do not overlap.
-                originY += textPaint.Height;
+                originY += textBounds.Height;
             }
 
             originX = cardWidth / 2f - imageWidth / 2f;
@@ -301,18 +301,18 @@ namespace SkillReporter.Forms.Infrastructure.Skia
             Paint.FakeBoldText = true;
             Paint.Typeface = SkiaHelper.GetTypefaceByCurrentLocale(true);
             Paint.Color = isEnable ? Color.Black.ToSKColor() : StyleHelper.GetColor("SlightlyLightGray").ToSKColor();
-            Paint.MeasureText(value, ref textPaint);
+            Paint.MeasureText(value, ref textBounds);
 
-            originX = cardWidth / 2f - textPaint.MidX;
+            originX = cardWidth / 2f - textBounds.MidX;
             Canvas.DrawText(value, originX, valueOffset, Paint);
 
             //title
             Paint.TextSize = 12;
             Paint.FakeBoldText = false;
             Paint.Typeface = SkiaHelper.GetTypefaceByCurrentLocale();
-            Paint.MeasureText(title, ref textPaint);
-            originX = cardWidth / 2f - textPaint.MidX;
-            originY = timeOffset - textPaint.Height;
+            Paint.MeasureText(title, ref textBounds);
+            originX = cardWidth / 2f - textBounds.MidX;
+            originY = titleOffset - textBounds.Height;
             Canvas.DrawText(title, originX, originY, Paint);
             Canvas.Restore();
         }
@@ -349,8 +349,8 @@ namespace SkillReporter.Forms.Infrastructure.Skia
             
             // Measured with whatever text size is left on the paint from the previous draw, so the
             // wrap and height depend on the preceding call.
-            var descriptionPaint = new SKRect(); Paint.MeasureText(description, ref descriptionPaint);
-            var descriptionOffsetY = imagePadding + imageHeight + descriptionOffset + descriptionPaint.Height / 2;
+            var textBounds = new SKRect(); Paint.MeasureText(description, ref textBounds);
+            var descriptionOffsetY = imagePadding + imageHeight + descriptionOffset + textBounds.Height / 2;
 
             var descriptionRect = SKRect.Create(imagePadding, descriptionOffsetY, width - imagePadding * 2, 0);
 
@@ -377,9 +377,9 @@ namespace SkillReporter.Forms.Infrastructure.Skia
             Paint.Style = SKPaintStyle.Fill;
             Paint.FakeBoldText = true;
             Paint.Typeface = SkiaHelper.GetTypefaceByCurrentLocale(true);
-            Paint.MeasureText(title, ref descriptionPaint);
+            Paint.MeasureText(title, ref textBounds);
             var titleX = imagePadding + imageHeight + titlesPadding;
-            var titleY = imagePadding + (imageHeight / 2) + descriptionPaint.Height / 2;
+            var titleY = imagePadding + (imageHeight / 2) + textBounds.Height / 2;
             
             Text(title, titleX, titleY, 14, hintColor, true);
 

@@ -122,9 +122,9 @@ namespace SkillReporter.Forms.Styles.Charts
 
             for (var i = 1; i < pathPoints.Count; i++)
             {
-                var value = pathPoints.ElementAt(i);
-                var x = chartDrawingContext.MapValueToPosition(value.Position);
-                var y = chartDrawingContext.MapValueToPosition(value.Value);
+                var point = pathPoints.ElementAt(i);
+                var x = chartDrawingContext.MapValueToPosition(point.Position);
+                var y = chartDrawingContext.MapValueToPosition(point.Value);
 
                 switch (PathLineShape)
                 {

@@ -97,14 +97,14 @@ namespace SkillReporter.Forms.Styles.Charts
             else
             {
                 using var bg = new SKPaint();
-                using var stripesPaint = new SKPaint();
+                using var borderPaint = new SKPaint();
                 using var stripePaint = new SKPaint();
                 bg.Style = SKPaintStyle.Fill;
                 bg.Color = Xamarin.Forms.Color.White.ToSKColor();
 
-                stripesPaint.Style = SKPaintStyle.Stroke;
-                stripesPaint.Color = GetColor(Color.Orange).ToSKColor();
-                stripesPaint.StrokeWidth = BorderWidth;
+                borderPaint.Style = SKPaintStyle.Stroke;
+                borderPaint.Color = GetColor(Color.Orange).ToSKColor();
+                borderPaint.StrokeWidth = BorderWidth;
 
                 stripePaint.Style = SKPaintStyle.Stroke;
                 stripePaint.Color = GetColor(Color.Orange).ToSKColor();
@@ -118,7 +118,7 @@ namespace SkillReporter.Forms.Styles.Charts
                 // draws lines that run past its edges.
                 drawingContext.Canvas.ClipRect(rectangle, SKClipOperation.Intersect, true);
                 drawingContext.Canvas.DrawRect(rectangle, bg);
-                drawingContext.Canvas.DrawRect(rectangle, stripesPaint);
+                drawingContext.Canvas.DrawRect(rectangle, borderPaint);
                 // The loop starts at x0 and runs 100 units past x1. Each line slants left by the
                 // full height, so extra lines are needed to cover the right end. Lines are spaced
                 // 15 units apart.

@@ -73,17 +73,17 @@ namespace SkillReporter.Forms.Styles.Charts
         /// starts at the tick and the last one ends at it, so neither overflows the axis edges.
         /// Every other label is centred on its tick.
         /// </summary>
-        private float CalculateX(float point, float textSize, TimePointModel timePoint)
+        private float CalculateX(float tickX, float textWidth, TimePointModel timePoint)
         {
             float x = 0;
 
             if (timePoint.IsFirstWithTitle) // It is the first visible label on scale
             {
-                x = point;
+                x = tickX;
             }
             else
             {
-                x = timePoint.IsLastWithTitle ? point - textSize : point - textSize / 2; // It is the last visible label on scale
+                x = timePoint.IsLastWithTitle ? tickX - textWidth : tickX - textWidth / 2; // It is the last visible label on scale
             }
 
             return x;

@@ -66,12 +66,12 @@ namespace SkillReporter.Forms.Views.Devices
             if (DeviceInfo.Platform != DevicePlatform.iOS)
                 return;
 
-            var padding = Page.SafeAreaInsets(On<iOS>());
+            var safeAreaInsets = Page.SafeAreaInsets(On<iOS>());
             var isLandscape = CurrentPageHelper.Orientation == DeviceOrientation.Landscape;
             // Only the horizontal insets are replaced; top and bottom keep the margin already set.
             // In landscape the left inset is used on both sides, so the section stays centred
             // whatever side the notch is on.
-            BleStackLayout.Margin = new Thickness(padding.Left, BleStackLayout.Margin.Top, isLandscape ? padding.Left : padding.Right, BleStackLayout.Margin.Bottom);
+            BleStackLayout.Margin = new Thickness(safeAreaInsets.Left, BleStackLayout.Margin.Top, isLandscape ? safeAreaInsets.Left : safeAreaInsets.Right, BleStackLayout.Margin.Bottom);
         }
 
         private void ViewModelPropertyChanged(object sender, PropertyChangedEventArgs e)

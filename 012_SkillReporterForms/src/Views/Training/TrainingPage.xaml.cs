@@ -272,22 +272,22 @@ namespace SkillReporter.Forms.Views.Training
                 ItemsContainer.Margin = new Thickness(6, 0, 6, 0);
                 TimelineContainer.Margin = new Thickness(6, 0, 6, 0);
 
-                float width = 0;
+                float basis = 0;
                 switch (ItemsContainer.Children.Count)
                 {
                     case 1:
-                        width = 1;
+                        basis = 1;
                         ScrollContainer.Orientation = ScrollOrientation.Neither;
                         break;
                     case 2:
-                        width = 0.5f;
+                        basis = 0.5f;
                         ScrollContainer.Orientation = ScrollOrientation.Neither;
                         break;
                     default:
                         // With three or more cards in landscape each basis is 0.167 of the width
                         // (about one sixth), and the container is forced to 108 units per card,
                         // e.g. 4 cards give a width of 432.
-                        width = 0.167f;
+                        basis = 0.167f;
                         ScrollContainer.Orientation = ScrollOrientation.Neither;
                         ItemsContainer.WidthRequest = 108 * ItemsContainer.Children.Count;
                         break;
@@ -297,7 +297,7 @@ namespace SkillReporter.Forms.Views.Training
                 {
                     (i as BaseTrainingSessionItemCell).Padding = new Thickness(8, 0, 8, 0);
                     (i as BaseTrainingSessionItemCell).HeightRequest = ItemsContainer.Height - ItemsContainer.Padding.Top - ItemsContainer.Padding.Bottom;
-                    FlexLayout.SetBasis(i, new FlexBasis(width, true));
+                    FlexLayout.SetBasis(i, new FlexBasis(basis, true));
                 });
             }
         }

@@ -32,7 +32,7 @@ namespace SkillReporter.Forms.Services.Parsing.ParsingTypes
         private const int TimeLineDataWidth = 923;
         private const int TimeLineTitlePaddingLeft = 16;
         private const int TimeLineDataPaddingLeft = 88;
-        private const int NumberPageY = 980;
+        private const int PageNumberX = 980;
         private const int MaxDurationPerPageBySec = 300;
         private const double MinPauseWidth = 3d;
         private const float StripeWidth = 9f;
@@ -87,7 +87,7 @@ namespace SkillReporter.Forms.Services.Parsing.ParsingTypes
                                 // The total count is the timeline pages plus this summary page. It
                                 // is a double, so it prints with no decimals only while the count
                                 // is whole, which Math.Ceiling ensures.
-                                pageCommonSkia.Text($"Page 1 of {estimateCountTimelinePages + 1}", NumberPageY, contentRect.Top, 18, null, true);
+                                pageCommonSkia.Text($"Page 1 of {estimateCountTimelinePages + 1}", PageNumberX, contentRect.Top, 18, null, true);
                             }
 
                             TitleCard(skipTimeline);
@@ -126,36 +126,36 @@ namespace SkillReporter.Forms.Services.Parsing.ParsingTypes
                                     var columnTitleY = 60;
                                     // With hand position shown, its row sits above the rate row,
                                     // so the compression rate row moves down 30 units.
-                                    var progressX = session.IsHandPositionAvailable ? 356 : 326;
-                                    var exhaleY = 1027;
+                                    var compressionRateRowY = session.IsHandPositionAvailable ? 356 : 326;
+                                    var timelineCardWidth = 1027;
 
-                                    var compressionRateY = 0;
+                                    var timelineCardHeight = 0;
                                     var timelineY = 0;
                                     var ventilationDataY = 0;
                                     var ventilationRateY = 0;
                                     var ventilationY = 0;
-                                    var columnTitleRate = 0;
+                                    var timeRowY = 0;
 
                                     switch (mainSession.Protocol)
                                     {
                                         case ResuscitationProtocolType.HPCPR:
                                         case ResuscitationProtocolType.CPR:
-                                            compressionRateY = 597;
-                                            columnTitleRate = 530;
+                                            timelineCardHeight = 597;
+                                            timeRowY = 530;
                                             ventilationDataY = 389;
                                             ventilationY = 456;
                                             ventilationRateY = 0;
                                             break;
                                         case ResuscitationProtocolType.Compressions:
-                                            compressionRateY = 455;
-                                            columnTitleRate = 393;
+                                            timelineCardHeight = 455;
+                                            timeRowY = 393;
                                             ventilationDataY = 0;
                                             ventilationY = 0;
                                             ventilationRateY = 0;
                                             break;
                                         case ResuscitationProtocolType.Ventilations:
-                                            compressionRateY = 355;
-                                            columnTitleRate = 293;
+                                            timelineCardHeight = 355;
+                                            timeRowY = 293;
                                             ventilationDataY = 60;
                                             ventilationY = 103;
                                             ventilationRateY = 224;
@@ -164,7 +164,7 @@ namespace SkillReporter.Forms.Services.Parsing.ParsingTypes
 
                                     pageCommonSkia = new DrawCommonSkia(timelinePageCanvas, mainPaint);
                                     pageCommonSkia.Text(title, contentRect.Left, contentRect.Top, 18, null, true, 900);
-                                    pageCommonSkia.Text($"Page {pageIndex + 1} of {estimateCountTimelinePages + 1}", NumberPageY, contentRect.Top, 18, null, true);
+                                    pageCommonSkia.Text($"Page {pageIndex + 1} of {estimateCountTimelinePages + 1}", PageNumberX, contentRect.Top, 18, null, true);
 
                                     // Everything after this point on the page is positioned
                                     // relative to this 48,96 origin. Because the translate is
@@ -172,7 +172,7 @@ namespace SkillReporter.Forms.Services.Parsing.ParsingTypes
                                     timelinePageCanvas.Translate(PaddingLeft, 96);
                                     timelinePageTimelineSkia = new DrawTimelineSkia(timelinePageCanvas, mainPaint);
 
-                                    pageCommonSkia.Card("timeline.svg", 32, 32, Resources.ResultDetailsView_Timeline, exhaleY, compressionRateY);
+                                    pageCommonSkia.Card("timeline.svg", 32, 32, Resources.ResultDetailsView_Timeline, timelineCardWidth, timelineCardHeight);
 
                                     // This Save is popped by the trailing Restore in
                                     // DrawPathLines, which DrawRate calls. Adding or removing Save
@@ -187,7 +187,7 @@ namespace SkillReporter.Forms.Services.Parsing.ParsingTypes
                                         {
                                             DrawHandposition();
                                         }
-                                        DrawRate(progressX, mainSession.Limits.CompressionRateLimits.UpperLimit, mainSession.Limits.CompressionRateLimits.LowerLimit, mainSession.CompressionRateChartData?.Paths);
+                                        DrawRate(compressionRateRowY, mainSession.Limits.CompressionRateLimits.UpperLimit, mainSession.Limits.CompressionRateLimits.LowerLimit, mainSession.CompressionRateChartData?.Paths);
                                     }
 
                                     if (mainSession.Protocol != ResuscitationProtocolType.Compressions)
@@ -200,7 +200,7 @@ namespace SkillReporter.Forms.Services.Parsing.ParsingTypes
                                             DrawRate(ventilationRateY, mainSession.Limits.VentilationRateLimits.UpperLimit, mainSession.Limits.VentilationRateLimits.LowerLimit, mainSession.VentilationRateChartData?.Paths);
                                         }
                                     }
-                                    DrawTime(pageIndex - 1, columnTitleRate);
+                                    DrawTime(pageIndex - 1, timeRowY);
                                     document.EndPage();
                                 }
 
@@ -412,8 +412,8 @@ namespace SkillReporter.Forms.Services.Parsing.ParsingTypes
         {
             // The guide lines sit at 70% and 85% of the height. On the 150-unit chart that is y
             // 105 and y 127.5. The green end marks span between them.
-            var mask50y = MathHelper.GetAbsoluteValueFromPercentage(0, height, 70);
-            var mask20y = MathHelper.GetAbsoluteValueFromPercentage(0, height, 85);
+            var mask70y = MathHelper.GetAbsoluteValueFromPercentage(0, height, 70);
+            var mask85y = MathHelper.GetAbsoluteValueFromPercentage(0, height, 85);
 
             using (var topLimit = new SKPaint())
             {
@@ -428,8 +428,8 @@ namespace SkillReporter.Forms.Services.Parsing.ParsingTypes
                 bottomLimit.Style = SKPaintStyle.Stroke;
                 bottomLimit.Color = StyleHelper.GetColor("DustyGray").ToSKColor();
                 bottomLimit.StrokeWidth = 1;
-                timelinePageCanvas.DrawLine(new SKPoint(0, mask50y), new SKPoint(TimeLineDataWidth, mask50y), bottomLimit);
-                timelinePageCanvas.DrawLine(new SKPoint(0, mask20y), new SKPoint(TimeLineDataWidth, mask20y), bottomLimit);
+                timelinePageCanvas.DrawLine(new SKPoint(0, mask70y), new SKPoint(TimeLineDataWidth, mask70y), bottomLimit);
+                timelinePageCanvas.DrawLine(new SKPoint(0, mask85y), new SKPoint(TimeLineDataWidth, mask85y), bottomLimit);
             }
 
             using (var targetLimit = new SKPaint())
@@ -437,8 +437,8 @@ namespace SkillReporter.Forms.Services.Parsing.ParsingTypes
                 targetLimit.Style = SKPaintStyle.Stroke;
                 targetLimit.Color = StyleHelper.GetColor("Green").ToSKColor();
                 targetLimit.StrokeWidth = 4;
-                timelinePageCanvas.DrawLine(new SKPoint(0, mask50y), new SKPoint(0, mask20y), targetLimit);
-                timelinePageCanvas.DrawLine(new SKPoint(TimeLineDataWidth, mask50y), new SKPoint(TimeLineDataWidth, mask20y), targetLimit);
+                timelinePageCanvas.DrawLine(new SKPoint(0, mask70y), new SKPoint(0, mask85y), targetLimit);
+                timelinePageCanvas.DrawLine(new SKPoint(TimeLineDataWidth, mask70y), new SKPoint(TimeLineDataWidth, mask85y), targetLimit);
             }
         }
 
@@ -599,7 +599,7 @@ namespace SkillReporter.Forms.Services.Parsing.ParsingTypes
         private void DrawVentilationMask(SKCanvas canvas, float height)
         {
             var mask50y = MathHelper.GetAbsoluteValueFromPercentage(0, height, 50);
-            var mask20y = MathHelper.GetAbsoluteValueFromPercentage(0, height, 25);
+            var mask25y = MathHelper.GetAbsoluteValueFromPercentage(0, height, 25);
 
             using (var bottomLimit = new SKPaint())
             {
@@ -607,7 +607,7 @@ namespace SkillReporter.Forms.Services.Parsing.ParsingTypes
                 bottomLimit.Color = StyleHelper.GetColor("DustyGray").ToSKColor();
                 bottomLimit.StrokeWidth = 1;
                 canvas.DrawLine(new SKPoint(0, mask50y), new SKPoint(TimeLineDataWidth, mask50y), bottomLimit);
-                canvas.DrawLine(new SKPoint(0, mask20y), new SKPoint(TimeLineDataWidth, mask20y), bottomLimit);
+                canvas.DrawLine(new SKPoint(0, mask25y), new SKPoint(TimeLineDataWidth, mask25y), bottomLimit);
             }
 
 
@@ -616,8 +616,8 @@ namespace SkillReporter.Forms.Services.Parsing.ParsingTypes
                 targetLimit.Style = SKPaintStyle.Stroke;
                 targetLimit.Color = StyleHelper.GetColor("Green").ToSKColor();
                 targetLimit.StrokeWidth = 4;
-                canvas.DrawLine(new SKPoint(0, mask50y), new SKPoint(0, mask20y), targetLimit);
-                canvas.DrawLine(new SKPoint(TimeLineDataWidth, mask50y), new SKPoint(TimeLineDataWidth, mask20y), targetLimit);
+                canvas.DrawLine(new SKPoint(0, mask50y), new SKPoint(0, mask25y), targetLimit);
+                canvas.DrawLine(new SKPoint(TimeLineDataWidth, mask50y), new SKPoint(TimeLineDataWidth, mask25y), targetLimit);
             }
 
             using (var exhaleLimit = new SKPaint())
@@ -788,7 +788,7 @@ namespace SkillReporter.Forms.Services.Parsing.ParsingTypes
                         time.Title = TimeSpan.FromSeconds(totalSeconds).ToStringDuration();
                     }
 
-                    var relatedDateTime = timelinePageTimelineSkia.MapDateTimeToX(startChartTime, endChartTime, time.Position);
+                    var tickX = timelinePageTimelineSkia.MapDateTimeToX(startChartTime, endChartTime, time.Position);
 
                     using (var paint = new SKPaint())
                     {
@@ -796,7 +796,7 @@ namespace SkillReporter.Forms.Services.Parsing.ParsingTypes
                         paint.Color = StyleHelper.GetColor("DarkGray").ToSKColor();
                         paint.StrokeWidth = 1;
                         var relateHegight = MathHelper.GetAbsoluteValueFromPercentage(0, height, 40);
-                        timelinePageCanvas.DrawLine(new SKPoint(relatedDateTime, 0), new SKPoint(relatedDateTime, relateHegight), paint);
+                        timelinePageCanvas.DrawLine(new SKPoint(tickX, 0), new SKPoint(tickX, relateHegight), paint);
                     }
 
                     if (time.IsContainsTitle)
@@ -805,7 +805,7 @@ namespace SkillReporter.Forms.Services.Parsing.ParsingTypes
                         // The label is centred on the tick using the width measured with
                         // mainPaint. The text is drawn at size 8, so the centring is only
                         // approximate.
-                        pageCommonSkia.Text(time.Title, relatedDateTime - titleWidth / 2, height - 1, 8, StyleHelper.GetColor("DarkGray"), true);
+                        pageCommonSkia.Text(time.Title, tickX - titleWidth / 2, height - 1, 8, StyleHelper.GetColor("DarkGray"), true);
                     }
                 }
             }
@@ -859,9 +859,9 @@ namespace SkillReporter.Forms.Services.Parsing.ParsingTypes
 
                 int rightScoreCircleX = mainCardWidth / 2 + 12;
                 int rightScoreCircleY = mainCardHeight / 2 - 80;
-                // A BLS compression target draws the fraction circle at size 70 instead of 80.
-                int rightScroreHeight = mainSession.ChestCompressionTarget == ChestCompressionTargetType.SingleRescuer ? 70 : 80;
-                pageCommonSkia.ScoreView(chestCompression, Resources.SummaryScoreView_CCF_Score, rightScoreCircleX, rightScoreCircleY, rightScroreHeight);
+                // A BLS compression target counts a fraction of 70 as good instead of 80.
+                int ccfGoodScore = mainSession.ChestCompressionTarget == ChestCompressionTargetType.SingleRescuer ? 70 : 80;
+                pageCommonSkia.ScoreView(chestCompression, Resources.SummaryScoreView_CCF_Score, rightScoreCircleX, rightScoreCircleY, ccfGoodScore);
             }
 
             var subtitle = mainSession.Protocol.ToResources();
@@ -1305,8 +1305,8 @@ namespace SkillReporter.Forms.Services.Parsing.ParsingTypes
 
             var ventilatoinGoodLineWidth = 4;
 
-            var gutterWidth = 150;
-            var gutterColumnHeight = 25;
+            var baselineY = 150;
+            var columnWidth = 25;
             var gutterLineLengthWidth = 45;
             var gutterTextWidth = 100;
 
@@ -1356,17 +1356,17 @@ namespace SkillReporter.Forms.Services.Parsing.ParsingTypes
             mainPaint.Color = StyleHelper.GetColor("Cerulean").ToSKColor();
             // This is the baseline at y 150. Column tops are 150 minus their height: 45 for the
             // left column, 100 for the middle and 140 for the right.
-            rect = SKRect.Create(0, gutterWidth, paddingVentilationAllSpacing, ventilatoinGoodLineWidth);
+            rect = SKRect.Create(0, baselineY, paddingVentilationAllSpacing, ventilatoinGoodLineWidth);
             canvas.DrawRect(rect, mainPaint);
             canvas.Save();
 
-            SKColor mainColorByIcaptionConditional = mainSession.IsHandPositionAvailable ? StyleHelper.GetColor("Orange").ToSKColor() : StyleHelper.GetColor("Light2Gray").ToSKColor();
-            mainPaint.Color = mainColorByIcaptionConditional;
+            SKColor lowVolumeColumnColor = mainSession.IsHandPositionAvailable ? StyleHelper.GetColor("Orange").ToSKColor() : StyleHelper.GetColor("Light2Gray").ToSKColor();
+            mainPaint.Color = lowVolumeColumnColor;
             mainPaint.StrokeWidth = strokeDahsWidthLine;
             mainPaint.Style = SKPaintStyle.Stroke;
             var mainColumnLeftX = gutterSlidingTextWidth;
-            var mainColumnLeftY = gutterWidth - gutterLineLengthWidth;
-            var mainColumnLeftWidth = gutterColumnHeight;
+            var mainColumnLeftY = baselineY - gutterLineLengthWidth;
+            var mainColumnLeftWidth = columnWidth;
             var mainColumnLeftHeight = gutterLineLengthWidth;
 
             rect = SKRect.Create(mainColumnLeftX, mainColumnLeftY, mainColumnLeftWidth, mainColumnLeftHeight);
@@ -1379,7 +1379,7 @@ namespace SkillReporter.Forms.Services.Parsing.ParsingTypes
             mainPaint.StrokeWidth = strokeDahsWidthLineGenerate;
             var topLeftColumParnPoint = mainColumnLeftX;
 
-            for (var i = topLeftColumParnPoint; i < gutterColumnHeight + gutterTextWidth; i += 10)
+            for (var i = topLeftColumParnPoint; i < columnWidth + gutterTextWidth; i += 10)
             {
                 canvas.DrawLine(new SKPoint(i, mainColumnLeftY), new SKPoint((i - gutterLineLengthWidth), mainColumnLeftY + gutterLineLengthWidth), mainPaint);
             }
@@ -1389,9 +1389,9 @@ namespace SkillReporter.Forms.Services.Parsing.ParsingTypes
             // leak into the later text and rectangle drawing.
             mainPaint.Style = SKPaintStyle.Fill;
             mainPaint.Color = StyleHelper.GetColor("Green").ToSKColor();
-            var mainColumnMiddleX = paddingVentilationAllSpacing / 2 - gutterColumnHeight / 2;
-            var mainColumnMiddleY = gutterWidth - gutterTextWidth;
-            var mainColumnMiddleWidth = gutterColumnHeight;
+            var mainColumnMiddleX = paddingVentilationAllSpacing / 2 - columnWidth / 2;
+            var mainColumnMiddleY = baselineY - gutterTextWidth;
+            var mainColumnMiddleWidth = columnWidth;
             var mainColumnMiddleHeight = gutterTextWidth;
             rect = SKRect.Create(mainColumnMiddleX, mainColumnMiddleY, mainColumnMiddleWidth, mainColumnMiddleHeight);
             canvas.DrawRoundRect(rect, new SKSize(gutterItenSlidingColumnPaddingBetween, gutterItenSlidingColumnPaddingBetween), mainPaint);
@@ -1401,9 +1401,9 @@ namespace SkillReporter.Forms.Services.Parsing.ParsingTypes
             mainPaint.StrokeWidth = strokeDahsWidthLine;
             mainPaint.Style = SKPaintStyle.Stroke;
 
-            var mainColumnRightX = paddingVentilationAllSpacing - gutterSlidingTextWidth - gutterColumnHeight;
-            var mainColumnRightY = gutterWidth - gutterSlidingWidth;
-            var mainColumnRightWidth = gutterColumnHeight;
+            var mainColumnRightX = paddingVentilationAllSpacing - gutterSlidingTextWidth - columnWidth;
+            var mainColumnRightY = baselineY - gutterSlidingWidth;
+            var mainColumnRightWidth = columnWidth;
             var mainColumnRightHeight = gutterSlidingWidth;
             rect = SKRect.Create(mainColumnRightX, mainColumnRightY, mainColumnRightWidth, mainColumnRightHeight);
             var roundRectForOrangeMaskPart = new SKRoundRect(rect, gutterItenSlidingColumnPaddingBetween);
@@ -1412,7 +1412,7 @@ namespace SkillReporter.Forms.Services.Parsing.ParsingTypes
             mainPaint.StrokeWidth = strokeDahsWidthLineGenerate;
             var topRightColumPoint = mainColumnRightX;
 
-            for (var i = topRightColumPoint; i < gutterColumnHeight + gutterSlidingWidth * 4; i += 10)
+            for (var i = topRightColumPoint; i < columnWidth + gutterSlidingWidth * 4; i += 10)
             {
                 canvas.DrawLine(new SKPoint(i, mainColumnRightY), new SKPoint(i - gutterSlidingWidth, mainColumnRightY + gutterSlidingWidth), mainPaint);
             }
@@ -1420,36 +1420,36 @@ namespace SkillReporter.Forms.Services.Parsing.ParsingTypes
             canvas.Restore();
             mainPaint.Style = SKPaintStyle.Fill;
 
-            var middleItemMarginTop = gutterWidth + gutterColumnTextPadding;
+            var middleItemMarginTop = baselineY + gutterColumnTextPadding;
 
             var lowVolumeColorText = mainSession.IsHandPositionAvailable ? Xamarin.Forms.Color.Black : StyleHelper.GetColor("Light2Gray");
             mainPaint.MeasureText(lowVolume.ToString(), ref sKRectBounds);
-            var lowVolumeColumnX = mainColumnLeftX + gutterColumnHeight / 2 - (int)sKRectBounds.Width / 2;
+            var lowVolumeColumnX = mainColumnLeftX + columnWidth / 2 - (int)sKRectBounds.Width / 2;
             pageCommonSkia.Text(lowVolume.ToString(), lowVolumeColumnX, middleItemMarginTop, 14, lowVolumeColorText, true);
 
             mainPaint.MeasureText(goodVolume.ToString(), ref sKRectBounds);
-            var goodVolumeColumnX = mainColumnMiddleX + gutterColumnHeight / 2 - (int)sKRectBounds.Width / 2;
+            var goodVolumeColumnX = mainColumnMiddleX + columnWidth / 2 - (int)sKRectBounds.Width / 2;
             pageCommonSkia.Text(goodVolume.ToString(), goodVolumeColumnX, middleItemMarginTop, 14, null, true);
 
             mainPaint.MeasureText(highVolume.ToString(), ref sKRectBounds);
-            var highVolumeColumnX = mainColumnRightX + gutterColumnHeight / 2 - (int)sKRectBounds.Width / 2;
+            var highVolumeColumnX = mainColumnRightX + columnWidth / 2 - (int)sKRectBounds.Width / 2;
             pageCommonSkia.Text(highVolume.ToString(), highVolumeColumnX, middleItemMarginTop, 14, null, true);
 
-            var bottomItemMarginTop = gutterWidth + gutterColumnTextPadding + gutterSlidingColumnHeigh;
+            var bottomItemMarginTop = baselineY + gutterColumnTextPadding + gutterSlidingColumnHeigh;
 
             var lowVolumeColumnTitle = Resources.ResultDetailsView_Low_Volume;
             mainPaint.MeasureText(lowVolumeColumnTitle, ref sKRectBounds);
-            var lowVolumeColumnTitleX = mainColumnLeftX + gutterColumnHeight / 2 - (int)sKRectBounds.Width / 2;
+            var lowVolumeColumnTitleX = mainColumnLeftX + columnWidth / 2 - (int)sKRectBounds.Width / 2;
             pageCommonSkia.Text(lowVolumeColumnTitle, lowVolumeColumnTitleX, bottomItemMarginTop, 14, lowVolumeColorText, false);
 
             var goodVolumeColumnTitle = Resources.ResultDetailsView_Good_Volume;
             mainPaint.MeasureText(goodVolumeColumnTitle, ref sKRectBounds);
-            var goodVolumeColumnTitleX = mainColumnMiddleX + gutterColumnHeight / 2 - (int)sKRectBounds.Width / 2;
+            var goodVolumeColumnTitleX = mainColumnMiddleX + columnWidth / 2 - (int)sKRectBounds.Width / 2;
             pageCommonSkia.Text(goodVolumeColumnTitle, goodVolumeColumnTitleX, bottomItemMarginTop, 14, null, false);
 
             var highVolumeColumnTitle = Resources.ResultDetailsView_High_Volume;
             mainPaint.MeasureText(highVolumeColumnTitle, ref sKRectBounds);
-            var highVolumeColumnTitleX = mainColumnRightX + gutterColumnHeight / 2 - (int)sKRectBounds.Width / 2;
+            var highVolumeColumnTitleX = mainColumnRightX + columnWidth / 2 - (int)sKRectBounds.Width / 2;
             pageCommonSkia.Text(highVolumeColumnTitle, highVolumeColumnTitleX, bottomItemMarginTop, 14, null, false);
 
             canvas.Restore();
