@@ -349,8 +349,8 @@ namespace Zalrevel.Life.Charts
             var canvasHeight = drawingContext.DrawingRect.Height;
 
             // The bar is centered on its mapped position, half its width on each side.
-            var positionLayout1 = ((IDrawingContext)drawingContext).MapValueToCapPosition(point.Position) - barWidth / 2;
-            var positionLayout2 = ((IDrawingContext)drawingContext).MapValueToCapPosition(point.Position) + barWidth / 2;
+            var barLeft = ((IDrawingContext)drawingContext).MapValueToCapPosition(point.Position) - barWidth / 2;
+            var barRight = ((IDrawingContext)drawingContext).MapValueToCapPosition(point.Position) + barWidth / 2;
 
             var top = zero.GetInvertedSafe(IsChartInverted,canvasHeight);
             float bottom;
@@ -372,27 +372,27 @@ namespace Zalrevel.Life.Charts
                 (top, bottom) = (bottom, top);
             }
            
-            var rect = new SKRect(positionLayout1, bottom, positionLayout2, top);
-            var rEvent = new SKRoundRect(rect, BarCornerRadius);
+            var rect = new SKRect(barLeft, bottom, barRight, top);
+            var barShape = new SKRoundRect(rect, BarCornerRadius);
             using(var specialPaint = new SKPaint())
             {
                 if (point.IsGood)
                 {
-                    drawingContext.Canvas.DrawRoundRect(rEvent, GoodRectPaint);
+                    drawingContext.Canvas.DrawRoundRect(barShape, GoodRectPaint);
                 }
                 else
                 {
                     // The clip is scoped by Save and Restore so that it limits only this bar's
                     // stripes and leaves later drawing unclipped.
                     drawingContext.Canvas.Save();
-                    drawingContext.Canvas.ClipRoundRect(rEvent, SKClipOperation.Intersect, true);
-                    drawingContext.Canvas.DrawRoundRect(rEvent, BadBackgroundPaint);
-                    drawingContext.Canvas.DrawRoundRect(rEvent, BorderPaint);
+                    drawingContext.Canvas.ClipRoundRect(barShape, SKClipOperation.Intersect, true);
+                    drawingContext.Canvas.DrawRoundRect(barShape, BadBackgroundPaint);
+                    drawingContext.Canvas.DrawRoundRect(barShape, BorderPaint);
 
                     // downwards lines
                     for (float startX = top - 100; startX < bottom; startX += StripesInterval)
                     {
-                        drawingContext.Canvas.DrawLine(new SKPoint(positionLayout2, startX), new SKPoint(positionLayout1, startX + positionLayout2 - positionLayout1), LinePaint);
+                        drawingContext.Canvas.DrawLine(new SKPoint(barRight, startX), new SKPoint(barLeft, startX + barRight - barLeft), LinePaint);
                     }
 
                     drawingContext.Canvas.Restore();

@@ -141,9 +141,9 @@ namespace Zalrevel.Life.Charts
             // mirror of 12; if 12 maps to 40, the line sits at -40.
             if (shockLinePosition == 0)
             {
-                var emaulatedStart = drawingContext.From + (drawingContext.From - pauseWithShock.ShockTime);
-                var temulatedStart = drawingContext.MapValueToCapPosition(emaulatedStart);
-                shockLinePosition = -temulatedStart;
+                var mirroredShockTime = drawingContext.From + (drawingContext.From - pauseWithShock.ShockTime);
+                var mirroredShockPosition = drawingContext.MapValueToCapPosition(mirroredShockTime);
+                shockLinePosition = -mirroredShockPosition;
             }
 
             var textWidthPre = FontPaint.MeasureText(textPre);

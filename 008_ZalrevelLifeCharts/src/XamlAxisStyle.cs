@@ -290,7 +290,7 @@ namespace Zalrevel.Life.Charts
         {
             using (this.TimeTracker())
             {
-                var primarySteps = GetScaleSecondarySteps(drawingContext);
+                var secondarySteps = GetScaleSecondarySteps(drawingContext);
                 using (var paint = new SKPaint
                 {
                     Style = SKPaintStyle.Stroke,
@@ -320,7 +320,7 @@ namespace Zalrevel.Life.Charts
                             throw new ArgumentOutOfRangeException();
                     }
 
-                    foreach (var position in primarySteps)
+                    foreach (var position in secondarySteps)
                     {
                         drawingContext.Canvas.DrawVerticalLine(position, from, to, paint);
                     }
@@ -551,7 +551,7 @@ namespace Zalrevel.Life.Charts
                     var from = drawingContext.MapValueToCapPosition(area.From);
                     var to = drawingContext.MapValueToCapPosition(area.To);
                     var barY = GetBarYPosition(drawingContext);
-                    var barY1 = barY;
+                    var areaBottom = barY;
                     // The area rectangle starts at the bar's centre line and reaches past the
                     // bar's outer edge by AreaHeight on the free side. For a Bottom bar with
                     // Bottom = 100 and the defaults, barY = 96, and the rect runs from 96 − (4 +
@@ -562,13 +562,13 @@ namespace Zalrevel.Life.Charts
                         case AxisBarPosition.Top:
                             // For a Top bar, the rect grows downward from the centre line. With
                             // the top at 0, it runs from 4 to 4 + 4 + 8 = 16.
-                            barY1 += halfBarWidth + AreaHeight;
+                            areaBottom += halfBarWidth + AreaHeight;
                             break;
                         case AxisBarPosition.Center:
                             // For a Center bar, the rect spans both sides, for a total height of 2
                             // × (half width + AreaHeight), which is 24 with the defaults.
                             barY -= (halfBarWidth + AreaHeight);
-                            barY1 += halfBarWidth + AreaHeight;
+                            areaBottom += halfBarWidth + AreaHeight;
                             break;
                         case AxisBarPosition.Bottom:
                             barY -= (halfBarWidth + AreaHeight);
@@ -580,7 +580,7 @@ namespace Zalrevel.Life.Charts
                     // The width comes straight from the mapped ends, so the rectangle follows
                     // whatever order From and To map to.
                     var width = to - @from;
-                    var height = barY1 - barY;
+                    var height = areaBottom - barY;
                     drawingContext.Canvas.DrawRect(@from, barY, width, height, paint);
                 }
             }

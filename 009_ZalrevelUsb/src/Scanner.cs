@@ -59,9 +59,9 @@ public class Scanner : BindableObject, IScanner
         {
             foreach (object old_item in e.OldItems)
             {
-                if (old_item is Device list_bluetooth_device)
+                if (old_item is Device device)
                 {
-                    OnDeviceDisappeared(list_bluetooth_device);
+                    OnDeviceDisappeared(device);
                 }
             }
         }
@@ -84,10 +84,10 @@ public class Scanner : BindableObject, IScanner
 
     public Task<Device> WaitForDeviceToAppearAsync(string deviceId, int timeout = -1)
     {
-        var existing_bluetooth_device = GetDeviceOrDefault(deviceId);
-        if (existing_bluetooth_device != null)
+        var existing_device = GetDeviceOrDefault(deviceId);
+        if (existing_device != null)
         {
-            return Task.FromResult(existing_bluetooth_device);
+            return Task.FromResult(existing_device);
         }
             
         this.Trace($"Waiting for {deviceId} to appear, timeout = {timeout}", "Scanning");
@@ -118,10 +118,10 @@ public class Scanner : BindableObject, IScanner
         // returned.
         filter ??= device => true;
 
-        var existing_bluetooth_device = GetDeviceOrDefault(filter);
-        if (existing_bluetooth_device != null)
+        var existing_device = GetDeviceOrDefault(filter);
+        if (existing_device != null)
         {
-            return Task.FromResult(existing_bluetooth_device);
+            return Task.FromResult(existing_device);
         }            
             
         this.Trace($"Waiting for Device to appear, timeout = {timeout} (Custom filter)", "Scanning");
@@ -432,8 +432,8 @@ public class Scanner : BindableObject, IScanner
                 port.DiscardInBuffer();                    
                 port.DiscardOutBuffer();
 
-                var device = await CheckIsZalrevelAsync(port);
-                if (device == null)
+                var version_info = await CheckIsZalrevelAsync(port);
+                if (version_info == null)
                 {
                     port.Close();
                     continue;
@@ -441,7 +441,7 @@ public class Scanner : BindableObject, IScanner
 
                 // With no filter set, every reply is admitted, and only an explicit false rejects
                 // a device.
-                if (RplVersionInfoFilter?.Invoke(device) == false)
+                if (RplVersionInfoFilter?.Invoke(version_info) == false)
                 {
                     port.Close();
                     continue;

@@ -119,9 +119,9 @@ namespace Zalrevel.Life.Charts.Helpers
             var down = 0.0;
             do
             {
-                var prp = 1.0 / m;
-                upText *= prp;
-                downText *= prp;
+                var inverseM = 1.0 / m;
+                upText *= inverseM;
+                downText *= inverseM;
                 k1 -= upText;
                 down -= downText;
                 if (k1 != 0.0)
@@ -164,9 +164,9 @@ namespace Zalrevel.Life.Charts.Helpers
             l1 = 2.0;
             l2 = 0.0;
             s1 = v[seqNo++];
-            var prp1 = 1.0 / m;
-            upText *= prp1;
-            downText *= prp1;
+            var lastInverseM = 1.0 / m;
+            upText *= lastInverseM;
+            downText *= lastInverseM;
             l1 += upText;
             s1 += downText;
             s1 /= l1;

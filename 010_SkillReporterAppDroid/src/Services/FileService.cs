@@ -70,23 +70,22 @@ namespace SkillReporter.App.Droid.Services
             // has already been refused.
             try
             {
-                // Despite its name, this variable holds the storage read status.
-                var cameraPermissionStatus = await Permissions.CheckStatusAsync<Permissions.StorageRead>();
-                if (cameraPermissionStatus != PermissionStatus.Granted)
+                var storageReadPermissionStatus = await Permissions.CheckStatusAsync<Permissions.StorageRead>();
+                if (storageReadPermissionStatus != PermissionStatus.Granted)
                 {
-                    cameraPermissionStatus = await Permissions.RequestAsync<Permissions.StorageRead>();
+                    storageReadPermissionStatus = await Permissions.RequestAsync<Permissions.StorageRead>();
                 }
 
-                var storagePermissionStatus = await Permissions.CheckStatusAsync<Permissions.StorageWrite>();
-                if (storagePermissionStatus != PermissionStatus.Granted)
+                var storageWritePermissionStatus = await Permissions.CheckStatusAsync<Permissions.StorageWrite>();
+                if (storageWritePermissionStatus != PermissionStatus.Granted)
                 {
-                    storagePermissionStatus = await Permissions.RequestAsync<Permissions.StorageWrite>();
+                    storageWritePermissionStatus = await Permissions.RequestAsync<Permissions.StorageWrite>();
                 }
 
                 // Returns true only when read and write are both granted; one refusal makes the
                 // result false.
-                return cameraPermissionStatus == PermissionStatus.Granted
-                    && storagePermissionStatus == PermissionStatus.Granted;
+                return storageReadPermissionStatus == PermissionStatus.Granted
+                    && storageWritePermissionStatus == PermissionStatus.Granted;
             }
             catch (Exception ex)
             {

@@ -25,7 +25,7 @@ using SkillReporter.Core.Services.Dialogs;
 using Xamarin.Essentials;
 using static Xamarin.Essentials.Permissions;
 using Application = Android.App.Application;
-using WinPermissions = Xamarin.Essentials.Permissions;
+using Permissions = Xamarin.Essentials.Permissions;
 
 namespace SkillReporter.App.Droid.Services
 {
@@ -150,12 +150,12 @@ namespace SkillReporter.App.Droid.Services
         {
             try
             {
-                var status = await WinPermissions.CheckStatusAsync<LocationWhenInUse>();
+                var status = await Permissions.CheckStatusAsync<LocationWhenInUse>();
                 // Only Granted counts; Denied, Restricted, Unknown and other states all give
                 // false.
                 return status switch
                 {
-                    PermissionStatus.Granted => RequireLocationAlways ? (await WinPermissions.CheckStatusAsync<LocationAlways>() == PermissionStatus.Granted) : true,
+                    PermissionStatus.Granted => RequireLocationAlways ? (await Permissions.CheckStatusAsync<LocationAlways>() == PermissionStatus.Granted) : true,
                     _ => false
                 };
             }
@@ -171,20 +171,20 @@ namespace SkillReporter.App.Droid.Services
         {
             try
             {
-                var status = await WinPermissions.CheckStatusAsync<LocationWhenInUse>();
+                var status = await Permissions.CheckStatusAsync<LocationWhenInUse>();
                 if (status != PermissionStatus.Granted)
                 {
-                    var shouldRemotionReload = WinPermissions.ShouldShowRationale<LocationWhenInUse>();
+                    var shouldRationale = Permissions.ShouldShowRationale<LocationWhenInUse>();
                     // Same first-request override as for Bluetooth, tracked with a separate flag
                     // for when-in-use location.
                     if(ShouldShowRationalePermission.InitalShouldShowRationaleLocationInUse)
                     {
-                        shouldRemotionReload = true;
+                        shouldRationale = true;
                         ShouldShowRationalePermission.InitalShouldShowRationaleLocationInUse = false;
                     }
-                    if (shouldRemotionReload)
+                    if (shouldRationale)
                     {
-                        var requestStatus = await WinPermissions.RequestAsync<LocationWhenInUse>();
+                        var requestStatus = await Permissions.RequestAsync<LocationWhenInUse>();
                         if (requestStatus != PermissionStatus.Granted)
                             return false;
                     }
@@ -312,7 +312,7 @@ namespace SkillReporter.App.Droid.Services
         {
             try
             {
-                var status = await WinPermissions.CheckStatusAsync<LocationAlways>();
+                var status = await Permissions.CheckStatusAsync<LocationAlways>();
                 if (status == PermissionStatus.Granted)
                     return true;
 
@@ -321,22 +321,22 @@ namespace SkillReporter.App.Droid.Services
 
                 // The flag for "always" is kept separately from when-in-use, so each permission
                 // gets one forced system prompt.
-                var shouldRemotionReload = WinPermissions.ShouldShowRationale<LocationAlways>();
+                var shouldRationale = Permissions.ShouldShowRationale<LocationAlways>();
                 if(ShouldShowRationalePermission.InitalShouldShowRationaleLocationAlways)
                 {
-                    shouldRemotionReload = true;
+                    shouldRationale = true;
                     ShouldShowRationalePermission.InitalShouldShowRationaleLocationAlways = false;
                 }
 
-                if (shouldRemotionReload)
+                if (shouldRationale)
                 {
-                    var requestStatus = await WinPermissions.RequestAsync<LocationAlways>();
+                    var requestStatus = await Permissions.RequestAsync<LocationAlways>();
                     return requestStatus == PermissionStatus.Granted;
                 }
                 else
                 {
                     await OpenApplicationSettingsAsync();
-                    var status1 = await WinPermissions.CheckStatusAsync<LocationAlways>();
+                    var status1 = await Permissions.CheckStatusAsync<LocationAlways>();
                     return status1 == PermissionStatus.Granted;
                 }
             }

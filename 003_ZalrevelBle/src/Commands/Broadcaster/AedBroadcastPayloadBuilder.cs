@@ -249,13 +249,13 @@ public sealed class AedBroadcastPayloadBuilder : IAedBroadcastPayloadBuilder
             case EAedCommandIds.PairOrUnpair:
                 var commandParameters = (EAedCommandParameters)commandParameterValue;
                 // The raw value is cast to the enum, so any number equal to Pair or Unpair passes.
-                var validation1 = commandParameters is EAedCommandParameters.Pair or EAedCommandParameters.Unpair;
-                return validation1 ? null : $"Expected value to be either 'Pair' or 'Unpair' but it's instead set to '{commandParameterValue}'";
+                var isPairOrUnpair = commandParameters is EAedCommandParameters.Pair or EAedCommandParameters.Unpair;
+                return isPairOrUnpair ? null : $"Expected value to be either 'Pair' or 'Unpair' but it's instead set to '{commandParameterValue}'";
             
             case EAedCommandIds.SelectAudioLanguage:
                 // The accepted language set also includes None, Pair and Unpair alongside the
                 // languages.
-                var validation2 = (EAedCommandParameters)commandParameterValue switch
+                var isKnownLanguage = (EAedCommandParameters)commandParameterValue switch
                 {
                     EAedCommandParameters.None or
                         EAedCommandParameters.Pair or
@@ -277,78 +277,78 @@ public sealed class AedBroadcastPayloadBuilder : IAedBroadcastPayloadBuilder
                     _ => false
                 };
 
-                return validation2 ? null : $"Invalid Audio-Language '{commandParameterValue}'" ;
+                return isKnownLanguage ? null : $"Invalid Audio-Language '{commandParameterValue}'" ;
             
             case EAedCommandIds.SetPatientAge:
-                var validation3 = (EAedCommandParameters)commandParameterValue switch
+                var isKnownPatientAge = (EAedCommandParameters)commandParameterValue switch
                 {
                     EAedCommandParameters.Adult or EAedCommandParameters.Child => true,
                     _ => false
                 };
 
-                return validation3 ? null : $"Invalid Patient-Age '{commandParameterValue}'";
+                return isKnownPatientAge ? null : $"Invalid Patient-Age '{commandParameterValue}'";
             
             case EAedCommandIds.SetMetronomeDuringCpr:
-                var validation4 = (EAedCommandParameters)commandParameterValue switch
+                var isKnownMetronome = (EAedCommandParameters)commandParameterValue switch
                 {
                     EAedCommandParameters.Off or EAedCommandParameters.On => true,
                     _ => false
                 };
 
-                return validation4 ? null : $"Invalid Metronome-During-CPR value '{commandParameterValue}'";
+                return isKnownMetronome ? null : $"Invalid Metronome-During-CPR value '{commandParameterValue}'";
 
             case EAedCommandIds.SetConfiguredState:
-                var validation5 = (EAedCommandParameters)commandParameterValue switch
+                var isKnownConfiguredState = (EAedCommandParameters)commandParameterValue switch
                 {
                     EAedCommandParameters.Off or EAedCommandParameters.On => true,
                     _ => false
                 };
                 
-                return validation5 ? null : $"Invalid Configured-State '{commandParameterValue}'";
+                return isKnownConfiguredState ? null : $"Invalid Configured-State '{commandParameterValue}'";
             
             case EAedCommandIds.SetPadsOverride:
-                var validation6 = (EAedCommandParameters)commandParameterValue switch
+                var isKnownPadsOverride = (EAedCommandParameters)commandParameterValue switch
                 {
                     EAedCommandParameters.Adult or EAedCommandParameters.Child or EAedCommandParameters.None => true,
                     _ => false
                 };
                 
-                return validation6 ? null : $"Invalid Pads-Override value '{commandParameterValue}'";
+                return isKnownPadsOverride ? null : $"Invalid Pads-Override value '{commandParameterValue}'";
 
             case EAedCommandIds.SetCprPauseDuration:
-                var validation7 = (EAedCommandParameters)commandParameterValue switch
+                var isKnownPauseDuration = (EAedCommandParameters)commandParameterValue switch
                 {
                     EAedCommandParameters.CprPauseDuration15Sec or EAedCommandParameters.CprPauseDuration30Sec => true,
                     _ => false
                 };
-                return validation7 ? null : $"Invalid CPR-Pause-Duration '{commandParameterValue}'";
+                return isKnownPauseDuration ? null : $"Invalid CPR-Pause-Duration '{commandParameterValue}'";
 
             case EAedCommandIds.SessionControl:
-                var validation8 = (EAedCommandParameters)commandParameterValue switch
+                var isKnownSessionControl = (EAedCommandParameters)commandParameterValue switch
                 {
                     EAedCommandParameters.Stop or EAedCommandParameters.Pause or EAedCommandParameters.Resume or EAedCommandParameters.SyncTime => true,
                     _ => false
                 };
                 
-                return validation8 ? null : $"Invalid Session-Control value '{commandParameterValue}'";
+                return isKnownSessionControl ? null : $"Invalid Session-Control value '{commandParameterValue}'";
 
             case EAedCommandIds.SetBatteryType:
-                var validation9 = (EAedCommandParameters)commandParameterValue switch
+                var isKnownBatteryType = (EAedCommandParameters)commandParameterValue switch
                 {
                     EAedCommandParameters.LithiumIron or EAedCommandParameters.LithiumManganese => true,
                     _ => false
                 };
 
-                return validation9 ? null : $"Invalid Battery-Type '{commandParameterValue}'";
+                return isKnownBatteryType ? null : $"Invalid Battery-Type '{commandParameterValue}'";
 
             case EAedCommandIds.SelectOperationalMode:
-                var validation10 = (EAedCommandParameters)commandParameterValue switch
+                var isKnownOperationalMode = (EAedCommandParameters)commandParameterValue switch
                 {
                     EAedCommandParameters.DeliveryConfirmation or EAedCommandParameters.FactoryReset => true,
                     _ => false
                 };
                 
-                return validation10 ? null : $"Invalid Operational-Mode '{commandParameterValue}'";
+                return isKnownOperationalMode ? null : $"Invalid Operational-Mode '{commandParameterValue}'";
 
             default:
                 return $"Unknown command '{commandId}'";
