@@ -46,8 +46,7 @@ namespace SkillReporter.Core.Infrastructure.Extensions
             var prevDeviceAddress = BitConverter.ToString(new[] { decrementedAddressPart });
             // Only the last occurrence of that part is replaced, so earlier identical parts stay
             // as they are.
-            var id = device.Id.Remove(device.Id.LastIndexOf(lastAddressPart,StringComparison.Ordinal), lastAddressPart.Length) + prevDeviceAddress;
-            return id;
+            return device.Id.Remove(device.Id.LastIndexOf(lastAddressPart,StringComparison.Ordinal), lastAddressPart.Length) + prevDeviceAddress;
         }
 
         public static string RemoveEmojis(this string txt)

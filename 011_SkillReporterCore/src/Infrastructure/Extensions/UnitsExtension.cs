@@ -18,7 +18,7 @@ namespace SkillReporter.Core.Infrastructure.Extensions
                 try
                 {
                     Mvx.IoCProvider.TryResolve(out IPhoneActionService phoneActionService);
-                    unitValue = (DepthUnits)(phoneActionService.IsMetricUnit() ? 0 : 1);
+                    unitValue = phoneActionService.IsMetricUnit() ? DepthUnits.Millimeters : DepthUnits.Inches;
                 }
                 catch
                 {

@@ -16,8 +16,7 @@ namespace SkillReporter.Core.Infrastructure.Extensions
                 return false;
             }
 
-            var isLegacyDevice = device.IsLegacyDevice();
-            if (!isLegacyDevice)
+            if (!device.IsLegacyDevice())
             {
                 return false;
             }

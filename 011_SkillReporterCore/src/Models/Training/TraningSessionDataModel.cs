@@ -93,7 +93,7 @@ namespace SkillReporter.Core.Models.Training
             ? manikinDuration
             : Duration;
 
-        public float CurrentScore => Score == null ? 0f : (float)Score.TotalScore;
+        public float CurrentScore => Score == null ? 0f : Score.TotalScore;
 
         /// <summary>
         /// Compression and ventilation inactivity together.

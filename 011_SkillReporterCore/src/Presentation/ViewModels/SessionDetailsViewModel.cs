@@ -201,7 +201,7 @@ namespace SkillReporter.Core.Presentation.ViewModels
         /// <summary>
         /// The maximum compression limit shown is capped at 100.
         /// </summary>
-        public float MaxCompressionLimit => Math.Min(100f, (float)SessionResult.Limits.CompressionLimits.MaxLimit);
+        public float MaxCompressionLimit => Math.Min(100f, SessionResult.Limits.CompressionLimits.MaxLimit);
 
         public float MinCompressionLimit
         {

@@ -257,7 +257,7 @@ namespace SkillReporter.Core.Services.Firmware
             {
                 // Progress is a 0..1 fraction; a null installation counts as 0, and the int cast
                 // truncates toward zero.
-                var percent = (int)((((Zalrevel.Ble.Maintenance.MaintenanceOperation)firmwareInstallation)?.Progress ?? 0.0) * 100);
+                var percent = (int)((firmwareInstallation?.Progress ?? 0.0) * 100);
                 // Caps the reading at 99 so the bar only shows 100 after the installation task has
                 // finished and reconnection was attempted; e.g. a Progress of 0.997 gives 99, not
                 // 100.

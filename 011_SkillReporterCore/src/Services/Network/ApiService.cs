@@ -86,8 +86,8 @@ namespace SkillReporter.Core.Services.Network
                         var userData = new UserData
                         {
                             Id = signInResponse.UID,
-                            FirstName = (string)signInResponse.Profile?.FirstName,
-                            LastName = (string)signInResponse.Profile?.LastName
+                            FirstName = signInResponse.Profile?.FirstName,
+                            LastName = signInResponse.Profile?.LastName
                         };
 
                         return new AuthorizationResponse(AuthorizationState.NotVerified) { UserData = userData };
@@ -295,8 +295,7 @@ namespace SkillReporter.Core.Services.Network
                 return null;
             }
             var impService = impersonateUserObj.ImpersonationService;
-            string url = impService.ServiceUrl + impService.ImpersonationFullfilmentUrl + impersonateUserObj.Id;
-            return url;
+            return impService.ServiceUrl + impService.ImpersonationFullfilmentUrl + impersonateUserObj.Id;
         }
 
         /// <summary>

@@ -224,12 +224,7 @@ namespace SkillReporter.Core.Services.Sessions
                 : hintsFromLabelCreator
 
                     .Where(hint => hint.Value > 0)
-                    .Select(hint =>
-                    {
-                        var improvementTip = new ImprovementTip(session, hint.Key);
-
-                        return improvementTip;
-                    })
+                    .Select(hint => new ImprovementTip(session, hint.Key))
                     .ToList();
 
             // A score of 100 or more puts the Good tip first, ahead of any other tips that were

@@ -401,7 +401,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.AedControl
                     // Leaving PlaySound always resets the selection to English, whatever was
                     // chosen before.
                     SelectedLanguage =
-                        LanguageItemSource.FirstOrDefault(i => i.Language == AedLanguagesType.English);
+                        LanguageItemSource.FirstOrDefault(i => i.Language == DefaultLanguage);
                     State = SetupAedViewType.Language;
                     break;
 

@@ -396,7 +396,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.Learner
     {
       CompressionComplete = new CompressionComplete()
       {
-        MaxCompressionDepth = (int)newValue.MaxCompressionDepth,
+        MaxCompressionDepth = newValue.MaxCompressionDepth,
         IncompleteRelease = newValue.IncompleteRelease
       };
     }

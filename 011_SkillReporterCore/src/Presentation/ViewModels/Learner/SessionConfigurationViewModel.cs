@@ -216,7 +216,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.Learner
             // consistent with the defaults.
             Protocol = ResuscitationProtocolType.CPR;
             Configuration = SessionConfiguration.Protocol;
-            Guideline = GuidelineType.Aha;
+            Guideline = DefaultGuidline;
             ChestCompressionTarget = ChestCompressionTargetType.SingleRescuer;
 
             ContinueCommand = new MvxAsyncCommand(OnContunieAsync);

@@ -115,8 +115,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.Main
         {
             // The loaded history is kept on the shared runtime values service so other screens can
             // reuse it.
-            var sessions = runtimeValuesService;
-            sessions.SessionsHistory = await databaseService.LoadAllSessionsAsync();
+            runtimeValuesService.SessionsHistory = await databaseService.LoadAllSessionsAsync();
         }
 
         private async Task CheckNewAppVersion()

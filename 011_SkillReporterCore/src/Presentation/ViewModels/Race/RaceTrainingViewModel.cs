@@ -318,8 +318,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.Race
             LoadingSessionViewModel loadViewModel = null;
             using (var dialog = await dialogService.ShowLoadingSessionAsync(LoadingSessionType.LoadingResults))
             {
-                var loadingVm = dialog;
-                loadViewModel = loadingVm;
+                loadViewModel = dialog;
                 try
                 {
                     // Elapsed time is the configured length minus the remaining TickTime, e.g. a
@@ -417,8 +416,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.Race
             {
                 using (var dialog = await dialogService.ShowLoadingSessionAsync(LoadingSessionType.SettingUp))
                 {
-                    var loadingVm = dialog;
-                    loadViewModel = loadingVm;
+                    loadViewModel = dialog;
                     await Task.WhenAll(ItemSource.Select(async item =>
                     {
                         // Handlers are attached here once per screen and removed on stop or when
@@ -441,7 +439,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.Race
             startedSessionTime = DateTime.UtcNow.ConvertToGregorianCalendar();
             estimatedFinishTime = startedSessionTime + TickTime;
 
-            Device.StartTimer(TimeSpan.FromSeconds(1), OnUpdatedTick);
+            Device.StartTimer(TimeSpan.FromSeconds(IntervalTickBySec), OnUpdatedTick);
         }
 
         private void SetDefaultData()

@@ -81,7 +81,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.Training
                 return;
 
             var devices = ManikinsService.GetConnectedManikins(RuntimeValues.ConnectioneType);
-            // With the Tcpr protocol, manikins with Little firmware are excluded from the session.
+            // With the HPCPR protocol, manikins with Little firmware are excluded from the session.
             // With any other protocol no manikin is excluded.
             ExcludedManikinDevices = SelectedProtocolType == ResuscitationProtocolType.HPCPR ? devices.Where(d => d.DeviceFirmwareType == Models.Devices.DeviceFirmwareType.Little) : Enumerable.Empty<ManikinDevice>();
             // Manikins in DFU mode are skipped. Order follows ArrangedManikinId. A manikin not in

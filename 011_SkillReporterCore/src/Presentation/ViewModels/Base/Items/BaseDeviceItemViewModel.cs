@@ -673,9 +673,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.Base.Items
                     {
                         IsBatteryStateLoading = true;
 
-                        var battery = await ManikinsService.GetBatteryStateAsync(Device);
-
-                        BatteryState = battery;
+                        BatteryState = await ManikinsService.GetBatteryStateAsync(Device);
                     }
                     catch (Exception ex)
                     {

@@ -582,7 +582,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.Base.Items
         {
             var compressionFeedbackModel = new CompressionFeedbackModel
             {
-                FeedbackLevel = (int)newValue.FeedbackLevel
+                FeedbackLevel = newValue.FeedbackLevel
             };
 
             switch (newValue.FeedbackType)
@@ -729,7 +729,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.Base.Items
                     break;
 
                 case RplCompRateUpdate rplCompRateUpdate:
-                    lastCompressionAverageRate = (byte)rplCompRateUpdate.MovingAverageCompressionRate;
+                    lastCompressionAverageRate = rplCompRateUpdate.MovingAverageCompressionRate;
                     break;
 
                 case RplVentDetectEv rplVentDetectEv:
@@ -737,7 +737,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.Base.Items
                         var ventilationCompleteEvent = new VentilationCompleteEvent
                         {
                             InflationTime = rplVentDetectEv.Start2PeakTime,
-                            PeakVolume = (int)rplVentDetectEv.PeakVolume,
+                            PeakVolume = rplVentDetectEv.PeakVolume,
                             StartTime = lastWaveTimeStamp - rplVentDetectEv.Start2PeakTime,
                             VentilationRate =
                                 (byte)Math.Round(TimeSpan.FromMinutes(1).TotalMilliseconds / rplVentDetectEv.PrevPeak2PeakTime)

@@ -956,8 +956,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.Base.Items
         {
             try
             {
-                var limits = await GuidelinesService.GetLimitsAsync(Manikin).ConfigureAwait(true);
-                Limits = limits;
+                Limits = await GuidelinesService.GetLimitsAsync(Manikin).ConfigureAwait(true);
                 InitializeTrendingCalculators();
 
                 // With no configured timeout, the warning timeout becomes 0, so the pause start
@@ -1324,7 +1323,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.Base.Items
 
             CompressionComplete = new CompressionComplete
             {
-                MaxCompressionDepth = (int) newValue.MaxCompressionDepth, 
+                MaxCompressionDepth = newValue.MaxCompressionDepth, 
                 IncompleteRelease = newValue.IncompleteRelease
             };
 
@@ -1354,9 +1353,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.Base.Items
             // The last event span covers the compression's TimeToStop, ending now.
             LastEventStartTime = LastEventEndTime.AddMilliseconds(-newValue.TimeToStop);
 
-            var compressionModel = new CompressionEventModel(newValue);
-
-            SessionData.CompressionData.Add(compressionModel);
+            SessionData.CompressionData.Add(new CompressionEventModel(newValue));
         }
 
         protected override void OnCompressionWaveChanged(CompressionWave newValue)
@@ -1423,7 +1420,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.Base.Items
                 if (CurrentInactivityStartTime == -1 || Math.Abs(startTime - CurrentInactivityStartTime) > 3 * 1000)
                 {
                     AddPauseAreaOnChart((uint) startTime);
-                    CurrentInactivityStartTime = (long) startTime;
+                    CurrentInactivityStartTime = startTime;
                 }
             }
 

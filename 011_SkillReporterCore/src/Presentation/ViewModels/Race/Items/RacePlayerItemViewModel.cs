@@ -367,9 +367,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.Race.Items
 
         private async Task InitializeLimits()
         {
-            var limits = await guidelinesService.GetLimitsAsync(Manikin);
-
-            Limits = limits;
+            Limits = await guidelinesService.GetLimitsAsync(Manikin);
 
             // SessionData is null if InitializeSessionAsync returned early or failed before
             // assigning it, so the limits are then kept only on this view model.

@@ -45,23 +45,23 @@ namespace SkillReporter.Core.Services.Guidelines.Ble.Configurations
             {
                 VentilationLimits =
                 {
-                    MinimumValueForEventDetection = (int) bleDevice.VentilationDetection,
-                    LowerLimit = (int) bleDevice.ActiveGuideline.Details.VentilationVolumeGuideline_MinVentilationVolumeInMl,
-                    UpperLimit = (int) bleDevice.ActiveGuideline.Details.VentilationVolumeGuideline_MaxVentilationVolumeInMl,
-                    MaxLimit = (int) (bleDevice.ActiveGuideline.Details.VentilationVolumeGuideline_MinVentilationVolumeInMl
+                    MinimumValueForEventDetection = bleDevice.VentilationDetection,
+                    LowerLimit = bleDevice.ActiveGuideline.Details.VentilationVolumeGuideline_MinVentilationVolumeInMl,
+                    UpperLimit = bleDevice.ActiveGuideline.Details.VentilationVolumeGuideline_MaxVentilationVolumeInMl,
+                    MaxLimit = (bleDevice.ActiveGuideline.Details.VentilationVolumeGuideline_MinVentilationVolumeInMl
                           + bleDevice.ActiveGuideline.Details.VentilationVolumeGuideline_MaxVentilationVolumeInMl)
                 },
                 VentilationRateLimits = new Limits
                 {
-                    LowerLimit = (int) bleDevice.ActiveGuideline.Details.VentilationRateGuideline_LowerLimit,
-                    UpperLimit = (int) bleDevice.ActiveGuideline.Details.VentilationRateGuideline_UpperLimit,
-                    MaxLimit = (int) (bleDevice.ActiveGuideline.Details.VentilationRateGuideline_LowerLimit + bleDevice.ActiveGuideline.Details.VentilationRateGuideline_UpperLimit)
+                    LowerLimit = bleDevice.ActiveGuideline.Details.VentilationRateGuideline_LowerLimit,
+                    UpperLimit = bleDevice.ActiveGuideline.Details.VentilationRateGuideline_UpperLimit,
+                    MaxLimit = (bleDevice.ActiveGuideline.Details.VentilationRateGuideline_LowerLimit + bleDevice.ActiveGuideline.Details.VentilationRateGuideline_UpperLimit)
                 },
                 CompressionRateLimits = new Limits
                 {
-                    LowerLimit = (int) bleDevice.ActiveGuideline.Details.CompressionRateGuideline_LowerLimit,
-                    UpperLimit = (int) bleDevice.ActiveGuideline.Details.CompressionRateGuideline_UpperLimit,
-                    MaxLimit = (int) (bleDevice.ActiveGuideline.Details.CompressionRateGuideline_LowerLimit + bleDevice.ActiveGuideline.Details.CompressionRateGuideline_UpperLimit)
+                    LowerLimit = bleDevice.ActiveGuideline.Details.CompressionRateGuideline_LowerLimit,
+                    UpperLimit = bleDevice.ActiveGuideline.Details.CompressionRateGuideline_UpperLimit,
+                    MaxLimit = (bleDevice.ActiveGuideline.Details.CompressionRateGuideline_LowerLimit + bleDevice.ActiveGuideline.Details.CompressionRateGuideline_UpperLimit)
                 }
             };
 
