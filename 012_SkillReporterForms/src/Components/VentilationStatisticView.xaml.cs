@@ -15,19 +15,19 @@ namespace SkillReporter.Forms.Components
         /// defaults to "0".
         /// </summary>
         public static readonly BindableProperty
-            VolumeFromProperty = BindableProperty.Create(nameof(VolumeFrom), typeof(string), typeof(VentilationStatisticView), ((int)0).ToString(), BindingMode.TwoWay);
+            VolumeFromProperty = BindableProperty.Create(nameof(VolumeFrom), typeof(string), typeof(VentilationStatisticView), 0.ToString(), BindingMode.TwoWay);
 
         public static readonly BindableProperty
-            VolumeToProperty = BindableProperty.Create(nameof(VolumeTo), typeof(string), typeof(VentilationStatisticView), ((int)0).ToString(), BindingMode.TwoWay);
+            VolumeToProperty = BindableProperty.Create(nameof(VolumeTo), typeof(string), typeof(VentilationStatisticView), 0.ToString(), BindingMode.TwoWay);
 
         public static readonly BindableProperty
-            LowVolumeValueProperty = BindableProperty.Create(nameof(LowVolumeValue), typeof(string), typeof(VentilationStatisticView), ((int)0).ToString(), BindingMode.TwoWay);
+            LowVolumeValueProperty = BindableProperty.Create(nameof(LowVolumeValue), typeof(string), typeof(VentilationStatisticView), 0.ToString(), BindingMode.TwoWay);
 
         public static readonly BindableProperty
-            GoodVolumeValueProperty = BindableProperty.Create(nameof(GoodVolumeValue), typeof(string), typeof(VentilationStatisticView), ((int)0).ToString(), BindingMode.TwoWay);
+            GoodVolumeValueProperty = BindableProperty.Create(nameof(GoodVolumeValue), typeof(string), typeof(VentilationStatisticView), 0.ToString(), BindingMode.TwoWay);
 
         public static readonly BindableProperty
-            HighVolumeValueProperty = BindableProperty.Create(nameof(HighVolumeValue), typeof(string), typeof(VentilationStatisticView), ((int)0).ToString(), BindingMode.TwoWay);
+            HighVolumeValueProperty = BindableProperty.Create(nameof(HighVolumeValue), typeof(string), typeof(VentilationStatisticView), 0.ToString(), BindingMode.TwoWay);
 
         public static readonly BindableProperty
             LowVolumeBarHeightProperty = BindableProperty.Create(nameof(LowVolumeBarHeight), typeof(int), typeof(VentilationStatisticView), DefaultLowVolumeBarHeight, BindingMode.TwoWay);

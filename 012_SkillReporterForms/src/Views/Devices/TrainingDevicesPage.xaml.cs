@@ -56,9 +56,9 @@ namespace SkillReporter.Forms.Views.Devices
         /// </summary>
         protected override void OnBindingContextChanged()
         {
-            ((MvxNotifyPropertyChanged) ViewModel).PropertyChanged -= ViewModelPropertyChanged;
+            ViewModel.PropertyChanged -= ViewModelPropertyChanged;
             base.OnBindingContextChanged();
-            ((MvxNotifyPropertyChanged)ViewModel).PropertyChanged += ViewModelPropertyChanged;
+            ViewModel.PropertyChanged += ViewModelPropertyChanged;
         }
 
         private void SetSafeArea()

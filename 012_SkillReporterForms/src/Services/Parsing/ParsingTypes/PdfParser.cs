@@ -319,7 +319,7 @@ namespace SkillReporter.Forms.Services.Parsing.ParsingTypes
             var height = 150;
 
             timelinePageCanvas.Save();
-            timelinePageCanvas.Translate(16, 145);
+            timelinePageCanvas.Translate(TimeLineTitlePaddingLeft, 145);
 
             // The top of the depth scale is labelled with the converted value of 0. The lower and
             // upper limit labels sit at 91 and 116 to line up with the 70% and 85% guide lines of
@@ -391,9 +391,7 @@ namespace SkillReporter.Forms.Services.Parsing.ParsingTypes
                         // The collected points are smoothed into a spline. Only
                         // CompressionPathModel paths are drawn, because the good/bad colour comes
                         // from that type.
-                        var skiaPath = skPath?.Points;
-
-                        var spline = ChartHelper.CreateSpline(null, skiaPath);
+                        var spline = ChartHelper.CreateSpline(null, skPath?.Points);
                         if (spline != null)
                         {
                             var strokePaintBrush = compressionPathForSlider.IsGood ? pointPathGood : pointPathBad;
@@ -538,10 +536,10 @@ namespace SkillReporter.Forms.Services.Parsing.ParsingTypes
                         // The bar grows up from 2 units above the baseline, in proportion to value
                         // / 100 of the height. Example: value 50 gives top y = 110 - 55 - 2 = 53,
                         // bottom y 108.
-                        var relativeFromY = (float)(height - ((double)ventilationPointModel.Value / 100 * height)) - 2;
+                        var relativeFromY = (float)(height - (ventilationPointModel.Value / 100 * height)) - 2;
                         var relativeToY = height - 2;
 
-                        var roundRect = new SKRoundRect(new SKRect(relativeFromX, relativeFromY, relativeToX, relativeToY), 1);
+                        var roundRect = new SKRoundRect(new SKRect(relativeFromX, relativeFromY, relativeToX, relativeToY), BarCornerRadius);
 
                         using (var paintForBackground = new SKPaint())
                         {
@@ -555,7 +553,7 @@ namespace SkillReporter.Forms.Services.Parsing.ParsingTypes
                                 {
                                     paintForGreenFillSlide.Style = SKPaintStyle.Fill;
                                     paintForGreenFillSlide.Color = StyleHelper.GetColor("Green").ToSKColor();
-                                    var roundRectForGreenPart = new SKRoundRect(new SKRect(relativeFromX, relativeFromY, relativeToX, relativeToY), 1);
+                                    var roundRectForGreenPart = new SKRoundRect(new SKRect(relativeFromX, relativeFromY, relativeToX, relativeToY), BarCornerRadius);
                                     timelinePageCanvas.DrawRoundRect(roundRectForGreenPart, paintForGreenFillSlide);
                                 }
                             }
@@ -569,10 +567,10 @@ namespace SkillReporter.Forms.Services.Parsing.ParsingTypes
 
                                     paintForRedStrokeSlide.Style = SKPaintStyle.Stroke;
                                     paintForRedStrokeSlide.Color = StyleHelper.GetColor("Red").ToSKColor();
-                                    paintForRedStrokeSlide.StrokeWidth = 9;
+                                    paintForRedStrokeSlide.StrokeWidth = StripeWidth;
 
                                     timelinePageCanvas.Save();
-                                    var roundRectForOrangePart = new SKRoundRect(new SKRect(relativeFromX, relativeFromY, relativeToX, relativeToY), 1);
+                                    var roundRectForOrangePart = new SKRoundRect(new SKRect(relativeFromX, relativeFromY, relativeToX, relativeToY), BarCornerRadius);
 
                                     // The clip confines the diagonal red stripes to the bar. The
                                     // stripe loop starts 100 units above the top so the slanted

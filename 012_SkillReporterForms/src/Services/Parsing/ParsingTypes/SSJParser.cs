@@ -283,27 +283,26 @@ namespace SkillReporter.Forms.Services.Parsing.ParsingTypes
                 };
 
                 // The score fields are read without a null check, so a session without a Score
-                // throws here. Each (int) cast truncates toward zero, so a reduction of 4.9 is
-                // written as 4 and -0.5 as 0.
+                // throws here.
                 parser.Score = new Score()
                 {
-                    VentCyclesScoreReduction = (int) session.Score.VentCyclesScoreReduction,
-                    VentRateLowScoreReduction = (int) session.Score.VentRateLowScoreReduction,
-                    VentRateHighScoreReduction = (int) session.Score.VentRateHighScoreReduction,
-                    VentExcessiveScoreReduction = (int) session.Score.VentExcessiveScoreReduction,
-                    VentShallowScoreReduction = (int) session.Score.VentShallowScoreReduction,
-                    VentilationScore = (int) session.Score.VentilationScore,
-                    CompCyclesScoreReduction = (int) session.Score.CompCyclesScoreReduction,
-                    PreVentsTooFewScoreReduction = (int) session.Score.PreVentsTooFewScoreReduction,
-                    CompHandPosScoreReduction = (int) session.Score.CompHandPosScoreReduction,
-                    CompDeepDepthScoreReduction = (int) session.Score.CompDeepDepthScoreReduction,
-                    CompDepthScoreReduction = (int) session.Score.CompDepthScoreReduction,
-                    CompReleaseReductionScore = (int) session.Score.CompReleaseReductionScore,
-                    FlowFractionScoreReduction = (int) session.Score.FlowFractionScoreReduction,
-                    CompressionScore = (int) session.Score.CompressionScore,
-                    TotalScore = (int) session.Score.TotalScore,
-                    CompRateHighScoreReduction = (int) session.Score.CompRateHighScoreReduction,
-                    PreVentsTooManyScoreReduction = (int) session.Score.PreVentsTooManyScoreReduction
+                    VentCyclesScoreReduction = session.Score.VentCyclesScoreReduction,
+                    VentRateLowScoreReduction = session.Score.VentRateLowScoreReduction,
+                    VentRateHighScoreReduction = session.Score.VentRateHighScoreReduction,
+                    VentExcessiveScoreReduction = session.Score.VentExcessiveScoreReduction,
+                    VentShallowScoreReduction = session.Score.VentShallowScoreReduction,
+                    VentilationScore = session.Score.VentilationScore,
+                    CompCyclesScoreReduction = session.Score.CompCyclesScoreReduction,
+                    PreVentsTooFewScoreReduction = session.Score.PreVentsTooFewScoreReduction,
+                    CompHandPosScoreReduction = session.Score.CompHandPosScoreReduction,
+                    CompDeepDepthScoreReduction = session.Score.CompDeepDepthScoreReduction,
+                    CompDepthScoreReduction = session.Score.CompDepthScoreReduction,
+                    CompReleaseReductionScore = session.Score.CompReleaseReductionScore,
+                    FlowFractionScoreReduction = session.Score.FlowFractionScoreReduction,
+                    CompressionScore = session.Score.CompressionScore,
+                    TotalScore = session.Score.TotalScore,
+                    CompRateHighScoreReduction = session.Score.CompRateHighScoreReduction,
+                    PreVentsTooManyScoreReduction = session.Score.PreVentsTooManyScoreReduction
                 };
 
                 // AdditionalScoring may be absent. In that case the object is still written, with

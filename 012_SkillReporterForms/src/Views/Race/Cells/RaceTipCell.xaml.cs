@@ -167,7 +167,7 @@ namespace SkillReporter.Forms.Views.Race.Cells
                     // The picture is fitted to the canvas's limiting side, then multiplied by
                     // ImageScaleRequest. For example, a 100x100 picture on a 400x300 canvas gives
                     // min(4, 3) = 3, times the default 0.5 = 1.5, drawn 150x150 at the centre.
-                    canvas.Scale((float)(ImageScaleRequest * Math.Min(dest.Width / src.Width, dest.Height / src.Height)));
+                    canvas.Scale(ImageScaleRequest * Math.Min(dest.Width / src.Width, dest.Height / src.Height));
                     canvas.Translate(-src.MidX, -src.MidY);
                     canvas.DrawPicture(picture);
                     // Clears the translate and scale so they do not carry over to later drawing on

@@ -53,7 +53,7 @@ namespace SkillReporter.Forms.Views.Results.Cell
 			// The row's session goes to the command the page binds (ShowResultDetailsCommand).
 			Command?.Execute(BindingContext);
 			// Only the container shown for this idiom by OnIdiom is faded.
-			var cell = (Grid)(Device.Idiom == TargetIdiom.Phone ? SessionCellContainerPhone : SessionCellContainerTablet);
+			var cell = Device.Idiom == TargetIdiom.Phone ? SessionCellContainerPhone : SessionCellContainerTablet;
 			var originalColor = cell.BackgroundColor;
 			await cell.FadeTo(0, 100);
 			// A background matching this hex returns to 0.6 opacity; any other color returns to
