@@ -139,7 +139,7 @@ namespace Zalrevel.Life.Charts
                 top = GetBarYPosition(drawingContext);
                 bottom = top;
 
-                var halfOfStrokeWidth = (float) BarStrokeWidth / 2;
+                var halfOfStrokeWidth = BarStrokeWidth / 2;
                 // Bar-relative placement: the area grows AreaHeight plus half the bar stroke
                 // below, above, or on both sides of the bar line. A Center area is therefore 2 ×
                 // (AreaHeight + stroke/2) tall.

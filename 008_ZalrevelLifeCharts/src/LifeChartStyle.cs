@@ -262,7 +262,7 @@ namespace Zalrevel.Life.Charts
             // The same SKPath is reused for every trace, so it must be cleared before the first
             // MoveTo.
             _path.Reset();
-            var xFirst = ((IDrawingContext)chartDrawingContext).MapValueToPosition(pathPoints.First().Position);
+            var xFirst = chartDrawingContext.MapValueToPosition(pathPoints.First().Position);
             
             float yFirst;
             // With a mask, heights come from the piecewise mask scaling. Without one, they come
@@ -281,7 +281,7 @@ namespace Zalrevel.Life.Charts
             for (var i = 1; i < pathPoints.Count; i++)
             {
                 var point = pathPoints.ElementAt(i);
-                var x = ((IDrawingContext)chartDrawingContext).MapValueToPosition(point.Position);
+                var x = chartDrawingContext.MapValueToPosition(point.Position);
                 float y;
                 if (IsContainsMask)
                 {
@@ -349,8 +349,8 @@ namespace Zalrevel.Life.Charts
             var canvasHeight = drawingContext.DrawingRect.Height;
 
             // The bar is centered on its mapped position, half its width on each side.
-            var barLeft = ((IDrawingContext)drawingContext).MapValueToCapPosition(point.Position) - barWidth / 2;
-            var barRight = ((IDrawingContext)drawingContext).MapValueToCapPosition(point.Position) + barWidth / 2;
+            var barLeft = drawingContext.MapValueToCapPosition(point.Position) - barWidth / 2;
+            var barRight = drawingContext.MapValueToCapPosition(point.Position) + barWidth / 2;
 
             var top = zero.GetInvertedSafe(IsChartInverted,canvasHeight);
             float bottom;

@@ -227,9 +227,7 @@ namespace Zalrevel.Life.Charts
             }
 
             var steps = MathHelper.GetRange(drawingContext.From, drawingContext.To, ScalePrimaryStep);
-            var items = steps.Select(x => drawingContext.MapValueToPosition(x)).ToArray();
-
-            return items;
+            return steps.Select(x => drawingContext.MapValueToPosition(x)).ToArray();
         }
 
         public TimeSpan ScalePrimaryStep
@@ -337,9 +335,7 @@ namespace Zalrevel.Life.Charts
             }
 
             var steps = MathHelper.GetRange(drawingContext.From, drawingContext.To, ScaleSecondaryStep);
-            var items = steps.Select(x => drawingContext.MapValueToPosition(x)).ToArray();
-
-            return items;
+            return steps.Select(x => drawingContext.MapValueToPosition(x)).ToArray();
         }
 
         public TimeSpan ScaleSecondaryStep
@@ -453,9 +449,7 @@ namespace Zalrevel.Life.Charts
                 return new DateTime[0];
             }
 
-            var steps = MathHelper.GetRange(drawingContext.From, drawingContext.To, ScaleLabelStep).ToArray();
-
-            return steps;
+            return MathHelper.GetRange(drawingContext.From, drawingContext.To, ScaleLabelStep).ToArray();
         }
 
         public string ScaleLabelStepFormat

@@ -587,7 +587,7 @@ namespace Zalrevel.Usb
 
                     // Only the low byte of the product id is looked up in the map. Product id
                     // 0x5740 never sets DeviceType here.
-                    if (ProductId != 0x5740)
+                    if (ProductId != ZalrevelConstants.STMicroElectronicsProductId)
                         if (ZalrevelConstants.ZalrevelUsbProductIdMap.ContainsKey((byte) value))
                             DeviceType = ZalrevelConstants.ZalrevelUsbProductIdMap[(byte) value];
                 }

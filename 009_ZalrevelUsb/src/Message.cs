@@ -73,9 +73,7 @@ namespace Zalrevel.Usb
             {
                 res.Add(0);
             }
-            var arr = res.ToArray();
-
-            return arr;
+            return res.ToArray();
         }
 
         public static Message FromRawArray(byte[] rawArray)

@@ -319,8 +319,7 @@ public class Scanner : BindableObject, IScanner
             await port.BaseStream.FlushAsync();
 
             // Waits at most 5000 ms for a version reply.
-            var result = await read_tcs.Task.WithTimeoutInMs(5000);
-            return result;
+            return await read_tcs.Task.WithTimeoutInMs(5000);
         }
         finally
         {

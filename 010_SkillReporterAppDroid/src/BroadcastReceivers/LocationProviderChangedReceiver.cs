@@ -18,7 +18,7 @@ namespace SkillReporter.App.Droid.BroadcastReceivers
         /// </summary>
         public override void OnReceive(Context context, Intent intent)
         {
-            if (!"android.location.PROVIDERS_CHANGED".Equals(intent.Action))
+            if (!LocationManager.ProvidersChangedAction.Equals(intent.Action))
             {
                 return;
             }

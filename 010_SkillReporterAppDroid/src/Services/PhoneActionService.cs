@@ -196,8 +196,7 @@ namespace SkillReporter.App.Droid.Services
                         await OpenApplicationSettingsAsync();
                         // HaveLocationAccessAsync also checks "always" on Android 10–11, so this
                         // result covers both grants.
-                        var stasus1 = await HaveLocationAccessAsync();
-                        return stasus1;
+                        return await HaveLocationAccessAsync();
                     }
                 }
 

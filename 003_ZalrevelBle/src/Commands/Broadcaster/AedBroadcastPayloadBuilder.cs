@@ -45,7 +45,7 @@ public sealed class AedBroadcastPayloadBuilder : IAedBroadcastPayloadBuilder
     /// <summary>
     /// ushort.MaxValue acts as the peripheral wildcard. The rename check treats it as a broadcast.
     /// </summary>
-    public IAedBroadcastPayloadBuilder WithBroadcastToAllPairedPeripherals() => WithShortPeripheralId((EStandardShortPeripheralIds)ushort.MaxValue);
+    public IAedBroadcastPayloadBuilder WithBroadcastToAllPairedPeripherals() => WithShortPeripheralId(EStandardShortPeripheralIds.AllPairedAedTrainerDevices);
 
     public IAedBroadcastPayloadBuilder WithPeripheral(string aedPeripheralSerialNumber)
     {
@@ -53,7 +53,7 @@ public sealed class AedBroadcastPayloadBuilder : IAedBroadcastPayloadBuilder
         // throwing.
         if (string.IsNullOrWhiteSpace(aedPeripheralSerialNumber))
         {
-            return WithShortPeripheralId((EStandardShortPeripheralIds)ushort.MaxValue);
+            return WithShortPeripheralId(EStandardShortPeripheralIds.AllPairedAedTrainerDevices);
         }
 
         // compute CRC16 of the serial number
@@ -367,14 +367,12 @@ public sealed class AedBroadcastPayloadBuilder : IAedBroadcastPayloadBuilder
 
         var commandParametersHexString = FormulateCommandParameterString(_options.CommandId, _options.CommandParameterValue);
 
-        var t = string.Format("CommandId={0} ({1})\n", _options.CommandId, commandIdHexString) +
+        return string.Format("CommandId={0} ({1})\n", _options.CommandId, commandIdHexString) +
             string.Format("ClientType={0} ({1})\n", _options.ClientType, clientTypeHexString) +
             $"AEDCentralIdHexString={aedCentralIdHexString}\n" +
             $"AEDPeripheralIdHexString={aedPeripheralIdHexString}\n" +
             $"CommandParametersHexString={commandParametersHexString}\n" +
             $"Guid={BuildImpl()}";
-
-        return t;
     }
 
     #region utils
