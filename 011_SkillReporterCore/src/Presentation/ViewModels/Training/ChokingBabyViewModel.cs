@@ -142,14 +142,17 @@ namespace SkillReporter.Core.Presentation.ViewModels.Training
             base.Unsubscribe();
         }
 
+        private static bool IsChokingInfantManikin(ManikinDevice manikin) =>
+            manikin.DeviceFirmwareType == DeviceFirmwareType.Little
+            && manikin.FamilyType == ManikinFamilyType.Baby
+            && !manikin.IsInDFUMode;
+
         private void InitializeManikins()
         {
             // Only BLE-connected baby manikins with Little firmware that are not in DFU mode take
             // part. The list is built once here and afterwards changes only through device
             // messages.
-            var items = manikinsService.GetConnectedManikins(ConnectionDeviceType.Ble).Where(manikin => manikin.DeviceFirmwareType == DeviceFirmwareType.Little
-                                                                             && manikin.FamilyType == ManikinFamilyType.Baby
-                                                                             && !manikin.IsInDFUMode)
+            var items = manikinsService.GetConnectedManikins(ConnectionDeviceType.Ble).Where(IsChokingInfantManikin)
                                                               .Select(manikin => new BabyTrainingItemViewModel(manikin, CryCommand, SettingService, dialogService));
 
             ItemSource.AddRange(items);
@@ -229,10 +232,7 @@ namespace SkillReporter.Core.Presentation.ViewModels.Training
 
                 case DeviceState.Connected:
                     // A newly connected manikin joins on the same terms as in InitializeManikins.
-                    if (item == null && message.Device is ManikinDevice manikin
-                                     && manikin.DeviceFirmwareType == DeviceFirmwareType.Little
-                                     && manikin.FamilyType == ManikinFamilyType.Baby
-                                     && !manikin.IsInDFUMode)
+                    if (item == null && message.Device is ManikinDevice manikin && IsChokingInfantManikin(manikin))
                     {
                         item = new BabyTrainingItemViewModel(manikin, CryCommand, SettingService, dialogService);
                         ItemSource.Add(item);
