@@ -86,10 +86,11 @@ namespace ApiServer
 
         private static void MapLoginService(WebApplication app, AccountStore store)
         {
-            app.MapGet("/accounts.login", (string loginID, string password) =>
+            // The password comes in the form body, the other parameters in the query.
+            app.MapPost("/accounts.login", async (HttpRequest request, string loginID) =>
             {
                 var account = store.Find(loginID);
-                if (!store.CheckPassword(account, password))
+                if (!store.CheckPassword(account, (await request.ReadFormAsync())["password"]))
                 {
                     return Error(403, 403042, "Invalid LoginID");
                 }
@@ -106,8 +107,9 @@ namespace ApiServer
                 Results.Json(new { statusCode = 200, errorCode = 0, regToken = NewToken(), time = DateTime.UtcNow }));
 
             // The account starts unverified in a free organisation of its own; the app then asks for its code (otp.sendCode).
-            app.MapPost("/accounts.register", (string regToken, string email, string password, string profile) =>
+            app.MapPost("/accounts.register", async (HttpRequest request, string regToken, string email, string profile) =>
             {
+                string password = (await request.ReadFormAsync())["password"];
                 if (string.IsNullOrEmpty(email) || string.IsNullOrEmpty(password))
                 {
                     return Error(400, 400002, "Missing required parameter");
@@ -181,10 +183,10 @@ namespace ApiServer
         private static void MapConnectApi(WebApplication app, AccountStore store)
         {
             // Only verified accounts get a token; the app then asks the login service why.
-            app.MapPost("/api/v2/utility/getjwt", (string username, string password) =>
+            app.MapPost("/api/v2/utility/getjwt", async (HttpRequest request, string username) =>
             {
                 var account = store.Find(username);
-                return store.CheckPassword(account, password) && account.Verified
+                return store.CheckPassword(account, (await request.ReadFormAsync())["password"]) && account.Verified
                     ? Results.Text(store.IssueToken(account))
                     : Results.Unauthorized();
             });

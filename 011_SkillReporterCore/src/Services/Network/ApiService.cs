@@ -76,10 +76,12 @@ namespace SkillReporter.Core.Services.Network
 
                 var zalrevelConnectAPI = RestService.For<IZalrevelConnectAPI>(ConnectBaseApi);
 
-                var jwtResponse = await zalrevelConnectAPI.GetJWTToken(email, password, int.MaxValue, cancellationToken);
+                // The password goes in the form body, never in a URL that logs and caches may keep.
+                var passwordForm = new Dictionary<string, string> { ["password"] = password };
+                var jwtResponse = await zalrevelConnectAPI.GetJWTToken(email, passwordForm, int.MaxValue, cancellationToken);
                 if ((int)jwtResponse.StatusCode != 200 || string.IsNullOrEmpty(jwtResponse.Content))
                 {
-                    var json = await loginService.SignIn(LoginApiKey, email, password, cancellationToken);
+                    var json = await loginService.SignIn(LoginApiKey, email, passwordForm, cancellationToken);
                     var signInResponse = JsonConvert.DeserializeObject<SignInResponse>(json);
                     if (signInResponse.StatusCode == 200 || signInResponse.StatusCode == 206)
                     {
@@ -333,7 +335,7 @@ namespace SkillReporter.Core.Services.Network
                 var registrationToken = JsonConvert.DeserializeObject<StartRegistrationResponse>(startJson).RegistrationToken;
 
                 var profile = JsonConvert.SerializeObject(new RegistrationProfile { Email = email, FirstName = firstName, LastName = lastName });
-                var json = await loginService.RegisterUser(LoginApiKey, registrationToken, email, password, false, CultureInfo.CurrentUICulture.TwoLetterISOLanguageName, profile);
+                var json = await loginService.RegisterUser(LoginApiKey, registrationToken, email, new Dictionary<string, string> { ["password"] = password }, false, CultureInfo.CurrentUICulture.TwoLetterISOLanguageName, profile);
                 var response = JsonConvert.DeserializeObject<RegistrationResponseModel>(json);
 
                 return string.IsNullOrEmpty(response.UID) ? null : response;

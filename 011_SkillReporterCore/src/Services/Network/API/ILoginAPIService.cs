@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using Refit;
@@ -6,8 +7,8 @@ namespace SkillReporter.Core.Services.Network.API
 {
 	public interface ILoginAPIService
 	{
-		[Get("/accounts.login?apiKey={apiKey}&loginID={loginID}&password={password}")]
-		Task<string> SignIn(string apiKey, string loginID, string password, CancellationToken cancellationToken);
+		[Post("/accounts.login?apiKey={apiKey}&loginID={loginID}")]
+		Task<string> SignIn(string apiKey, string loginID, [Body(BodySerializationMethod.UrlEncoded)] Dictionary<string, string> passwordForm, CancellationToken cancellationToken);
 
 		[Post("/accounts.isAvailableLoginID?apiKey={apiKey}&loginID={email}")]
 		Task<string> IsEmailAvailable(string apiKey, string email);
@@ -15,8 +16,8 @@ namespace SkillReporter.Core.Services.Network.API
 		[Get("/accounts.initRegistration?apiKey={apiKey}")]
 		Task<string> StartRegistration(string apiKey);
 
-		[Post("/accounts.register?apiKey={apiKey}&regToken={registrationToken}&email={email}&password={password}&finalizeRegistration={finalizeRegistration}&lang={language}&profile={profile}")]
-		Task<string> RegisterUser(string apiKey, string registrationToken, string email, string password, bool finalizeRegistration,
+		[Post("/accounts.register?apiKey={apiKey}&regToken={registrationToken}&email={email}&finalizeRegistration={finalizeRegistration}&lang={language}&profile={profile}")]
+		Task<string> RegisterUser(string apiKey, string registrationToken, string email, [Body(BodySerializationMethod.UrlEncoded)] Dictionary<string, string> passwordForm, bool finalizeRegistration,
 			string language, string profile);
 
 		[Get("/accounts.otp.sendCode?apiKey={apiKey}&regToken={registrationToken}&email={email}&lang={language}")]

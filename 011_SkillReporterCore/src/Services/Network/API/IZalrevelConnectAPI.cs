@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using SkillReporter.Core.Models.REST;
@@ -10,8 +11,8 @@ namespace SkillReporter.Core.Services.Network.API
 		[Get("/api/v2/user/current")]
 		Task<string> GetUserInfo([Header("Authorization")] string token, CancellationToken cancellationToken);
 
-		[Post("/api/v2/utility/getjwt?username={username}&password={password}&expiration={expiration}")]
-		Task<ApiResponse<string>> GetJWTToken(string username, string password, int expiration, CancellationToken cancellationToken);
+		[Post("/api/v2/utility/getjwt?username={username}&expiration={expiration}")]
+		Task<ApiResponse<string>> GetJWTToken(string username, [Body(BodySerializationMethod.UrlEncoded)] Dictionary<string, string> passwordForm, int expiration, CancellationToken cancellationToken);
 
 		[Post("/api/v2/utility/refreshjwt")]
 		Task<string> RefreshJWTToken([Header("Authorization")] string token, CancellationToken cancellationToken);
