@@ -144,6 +144,16 @@ namespace SkillReporter.Tests.Firmware
             }
         }
 
+        [Fact]
+        public async Task AnAedTrainerThatVanishesDuringItsUpdateReportsTheUpdateFailed()
+        {
+            var trainer = new SimulatedAedTrainer((byte)ZalrevelDeviceType.AED, "AED Trainer", "AED-7783");
+            var device = await AppearedAsync(trainer);
+            var vanishing = new Progress(_ => Radio.Remove(trainer));
+
+            Assert.False(await Service().UpdateFirmwareAsync(new AedDevice(device), vanishing).WaitAsync(TimeSpan.FromSeconds(20)));
+        }
+
         /// <summary>Each report handed to an action as it is made.</summary>
         private sealed class Progress : IProgress<UpdatingFirmwareProgress>
         {

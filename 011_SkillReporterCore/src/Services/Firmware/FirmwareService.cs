@@ -78,8 +78,8 @@ namespace SkillReporter.Core.Services.Firmware
         }
 
         /// <summary>
-        /// Returns false for a null device or denied storage permission; otherwise returns true
-        /// even if the installation itself failed.
+        /// Returns false for a null device, denied storage permission or a failed AED installation;
+        /// a failed manikin installation throws.
         /// </summary>
         public async Task<bool> UpdateFirmwareAsync(ZalrevelDevice device, IProgress<UpdatingFirmwareProgress> progress)
         {
@@ -108,7 +108,7 @@ namespace SkillReporter.Core.Services.Firmware
                 device.IsFirmwareInstalling = true;
 
                 if (device.DeviceFirmwareType == DeviceFirmwareType.Aed)
-                    await UpdateAed(device);
+                    return await UpdateAed(device);
                 else
                     await UpdateManikin(device);
             }
@@ -121,8 +121,7 @@ namespace SkillReporter.Core.Services.Firmware
         }
 
         /// <summary>
-        /// Returns the downgrade result, so unlike the update path a failed installation yields
-        /// false.
+        /// Returns the downgrade result, so a failed installation yields false.
         /// </summary>
         public async Task<bool> DowngradeFirmwareAsync(ZalrevelDevice device, IProgress<UpdatingFirmwareProgress> progress)
         {
@@ -301,12 +300,12 @@ namespace SkillReporter.Core.Services.Firmware
             return null;
         }
 
-        private async Task UpdateAed(ZalrevelDevice device)
+        private async Task<bool> UpdateAed(ZalrevelDevice device)
         {
             try
             {
-                // Any failure here, including no package being available, is logged and swallowed,
-                // so UpdateFirmwareAsync still returns true.
+                // Any failure here, including no package being available, is logged and reported
+                // as false.
                 var package = await Zalrevel.Ble.Firmware.Aeds.Packages.Latest.FirstOrDefault().StageAsync("package.zip");
                 using (var fileStream = package.OpenRead())
                 {
@@ -315,13 +314,14 @@ namespace SkillReporter.Core.Services.Firmware
                         await fileStream.CopyToAsync(memoryStream);
 
                         var data = memoryStream.ToArray();
-                        await InstallAedPackageAsync(device, data);
+                        return await InstallAedPackageAsync(device, data);
                     }
                 }
             }
             catch (Exception ex)
             {
                 CrashAnalyticsService.Instance.TrackError(ex);
+                return false;
             }
         }
 
