@@ -93,15 +93,31 @@ namespace SkillReporter.Tests.Forms
         }
 
         [Fact]
+        public void Xlsx_KeepsAnAmpersandAndLeavesAMissingValueEmpty()
+        {
+            var row = Rows().Single();
+            (row.Name, row.Manikin) = ("Ada & Bo", null);
+            var stream = new MemoryStream();
+            new XlsxParser().ParserSession(stream, new[] { row });
+
+            using var document = SpreadsheetDocument.Open(new MemoryStream(stream.ToArray()), false);
+            var values = document.WorkbookPart.WorksheetParts.Single().Worksheet.Descendants<Row>().Last().Elements<Cell>().Select(c => c.InnerText).ToList();
+            Assert.Equal(("", "Ada & Bo"), (values[0], values[1]));
+        }
+
+        [Fact]
         public void Xml_ListsTheEventsInTimeOrderBetweenInfoAndScore()
         {
             var stream = new MemoryStream();
-            new XmlParser().ParserSession(stream, Session());
+            var session = Session();
+            (session.SessionStatistic.SummaryStatisticChestCompressionFraction.CompressionFractionPercent, session.Score.FlowFractionScoreReduction) = (82, 5);
+            new XmlParser().ParserSession(stream, session);
 
             var document = new XmlDocument();
             document.Load(new MemoryStream(stream.ToArray()));
             var types = document.DocumentElement.ChildNodes.Cast<XmlElement>().Select(e => e.GetAttribute("type")).ToList();
             Assert.Equal(new[] { "CprSessionInfo", "CprCompEvent", "CprCompEvent", "CprCompEvent", "CprVentEvent", "CprSessionScore" }, types);
+            Assert.Equal("82", document.SelectSingleNode("//evt[@type='CprSessionScore']/param[@type='flowTimePercentage']/@value")?.Value);
         }
 
         [Fact]

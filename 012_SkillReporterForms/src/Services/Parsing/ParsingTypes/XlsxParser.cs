@@ -121,7 +121,7 @@ namespace SkillReporter.Forms.Services.Parsing.ParsingTypes
                 for (var j = 0; j < properties.Length; ++j)
                 {
                     var value = properties[j].GetValue(dataModel);
-                    InsertCell(row, j + 1, ReplaceHexadecimalSymbols(value.ToString()), CellValues.String);
+                    InsertCell(row, j + 1, ReplaceHexadecimalSymbols(value?.ToString() ?? string.Empty), CellValues.String);
                 }
             }
         }
@@ -136,7 +136,7 @@ namespace SkillReporter.Forms.Services.Parsing.ParsingTypes
 
         private static string ReplaceHexadecimalSymbols(string text)
         {
-            var regex = "[\x00-\x08\x0B\x0C\x0E-\x1F\x26]";
+            var regex = "[\x00-\x08\x0B\x0C\x0E-\x1F]";
             return Regex.Replace(text, regex, "", RegexOptions.Compiled);
         }
     }

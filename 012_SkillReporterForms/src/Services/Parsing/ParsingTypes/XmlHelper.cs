@@ -113,7 +113,7 @@ namespace SkillReporter.Forms.Services.Parsing.ParsingTypes
             AddParameter(xmlDocument, xmlNode, "categoryThresholdAdvanced", "75", UnitsPercent);
             AddParameter(xmlDocument, xmlNode, "primaryAdvice", "4");
             AddParameter(xmlDocument, xmlNode, "secondaryAdvice", "0");
-            AddParameter(xmlDocument, xmlNode, "flowTimePercentage", score.FlowFractionScoreReduction.ToString(), UnitsPercent);
+            AddParameter(xmlDocument, xmlNode, "flowTimePercentage", session.SessionStatistic.SummaryStatisticChestCompressionFraction.CompressionFractionPercent.ToString(), UnitsPercent);
             AddParameter(xmlDocument, xmlNode, "compOverallScore", score.CompressionScore.ToString(), UnitsPercent);
             AddParameter(xmlDocument, xmlNode, "ventOverallScore", score.VentilationScore.ToString(), UnitsPercent);
             if (session.AdditionalScoring != null)
