@@ -95,5 +95,17 @@ namespace SkillReporter.Tests.Manikins
             Assert.DoesNotContain(manikins.DevicesExtraData, d => d.Device == found[6]);
             Assert.Equal(6, manikins.GetConnectedDevices(ConnectionDeviceType.Ble).Count());
         }
+
+        [Fact]
+        public async Task TheLifetimeRuntimeIsReportedInSeconds()
+        {
+            var manikin = (await FoundAsync(1)).Single();
+            // Powered on once, 0 minutes on the adapter, 5 on batteries.
+            var runTime = Zalrevel.Ble.ServiceDefinitions.DeviceLifeTimeDataServiceDefinition.RunTimeStatistics;
+            inRange.Single().Characteristic(runTime.ServiceId, runTime.CharacteristicId).Value = new uint[] { 1, 0, 5 }.SelectMany(BitConverter.GetBytes).ToArray();
+            Assert.Equal(DeviceState.Connected, await manikins.ConnectDeviceAsync(manikin));
+
+            Assert.Equal(300, (await manikins.GetManikinLifeTimeData(manikin)).LifeTimeRunTimeSeconds);
+        }
     }
 }

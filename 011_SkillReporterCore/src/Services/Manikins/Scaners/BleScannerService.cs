@@ -9,6 +9,7 @@ using MvvmCross;
 using MvvmCross.Plugin.Messenger;
 using SkillReporter.Core.Infrastructure;
 using SkillReporter.Core.Infrastructure.Extensions;
+using SkillReporter.Core.Infrastructure.Helpers;
 using SkillReporter.Core.Infrastructure.Messages;
 using SkillReporter.Core.Models;
 using SkillReporter.Core.Models.Devices;
@@ -414,7 +415,7 @@ namespace SkillReporter.Core.Services.Manikins.Scaners
                     TotalNumberOfCompressions = Convert.ToInt32(data.DeviceInfo.TotalComperssions),
                     TotalNumberOfVentilations = Convert.ToInt32(data.DeviceInfo.TotalVentilations),
                     NumberOfBatteryChanges = data.DeviceInfo.LifetimeData.DisposableBatteryStatistics?.BatteryChangeCounter ?? 0,
-                    LifeTimeRunTimeSeconds = Convert.ToInt32(totalLifetimeRunTimeMinutes),
+                    LifeTimeRunTimeSeconds = Convert.ToInt32(totalLifetimeRunTimeMinutes) * AnalyticsHelper.SecondsInMinute,
                     NumberOfPowerOnEvents = Convert.ToInt32(data.DeviceInfo.LifetimeData.RunTimeStatistics?.PowerOnCounter ?? 0),
                     LifetimeCriticalBatteryCounter = data.DeviceInfo.LifetimeData.DisposableBatteryStatistics?.CriticalBatteryLevelCounter ?? 0,
                     NumberOfPowerButtonPressEvents = 0,
