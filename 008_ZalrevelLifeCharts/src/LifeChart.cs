@@ -49,6 +49,9 @@ namespace Zalrevel.Life.Charts
 				return;
 			}
 			var drawingContext = new ChartDrawingContext(this, this.CanvasSynchronisationContext, e);
+			// The visible sets are refreshed before the loops below read them, so each paint shows
+			// the current data and window.
+			ChartData.SetVisibleContext(drawingContext);
 
 			// Renderers left null are skipped. Drawing order is layering order: background, then
 			// areas, paths and points on top.
@@ -66,9 +69,6 @@ namespace Zalrevel.Life.Charts
 			{
 				ChartStyle.ChartPointRenderer?.Invoke(drawingContext, lifeChartPoint);
 			}
-			// Runs after drawing, so this paint used visible sets computed on the previous paint.
-			// A change to the window appears on the next paint.
-			ChartData.SetVisibleContext(drawingContext);
 		}
 	}
 }

@@ -24,8 +24,6 @@ namespace SkillReporter.Tests.Charts
             var chart = new LifeChart { ChartStyle = new CompressionsChartStyle(), CanvasSynchronisationContext = window };
             chart.ChartData.Paths.Add(path);
             chart.Layout(new Rectangle(0, 0, 200, 100));
-            // The chart draws what the previous paint found visible, so the path shows from the second paint on.
-            chart.InvalidateSurface();
             chart.InvalidateSurface();
 
             using var bitmap = SKBitmap.FromImage(chart.LastImage);
