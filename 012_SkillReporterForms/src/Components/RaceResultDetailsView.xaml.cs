@@ -95,7 +95,7 @@ namespace SkillReporter.Forms.Components
 	        // Paediatric sessions collapse column 1 to zero width so the compression panel takes
 	        // the whole card; adult sessions restore 1*, matching the XAML "2*,1*" split, so
 	        // compressions get two thirds.
-	        if (player.SessionData.Protocol == ResuscitationProtocolType.Compressions)
+	        if (player.SessionData?.Protocol == ResuscitationProtocolType.Compressions)
 	        {
 		        ContentGrid.ColumnDefinitions[1].Width = new GridLength(0,GridUnitType.Absolute);
 		        VentilationsView.IsVisible = false;

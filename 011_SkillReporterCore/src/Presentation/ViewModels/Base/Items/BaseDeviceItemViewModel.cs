@@ -533,8 +533,8 @@ namespace SkillReporter.Core.Presentation.ViewModels.Base.Items
                     // Runs the required-update flow when the device is in DFU mode, or when it is
                     // a legacy device with a force-updatable version whose modules await a
                     // package (PreparingForDfu).
-                    if (Device.BleDevice != null && IsInDFUMode ||
-                        (Device.BleDevice.IsLegacyDevice() && Device.BleDevice.HasForceUpdatableVersion() && Device.BleDevice.FirmwareUpdateState == FirmwareUpdateState.PreparingForDfu))
+                    if (Device.BleDevice != null && (IsInDFUMode ||
+                        (Device.BleDevice.IsLegacyDevice() && Device.BleDevice.HasForceUpdatableVersion() && Device.BleDevice.FirmwareUpdateState == FirmwareUpdateState.PreparingForDfu)))
                     {
                         await HandleDeviceFirmwareRequiredUpdateAsync();
                     }
