@@ -32,7 +32,7 @@ public class Scanner : BindableObject, IScanner
 
     protected ObservableCollection<Device> Devices { get; } = [];
 
-    private Timer RefreshTicker { get; } = new(interval: 1000);
+    private Timer RefreshTicker { get; } = new(interval: 1000) { AutoReset = false };
 
     protected Scanner(bool isInternal = true)
     {
@@ -391,8 +391,8 @@ public class Scanner : BindableObject, IScanner
     private static Func<string, bool> SerialPortNameFilter { get; set; } = s => s.StartsWith("/dev/tty") && s.ToLower().Contains("usb") || s.StartsWith("COM");
 
     /// <summary>
-    /// Elapsed fires on a pool thread every 1000 ms even while an earlier tick is still awaiting a
-    /// probe, so ticks can overlap.
+    /// Elapsed fires on a pool thread once; the tick starts the ticker again when it has probed
+    /// every port, so a slow probe never overlaps the next tick.
     /// </summary>
     private async void OnRefreshTickerTick(object sender, ElapsedEventArgs e)
     {
@@ -474,5 +474,8 @@ public class Scanner : BindableObject, IScanner
                 this.Warn($"Removing {device} failed", "Scanning", ex);
             }
         }            
+
+        if (IsRunning)
+            RefreshTicker.Start();
     }
 }
