@@ -74,6 +74,9 @@ namespace Zalrevel.Life.Charts
             
             // One context per paint, shared by every renderer in this pass.
             var chartDrawingContext = new ChartDrawingContext(this, CanvasSynchronisationContext, e);
+            // The visible sets are refreshed before the loops below read them, so each paint shows
+            // the current data and window.
+            ChartData.SetVisibleContext(chartDrawingContext);
             // Each renderer is optional, and a null one is simply skipped.
             ChartStyle.ChartRenderer?.Invoke(chartDrawingContext);
 
@@ -91,10 +94,6 @@ namespace Zalrevel.Life.Charts
             {
                 ChartStyle.ChartPointRenderer?.Invoke(chartDrawingContext, chartPoint);
             }
-        
-            // Called only after all items are drawn, passing the context that was used for this
-            // render.
-            ChartData.SetVisibleContext(chartDrawingContext);
         }
     }
 }
